@@ -1,0 +1,9 @@
+using System.Windows.Media;
+
+namespace PAConfig.Converters
+{
+    /// <inheritdoc />
+    public class BoolToBrushConverter : BoolToValueConverter<Brush>
+    {
+    }
+}

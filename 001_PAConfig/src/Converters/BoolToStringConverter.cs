@@ -1,0 +1,7 @@
+namespace PAConfig.Converters
+{
+    /// <inheritdoc />
+    public class BoolToStringConverter : BoolToValueConverter<string>
+    {
+    }
+}

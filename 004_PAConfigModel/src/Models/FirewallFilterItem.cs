@@ -1,0 +1,12 @@
+using PAConfigData;
+
+namespace PAConfigModel.Models
+{
+    /// <summary>
+    /// Tree node with no settings of its own; all behaviour comes from NodeItem.
+    /// </summary>
+    public class FirewallFilterItem : NodeItem
+    {
+        public FirewallFilterItem(NodeItem parent) : base(parent) { }
+    }
+}

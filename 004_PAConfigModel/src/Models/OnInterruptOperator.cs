@@ -1,0 +1,19 @@
+namespace PAConfigModel.Models
+{
+    /// <summary>
+    /// Name is shown; Value is the stored setting.
+    /// </summary>
+    public class OnInterruptOperator
+    {
+        public string Name
+        {
+            get;
+            set;
+        }
+        public string Value
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.ObjectModel;
+
+namespace PAConfigModel.Models
+{
+    /// <summary>
+    /// Represents a list of music zones.
+    /// </summary>
+    public class ZoneList : ObservableCollection<Zone>, ICloneable
+    {
+        /// <summary>
+        /// Shallow copy of the collection object; the zones themselves are not cloned.
+        /// </summary>
+        public object Clone()
+        {
+            return MemberwiseClone();
+        }
+    }
+}
