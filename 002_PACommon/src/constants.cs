@@ -515,7 +515,10 @@ namespace PACommon
         None = 0,
         Config = 1,
         Dashboard = 2,
-        Operation = 3
+        Operation = 3,
+        STANDARD_SESSION = None,
+        Configuration = Config,
+        Operations = Operation
     }
 
 }

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using LuaInterface;
+using NLua;
 using PAConfigData.Interfaces;
 using PACommon;
 

@@ -1,4 +1,4 @@
-using PAConfigData.PAComponents.ProjectComponents;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 
 namespace PAConfigData.Interfaces
@@ -16,6 +16,31 @@ namespace PAConfigData.Interfaces
     {
         new string Name { get; set; }
         new event PropertyChangedEventHandler PropertyChanged;
+    }
+    /// <summary>
+    /// A project: one folder with its config.xml and the systems' configuration databases.
+    /// </summary>
+    public interface IProject : INotifyPropertyChanged
+    {
+        string ProjectName { get; set; }
+        string Path { get; set; }
+        string ProjectComment { get; set; }
+        string ConfigFileName { get; set; }
+        string CreatedVersion { get; set; }
+        string CreatedDate { get; set; }
+        string LastUpdated { get; set; }
+        ObservableCollection<INotifyPropertyChanged> ConfigSystems { get; set; }
+        bool UseMib2Profile { get; set; }
+        bool UseGroupByType { get; set; }
+        int DirnoRangeIndex { get; set; }
+        int SystemIdIndex { get; set; }
+        string RackMissingReporting { get; set; }
+        string PanelsMissingReporting { get; set; }
+        string KitsMissingReporting { get; set; }
+        string AudioDeviceMode { get; set; }
+        int VolOverridePriority { get; set; }
+        bool DelayMissingReport { get; set; }
+        bool RequestControllerReboot { get; set; }
     }
     public interface IProjectFactory
     {
