@@ -356,7 +356,9 @@ namespace PACommon
         DeleteSequence,
         SipTrunkList,
         ProjectMessage,
-        CtrlOutputList
+        CtrlOutputList,
+        RemoveInputActions,
+        CreateExpActions
     }
 
     /// <summary>
@@ -494,7 +496,11 @@ namespace PACommon
         ActivateDashboard,
         GetIpFromDiscoveredDevice,
         MonitoringStarted,
-        MonitoringStopped
+        MonitoringStopped,
+        NewProjectFormClose,
+        OpenProjectTransferMessage,
+        SendMessageToMainView,
+        NewProjectCheckIpStatus
     }
 
     public enum SystemType

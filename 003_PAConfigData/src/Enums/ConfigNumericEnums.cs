@@ -9,7 +9,9 @@ namespace PAConfigData.Enums
         level1 = 0,
 
         // Level 2 access allows adjusting operational settings such as mic open time and output gain
-        level2 = 1
+        level2 = 1,
+
+        Full = 2
     }
 
     public enum SnmpAccessLevel
@@ -157,7 +159,8 @@ namespace PAConfigData.Enums
         gone,
         unknown,
         all,
-        @new
+        @new,
+        Acked
     }
 
     /// <summary>
@@ -191,7 +194,9 @@ namespace PAConfigData.Enums
     public enum AvcAdjustType
     {
         positive,
-        negative
+        negative,
+        AVC_ADJUST_POSITIVE,
+        AVC_ADJUST_NEGATIVE
     }
 
     public enum AgcMode

@@ -82,7 +82,11 @@ namespace PAConfigData.Enums
         Replace,
         Put,
         Patch,
-        Delete
+        Delete,
+        AddSiblingInto,
+        ReplaceAtData,
+        SetData,
+        NullData
     }
 
     /// <summary>

@@ -9,6 +9,7 @@ namespace PAConfigModel.Helpers
         Updated,
         Added,
         Deleted,
-        Renamed
+        Renamed,
+        Imported
     }
 }

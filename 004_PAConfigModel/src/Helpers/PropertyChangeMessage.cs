@@ -11,7 +11,7 @@ namespace PAConfigModel.Helpers
         private KeyValuePair<string, object> _messageData;
         private Action<KeyValuePair<bool, object>> _messageCallback;
 
-        public PropertyChangeMessage(KeyValuePair<string, object> messageData, Action<KeyValuePair<bool, object>> callback)
+        public PropertyChangeMessage(KeyValuePair<string, object> messageData, Action<KeyValuePair<bool, object>> callback = null)
         {
             _messageData = messageData;
             _messageCallback = callback;

@@ -10,7 +10,7 @@ namespace PAConfigModel.Models
     {
         String _displayName;
         String _toolTip;
-        public CommandModel(String displayName, ICommand command, Boolean isCheckable)
+        public CommandModel(String displayName, ICommand command = null, Boolean isCheckable = false)
         {
             DisplayName = displayName;
             // Logs the name at debug level each time a command is built.

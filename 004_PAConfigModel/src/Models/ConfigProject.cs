@@ -100,7 +100,7 @@ namespace PAConfigModel.Models
 			foreach (var directory in directories)
 			{
 				var configFileName = string.Empty;
-				var configFile = new FileInfo(Path.Combine(directory.FullName, "config.xml"));
+				var configFile = new FileInfo(System.IO.Path.Combine(directory.FullName, "config.xml"));
 
 				var name = string.Empty;
 				var comment = string.Empty;

@@ -6,7 +6,6 @@ using Gurock.SmartInspect;
 using PAConfigData;
 using PAConfigData.Actions;
 using PAConfigData.Component;
-using PAConfigData.Noises;
 using PAConfigModel.Interfaces;
 
 namespace PAConfigModel.Models

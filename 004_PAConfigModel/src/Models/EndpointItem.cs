@@ -12,8 +12,6 @@ using PAConfigData.Actions;
 using PAConfigData.Component;
 using PAConfigModel.Helpers;
 using PAConfigData.Alarms;
-using PAConfigData.Paging;
-using PAConfigData.Schedules;
 using PAConfigModel.Models;
 
 namespace PAConfigModel.Models
@@ -508,7 +506,7 @@ namespace PAConfigModel.Models
             if (item == null) return;
             // A GPO that is already editable was never taken over, so no remove message is sent.
             if (item.IsEditable) return;
-            Messenger.Default.Send(item, MessengerTokens.RemoveInputActions);
+            Messenger.Default.Send(item, MessengerTokens.DeleteOutputAction);
             item.IsEditable = true;
         }
 
@@ -591,7 +589,7 @@ namespace PAConfigModel.Models
                 }
 
                 // A clone is sent so receivers cannot change this list's entry.
-                Messenger.Default.Send((ActiveAmp)currentAmp.Clone(), MessengerTokens.CreateExpActions);
+                Messenger.Default.Send((ActiveAmp)currentAmp.Clone(), MessengerTokens.UpdateActiveAmp);
             }
 
             catch (Exception e) { SiAuto.Main.LogException("UpdateActiveAmp", e); }
@@ -630,7 +628,7 @@ namespace PAConfigModel.Models
                     backupAmp.EnableCo(backupAmpGpo);
                 }
 
-                Messenger.Default.Send((ActiveAmp)currentAmp.Clone(), MessengerTokens.CreateExpActions);
+                Messenger.Default.Send((ActiveAmp)currentAmp.Clone(), MessengerTokens.UpdateActiveAmp);
             }
 
             catch (Exception e) { SiAuto.Main.LogException("UpdateActiveAmp", e); }

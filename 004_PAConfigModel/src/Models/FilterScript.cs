@@ -133,7 +133,7 @@ namespace PAConfigModel.Models
 
                 // The Acked state is compared with ack_state, and every other state value is
                 // compared with src_state.
-                if (this.FilterState == Enums.SrcState.Acked.ToString())
+                if (this.FilterState == PAConfigData.Enums.SrcState.Acked.ToString())
                 {
                     condition = "ack_state";
                 }

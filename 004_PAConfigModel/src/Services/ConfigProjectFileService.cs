@@ -1495,7 +1495,7 @@ namespace PAConfigModel.Services
                     SiAuto.Main.LogException(aex);
                     if (aex.Message == "Error: timeout")
                     {
-                        var message = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.OpenProjectTransferMessage,
+                        var message = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.UnableToConnect,
                                 string.Format("{0};{1};{2}", projectFile.DirectoryName, ipAddress, overWrite));
                         Messenger.Default.Send(message);
                     }
@@ -1520,7 +1520,7 @@ namespace PAConfigModel.Services
         private static void SendTransferMessage(string header, string message)
         {
             // The header and message are sent as one string in the form "header:message".
-            var errorMessage = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.NewProjectCheckIpStatus, header + ":" + message);
+            var errorMessage = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.GetErrorFromServer, header + ":" + message);
             Messenger.Default.Send(errorMessage);
         }
     }

@@ -355,7 +355,7 @@ namespace PAConfigModel.Services
 
         public DirectoryInfo GetAutoloadFiles(string systemType)
         {
-            return new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Fabrikam Audio\Exigo", CommonFunctions.GetEMTMainVersion(), "Autoload", systemType));
+            return new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Daltelix Syririx\Exigo", CommonFunctions.GetEMTMainVersion(), "Autoload", systemType));
         }
 
         public void CreateNewProject(DirectoryInfo target, ProjectParameters parameters, string projectName, string projectComment, string systemType, bool overwrite = false)

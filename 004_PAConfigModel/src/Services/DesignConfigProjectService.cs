@@ -300,5 +300,21 @@ namespace PAConfigModel.Services
         {
             return true;
         }
+
+        public void ScanProjectDirectory(DirectoryInfo di, out IProject project) { project = null; }
+
+        public void SetProjectName(IProject project, string projectName) { }
+
+        public void SetCreatedVersion(IProject project, string version) { }
+
+        public void SetCreatedDate(IProject project, string createdDate) { }
+
+        public void SetModifiedDate(IProject project, string modifiedDate) { }
+
+        public bool BackupProject(DirectoryInfo projectPath) { return true; }
+
+        public void RestoreBackup(DirectoryInfo projectPath) { }
+
+        public void AddAndGetFromServer(string ipAddressA, string ipAddressB, string projectPath, string dataPath, bool overWrite) { }
     }
 }

@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using Gurock.SmartInspect;
+using PAConfigData.Enums;
+
+namespace PAConfigData
+{
+    /// <summary>
+    /// The system's configuration database, held in a project's .zdb file.
+    /// The .zdb file is an XML document whose root element (&lt;data&gt;) holds the system's
+    /// configuration trees as ZAP names them: config (the controller's own settings),
+    /// config_endpoints (profile sets and endpoints), domain (directory, groups, SIP trunks) and
+    /// comments. A SOP path such as "/config_endpoints/endpoints/endpoint[username='013010']/config"
+    /// is an XPath below that root; a leading '/' is optional. EditData applies the operation to
+    /// the XML tree and GetData returns the text of the selected nodes.
+    /// The logic is written in C# here, in the part that sees the model types; the adaptor script
+    /// named to the constructor is not loaded.
+    /// </summary>
+    public class ZapRepository : IZapRepository, IDisposable
+    {
+        /// <summary>
+        /// Leaves that identify an entry of a list (endpoint, profile, dir, line ...), so that an
+        /// added entry merges with the stored entry of the same key instead of doubling it.
+        /// </summary>
+        private static readonly string[] ListKeys = { "username", "ref", "creator", "kid", "name", "id", "port_id", "path", "hostname" };
+
+        private readonly string _adaptorFile;
+        private string _schemaPath;
+        private string _registryFile;
+        private string _dbScriptPath;
+        private string _dataBaseFile;
+        private string _autoSaveFile;
+        private XDocument _document;
+
+        public ZapRepository(string adaptorFile)
+        {
+            _adaptorFile = adaptorFile;
+        }
+
+        private XElement Root => _document?.Root ?? throw new InvalidOperationException("No database loaded");
+
+        public object SetSchemaPath(string path, string registryFile)
+        {
+            _schemaPath = path;
+            _registryFile = registryFile;
+            return Directory.Exists(path);
+        }
+
+        public object SetDbScriptPath(string path)
+        {
+            _dbScriptPath = path;
+            return Directory.Exists(path);
+        }
+
+        public object SetDataBasePath(string databasePath, string filename)
+        {
+            _dataBaseFile = Path.Combine(databasePath, filename);
+            return _dataBaseFile;
+        }
+
+        /// <summary>
+        /// Loads the database file; null when it is missing or not a configuration document.
+        /// createMib2Profile and initiateProfiles make sure the emt profile set (and its _mib2
+        /// profile) exist, for the profile edits that follow.
+        /// </summary>
+        public object[] LoadLocalDataBase(bool createMib2Profile = false, bool doNotRemoveInheritanceFromESC = false, bool initiateProfiles = false)
+        {
+            try
+            {
+                _document = XDocument.Load(_dataBaseFile);
+                if (initiateProfiles || createMib2Profile)
+                {
+                    Ensure("/config_endpoints/profile_set[creator='emt']");
+                }
+                if (createMib2Profile)
+                {
+                    Ensure("/config_endpoints/profile_set[creator='emt']/profile[ref='_mib2']");
+                }
+                return new object[] { Root };
+            }
+            catch (Exception e) when (e is IOException || e is System.Xml.XmlException || e is ArgumentException || e is UnauthorizedAccessException)
+            {
+                SiAuto.Main.LogException("LoadLocalDataBase " + _dataBaseFile, e);
+                _document = null;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// From now on every edit is written to the database file itself.
+        /// </summary>
+        public object SetAutoSave()
+        {
+            return SetAutoSave(_dataBaseFile);
+        }
+
+        /// <summary>
+        /// From now on every edit is written to the given file (a temporary copy keeps the
+        /// database file untouched until SaveDBfile); null stops auto-saving.
+        /// </summary>
+        public object SetAutoSave(string file)
+        {
+            _autoSaveFile = file;
+            return file;
+        }
+
+        public bool SaveDBfile()
+        {
+            Root.Document.Save(_dataBaseFile);
+            return true;
+        }
+
+        /// <summary>
+        /// Applies the operation at the path. AddSiblingInto and SetData merge the data into the
+        /// node (entries of a list by their key, single leaves replaced), ReplaceAtData puts the
+        /// data in the node's place, NullData empties the node, keeping its key, and Delete
+        /// removes it. Missing nodes on the path are created. Returns false when there was
+        /// nothing to delete.
+        /// </summary>
+        public object EditData(string path, ZapOperation operation, string data, bool forceSave = false)
+        {
+            var result = Edit(path, operation, data);
+            if (forceSave || _autoSaveFile != null)
+            {
+                Root.Document.Save(_autoSaveFile ?? _dataBaseFile);
+            }
+            return result;
+        }
+
+        public object EditData(string path, ZapOperation operation, string data, int pos)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object MeditData(string path, ZapOperation operation, string data, bool forceSave = false)
+        {
+            return EditData(path, operation, data, forceSave);
+        }
+
+        /// <summary>
+        /// The text of every node that the path selects, or null when it selects none.
+        /// </summary>
+        public object[] GetData(string path)
+        {
+            var values = Root.XPathSelectElements(ToXPath(path)).Select(e => (object)(e.HasElements ? e.ToString(SaveOptions.DisableFormatting) : e.Value)).ToArray();
+            return values.Length > 0 ? values : null;
+        }
+
+        /// <summary>
+        /// The XML of the first node that the path selects, or null.
+        /// </summary>
+        public string GetXmlData(string path)
+        {
+            return Root.XPathSelectElement(ToXPath(path))?.ToString(SaveOptions.DisableFormatting);
+        }
+
+        public List<string> GetLeafListData(string path)
+        {
+            return Root.XPathSelectElements(ToXPath(path)).Select(e => e.Value).ToList();
+        }
+
+        private bool Edit(string path, ZapOperation operation, string data)
+        {
+            switch (operation)
+            {
+                case ZapOperation.AddSiblingInto:
+                case ZapOperation.SetData:
+                {
+                    var node = Ensure(path);
+                    var element = XElement.Parse(data);
+                    if (element.Name == node.Name)
+                    {
+                        Merge(node, element);
+                    }
+                    else
+                    {
+                        MergeEntry(node, element, false);
+                    }
+                    return true;
+                }
+                case ZapOperation.ReplaceAtData:
+                {
+                    var node = Ensure(path);
+                    node.ReplaceWith(XElement.Parse(data));
+                    return true;
+                }
+                case ZapOperation.NullData:
+                {
+                    var node = Ensure(path);
+                    var keys = Predicates(SplitSteps(path).Last()).Select(p => p.Key).ToList();
+                    node.Nodes().Where(n => !(n is XElement e && keys.Contains(e.Name.LocalName))).Remove();
+                    return true;
+                }
+                case ZapOperation.Delete:
+                {
+                    var nodes = Root.XPathSelectElements(ToXPath(path)).ToList();
+                    nodes.Remove();
+                    return nodes.Count > 0;
+                }
+                default:
+                    throw new NotSupportedException("ZAP operation " + operation);
+            }
+        }
+
+        /// <summary>
+        /// Merges the children of data into node: a leaf replaces the node's value.
+        /// </summary>
+        private static void Merge(XElement node, XElement data)
+        {
+            if (!data.HasElements)
+            {
+                node.Value = data.Value;
+                return;
+            }
+            foreach (var child in data.Elements())
+            {
+                MergeEntry(node, child, data.Elements(child.Name).Count() > 1);
+            }
+        }
+
+        /// <summary>
+        /// Merges one child into node: a list entry with the stored entry of the same key, a
+        /// leaf-list value with the same value, a single container or leaf with its namesake;
+        /// anything else is added.
+        /// </summary>
+        private static void MergeEntry(XElement node, XElement child, bool repeated)
+        {
+            var stored = node.Elements(child.Name).ToList();
+            var key = child.Elements().FirstOrDefault(e => !e.HasElements && ListKeys.Contains(e.Name.LocalName));
+            XElement match;
+            if (key != null)
+            {
+                match = stored.FirstOrDefault(e => (string)e.Element(key.Name) == key.Value);
+            }
+            else if (!child.HasElements && (repeated || stored.Count > 1))
+            {
+                match = stored.FirstOrDefault(e => !e.HasElements && e.Value == child.Value);
+            }
+            else
+            {
+                match = repeated ? null : stored.FirstOrDefault();
+            }
+
+            if (match == null)
+            {
+                node.Add(new XElement(child));
+            }
+            else
+            {
+                Merge(match, child);
+            }
+        }
+
+        /// <summary>
+        /// The node at the path, created with the keys its steps name where it is missing.
+        /// </summary>
+        private XElement Ensure(string path)
+        {
+            var node = Root;
+            foreach (var step in SplitSteps(path))
+            {
+                var next = node.XPathSelectElement(step);
+                if (next == null)
+                {
+                    var bracket = step.IndexOf('[');
+                    next = new XElement(bracket < 0 ? step : step.Substring(0, bracket),
+                        Predicates(step).Select(p => new XElement(p.Key, p.Value)));
+                    node.Add(next);
+                }
+                node = next;
+            }
+            return node;
+        }
+
+        private static IEnumerable<KeyValuePair<string, string>> Predicates(string step)
+        {
+            return Regex.Matches(step, @"\[\s*([\w\-]+)\s*=\s*(['""])(.*?)\2\s*\]").Cast<Match>()
+                .Select(m => new KeyValuePair<string, string>(m.Groups[1].Value, m.Groups[3].Value));
+        }
+
+        /// <summary>
+        /// The steps of a path, split at the '/' that are outside predicates and quotes.
+        /// </summary>
+        private static List<string> SplitSteps(string path)
+        {
+            var steps = new List<string>();
+            var depth = 0;
+            char quote = '\0';
+            var start = 0;
+            for (var i = 0; i <= path.Length; i++)
+            {
+                var c = i < path.Length ? path[i] : '/';
+                if (quote != '\0')
+                {
+                    if (c == quote) quote = '\0';
+                }
+                else if (c == '\'' || c == '"') quote = c;
+                else if (c == '[') depth++;
+                else if (c == ']') depth--;
+                else if (c == '/' && depth == 0)
+                {
+                    if (i > start) steps.Add(path.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            return steps;
+        }
+
+        private static string ToXPath(string path)
+        {
+            return path.StartsWith("/") ? "." + path : "./" + path;
+        }
+
+        public void Dispose()
+        {
+            _document = null;
+        }
+
+        #region Queries, node tree and controller sync (not yet written)
+
+        public object AddToLeafList(string listName, string id, int count) => throw new NotImplementedException();
+        public object DeleteFromLeafList(string listName, string id) => throw new NotImplementedException();
+        public object DeleteFromActiveAmpList(string username) => throw new NotImplementedException();
+        public object GetAlarm(string username) => throw new NotImplementedException();
+        public object GetMessage(string username) => throw new NotImplementedException();
+        public object GetProgram(string username) => throw new NotImplementedException();
+        public List<Tuple<string, string>> GetEndpointComments(string path) => throw new NotImplementedException();
+        public object[] GetDeviceId(string deviceType, string systemId, string deviceName = null) => throw new NotImplementedException();
+        public object GetEndpoint(object parent, string username, bool keepExpandedConfig = false) => throw new NotImplementedException();
+        public List<Tuple<string, string, bool, string, string>> GetAmplifiersList(int systemId) => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetExternalDevices() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetExternalSources() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetFlowires() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetAlarmSignals() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetConfigEndpoints() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetListDataWithPaths(string path) => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetDirectoryEndpoints() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetAudioMessages() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetAudioPrograms() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetFaultIndicationOutputLines() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetAudioInLines() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetAudioFeedbackLines() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetCallEvents() => throw new NotImplementedException();
+        public List<Tuple<string, string, string, string>> GetSystemMessageTypes() => throw new NotImplementedException();
+        public List<KeyValuePair<string, string>> GetActionCalls() => throw new NotImplementedException();
+        public object GetNodeItem(string path, string header, bool inherit = true) => throw new NotImplementedException();
+        public object GetInputAction(string path) => throw new NotImplementedException();
+        public object GetNodeList() => throw new NotImplementedException();
+        public List<string> GetListData(string path) => throw new NotImplementedException();
+        public object AddEndpointData(string xmlData, object parent, string username) => throw new NotImplementedException();
+        public object LoadGroups(bool loadEndpoints, bool includeHidden) => throw new NotImplementedException();
+        public object[] FindAudioProgram(string xpath) => throw new NotImplementedException();
+        public string GetNextDirno(string feature, int dirnoIndex) => throw new NotImplementedException();
+        public uint? GetNextFilenameIndex(string feature) => throw new NotImplementedException();
+        public int GetAndMergeConnectedIPs(string ipAddress) => throw new NotImplementedException();
+        public bool SyncToController(string sysId, string credentials, out string err) => throw new NotImplementedException();
+        public bool SyncFromController(out string err) => throw new NotImplementedException();
+        public bool GetDomainIpAddress(string systemId, out string ipAddress) => throw new NotImplementedException();
+
+        #endregion
+    }
+}
