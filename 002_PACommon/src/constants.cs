@@ -301,7 +301,9 @@ namespace PACommon
     {
         None,
         Send,
-        Get
+        Get,
+        NewFile,
+        ExistingFile
     }
 
     /// <summary>
@@ -357,8 +359,10 @@ namespace PACommon
         SipTrunkList,
         ProjectMessage,
         CtrlOutputList,
-        RemoveInputActions,
-        CreateExpActions
+        ConfigViewModel_UpdateDeviceInfoViewModel,
+        DataPropertySelectedEndpointUsername,
+        DatabaseActionToken,
+        Verifier
     }
 
     /// <summary>
@@ -368,7 +372,10 @@ namespace PACommon
     {
         Both,
         ControllerA,
-        ControllerB
+        ControllerB,
+        SendToAB = Both,
+        SendToA = ControllerA,
+        SendToB = ControllerB
     }
 
     /// <summary>
@@ -498,9 +505,55 @@ namespace PACommon
         MonitoringStarted,
         MonitoringStopped,
         NewProjectFormClose,
-        OpenProjectTransferMessage,
         SendMessageToMainView,
-        NewProjectCheckIpStatus
+        ApplicationBusy,
+        ApplicationNotBusy,
+        AutoPollingStart,
+        AutoPollingStop,
+        BackupConfig,
+        BackupConfig2File,
+        BusyIndicatorHide,
+        BusyIndicatorMessageUpdate,
+        BusyIndicatorShow,
+        Cancelled,
+        ClearData,
+        CloseExportImportWindow,
+        ConfigSaved,
+        ConnectedToController,
+        CreateBackupBeforeImport,
+        DataExchanged,
+        DisablePreviewRelated,
+        DisconnectedFromController,
+        DisplayConnectionSetup,
+        DisplaySwitchNetworkSetup,
+        EnableMainWindow,
+        EnablePreviewRelated,
+        EndpointLoaded,
+        HideBusyIndicator,
+        InformationalMessage,
+        InstallTemporaryHandlers,
+        IsAbSystemConfig,
+        LoadProjectStep,
+        Log,
+        NewProject,
+        PastingActionsFinished,
+        PastingActionsStarted,
+        PinCodeItemChange,
+        ReconnectToZapServerRequest,
+        RequestConfigEndpoints,
+        RequestDirectoryTable,
+        RequestMemoryDebugData,
+        ResetLoggingEvents,
+        SelectRootNode,
+        SetApplicationBusy,
+        SetApplicationIdle,
+        ShowBusyIndicator,
+        ShowWaitCursor,
+        SpinnerUp,
+        SubscribeAlarmFilters,
+        TransferTo,
+        UpdateTreeView,
+        Verify
     }
 
     public enum SystemType

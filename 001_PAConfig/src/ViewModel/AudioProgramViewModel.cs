@@ -59,13 +59,13 @@ namespace PAConfig.ViewModel
                 action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveAudioSourcesList(action)));
             // The source list handler creates _programs, so the list reply must arrive before the
             // two-argument constructor sets the filter on _programs.View.
-            Messenger.Default.Send(ViewModelMessage.AudioSourceListRequest);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
 
             Messenger.Default.Register<int>(this, "dirnoRangeIndex",
                 idx => DispatcherHelper.CheckBeginInvokeOnUI(() => _dirnoRangeIndex = idx));
             // Asks for a summary; the directory number range index comes back on "dirnoRangeIndex"
             // and is used to build PaProgram keys.
-            Messenger.Default.Send(ViewModelMessage.MonitoringSummaryRequest);
+            Messenger.Default.Send(ViewModelMessage.GetDirnoRangeIndex);
         }
 
         public AudioProgramViewModel(
@@ -191,12 +191,12 @@ namespace PAConfig.ViewModel
         {
             if (_item.AudioProgram != null)
             {
-                // Clear the single program first; ClearProgram then removes this program's
+                // Clear the single program first; RemoveProgramFromLines then removes this program's
                 // username from any other line.
                 _item.SetAudioProgram(null);
             }
             var program = new PaProgram(_programData.Name, programNumber, _dirnoRangeIndex);
-            Messenger.Default.Send(program.GetProgramUsername(), MessengerTokens.ClearProgram);
+            Messenger.Default.Send(program.GetProgramUsername(), MessengerTokens.RemoveProgramFromLines);
 
             // When multiple programs are not allowed, the new program replaces every existing one.
             if (Settings.Default.AllowMultipleProgramsOnInputLine)

@@ -118,7 +118,7 @@ namespace PAConfig.ViewModel
 						else
 						{
 							SiAuto.Main.LogError("Transfer failed with message: {0}", e.Error.Message);
-							var msg = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.ZapError, e.Error.Message);
+							var msg = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.TransferFailed, e.Error.Message);
 							Messenger.Default.Send(msg);
 							GalaSoft.MvvmLight.Threading.DispatcherHelper.CheckBeginInvokeOnUI(delegate
 							{
@@ -128,11 +128,11 @@ namespace PAConfig.ViewModel
 					}
 					else if (!(bool)e.Result)
 					{
-						Messenger.Default.Send(ViewModelMessage.ZapError);
+						Messenger.Default.Send(ViewModelMessage.TransferFailed);
 					}
 					else
 					{
-						Messenger.Default.Send(ViewModelMessage.TransferComplete);
+						Messenger.Default.Send(ViewModelMessage.TransferCompleted);
 					}
 
 					// Reboot controller if requested
@@ -351,7 +351,7 @@ namespace PAConfig.ViewModel
 					}
 					if (e.Error != null)
 					{
-						var msg = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.ZapError, e.Error.Message);
+						var msg = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.TransferFailed, e.Error.Message);
 						Messenger.Default.Send(msg);
 						DispatcherHelper.CheckBeginInvokeOnUI(delegate ()
 						{
@@ -372,14 +372,14 @@ namespace PAConfig.ViewModel
 						{
 							if (false == (bool)e.Result)
 							{
-								Messenger.Default.Send(ViewModelMessage.ZapError);
+								Messenger.Default.Send(ViewModelMessage.TransferFailed);
 								return;
 							}
 						}
 						_currentProject.RequestControllerReboot = false;
 						_configProjectFileService.SetConfigSystemElement("RequestControllerReboot", false, _currentProject.Path);
 						SetVersionAndUpdated(true);
-						Messenger.Default.Send(ViewModelMessage.TransferComplete);
+						Messenger.Default.Send(ViewModelMessage.TransferCompleted);
 						Messenger.Default.Send(ViewModelMessage.DataExchanged);
 					}
 				};
@@ -630,7 +630,7 @@ namespace PAConfig.ViewModel
 					}
 				}
 			}
-			Messenger.Default.Send(audioSourceWithOutputList, MessengerTokens.FromAudioWarning);
+			Messenger.Default.Send(audioSourceWithOutputList, MessengerTokens.AudioSourcesWithOutputLines);
 		}
 
 		private void LookupEndpoints()

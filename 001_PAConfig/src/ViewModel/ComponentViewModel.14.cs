@@ -91,7 +91,7 @@ namespace PAConfig.ViewModel
 				}
 			}
 
-			Messenger.Default.Send(flowireList, MessengerTokens.Flowires);
+			Messenger.Default.Send(flowireList, MessengerTokens.FlowireSourceList);
 		}
 
 		private void LookupAllEndpoints()
@@ -143,7 +143,7 @@ namespace PAConfig.ViewModel
 				}
 			}
 
-            Messenger.Default.Send(amplifierList, MessengerTokens.AmplifierSource);
+            Messenger.Default.Send(amplifierList, MessengerTokens.AmplifierList);
 		}
 
 		private void LookupCtrlOutputs()
@@ -161,7 +161,7 @@ namespace PAConfig.ViewModel
                     ctrlOutputList.Add("CO3 of " + item.DisplayName);
                 }
             }
-            Messenger.Default.Send(ctrlOutputList, MessengerTokens.CtrlOutputs);
+            Messenger.Default.Send(ctrlOutputList, MessengerTokens.CtrlOutputList);
         }
 		private void LookupSipTrunks()
 		{
@@ -188,7 +188,7 @@ namespace PAConfig.ViewModel
 					}
 				}
 			}
-			Messenger.Default.Send(trunkList, MessengerTokens.SipTrunks);
+			Messenger.Default.Send(trunkList, MessengerTokens.SipTrunkList);
 		}
 		private void LookupDomainIp()
 		{
@@ -214,7 +214,7 @@ namespace PAConfig.ViewModel
 		{
 			if (IsAbSystem())
 			{
-				Messenger.Default.Send(ViewModelMessage.ShowAb1HRB);
+				Messenger.Default.Send(ViewModelMessage.IsAbSystemConfig);
 			}
 		}
 		private void LookupSystemMessageTypes()

@@ -459,7 +459,7 @@ namespace PAConfig.ViewModel
 
         private static void SendTransferMessage(string header, string message)
         {
-            var alert = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.DisplayError, header + ":" + message);
+            var alert = new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.GetErrorFromServer, header + ":" + message);
             Messenger.Default.Send(alert);
         }
 

@@ -219,7 +219,7 @@ namespace PAConfig.ViewModel
 
             // This uses a constant from MessengerTokens in place of a string literal; a sender has
             // to use the same constant or an equal string for the message to be delivered.
-            Messenger.Default.Register<string>(this, MessengerTokens.REMOVE_PROGRAM_FROM_LINES, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnreceiveRemoveProgramFromLines(action)));
+            Messenger.Default.Register<string>(this, MessengerTokens.RemoveProgramFromLines, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnreceiveRemoveProgramFromLines(action)));
 
             // setSyncInputCmd and setSyncInputAudio take identical payloads; the bool in each pair
             // is handed unchanged to its own handler.
@@ -227,7 +227,7 @@ namespace PAConfig.ViewModel
             Messenger.Default.Register<KeyValuePair<EndpointItem, bool>>(this, "setSyncInputAudio", action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveSetSyncInputAudio(action)));
 
             // used to clear node item selections if we drag and drop over an already selected item or the blank area of the control
-            Messenger.Default.Register<string>(this, MessengerTokens.UNSELECT_NODEITEM, action => DispatcherHelper.CheckBeginInvokeOnUI(OnReceiveUnselectNodeItem));
+            Messenger.Default.Register<string>(this, MessengerTokens.UnselectNodeItem, action => DispatcherHelper.CheckBeginInvokeOnUI(OnReceiveUnselectNodeItem));
 
             // SetSystemConfiguration delivers a whole SystemConfig in one message, not a single
             // setting.
@@ -237,12 +237,12 @@ namespace PAConfig.ViewModel
             // RequestConfigData token reach this handler, not the untokened one above.
             Messenger.Default.Register<NotificationMessageAction<string>>(this, "RequestConfigData", action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveConfigDataNotificationMessage(action)));
 
-            Messenger.Default.Register<ActiveAmp>(this, MessengerTokens.NEW_ACTIVE_AMP, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveUpdateActiveAmp(action)));
-            // DELETE_NODEITEM is registered for a GpoItem payload only; a message sent with the
+            Messenger.Default.Register<ActiveAmp>(this, MessengerTokens.UpdateActiveAmp, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveUpdateActiveAmp(action)));
+            // DeleteOutputAction is registered for a GpoItem payload only; a message sent with the
             // same token but a different payload type does not reach this handler.
-            Messenger.Default.Register<GpoItem>(this, MessengerTokens.DELETE_NODEITEM, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDeleteNodeItem(action)));
+            Messenger.Default.Register<GpoItem>(this, MessengerTokens.DeleteOutputAction, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDeleteNodeItem(action)));
 
-            Messenger.Default.Register<string>(this, MessengerTokens.DELETE_FLOWIRE, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDeleteFlowire(action)));
+            Messenger.Default.Register<string>(this, MessengerTokens.DeleteFlowire, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDeleteFlowire(action)));
 
             // SIP device and trunk handlers are async like the endpoint ones, with the same lack
             // of ordering between overlapping runs.
@@ -274,7 +274,7 @@ namespace PAConfig.ViewModel
 
             Messenger.Default.Register<ProgramSequence>(this, "SetProgramSequenceData", item => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveProgramSequenceData(item)));
 
-            Messenger.Default.Register<string>(this, MessengerTokens.DELETE_PROGRAM_SEQUENCE, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDeleteProgramSequence(action)));
+            Messenger.Default.Register<string>(this, MessengerTokens.DeleteSequence, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDeleteProgramSequence(action)));
 
             // The three ints of the tuple are passed unchanged to OnReceiveSystemIDs; their
             // meaning is set by that handler, not here.

@@ -245,49 +245,49 @@ namespace PAConfig.ViewModel
                         this.RootHeader = string.Empty;
                     }
                     break;
-                case ViewModelMessage.SendCurrentMclSettings:
+                case ViewModelMessage.SendDataToServer:
                     {
                         OnTransferSendConfig(string.Empty, amcCredentials.Credentials);
                     }
                     break;
-                case ViewModelMessage.SendCurrentMclSettingsA:
+                case ViewModelMessage.SendDataToServerA:
                     {
                         OnTransferSendConfig("A", amcCredentials.Credentials);
                     }
                     break;
-                case ViewModelMessage.SendCurrentMclSettingsB:
+                case ViewModelMessage.SendDataToServerB:
                     {
                         OnTransferSendConfig("B", amcCredentials.Credentials);
                     }
                     break;
-                case ViewModelMessage.GetCurrentMclSetting:
+                case ViewModelMessage.GetDataFromServer:
                     {
                         this.OnTransferGetLocalConfig(true);
                     }
                     // This case returns at once instead of breaking; nothing follows the switch,
                     // so the effect is the same.
                     return;
-                case ViewModelMessage.GetProgramAudioSource:
+                case ViewModelMessage.GetAudioSourceList:
                     {
                         LookupAudioSources();
                     }
                     break;
-                case ViewModelMessage.GetProgramSequence:
+                case ViewModelMessage.GetProgramSequences:
                     {
                         LookupProgramSequences();
                     }
                     break;
-                case ViewModelMessage.GetAudioOutputSources:
+                case ViewModelMessage.GetAudioOutputSourceList:
                     {
                         LookupAudioOutputSources();
                     }
                     break;
-                case ViewModelMessage.GetAudioSourceWithOutput:
+                case ViewModelMessage.GetAudioSourceListWithAudioOutput:
                     {
                         LookpuAudioSourceListWithAudioOutput();
                     }
                     break;
-                case ViewModelMessage.GetTickToneAudioSources:
+                case ViewModelMessage.GetTickToneSourceList:
                     {
                         LookupTickToneSources();
                     }
@@ -327,18 +327,18 @@ namespace PAConfig.ViewModel
                         this.LookupSystemMessageTypes();
                     }
                     break;
-                case ViewModelMessage.GetCurrentProjectInfo:
+                case ViewModelMessage.GetProjectInfo:
                     {
                         this.SendCurrentProjectInfo();
                     }
                     break;
-                case ViewModelMessage.GetCurrentProjectVolOverridePriority:
+                case ViewModelMessage.GetProjectVolOverridePriority:
                     this.SendCurrentProjectVolOverridePriority();
                     break;
-                case ViewModelMessage.GetCurrentProjectDelayMissingReport:
+                case ViewModelMessage.GetProjectDelayMissingReport:
                     this.SendCurrentProjectDelayMissingReport();
                     break;
-                case ViewModelMessage.GetGlobalMib2Settings:
+                case ViewModelMessage.GetGlobalMib2Setting:
                     this.SendGlobalMib2Settings();
                     break;
                 case ViewModelMessage.GetSystemConfiguration:
@@ -353,7 +353,7 @@ namespace PAConfig.ViewModel
                 case ViewModelMessage.GetDomainIp:
                     this.LookupDomainIp();
                     break;
-                case ViewModelMessage.GetLegacySystemType:
+                case ViewModelMessage.GetProjectSystemType:
                     this.LookupProjectSystemType();
                     break;
                 case ViewModelMessage.GetDirnoRangeIndex:

@@ -133,10 +133,10 @@ namespace PAConfig.ViewModel
                 {
                     // DeviceProperties is read through IDictionary to test for the "username" key
                     // before the dynamic member is read. A node without it sends an empty string
-                    // with NodeChanged.
+                    // with UnselectInZoneViewModel.
                     string curDeviceUsername = ((IDictionary<string, object>)_selectedNodeItem.DeviceProperties).ContainsKey("username") ? _selectedNodeItem.DeviceProperties.username as string : "";
                     _selectedNodeItem.PropertyChanged -= OnSelectedNodeItemPropertyChanged;
-                    Messenger.Default.Send<string>(curDeviceUsername, MessengerTokens.NodeChanged);
+                    Messenger.Default.Send<string>(curDeviceUsername, MessengerTokens.UnselectInZoneViewModel);
                 }
 
                 _selectedNodeItem = value;

@@ -238,7 +238,7 @@ namespace PAConfig.ViewModel
 
 			switch (action)
 			{
-				case ViewModelMessage.DeleteProjectFile:
+				case ViewModelMessage.DeleteProject:
 					var deletedPath = path;
 
 					foreach (var project in _configProjectService.ConfigProjects)
@@ -257,7 +257,7 @@ namespace PAConfig.ViewModel
 
 					return;
 
-				case ViewModelMessage.RestoreProject:
+				case ViewModelMessage.RestoreBackupProject:
 					var backupDir = new System.IO.DirectoryInfo(path);
 					_configProjectService.RestoreBackup(backupDir);
 
@@ -316,9 +316,9 @@ namespace PAConfig.ViewModel
 			}
 
 			_selectedProject.ProjectName = e.PromptResult;
-			Messenger.Default.Send(true, MessengerTokens.RenameWindowToken);
+			Messenger.Default.Send(true, MessengerTokens.SetRenameInProgress);
 			RaisePropertyChanged("SelectedProject", null, _selectedProject, true);
-			Messenger.Default.Send(false, MessengerTokens.RenameWindowToken);
+			Messenger.Default.Send(false, MessengerTokens.SetRenameInProgress);
 		}
 
 		private bool CanCopyProject()
@@ -603,7 +603,7 @@ namespace PAConfig.ViewModel
 					else
 						Messenger.Default.Send(ViewModelMessage.DisablePreviewRelated);
 
-					Messenger.Default.Send(ViewModelMessage.EnableProjectNotNull);
+					Messenger.Default.Send(ViewModelMessage.ProjectChanged);
 				}
 
 				Main.LogObject(
@@ -615,7 +615,7 @@ namespace PAConfig.ViewModel
 			}
 			else
 			{
-				Messenger.Default.Send(ViewModelMessage.DisableProjectNotNull);
+				Messenger.Default.Send(ViewModelMessage.NoActiveProject);
 			}
 		}
 
@@ -675,7 +675,7 @@ namespace PAConfig.ViewModel
 				if (_configProjectService.DeleteProject(_selectedProject))
 					SelectedProject = null;
 
-				Messenger.Default.Send(ViewModelMessage.DisableProjectNotNull);
+				Messenger.Default.Send(ViewModelMessage.NoActiveProject);
 			}
 			catch (Exception ex)
 			{

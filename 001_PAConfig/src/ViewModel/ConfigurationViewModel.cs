@@ -127,7 +127,7 @@ namespace PAConfig.ViewModel
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnABDeviceDropped(device));
                 }));
 
-            Messenger.Default.Register<KeyValuePair<NodeItem, PaDevice>>(this, MessengerTokens.ConfigViewModel_OnAmplifierDropped,
+            Messenger.Default.Register<KeyValuePair<NodeItem, PaDevice>>(this, MessengerTokens.NewAmplifierDropped,
                 new Action<KeyValuePair<NodeItem, PaDevice>>(device =>
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnAmplifierDropped(device));
@@ -311,7 +311,7 @@ namespace PAConfig.ViewModel
             Messenger.Default.Unregister<KeyValuePair<NodeItem, AudioProgram>>(this, "AudioProgramDropped");
             Messenger.Default.Unregister<KeyValuePair<NodeItem, PaDevice>>(this, "ExpansionModuleDropped");
             Messenger.Default.Unregister<KeyValuePair<NodeItem, PaDevice>>(this, "newABDeviceDropped");
-            Messenger.Default.Unregister<KeyValuePair<NodeItem, PaDevice>>(this, MessengerTokens.ConfigViewModel_OnAmplifierDropped);
+            Messenger.Default.Unregister<KeyValuePair<NodeItem, PaDevice>>(this, MessengerTokens.NewAmplifierDropped);
             Messenger.Default.Unregister<ViewModelMessage>(this);
             Messenger.Default.Unregister<string>(this, "newEMTprojectName");
             Messenger.Default.Unregister<KeyValuePair<NodeItem, PaDevice>>(this, "SipDeviceDropped");
@@ -1336,10 +1336,10 @@ namespace PAConfig.ViewModel
         {
             switch (message)
             {
-                case ViewModelMessage.SoftwareDatabaseData:
+                case ViewModelMessage.ReloadDatabase:
                     ReloadDatabase();
                     break;
-                case ViewModelMessage.LoadDockingState:
+                case ViewModelMessage.ResetDockingLayout:
                     ResetDockingState();
                     break;
                 case ViewModelMessage.PinCodeItemChange:

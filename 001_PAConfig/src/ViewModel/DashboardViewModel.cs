@@ -176,7 +176,7 @@ namespace PAConfig.ViewModel
 
             // The reply arrives on "currentProjectInfo" and opens the log database, so that
             // registration must exist before this send.
-            Messenger.Default.Send(ViewModelMessage.RequestCurrentProjectInfo);
+            Messenger.Default.Send(ViewModelMessage.GetProjectInfo);
 
             Messenger.Default.Register<string>(this, "SetNewDefaultSetting", (setting) =>
             {

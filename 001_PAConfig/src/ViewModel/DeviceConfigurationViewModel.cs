@@ -200,7 +200,7 @@ namespace PAConfig.ViewModel
                             NewIpAddress = ip;
                         });
                     });
-                    Messenger.Default.Send(ViewModelMessage.RequestDiscoveredIp);
+                    Messenger.Default.Send(ViewModelMessage.GetIpFromDiscoveredDevice);
                 }
                 else
                 {
@@ -455,7 +455,7 @@ namespace PAConfig.ViewModel
                 NewDirectoryNumber = _selectedEntpoint.Username;
                 
                 if (TakeIpFromDiscoveredDevice)
-                    Messenger.Default.Send(ViewModelMessage.RequestDiscoveredIp);
+                    Messenger.Default.Send(ViewModelMessage.GetIpFromDiscoveredDevice);
                 else
                     GetDeviceIpAddress(NewDirectoryNumber);
                 
@@ -499,7 +499,7 @@ namespace PAConfig.ViewModel
 
         public DeviceConfigurationViewModel()
         {            
-            Messenger.Default.Register<List<string>>(this, PACommon.MessengerTokens.DomainIPList, action =>
+            Messenger.Default.Register<List<string>>(this, PACommon.MessengerTokens.DomainIpList, action =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() => 
                     OnDomainIpList(action));
@@ -517,7 +517,7 @@ namespace PAConfig.ViewModel
                     _systemIdIndex = idx);
             });
 
-            Messenger.Default.Send(ViewModelMessage.RequestDomainIPList);
+            Messenger.Default.Send(ViewModelMessage.GetDomainIp);
 
             backgroundWorker = new BackgroundWorker();
             backgroundWorker.DoWork += DoWorkEventHandler;
@@ -532,7 +532,7 @@ namespace PAConfig.ViewModel
         {
             TakeIpFromDiscoveredDevice = false;
 
-            Messenger.Default.Unregister<List<string>>(this, PACommon.MessengerTokens.DomainIPList);
+            Messenger.Default.Unregister<List<string>>(this, PACommon.MessengerTokens.DomainIpList);
             Messenger.Default.Unregister<List<DeviceEndpoint>>(this, "endpointsSourceList");
             Messenger.Default.Unregister<int>(this, "systemIdIndex");
 
@@ -545,7 +545,7 @@ namespace PAConfig.ViewModel
         public static void RequestEndpointsList()
         {
             Messenger.Default.Send(ViewModelMessage.RequestConfigEndpoints);
-            Messenger.Default.Send(ViewModelMessage.RequestEndpointsSourceList);
+            Messenger.Default.Send(ViewModelMessage.GetEndpoints);
         }
         #endregion
 

@@ -339,7 +339,7 @@ namespace PAConfig.ViewModel
         {
             switch (message)
             {
-                case ViewModelMessage.ConnectionReset:
+                case ViewModelMessage.GetIpFromDiscoveredDevice:
                     // Re-announces the current selection after a connection reset.
                     Messenger.Default.Send(_selectedEndpoint?.IpAddress ?? string.Empty, "discoveredIp");
                     break;

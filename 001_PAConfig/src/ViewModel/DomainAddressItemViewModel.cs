@@ -48,7 +48,7 @@ namespace PAConfig.ViewModel
 
 			// Asks the sender for the index only after the handler is registered, so the reply is
 			// not missed.
-			Messenger.Default.Send(ViewModelMessage.RequestSystemIdIndex);
+			Messenger.Default.Send(ViewModelMessage.GetSystemIdIndex);
 		}
 
 		#region public properties

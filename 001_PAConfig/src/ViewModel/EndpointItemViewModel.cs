@@ -51,10 +51,10 @@ namespace PAConfig.ViewModel
         {
             _endpointItem = endpoint;
             // Backup amplifiers subscribe to the amplifier list before asking for it, so the reply
-            // sent in answer to UpdateAmplifierList has a handler waiting for it.
+            // sent in answer to GetAmplifiers has a handler waiting for it.
             if (_endpointItem.IsBackupAmplifier)
             {
-                Messenger.Default.Register<List<AmplifierEndpoint>>(this, MessengerTokens.BackupAmplifierList, (list) =>
+                Messenger.Default.Register<List<AmplifierEndpoint>>(this, MessengerTokens.AmplifierList, (list) =>
                 {
                     // Messenger replies can arrive off the UI thread. The handler is marshalled to
                     // the dispatcher because it updates bound collections.
@@ -65,15 +65,15 @@ namespace PAConfig.ViewModel
                     );
                 }, false);
 
-                Messenger.Default.Send(ViewModelMessage.UpdateAmplifierList);
+                Messenger.Default.Send(ViewModelMessage.GetAmplifiers);
             }
 
             // Device types ENA2200-AC2 and ENA2400-AC2 register a second handler on the same
-            // BackupAmplifierList token, plus one for the control-output list. A device that is
+            // AmplifierList token, plus one for the control-output list. A device that is
             // also a backup amplifier then gets both handlers for each list.
             if (_endpointItem.DeviceType.Equals("ENA2200-AC2") || _endpointItem.DeviceType.Equals("ENA2400-AC2"))
             {
-                Messenger.Default.Register<List<AmplifierEndpoint>>(this, MessengerTokens.BackupAmplifierList, (list) =>
+                Messenger.Default.Register<List<AmplifierEndpoint>>(this, MessengerTokens.AmplifierList, (list) =>
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -82,7 +82,7 @@ namespace PAConfig.ViewModel
                     );
                 }, false);
 
-                Messenger.Default.Register<List<String>>(this, MessengerTokens.LCCtrlOutputList, (coList) =>
+                Messenger.Default.Register<List<String>>(this, MessengerTokens.CtrlOutputList, (coList) =>
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
@@ -93,8 +93,8 @@ namespace PAConfig.ViewModel
 
                 // These requests are sent only after both registrations, so neither reply can
                 // arrive before its handler exists.
-                Messenger.Default.Send(ViewModelMessage.UpdateAmplifierList);
-                Messenger.Default.Send(ViewModelMessage.GetLCCtrlOutputList);
+                Messenger.Default.Send(ViewModelMessage.GetAmplifiers);
+                Messenger.Default.Send(ViewModelMessage.GetCtrlOutputs);
             }
 
             // The XPath selects this endpoint's node by its username. The reply is routed back
@@ -126,11 +126,11 @@ namespace PAConfig.ViewModel
         #region Dispose
 
         /// <summary>
-        /// Only the BackupAmplifierList registration is removed here.
+        /// Only the AmplifierList registration is removed here.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            Messenger.Default.Unregister<List<AmplifierEndpoint>>(this, MessengerTokens.BackupAmplifierList);
+            Messenger.Default.Unregister<List<AmplifierEndpoint>>(this, MessengerTokens.AmplifierList);
             base.Dispose(disposing);
         }
 

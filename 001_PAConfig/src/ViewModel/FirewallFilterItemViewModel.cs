@@ -118,7 +118,7 @@ namespace PAConfig.ViewModel
         {
             // Ending an edit clears the flag and asks listeners to refresh their filter data.
             PendingChanges = false;
-            Messenger.Default.Send(ViewModelMessage.UpdateFirewallFilters, "firewallUpdate");
+            Messenger.Default.Send(ViewModelMessage.FireWallUpdated, "firewallUpdate");
         }
 
         #endregion

@@ -259,7 +259,7 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestZoneList);
+            Messenger.Default.Send(ViewModelMessage.GetZoneList);
 
             Messenger.Default.Register<ZoneList>(this, "alwaysIncludeDestinationList", action =>
             {
@@ -280,7 +280,7 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestAudioSourceList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
 
             Messenger.Default.Register<List<AudioSource>>(this, "audioOutputSourceList", action =>
             {
@@ -291,7 +291,7 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestAudioOutputSourceList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioOutputSourceList);
 
 
             Messenger.Default.Register<List<MessageFileAudioSource>>(this, "tickToneSourceList", action =>
@@ -303,7 +303,7 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestTicktoneSourceList);
+            Messenger.Default.Send(ViewModelMessage.GetTickToneSourceList);
 
             Messenger.Default.Register<List<ExternalEndpoint>>(this, "externalEndpointsSourceList", action =>
             {
@@ -314,7 +314,7 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestExternalEndpointSourceList);
+            Messenger.Default.Send(ViewModelMessage.GetExternalEndpoints);
 
             Messenger.Default.Register<List<DeviceEndpoint>>(this, "messageSourceList", action =>
             {
@@ -325,7 +325,7 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestDeviceList);
+            Messenger.Default.Send(ViewModelMessage.GetMessageSources);
 
             Messenger.Default.Register<List<AmplifierEndpoint>>(this, MessengerTokens.AmplifierList, list =>
             {
@@ -336,7 +336,7 @@ namespace PAConfig.ViewModel
                     }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestAmplifierList);
+            Messenger.Default.Send(ViewModelMessage.GetAmplifiers);
 
             Messenger.Default.Register<List<ProgramSequence>>(this, "programSequencesList", action =>
             {
@@ -347,10 +347,10 @@ namespace PAConfig.ViewModel
                 }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestProgramSequenceList);
+            Messenger.Default.Send(ViewModelMessage.GetProgramSequences);
 
 
-            Messenger.Default.Register<List<AudioSource>>(this, MessengerTokens.AudioList, action =>
+            Messenger.Default.Register<List<AudioSource>>(this, MessengerTokens.AudioSourcesWithOutputLines, action =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(
                     () =>
@@ -359,7 +359,7 @@ namespace PAConfig.ViewModel
                     }
                 );
             });
-            Messenger.Default.Send(ViewModelMessage.RequestAudioList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceListWithAudioOutput);
 
             defaultParams = new DefaultParameters();
         }
@@ -412,7 +412,7 @@ namespace PAConfig.ViewModel
             Messenger.Default.Unregister<List<DeviceEndpoint>>(this, "messageSourceList");
             Messenger.Default.Unregister<List<AmplifierEndpoint>>(this, MessengerTokens.AmplifierList);
             Messenger.Default.Unregister<List<ProgramSequence>>(this, "programSequencesList");
-            Messenger.Default.Unregister<List<AudioSource>>(this, MessengerTokens.AudioList);
+            Messenger.Default.Unregister<List<AudioSource>>(this, MessengerTokens.AudioSourcesWithOutputLines);
 
             if (SelectedSources != null)
             {

@@ -105,7 +105,7 @@ namespace PAConfig.ViewModel
                     () => OnReceiveZoneList(action));
             });
             Messenger.Default.Register<List<AudioSource>>(this,
-                MessengerTokens.AudioSourcesList, action =>
+                MessengerTokens.AudioSourcesWithOutputLines, action =>
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(
                         () => OnReceiveAudioSourcesList(action));
@@ -130,10 +130,10 @@ namespace PAConfig.ViewModel
             // The subscribe requests are sent after every Register call, so a reply that arrives
             // straight away still has a handler to receive it.
             Messenger.Default.Send(ViewModelMessage.SubscribeAlarmFilters);
-            Messenger.Default.Send(ViewModelMessage.SubscribeAudioSourceList);
-            Messenger.Default.Send(ViewModelMessage.SubscribeEndpointFilterList);
-            Messenger.Default.Send(ViewModelMessage.SubscribeSystemMessagesSourceList);
-            Messenger.Default.Send(ViewModelMessage.SubscribeFilteredAmplifierEndpointList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceListWithAudioOutput);
+            Messenger.Default.Send(ViewModelMessage.GetAllEndpoints);
+            Messenger.Default.Send(ViewModelMessage.GetSystemMessageTypes);
+            Messenger.Default.Send(ViewModelMessage.GetAmplifiers);
 
             // Start with the short delay range. SetDelayGuiValues widens it later for fault
             // actions.
@@ -163,7 +163,7 @@ namespace PAConfig.ViewModel
         public override void Cleanup()
         {
             Messenger.Default.Unregister<ZoneList>(this, "zoneList");
-            Messenger.Default.Unregister<List<AudioSource>>(this, MessengerTokens.AudioSourcesList);
+            Messenger.Default.Unregister<List<AudioSource>>(this, MessengerTokens.AudioSourcesWithOutputLines);
             Messenger.Default.Unregister<List<IEndpointEMT>>(this, "allEndpointsSourceList");
             Messenger.Default.Unregister<List<MsgData>>(this, "systemMessageTypesList");
             Messenger.Default.Unregister<List<AmplifierEndpoint>>(this, MessengerTokens.AmplifierList);   

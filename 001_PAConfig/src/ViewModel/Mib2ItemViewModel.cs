@@ -54,7 +54,7 @@ namespace PAConfig.ViewModel
                 this, "globalMib2", action => DispatcherHelper.CheckBeginInvokeOnUI(
                     () => { OnReceiveGlobalMib2Data(action); }));
 
-            Messenger.Default.Send(ViewModelMessage.RequestGlobalMib2Values);
+            Messenger.Default.Send(ViewModelMessage.GetGlobalMib2Setting);
             _mib2Item = mib2Item;
             // The tree header serves as the default system name; any other name counts as custom.
             _defaultValues.sysName = _mib2Item.RootHeader;

@@ -41,7 +41,7 @@ namespace PAConfig.ViewModel
 
             // The request is sent only after the reply handler is registered, so an answer sent at
             // once is not missed.
-            Messenger.Default.Send(ViewModelMessage.GetProgramSequencesList);
+            Messenger.Default.Send(ViewModelMessage.GetProgramSequences);
 
             Messenger.Default.Register<List<AudioSource>>(this, "audioSourceList", action =>
             {
@@ -52,7 +52,7 @@ namespace PAConfig.ViewModel
                     });
             });
 
-            Messenger.Default.Send(ViewModelMessage.GetAudioSources);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
 
             Messenger.Default.Register<string>(this, "next_sequence", action =>
             {
@@ -345,7 +345,7 @@ namespace PAConfig.ViewModel
                 if (!string.IsNullOrEmpty(dirno))
                 {
                     SiAuto.Main.LogDebug("Delete Dirno {0}", dirno);
-                    Messenger.Default.Send(dirno, MessengerTokens.NotifySequenceDeleted);
+                    Messenger.Default.Send(dirno, MessengerTokens.DeleteSequence);
                 }
             }
         }

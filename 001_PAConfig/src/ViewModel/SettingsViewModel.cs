@@ -700,7 +700,7 @@ namespace PAConfig.ViewModel
 
         private static void ExecuteResetWindowLayout()
         {
-            Messenger.Default.Send(ViewModelMessage.ResetWindowLayout);
+            Messenger.Default.Send(ViewModelMessage.ResetDockingLayout);
         }
         #endregion
 

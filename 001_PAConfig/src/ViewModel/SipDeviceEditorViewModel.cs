@@ -54,11 +54,11 @@ namespace PAConfig.ViewModel
 
 			// Any ViewModelMessage, including this request, arrives through the same handler. Only
 			// IsAbSystemConfig changes state.
-			Messenger.Default.Send(ViewModelMessage.RequestSipDevices);
+			Messenger.Default.Send(ViewModelMessage.GetProjectSystemType);
 
 			Messenger.Default.Register<List<string>>(this, "requestedDirnos", action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveDirnoList(action)));
 			Messenger.Default.Register<int>(this, "dirnoRangeIndex", idx => DispatcherHelper.CheckBeginInvokeOnUI(() => _dirnoRangeIndex = idx));
-			Messenger.Default.Send(ViewModelMessage.RequestDirnoRangeIndex);
+			Messenger.Default.Send(ViewModelMessage.GetDirnoRangeIndex);
 			Messenger.Default.Send("username", "requestDirectoryTable");
 		}
 

@@ -287,13 +287,13 @@ namespace PAConfig.ViewModel
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 OnReceiveViewModelMessage(message));
             });
-            Messenger.Default.Send(ViewModelMessage.RequestAbSystemConfig);
+            Messenger.Default.Send(ViewModelMessage.GetProjectSystemType);
             Messenger.Default.Register<int>(this, "nextTrunkId", (id) =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 ReceiveNextTrunkId(id));
             });
-            Messenger.Default.Register<List<string>>(this, MessengerTokens.sipTrunkList, (list) =>
+            Messenger.Default.Register<List<string>>(this, MessengerTokens.SipTrunkList, (list) =>
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 ReceiveSipTrunkList(list));
@@ -347,7 +347,7 @@ namespace PAConfig.ViewModel
         {
             Messenger.Default.Unregister<ViewModelMessage>(this);
             Messenger.Default.Unregister<int>(this, "nextTrunkId");
-            Messenger.Default.Unregister<List<string>>(this, MessengerTokens.sipTrunkList);
+            Messenger.Default.Unregister<List<string>>(this, MessengerTokens.SipTrunkList);
             _droppedDevice = null;
             base.Cleanup();
         }
@@ -500,7 +500,7 @@ namespace PAConfig.ViewModel
 
         private void OnReceiveViewModelMessage(ViewModelMessage message)
         {
-            if (message == ViewModelMessage.AbSystemConfigFlag)
+            if (message == ViewModelMessage.IsAbSystemConfig)
             {
                 IsAbSystemConfig = true;
             }

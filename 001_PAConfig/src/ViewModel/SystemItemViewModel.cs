@@ -113,37 +113,37 @@ namespace PAConfig.ViewModel
 
             // Sent immediately after registering "audioSourceList", so that a synchronous reply is
             // not lost.
-            Messenger.Default.Send(ViewModelMessage.RequestAudioSourcesList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
 
             Messenger.Default.Register<List<ExternalEndpoint>>(this, "externalEndpointsSourceList",
                 action =>
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveExternalEndpointSourcesList(action)));
 
-            Messenger.Default.Send(ViewModelMessage.RequestExternalEndpointSourcesList);
+            Messenger.Default.Send(ViewModelMessage.GetExternalEndpoints);
 
             Messenger.Default.Register<List<ExternalSource>>(this, "externalSourcesList",
                 action =>
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveExternalSourcesList(action)));
 
-            Messenger.Default.Send(ViewModelMessage.RequestExternalSourcesList);
+            Messenger.Default.Send(ViewModelMessage.GetExternalSources);
 
-            Messenger.Default.Register<List<FlowireEndpoint>>(this, MessengerTokens.RequestFlowireSourcesList,
+            Messenger.Default.Register<List<FlowireEndpoint>>(this, MessengerTokens.FlowireSourceList,
                 action =>
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveFlowireSourcesList(action)));
 
-            Messenger.Default.Send(ViewModelMessage.RequestFlowireSourcesList);
+            Messenger.Default.Send(ViewModelMessage.GetFlowires);
 
             Messenger.Default.Register<Dictionary<string, string>>(this, "currentProjectInfo",
                 action =>
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnreceiveSystemInfo(action)));
 
-            Messenger.Default.Send(ViewModelMessage.RequestProjectInfo);
+            Messenger.Default.Send(ViewModelMessage.GetProjectInfo);
 
             Messenger.Default.Register<SystemConfig>(this, "systemConfiguration",
                 action =>
                     DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveSystemConfiguration(action)));
 
-            Messenger.Default.Send(ViewModelMessage.RequestSystemConfiguration);
+            Messenger.Default.Send(ViewModelMessage.GetSystemConfiguration);
 
             Messenger.Default.Register<ViewModelMessage>(this, "firewallUpdate",
                 action =>
@@ -191,7 +191,7 @@ namespace PAConfig.ViewModel
             Messenger.Default.Unregister<List<AudioSource>>(this, "audioSourceList");
             Messenger.Default.Unregister<List<ExternalEndpoint>>(this, "externalEndpointsSourceList");
             Messenger.Default.Unregister<List<ExternalSource>>(this, "externalSourcesList");
-            Messenger.Default.Unregister<List<FlowireEndpoint>>(this, MessengerTokens.RequestFlowireSourcesList);
+            Messenger.Default.Unregister<List<FlowireEndpoint>>(this, MessengerTokens.FlowireSourceList);
             Messenger.Default.Unregister<Dictionary<string, string>>(this, "currentProjectInfo");
             Messenger.Default.Unregister<SystemConfig>(this, "systemConfiguration");
             Messenger.Default.Unregister<ViewModelMessage>(this, "firewallUpdate");
@@ -1729,7 +1729,7 @@ namespace PAConfig.ViewModel
 
             // Asks for a fresh audio list after every program save. This instance no longer
             // handles that reply, because of the unregister in OnReceiveAudioSourcesList.
-            Messenger.Default.Send(ViewModelMessage.RequestAudioSourcesList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
         }
         #endregion
 
@@ -1887,7 +1887,7 @@ namespace PAConfig.ViewModel
             LocalMuteListView.SortDescriptions.Add(new SortDescription("UserName", ListSortDirection.Ascending));
 
             // Only the first list delivered to this instance is used. Later
-            // RequestAudioSourcesList broadcasts are no longer handled here, so the lists and
+            // GetAudioSourceList broadcasts are no longer handled here, so the lists and
             // views built above are not rebuilt.
             Messenger.Default.Unregister<List<AudioSource>>(this, "audioSourceList");
         }
@@ -1937,7 +1937,7 @@ namespace PAConfig.ViewModel
             FlowireListView = new CollectionViewSource { Source = flowireSource };
             FlowireListView.SortDescriptions.Add(new SortDescription("Username", ListSortDirection.Ascending));
 
-            Messenger.Default.Unregister<List<FlowireEndpoint>>(this, MessengerTokens.RequestFlowireSourcesList);
+            Messenger.Default.Unregister<List<FlowireEndpoint>>(this, MessengerTokens.FlowireSourceList);
         }
 
         /// <summary>
@@ -1972,7 +1972,7 @@ namespace PAConfig.ViewModel
         /// </summary>
         private void OnReceiveViewModelMessage(ViewModelMessage message)
         {
-            if (message == ViewModelMessage.FirewallChanged)
+            if (message == ViewModelMessage.FireWallUpdated)
                 OnPropertyChanged("FlowireInfoText");
         }
 
@@ -2018,7 +2018,7 @@ namespace PAConfig.ViewModel
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     DeleteDirno(e.OldItems);
-                    Messenger.Default.Send(ViewModelMessage.RequestAudioSourcesList);
+                    Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
                     break;
             }
         }
@@ -2147,7 +2147,7 @@ namespace PAConfig.ViewModel
                 if (string.IsNullOrEmpty(flowireEndpoint.Username)) continue;
 
                 SiAuto.Main.LogDebug("Delete Dirno {0}", flowireEndpoint.Username);
-                Messenger.Default.Send(flowireEndpoint.Username, MessengerTokens.DeleteFlowireEndpoint);
+                Messenger.Default.Send(flowireEndpoint.Username, MessengerTokens.DeleteFlowire);
             }
         }
         

@@ -361,13 +361,13 @@ namespace PAConfig.ViewModel
                 switch (_selectedSendOption.Option)
                 {
                     case SendToOption.SendToA:
-                        Messenger.Default.Send(ViewModelMessage.SendToA);
+                        Messenger.Default.Send(ViewModelMessage.SendDataToServerA);
                         break;
                     case SendToOption.SendToB:
-                        Messenger.Default.Send(ViewModelMessage.SendToB);
+                        Messenger.Default.Send(ViewModelMessage.SendDataToServerB);
                         break;
                     default:
-                        Messenger.Default.Send(ViewModelMessage.Send);
+                        Messenger.Default.Send(ViewModelMessage.SendDataToServer);
                         break;
                 }
             }
@@ -395,7 +395,7 @@ namespace PAConfig.ViewModel
                 ProgressValue = 0;
                 OperationStatus = TransferStatus.Transferring;
                 LoadingLabel = @"Getting...";
-                Messenger.Default.Send(ViewModelMessage.Get);
+                Messenger.Default.Send(ViewModelMessage.GetDataFromServer);
             }
         }
 
@@ -421,7 +421,7 @@ namespace PAConfig.ViewModel
             {
                 // This is the annotated failure: the text from the transfer layer goes into the
                 // label, and the failure flag is saved so it survives a restart.
-                case ViewModelMessage.SendFailed:
+                case ViewModelMessage.TransferFailed:
                     SiAuto.Main.LogVerbose("Transfer Failed: {0}", message);
                     LoadingLabel = string.Format(Strings.TransferControlViewModel_TransferFailed, message);
                     OperationStatus = TransferStatus.Failed;
@@ -430,7 +430,7 @@ namespace PAConfig.ViewModel
                     Settings.Default.Save();
                     break;
 
-                case ViewModelMessage.ViewLoaded:
+                case ViewModelMessage.GetErrorFromServer:
                     // The payload is expected as "header:content". A message without ':' makes
                     // kv[1] throw, and any extra ':' cuts the content short.
                     var kv = message.Split(':');
@@ -442,7 +442,7 @@ namespace PAConfig.ViewModel
                     });
                     break;
 
-                case ViewModelMessage.UpdateTransferLog:
+                case ViewModelMessage.TransferOutput:
                     TransferLog.Add(message);
                     break;
 
@@ -491,19 +491,19 @@ namespace PAConfig.ViewModel
         {
             switch (action)
             {
-                case ViewModelMessage.Sending:
+                case ViewModelMessage.Transferring:
                     SiAuto.Main.LogVerbose(@"Transferring");
                     LoadingLabel = @"Transferring ";
                     break;
 
-                case ViewModelMessage.SendComplete:
+                case ViewModelMessage.TransferCompleted:
                     SiAuto.Main.LogVerbose(@"Transfer Completed");
                     LoadingLabel = @"Transfer Completed";
                     OperationStatus = TransferStatus.Completed;
                     SetCompleted();
                     break;
 
-                case ViewModelMessage.SendFailed:
+                case ViewModelMessage.TransferFailed:
                     SiAuto.Main.LogVerbose(@"Transfer Failed");
                     LoadingLabel = @"Operation Failed! ";
                     OperationStatus = TransferStatus.Failed;
@@ -518,7 +518,7 @@ namespace PAConfig.ViewModel
                     ConnectedState = ConnectionStatus.Connecting;
                     break;
 
-                case ViewModelMessage.Connected:
+                case ViewModelMessage.ConnectionEstablished:
                     SiAuto.Main.LogVerbose(@"Connected");
                     LoadingLabel = "Connected ";
                     ConnectedState = ConnectionStatus.Connected;
@@ -536,11 +536,11 @@ namespace PAConfig.ViewModel
                     ConnectedState = ConnectionStatus.NotConnected;
                     break;
 
-                case ViewModelMessage.XmlModified:
+                case ViewModelMessage.HasUnsavedChanges:
                     HasUnsavedChanges = true;
                     break;
 
-                case ViewModelMessage.SaveSucceeded:
+                case ViewModelMessage.HasNoUnsavedChanges:
                     HasUnsavedChanges = false;
                     break;
 
@@ -575,7 +575,7 @@ namespace PAConfig.ViewModel
                     RaisePropertyChanged(() => AllowSendToOptions);
                     break;
 
-                case ViewModelMessage.AbProjectLoaded:
+                case ViewModelMessage.ABProjectLoaded:
                     SiAuto.Main.LogVerbose(@"ABProjectLoaded");
                     _abProjectLoaded = true;
                     RaisePropertyChanged(() => AllowSendToOptions);

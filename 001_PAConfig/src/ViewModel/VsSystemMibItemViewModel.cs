@@ -52,8 +52,8 @@ namespace PAConfig.ViewModel
 
             // Requests are sent after both registrations so replies cannot arrive before a handler
             // exists.
-            Messenger.Default.Send(ViewModelMessage.RequestCallFilter);
-            Messenger.Default.Send(ViewModelMessage.RequestSupportedSysMsgTypes);
+            Messenger.Default.Send(ViewModelMessage.GetEndpoints);
+            Messenger.Default.Send(ViewModelMessage.GetSystemMessageTypes);
         }
 
         #endregion

@@ -50,7 +50,7 @@ namespace PAConfig.ViewModel
             Messenger.Default.Register<PropertyChangedMessage<bool>>(this, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnBoolPropertyChanged(action.PropertyName, action.NewValue)));
             Messenger.Default.Register<string>(this, MessengerTokens.UnselectInZoneViewModel, action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveUnselectInZoneViewModel(action)));
             Messenger.Default.Register<KeyValuePair<string, string>>(this, "setPrimaryZone", action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveSetPrimaryZone(action)));
-            Messenger.Default.Register<bool>(this, MessengerTokens.RenameInProgress, action => DispatcherHelper.CheckBeginInvokeOnUI(() => SetRenameInProgress(action)));
+            Messenger.Default.Register<bool>(this, MessengerTokens.SetRenameInProgress, action => DispatcherHelper.CheckBeginInvokeOnUI(() => SetRenameInProgress(action)));
             Messenger.Default.Register<string>(this, "next_group", action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveNextGroupDirno(action)));
             _showConnectingLines = Settings.Default.ShowConnectingLines;
             _numberOfZonesToAdd = 1;
@@ -68,7 +68,7 @@ namespace PAConfig.ViewModel
             Messenger.Default.Unregister<PropertyChangedMessage<bool>>(this);
             Messenger.Default.Unregister<string>(this, MessengerTokens.UnselectInZoneViewModel);
             Messenger.Default.Unregister<KeyValuePair<string, string>>(this, "setPrimaryZone");
-            Messenger.Default.Unregister<bool>(this, MessengerTokens.RenameInProgress);
+            Messenger.Default.Unregister<bool>(this, MessengerTokens.SetRenameInProgress);
             Messenger.Default.Unregister<string>(this, "next_group");
             if (Zones != null)
             {
@@ -797,7 +797,7 @@ namespace PAConfig.ViewModel
                     EmptyZonesList();
                     break;
 
-                case ViewModelMessage.Save:
+                case ViewModelMessage.GetZoneList:
                     // The "as" cast sends null when the list is not a ZoneList.
                     Messenger.Default.Send<ZoneList>(Zones as ZoneList, "zoneList");
                     break;
