@@ -260,6 +260,12 @@ namespace PAConfigModel.Services
 
                 return project;
             }
+            catch (Exception e) when (e is InvalidOperationException || e is System.Xml.XmlException || e is FormatException)
+            {
+                // An unreadable project file gives no project, so a scan skips its folder.
+                SiAuto.Main.LogException(e);
+                return null;
+            }
             finally
             {
                 SiAuto.Main.LeaveMethod(MethodBase.GetCurrentMethod().Name);
