@@ -1,0 +1,263 @@
+// Replacement for Telerik UI for WPF: RadTreeView and RadTreeViewItem (a WPF TreeView with
+// multiple selection, selection preview events, load on demand and path lookup), with their
+// event arguments.
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Telerik.Windows
+{
+    public class RadRoutedEventArgs : RoutedEventArgs
+    {
+        public RadRoutedEventArgs()
+        {
+        }
+
+        public RadRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source)
+        {
+        }
+    }
+}
+
+namespace Telerik.Windows.Controls
+{
+    public class SelectionChangedEventArgs : RadRoutedEventArgs
+    {
+        public SelectionChangedEventArgs(RoutedEvent routedEvent, IList removedItems, IList addedItems) : base(routedEvent, null)
+        {
+            RemovedItems = removedItems;
+            AddedItems = addedItems;
+        }
+
+        public IList AddedItems { get; }
+
+        public IList RemovedItems { get; }
+    }
+
+    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+
+    public class RadTreeView : System.Windows.Controls.TreeView
+    {
+        public static readonly DependencyProperty SelectionModeProperty =
+            DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(RadTreeView), new PropertyMetadata(SelectionMode.Single));
+        public static readonly DependencyProperty IsDragDropEnabledProperty =
+            DependencyProperty.Register("IsDragDropEnabled", typeof(bool), typeof(RadTreeView));
+        public static readonly DependencyProperty IsLoadOnDemandEnabledProperty =
+            DependencyProperty.Register("IsLoadOnDemandEnabled", typeof(bool), typeof(RadTreeView));
+        public static readonly RoutedEvent PreviewSelectedEvent =
+            EventManager.RegisterRoutedEvent("PreviewSelected", RoutingStrategy.Bubble, typeof(EventHandler<RadRoutedEventArgs>), typeof(RadTreeView));
+        public static readonly RoutedEvent LoadOnDemandEvent =
+            EventManager.RegisterRoutedEvent("LoadOnDemand", RoutingStrategy.Bubble, typeof(EventHandler<RadRoutedEventArgs>), typeof(RadTreeView));
+        public static readonly RoutedEvent PreviewSelectionChangedEvent =
+            EventManager.RegisterRoutedEvent("PreviewSelectionChanged", RoutingStrategy.Bubble, typeof(SelectionChangedEventHandler), typeof(RadTreeView));
+
+        public RadTreeView()
+        {
+            SelectedItems = new ObservableCollection<object>();
+        }
+
+        public SelectionMode SelectionMode
+        {
+            get => (SelectionMode)GetValue(SelectionModeProperty);
+            set => SetValue(SelectionModeProperty, value);
+        }
+
+        public bool IsDragDropEnabled
+        {
+            get => (bool)GetValue(IsDragDropEnabledProperty);
+            set => SetValue(IsDragDropEnabledProperty, value);
+        }
+
+        public bool IsLoadOnDemandEnabled
+        {
+            get => (bool)GetValue(IsLoadOnDemandEnabledProperty);
+            set => SetValue(IsLoadOnDemandEnabledProperty, value);
+        }
+
+        public event EventHandler<RadRoutedEventArgs> PreviewSelected
+        {
+            add => AddHandler(PreviewSelectedEvent, value);
+            remove => RemoveHandler(PreviewSelectedEvent, value);
+        }
+
+        public event EventHandler<RadRoutedEventArgs> LoadOnDemand
+        {
+            add => AddHandler(LoadOnDemandEvent, value);
+            remove => RemoveHandler(LoadOnDemandEvent, value);
+        }
+
+        public event SelectionChangedEventHandler PreviewSelectionChanged
+        {
+            add => AddHandler(PreviewSelectionChangedEvent, value);
+            remove => RemoveHandler(PreviewSelectionChangedEvent, value);
+        }
+
+        /// <summary>The selected data items, in the order they were selected.</summary>
+        public ObservableCollection<object> SelectedItems { get; }
+
+        /// <summary>The container of the item selected last.</summary>
+        public RadTreeViewItem SelectedContainer { get; private set; }
+
+        public string PathSeparator { get; set; } = "\\";
+
+        public ScrollViewer ScrollViewer
+        {
+            get
+            {
+                ApplyTemplate();
+                return Template?.FindName("_tv_scrollviewer_", this) as ScrollViewer ?? ParentOfTypeExtensions.ParentOfType<ScrollViewer>(this) ?? new ScrollViewer();
+            }
+        }
+
+        protected override DependencyObject GetContainerForItemOverride() => new RadTreeViewItem();
+
+        protected override bool IsItemItsOwnContainerOverride(object item) => item is RadTreeViewItem;
+
+        /// <summary>Expands every item along the path of item texts, separated by PathSeparator.</summary>
+        public void ExpandItemByPath(string path)
+        {
+            FindByPath(path, true);
+        }
+
+        /// <summary>Expands the path and selects its last item.</summary>
+        public void SelectItemByPath(string path)
+        {
+            var container = FindByPath(path, false);
+            if (container == null)
+                return;
+            container.IsSelected = true;
+            container.BringIntoView();
+        }
+
+        private RadTreeViewItem FindByPath(string path, bool expandLast)
+        {
+            if (string.IsNullOrEmpty(path))
+                return null;
+            ItemsControl parent = this;
+            RadTreeViewItem container = null;
+            var parts = path.Split(new[] { PathSeparator }, StringSplitOptions.None);
+            for (var i = 0; i < parts.Length; i++)
+            {
+                parent.ApplyTemplate();
+                parent.UpdateLayout();
+                var item = parent.Items.Cast<object>().FirstOrDefault(x => ItemText(x) == parts[i]);
+                container = item == null ? null : parent.ItemContainerGenerator.ContainerFromItem(item) as RadTreeViewItem;
+                if (container == null)
+                    return null;
+                if (i < parts.Length - 1 || expandLast)
+                    container.IsExpanded = true;
+                parent = container;
+            }
+            return container;
+        }
+
+        private string ItemText(object item)
+        {
+            var path = TextSearch.GetTextPath(this);
+            if (string.IsNullOrEmpty(path))
+                path = DisplayMemberPath;
+            if (string.IsNullOrEmpty(path) || item == null)
+                return (item as HeaderedItemsControl)?.Header?.ToString() ?? item?.ToString();
+            return item.GetType().GetProperty(path)?.GetValue(item)?.ToString();
+        }
+
+        /// <summary>
+        /// Asks PreviewSelected, then PreviewSelectionChanged, whether the item may be selected,
+        /// and keeps SelectedItems in step with the selection mode and the Shift and Control keys.
+        /// </summary>
+        internal bool Select(RadTreeViewItem container)
+        {
+            var item = ItemContainerGenerator.ItemFromContainer(container);
+            if (item == DependencyProperty.UnsetValue)
+                item = container.DataContext ?? container;
+            var preview = new RadRoutedEventArgs(PreviewSelectedEvent, item);
+            container.RaiseEvent(preview);
+            if (preview.Handled)
+                return false;
+            var multiple = SelectionMode != SelectionMode.Single && (SelectionMode == SelectionMode.Multiple || KeyboardModifiers.IsControlDown || KeyboardModifiers.IsShiftDown);
+            var removed = multiple ? new ArrayList() : new ArrayList(SelectedItems.Where(x => x != item).ToList());
+            var changing = new SelectionChangedEventArgs(PreviewSelectionChangedEvent, removed, new ArrayList { item });
+            changing.Source = this;
+            RaiseEvent(changing);
+            if (changing.Handled)
+                return false;
+            if (!multiple)
+            {
+                SelectedItems.Clear();
+                if (SelectedContainer != null && SelectedContainer != container)
+                    SelectedContainer.IsSelected = false;
+            }
+            if (!SelectedItems.Contains(item))
+                SelectedItems.Add(item);
+            SelectedContainer = container;
+            return true;
+        }
+
+        internal void Deselect(RadTreeViewItem container)
+        {
+            var item = ItemContainerGenerator.ItemFromContainer(container);
+            SelectedItems.Remove(item == DependencyProperty.UnsetValue ? container : item);
+        }
+
+        internal void RaiseLoadOnDemand(RadTreeViewItem container)
+        {
+            container.RaiseEvent(new RadRoutedEventArgs(LoadOnDemandEvent, container));
+        }
+    }
+
+    public class RadTreeViewItem : TreeViewItem
+    {
+        public static readonly DependencyProperty IsLoadOnDemandEnabledProperty =
+            DependencyProperty.Register("IsLoadOnDemandEnabled", typeof(bool), typeof(RadTreeViewItem));
+
+        private bool _selecting;
+
+        public bool IsLoadOnDemandEnabled
+        {
+            get => (bool)GetValue(IsLoadOnDemandEnabledProperty);
+            set => SetValue(IsLoadOnDemandEnabledProperty, value);
+        }
+
+        /// <summary>The data item this container shows.</summary>
+        public object Item => ParentTreeView?.ItemContainerGenerator.ItemFromContainer(this) is var item && item != DependencyProperty.UnsetValue && item != null
+            ? item
+            : DataContext;
+
+        public RadTreeView ParentTreeView => ParentOfTypeExtensions.ParentOfType<RadTreeView>(this);
+
+        protected override DependencyObject GetContainerForItemOverride() => new RadTreeViewItem();
+
+        protected override bool IsItemItsOwnContainerOverride(object item) => item is RadTreeViewItem;
+
+        protected override void OnSelected(RoutedEventArgs e)
+        {
+            var tree = ParentTreeView;
+            if (!_selecting && tree != null && e.OriginalSource == this)
+            {
+                _selecting = true;
+                if (!tree.Select(this))
+                    IsSelected = false;
+                _selecting = false;
+            }
+            base.OnSelected(e);
+        }
+
+        protected override void OnUnselected(RoutedEventArgs e)
+        {
+            if (!_selecting && e.OriginalSource == this && !(KeyboardModifiers.IsControlDown || KeyboardModifiers.IsShiftDown))
+                ParentTreeView?.Deselect(this);
+            base.OnUnselected(e);
+        }
+
+        protected override void OnExpanded(RoutedEventArgs e)
+        {
+            base.OnExpanded(e);
+            if (e.OriginalSource == this)
+                ParentTreeView?.RaiseLoadOnDemand(this);
+        }
+    }
+}
