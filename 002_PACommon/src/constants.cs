@@ -359,6 +359,7 @@ namespace PACommon
         SipTrunkList,
         ProjectMessage,
         CtrlOutputList,
+        [Obsolete]
         ConfigViewModel_UpdateDeviceInfoViewModel,
         DataPropertySelectedEndpointUsername,
         DatabaseActionToken,
