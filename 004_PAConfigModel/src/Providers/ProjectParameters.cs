@@ -22,7 +22,7 @@ namespace PAConfigData.Providers
         public string SnmpAcCommunity { get; set; }
         public string SnmpAcLevel { get; set; }
         public string SnmpAcNmsIp { get; set; }
-        public ushort SnmpPort { get; set; }
+        public ushort SnmpPort { get; set; } = 161;
         public bool SnmpV1 { get; set; }
         public bool SnmpV2c { get; set; }
         public bool EnableSsh { get; set; }
