@@ -25,11 +25,24 @@ namespace Telerik.Windows.Controls
     {
     }
 
-    /// <summary>A button that opens its DropDownContent in a popup below itself.</summary>
+    /// <summary>A button that opens its DropDownContent in a popup below itself while IsOpen.</summary>
     public class RadDropDownButton : Button
     {
         public static readonly DependencyProperty DropDownContentProperty =
-            DependencyProperty.Register("DropDownContent", typeof(object), typeof(RadDropDownButton));
+            DependencyProperty.Register("DropDownContent", typeof(object), typeof(RadDropDownButton),
+                new PropertyMetadata(null, (d, e) => ((RadDropDownButton)d)._content.Content = e.NewValue));
+        public static readonly DependencyProperty IsOpenProperty =
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(RadDropDownButton),
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((RadDropDownButton)d)._popup.IsOpen = (bool)e.NewValue));
+
+        private readonly ContentControl _content = new ContentControl();
+        private readonly Popup _popup;
+
+        public RadDropDownButton()
+        {
+            _popup = new Popup { PlacementTarget = this, StaysOpen = false, Child = new Border { Child = _content, Background = SystemColors.WindowBrush, BorderBrush = SystemColors.ActiveBorderBrush, BorderThickness = new Thickness(1) } };
+            _popup.Closed += (s, e) => IsOpen = false;
+        }
 
         public object DropDownContent
         {
@@ -37,11 +50,16 @@ namespace Telerik.Windows.Controls
             set => SetValue(DropDownContentProperty, value);
         }
 
+        public bool IsOpen
+        {
+            get => (bool)GetValue(IsOpenProperty);
+            set => SetValue(IsOpenProperty, value);
+        }
+
         protected override void OnClick()
         {
             base.OnClick();
-            if (DropDownContent != null)
-                new Popup { PlacementTarget = this, StaysOpen = false, Child = new ContentControl { Content = DropDownContent }, IsOpen = true };
+            IsOpen = !IsOpen;
         }
     }
 
@@ -341,6 +359,12 @@ namespace Telerik.Windows.Controls
 
     public class RadListBox : System.Windows.Controls.ListBox
     {
+        public RadListBox()
+        {
+            SelectionHelper = new ListBox.SelectionHelper(this);
+        }
+
+        public ListBox.SelectionHelper SelectionHelper { get; }
     }
 
     public class RadExpander : Expander
@@ -481,6 +505,33 @@ namespace Telerik.Windows.Controls
             while (parent != null && !(parent is T))
                 parent = parent is Visual ? VisualTreeHelper.GetParent(parent) ?? LogicalTreeHelper.GetParent(parent) : LogicalTreeHelper.GetParent(parent);
             return parent as T;
+        }
+    }
+}
+
+namespace Telerik.Windows.Controls.ListBox
+{
+    /// <summary>Selects items of a list box from code.</summary>
+    public class SelectionHelper
+    {
+        private readonly System.Windows.Controls.ListBox _listBox;
+
+        internal SelectionHelper(System.Windows.Controls.ListBox listBox)
+        {
+            _listBox = listBox;
+        }
+
+        /// <summary>Selects the given items in place of the current selection (only the first in single mode).</summary>
+        public void SelectItems(IEnumerable items)
+        {
+            if (_listBox.SelectionMode == SelectionMode.Single)
+            {
+                _listBox.SelectedItem = System.Linq.Enumerable.FirstOrDefault(System.Linq.Enumerable.Cast<object>(items));
+                return;
+            }
+            _listBox.SelectedItems.Clear();
+            foreach (var item in items)
+                _listBox.SelectedItems.Add(item);
         }
     }
 }

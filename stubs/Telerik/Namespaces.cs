@@ -15,11 +15,6 @@ namespace Telerik.Windows.Controls.Navigation
     internal static class NamespaceMarker { }
 }
 
-namespace Telerik.Windows.Controls.ListBox
-{
-    internal static class NamespaceMarker { }
-}
-
 namespace Telerik.Windows.Controls.Docking
 {
     internal static class NamespaceMarker { }

@@ -123,6 +123,43 @@ namespace Telerik.Windows.Controls
             FindByPath(path, true);
         }
 
+        /// <summary>The selected data item; setting it selects that item's container, null clears the selection.</summary>
+        public new object SelectedItem
+        {
+            get => base.SelectedItem;
+            set
+            {
+                if (value == null)
+                {
+                    if (SelectedContainer != null)
+                        SelectedContainer.IsSelected = false;
+                    SelectedItems.Clear();
+                    SelectedContainer = null;
+                    return;
+                }
+                var container = FindContainer(this, value);
+                if (container != null)
+                    container.IsSelected = true;
+            }
+        }
+
+        private static RadTreeViewItem FindContainer(ItemsControl parent, object item)
+        {
+            if (parent.ItemContainerGenerator.ContainerFromItem(item) is RadTreeViewItem found)
+                return found;
+            foreach (var child in parent.Items)
+                if (parent.ItemContainerGenerator.ContainerFromItem(child) is RadTreeViewItem container && (found = FindContainer(container, item)) != null)
+                    return found;
+            return null;
+        }
+
+        /// <summary>Expands the path and scrolls its last item into view, offset by the given distance.</summary>
+        public void BringPathIntoView(string path, Point offset)
+        {
+            var container = FindByPath(path, false);
+            container?.BringIntoView(new Rect(new Point(-offset.X, -offset.Y), new Size(container.ActualWidth + offset.X, container.ActualHeight + offset.Y)));
+        }
+
         /// <summary>Expands the path and selects its last item.</summary>
         public void SelectItemByPath(string path)
         {
