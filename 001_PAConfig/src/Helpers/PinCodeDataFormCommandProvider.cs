@@ -2,7 +2,6 @@ using PAConfig.ViewModel;
 using PAConfigModel.Models;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Data.DataForm;
-using PAConfig.Views.DataForms;
 using PAConfig.Properties;
 using System.Collections.Generic;
 

@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
-using static PAConfig.Helpers.EnumerableExtensions;
+using static PAConfig.EnumerableExtensions;
 using Telerik.Windows.Controls;
 using PAConfig.Controls;
 using System.Windows;
