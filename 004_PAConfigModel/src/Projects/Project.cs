@@ -49,6 +49,7 @@ namespace PAConfigData.Projects
         public string CreatedVersion { get => _createdVersion; set => Set(ref _createdVersion, value); }
         public string CreatedDate { get => _createdDate; set => Set(ref _createdDate, value); }
         public string LastUpdated { get => _lastUpdated; set => Set(ref _lastUpdated, value); }
+        [System.Xml.Serialization.XmlIgnore]
         public virtual ObservableCollection<INotifyPropertyChanged> ConfigSystems { get => _configSystems; set => Set(ref _configSystems, value); }
         public bool UseMib2Profile { get => _useMib2Profile; set => Set(ref _useMib2Profile, value); }
         public bool UseGroupByType { get => _useGroupByType; set => Set(ref _useGroupByType, value); }
