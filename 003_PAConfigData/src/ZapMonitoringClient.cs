@@ -151,7 +151,7 @@ namespace PAConfigData
             {
                 return;
             }
-            _receiveThread = new MonitoringThread(IpAddress.ToString(), Port, (ReceiveThreadInterval, timeout));
+            _receiveThread = new MonitoringThread(IpAddress.ToString(), Port, (timeout, ReceiveThreadInterval));
             _receiveThread.ReceivedBytes += HandleReceiveBytes;
             _receiveThread.ReceivedRefs += HandleReceivedRefs;
         }
