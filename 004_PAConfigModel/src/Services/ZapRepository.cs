@@ -21,7 +21,7 @@ namespace PAConfigData
     /// The logic is written in C# here, in the part that sees the model types; the adaptor script
     /// named to the constructor is not loaded.
     /// </summary>
-    public class ZapRepository : IZapRepository, IDisposable
+    public partial class ZapRepository : IZapRepository, IDisposable
     {
         /// <summary>
         /// Leaves that identify an entry of a list (endpoint, profile, dir, line ...), so that an
@@ -323,40 +323,16 @@ namespace PAConfigData
 
         #region Queries, node tree and controller sync (not yet written)
 
-        public object AddToLeafList(string listName, string id, int count) => throw new NotImplementedException();
-        public object DeleteFromLeafList(string listName, string id) => throw new NotImplementedException();
-        public object DeleteFromActiveAmpList(string username) => throw new NotImplementedException();
         public object GetAlarm(string username) => throw new NotImplementedException();
         public object GetMessage(string username) => throw new NotImplementedException();
         public object GetProgram(string username) => throw new NotImplementedException();
-        public List<Tuple<string, string>> GetEndpointComments(string path) => throw new NotImplementedException();
-        public object[] GetDeviceId(string deviceType, string systemId, string deviceName = null) => throw new NotImplementedException();
         public object GetEndpoint(object parent, string username, bool keepExpandedConfig = false) => throw new NotImplementedException();
-        public List<Tuple<string, string, bool, string, string>> GetAmplifiersList(int systemId) => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetExternalDevices() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetExternalSources() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetFlowires() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetAlarmSignals() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetConfigEndpoints() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetListDataWithPaths(string path) => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetDirectoryEndpoints() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetAudioMessages() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetAudioPrograms() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetFaultIndicationOutputLines() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetAudioInLines() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetAudioFeedbackLines() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetCallEvents() => throw new NotImplementedException();
-        public List<Tuple<string, string, string, string>> GetSystemMessageTypes() => throw new NotImplementedException();
-        public List<KeyValuePair<string, string>> GetActionCalls() => throw new NotImplementedException();
         public object GetNodeItem(string path, string header, bool inherit = true) => throw new NotImplementedException();
         public object GetInputAction(string path) => throw new NotImplementedException();
         public object GetNodeList() => throw new NotImplementedException();
-        public List<string> GetListData(string path) => throw new NotImplementedException();
         public object AddEndpointData(string xmlData, object parent, string username) => throw new NotImplementedException();
         public object LoadGroups(bool loadEndpoints, bool includeHidden) => throw new NotImplementedException();
         public object[] FindAudioProgram(string xpath) => throw new NotImplementedException();
-        public string GetNextDirno(string feature, int dirnoIndex) => throw new NotImplementedException();
-        public uint? GetNextFilenameIndex(string feature) => throw new NotImplementedException();
         public int GetAndMergeConnectedIPs(string ipAddress) => throw new NotImplementedException();
         public bool SyncToController(string sysId, string credentials, out string err) => throw new NotImplementedException();
         public bool SyncFromController(out string err) => throw new NotImplementedException();
