@@ -333,10 +333,6 @@ namespace PAConfigData
         public object AddEndpointData(string xmlData, object parent, string username) => throw new NotImplementedException();
         public object LoadGroups(bool loadEndpoints, bool includeHidden) => throw new NotImplementedException();
         public object[] FindAudioProgram(string xpath) => throw new NotImplementedException();
-        public int GetAndMergeConnectedIPs(string ipAddress) => throw new NotImplementedException();
-        public bool SyncToController(string sysId, string credentials, out string err) => throw new NotImplementedException();
-        public bool SyncFromController(out string err) => throw new NotImplementedException();
-        public bool GetDomainIpAddress(string systemId, out string ipAddress) => throw new NotImplementedException();
 
         #endregion
     }
