@@ -41,8 +41,6 @@ namespace Telerik.Windows.Documents.FormatProviders
 
         public static bool AutomaticallyLoadFormatProviders { get; set; } = true;
 
-        public static IEnumerable<IDocumentFormatProvider> FormatProviders => Providers;
-
         public static void RegisterFormatProvider(IDocumentFormatProvider provider)
         {
             if (!Providers.Contains(provider))

@@ -29,8 +29,6 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
         public SheetCollection Sheets { get; }
 
         public Worksheet ActiveWorksheet { get; set; }
-
-        public IEnumerable<Worksheet> Worksheets => Sheets;
     }
 
     public class SheetCollection : IEnumerable<Worksheet>
@@ -42,10 +40,6 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
         {
             _workbook = workbook;
         }
-
-        public int Count => _sheets.Count;
-
-        public Worksheet this[int index] => _sheets[index];
 
         /// <summary>Adds a sheet named "Sheet&lt;n&gt;"; the first one added becomes the active sheet.</summary>
         public Worksheet Add(SheetType type)
@@ -65,8 +59,6 @@ namespace Telerik.Windows.Documents.Spreadsheet.Model
     /// <summary>The number format of a cell, as a .NET format string.</summary>
     public class CellValueFormat
     {
-        public static readonly CellValueFormat GeneralFormat = new CellValueFormat("General");
-
         public CellValueFormat(string formatString)
         {
             FormatString = formatString;
@@ -264,12 +256,12 @@ namespace Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx
                 var sheets = workbookPart.Workbook.AppendChild(new X.Sheets());
 
                 // Style 0 is the default; each distinct number format gets its own style after it.
-                var formats = workbook.Worksheets.SelectMany(w => w.CellData.Values)
+                var formats = workbook.Sheets.SelectMany(w => w.CellData.Values)
                     .Where(c => c.Format != null && c.Format.FormatString != "General")
                     .Select(c => c.Format.FormatString).Distinct().ToList();
                 workbookPart.AddNewPart<WorkbookStylesPart>().Stylesheet = Stylesheet(formats);
 
-                var worksheets = workbook.Worksheets.ToList();
+                var worksheets = workbook.Sheets.ToList();
                 if (worksheets.Count == 0)
                     worksheets.Add(new Workbook().Sheets.Add(SheetType.Worksheet));
                 uint sheetId = 1;

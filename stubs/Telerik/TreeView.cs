@@ -13,10 +13,6 @@ namespace Telerik.Windows
 {
     public class RadRoutedEventArgs : RoutedEventArgs
     {
-        public RadRoutedEventArgs()
-        {
-        }
-
         public RadRoutedEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source)
         {
         }
@@ -46,8 +42,6 @@ namespace Telerik.Windows.Controls
             DependencyProperty.Register("SelectionMode", typeof(SelectionMode), typeof(RadTreeView), new PropertyMetadata(SelectionMode.Single));
         public static readonly DependencyProperty IsDragDropEnabledProperty =
             DependencyProperty.Register("IsDragDropEnabled", typeof(bool), typeof(RadTreeView));
-        public static readonly DependencyProperty IsLoadOnDemandEnabledProperty =
-            DependencyProperty.Register("IsLoadOnDemandEnabled", typeof(bool), typeof(RadTreeView));
         public static readonly RoutedEvent PreviewSelectedEvent =
             EventManager.RegisterRoutedEvent("PreviewSelected", RoutingStrategy.Bubble, typeof(EventHandler<RadRoutedEventArgs>), typeof(RadTreeView));
         public static readonly RoutedEvent LoadOnDemandEvent =
@@ -70,12 +64,6 @@ namespace Telerik.Windows.Controls
         {
             get => (bool)GetValue(IsDragDropEnabledProperty);
             set => SetValue(IsDragDropEnabledProperty, value);
-        }
-
-        public bool IsLoadOnDemandEnabled
-        {
-            get => (bool)GetValue(IsLoadOnDemandEnabledProperty);
-            set => SetValue(IsLoadOnDemandEnabledProperty, value);
         }
 
         public event EventHandler<RadRoutedEventArgs> PreviewSelected
@@ -102,7 +90,7 @@ namespace Telerik.Windows.Controls
         /// <summary>The container of the item selected last.</summary>
         public RadTreeViewItem SelectedContainer { get; private set; }
 
-        public string PathSeparator { get; set; } = "\\";
+        private const string PathSeparator = "\\";
 
         public ScrollViewer ScrollViewer
         {
@@ -248,23 +236,14 @@ namespace Telerik.Windows.Controls
 
     public class RadTreeViewItem : TreeViewItem
     {
-        public static readonly DependencyProperty IsLoadOnDemandEnabledProperty =
-            DependencyProperty.Register("IsLoadOnDemandEnabled", typeof(bool), typeof(RadTreeViewItem));
-
         private bool _selecting;
-
-        public bool IsLoadOnDemandEnabled
-        {
-            get => (bool)GetValue(IsLoadOnDemandEnabledProperty);
-            set => SetValue(IsLoadOnDemandEnabledProperty, value);
-        }
 
         /// <summary>The data item this container shows.</summary>
         public object Item => ParentTreeView?.ItemContainerGenerator.ItemFromContainer(this) is var item && item != DependencyProperty.UnsetValue && item != null
             ? item
             : DataContext;
 
-        public RadTreeView ParentTreeView => ParentOfTypeExtensions.ParentOfType<RadTreeView>(this);
+        private RadTreeView ParentTreeView => ParentOfTypeExtensions.ParentOfType<RadTreeView>(this);
 
         protected override DependencyObject GetContainerForItemOverride() => new RadTreeViewItem();
 
