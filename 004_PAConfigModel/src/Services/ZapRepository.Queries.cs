@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using PAConfigData.Enums;
 
 namespace PAConfigData
 {
@@ -167,6 +168,33 @@ namespace PAConfigData
                 .Select(d => Regex.Match((string)d.Element("message_params")?.Element("filename") ?? "", @"(\d+)\.\w+$"))
                 .Where(m => m.Success).Select(m => uint.Parse(m.Groups[1].Value)).ToList();
             return numbers.Count == 0 ? (uint?)null : numbers.Max() + 1;
+        }
+
+        /// <summary>
+        /// Puts the entries of data (an entry, or the list node holding entries) at position pos
+        /// of their list below path; a stored entry with the same key (or the same value, in a
+        /// leaf-list) is moved there. A delete is made as EditData makes it.
+        /// </summary>
+        public object EditData(string path, ZapOperation operation, string data, int pos)
+        {
+            if (operation == ZapOperation.Delete || string.IsNullOrEmpty(data))
+            {
+                return EditData(path, operation, data, false);
+            }
+            var node = Ensure(path);
+            var element = XElement.Parse(data);
+            foreach (var entry in element.Name == node.Name ? element.Elements().ToList() : new List<XElement> { element })
+            {
+                var key = entry.Elements().FirstOrDefault(e => !e.HasElements && ListKeys.Contains(e.Name.LocalName));
+                node.Elements(entry.Name).Where(e => key != null ? (string)e.Element(key.Name) == key.Value : !entry.HasElements && e.Value == entry.Value).Remove();
+                var siblings = node.Elements(entry.Name).ToList();
+                if (pos >= 0 && pos < siblings.Count) siblings[pos].AddBeforeSelf(new XElement(entry));
+                else if (siblings.Count > 0) siblings.Last().AddAfterSelf(new XElement(entry));
+                else node.Add(new XElement(entry));
+                pos++;
+            }
+            Save();
+            return true;
         }
 
         /// <summary>

@@ -132,11 +132,6 @@ namespace PAConfigData
             return result;
         }
 
-        public object EditData(string path, ZapOperation operation, string data, int pos)
-        {
-            throw new NotImplementedException();
-        }
-
         public object MeditData(string path, ZapOperation operation, string data, bool forceSave = false)
         {
             return EditData(path, operation, data, forceSave);
@@ -323,15 +318,8 @@ namespace PAConfigData
 
         #region Queries, node tree and controller sync (not yet written)
 
-        public object GetAlarm(string username) => throw new NotImplementedException();
         public object GetMessage(string username) => throw new NotImplementedException();
         public object GetProgram(string username) => throw new NotImplementedException();
-        public object GetEndpoint(object parent, string username, bool keepExpandedConfig = false) => throw new NotImplementedException();
-        public object GetNodeItem(string path, string header, bool inherit = true) => throw new NotImplementedException();
-        public object GetInputAction(string path) => throw new NotImplementedException();
-        public object GetNodeList() => throw new NotImplementedException();
-        public object AddEndpointData(string xmlData, object parent, string username) => throw new NotImplementedException();
-        public object LoadGroups(bool loadEndpoints, bool includeHidden) => throw new NotImplementedException();
         public object[] FindAudioProgram(string xpath) => throw new NotImplementedException();
 
         #endregion
