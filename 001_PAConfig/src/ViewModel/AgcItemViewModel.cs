@@ -95,7 +95,7 @@ namespace PAConfig.ViewModel
         // ToString.
         agcItem.Mode = selectedAgcMode.Mode.ToString();
 
-        if (selectedAgcMode.Mode == AgcMode.AgcManual)
+        if (selectedAgcMode.Mode == AgcMode.manual)
         {
           ShowManualSettings = true;
         }
@@ -376,7 +376,7 @@ namespace PAConfig.ViewModel
       selectedTargetLevel = TargetLevelSelection(agc.TargetLevel);
 
       // determine if manual settings are displayed
-      if (selectedAgcMode.Mode == AgcMode.AgcManual)
+      if (selectedAgcMode.Mode == AgcMode.manual)
       {
         showManualSettings = true;
       }
@@ -539,10 +539,10 @@ namespace PAConfig.ViewModel
     {
       return new List<AgcModeType>()
       {
-        new AgcModeType { Name = "Disabled", Mode = AgcMode.AgcDisabled, Description = "AGC disabled" },
-        new AgcModeType { Name = "Quiet Area", Mode = AgcMode.AgcQuiet, Description = "Select the predefined parameter set for quiet environment" },
-        new AgcModeType { Name = "Noisy Area", Mode = AgcMode.AgcNoisy, Description = "Select the predefined parameter set for noisy environment" },
-        new AgcModeType { Name = "Manual Control", Mode = AgcMode.AgcManual, Description = "Manually set AGC parameters" }
+        new AgcModeType { Name = "Disabled", Mode = AgcMode.disabled, Description = "AGC disabled" },
+        new AgcModeType { Name = "Quiet Area", Mode = AgcMode.quiet, Description = "Select the predefined parameter set for quiet environment" },
+        new AgcModeType { Name = "Noisy Area", Mode = AgcMode.noisy, Description = "Select the predefined parameter set for noisy environment" },
+        new AgcModeType { Name = "Manual Control", Mode = AgcMode.manual, Description = "Manually set AGC parameters" }
       };
     }
 

@@ -119,7 +119,7 @@ namespace PAConfig.ViewModel
         {
             _programs = new CollectionViewSource()
             {
-                Source = list.FindAll(x => x.Source == PaSource.PaSourceFeature)
+                Source = list.FindAll(x => x.Source == PaSource.source_program)
             };
             _programs.GroupDescriptions.Add(new PropertyGroupDescription("Source"));
         }

@@ -106,7 +106,7 @@ namespace PAConfig.ViewModel
 
         private void OnReceiveDeletePinCodeData(string path)
         {
-            EditData(path, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, "");
+            EditData(path, ZapOperation.Delete, "");
         }
 
         private void OnReceiveLetRequest(string path)
@@ -178,7 +178,7 @@ namespace PAConfig.ViewModel
                                 "</let>";
                 
                 finalAction = $"{path}[kid={let.Kid}]";
-                EditData(finalAction, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, letConfig);
+                EditData(finalAction, ZapOperation.Delete, letConfig);
             }
         }
 
@@ -186,7 +186,7 @@ namespace PAConfig.ViewModel
         {
             // Removes the LET entry at the given path. The two extra arguments are passed as false
             // here, unlike the shorter calls elsewhere.
-            EditData(path, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, "", false, false);
+            EditData(path, ZapOperation.Delete, "", false, false);
         }
 
         private void OnReceiveIfaceRequest(string path)
@@ -283,9 +283,9 @@ namespace PAConfig.ViewModel
                         // only when the remove succeeded, so a failed remove leaves the old entry
                         // untouched.
                         var newPath = Regex.Replace(hostPath, @"hostname='[\w\.]+'", $@"hostname='{newIp}'");
-                        if (EditData(hostPath, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, ""))
+                        if (EditData(hostPath, ZapOperation.Delete, ""))
                         {
-                            EditData(newPath, ZapOperation.ZAP_EDIT_xPATHOP_ADD, $"<hostname>{newIp}</hostname>");
+                            EditData(newPath, ZapOperation.Add, $"<hostname>{newIp}</hostname>");
                         }
                     }
                 } 
@@ -429,7 +429,7 @@ namespace PAConfig.ViewModel
             if (ethPort.FromProfile)
             {
                 // This is a profile Eth Port, delete from custom config only if present
-                EditData($"{path}[port_id='{ethPort.PortId}']", ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, "");
+                EditData($"{path}[port_id='{ethPort.PortId}']", ZapOperation.Delete, "");
             }
             else
             {
@@ -541,7 +541,7 @@ namespace PAConfig.ViewModel
             if (powerSource.FromProfile)
             {
                 // This is a profile Power Source, delete from custom config only if present
-                EditData($"{path}[kid='{powerSource.PowerSourceID}']", ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, "");
+                EditData($"{path}[kid='{powerSource.PowerSourceID}']", ZapOperation.Delete, "");
             }
             else
             {
@@ -586,7 +586,7 @@ namespace PAConfig.ViewModel
             var findPath = $"/domain/config/directory/dir[username='{username}']";
             // The cached lists are cleared only after a successful remove, so they are rebuilt
             // from the updated config.
-            if (EditData(findPath, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, ""))
+            if (EditData(findPath, ZapOperation.Delete, ""))
             {
                 audioSourceList.Clear();
                 deviceEndpointList.Clear();
@@ -605,13 +605,13 @@ namespace PAConfig.ViewModel
             var findPath = $"/domain/config/directory/dir[username='{username}']";
             // The directory remove result is ignored. Only the endpoint remove decides whether the
             // endpoint cache is cleared.
-            EditData(findPath, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, "", false, false);
+            EditData(findPath, ZapOperation.Delete, "", false, false);
 
             // Delete from endpoints
 
             findPath = $"/config_endpoints/endpoints/endpoint[username='{username}']";
 
-            if (EditData(findPath, ZapOperation.ZAP_EDIT_xPATHOP_REMOVE, ""))
+            if (EditData(findPath, ZapOperation.Delete, ""))
             {
                 allEndpointsList.Clear();
             }
@@ -644,7 +644,7 @@ namespace PAConfig.ViewModel
                     if (!String.IsNullOrEmpty(comment.InnerText))
                     {
                         // A comment is added only when its text is non-empty.
-                        EditData("/comments", ZapOperation.ZAP_EDIT_xPATHOP_ADD, ((PaDevice)localMessageData).CommentData.InnerXml);
+                        EditData("/comments", ZapOperation.Add, ((PaDevice)localMessageData).CommentData.InnerXml);
                     }
                 }
                 await ReloadDataTreeAsync(SelectedNodeItem, ComponentTreeView, false);
@@ -681,7 +681,7 @@ namespace PAConfig.ViewModel
                 {
                     if (!String.IsNullOrEmpty(comment.InnerText))
                     {
-                        EditData("/comments", ZapOperation.ZAP_EDIT_xPATHOP_ADD, ((PaDevice)localMessageData).CommentData.InnerXml);
+                        EditData("/comments", ZapOperation.Add, ((PaDevice)localMessageData).CommentData.InnerXml);
                     }
                 }
                 await ReloadDataTreeAsync(SelectedNodeItem, ComponentTreeView, false);
@@ -953,7 +953,7 @@ namespace PAConfig.ViewModel
             sb.Append("</action>");
             sb.Append("</rule>");
 
-            _zap.EditData("config/event_rules", ZapOperation.ZAP_EDIT_xPATHOP_ADD, sb.ToString(), false);
+            _zap.EditData("config/event_rules", ZapOperation.Add, sb.ToString(), false);
 
         }
 

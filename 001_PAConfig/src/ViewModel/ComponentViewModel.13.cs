@@ -409,7 +409,7 @@ namespace PAConfig.ViewModel
 							{
 								DisplayName = audioMessage.Value,
 								UserName = audioMessage.Key,
-								Source = PaSource.Tick,
+								Source = PaSource.source_tickt,
 								FileName = messageFileName
 							});
 						}
@@ -430,7 +430,7 @@ namespace PAConfig.ViewModel
 					foreach (var audioIn in audioInLines)
 					{
 						audioSourceList.Add(
-							new AudioSource() { DisplayName = audioIn.Value, UserName = audioIn.Key, Source = PaSource.Line });
+							new AudioSource() { DisplayName = audioIn.Value, UserName = audioIn.Key, Source = PaSource.source_line });
 					}
 				}
 
@@ -445,17 +445,17 @@ namespace PAConfig.ViewModel
 					{
 						if (regexMessage.Matches(audioMessage.Key).Count > 0)
 						{
-							audioSourceList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.Message });
+							audioSourceList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.source_msg });
 						}
 
 						if (regexClock.Matches(audioMessage.Key).Count > 0)
 						{
-							audioSourceList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.Clock });
+							audioSourceList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.source_chime });
 						}
 
 						if (regexTick.Matches(audioMessage.Key).Count > 0)
 						{
-							audioSourceList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.Tick });
+							audioSourceList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.source_tickt });
 						}
 					}
 				}
@@ -466,7 +466,7 @@ namespace PAConfig.ViewModel
 					foreach (var alarmSignal in alarmSignals)
 					{
 						audioSourceList.Add(
-							new AudioSource() { DisplayName = alarmSignal.Value, UserName = alarmSignal.Key, Source = PaSource.Alarm});
+							new AudioSource() { DisplayName = alarmSignal.Value, UserName = alarmSignal.Key, Source = PaSource.source_alarm});
 					}
 				}
 
@@ -476,7 +476,7 @@ namespace PAConfig.ViewModel
 					foreach (var programSource in programSources)
 					{
 						audioSourceList.Add(
-							new AudioSource() { DisplayName = programSource.Value, UserName = programSource.Key, Source = PaSource.Program});
+							new AudioSource() { DisplayName = programSource.Value, UserName = programSource.Key, Source = PaSource.source_program});
 					}
 				}
 
@@ -486,7 +486,7 @@ namespace PAConfig.ViewModel
 					foreach (var callEventSource in callEventSources)
 					{
 						audioSourceList.Add(
-							new AudioSource() { DisplayName = callEventSource.Value, UserName = callEventSource.Key, Source = PaSource.Call });
+							new AudioSource() { DisplayName = callEventSource.Value, UserName = callEventSource.Key, Source = PaSource.local_mute });
 					}
 				}
 			}
@@ -515,7 +515,7 @@ namespace PAConfig.ViewModel
 						{
 							var prPath = $@"/domain/config/directory/dir[username='{lineSeq}']/display";
 							var program = _zap.GetData(prPath);
-							programSequence.AudioPrograms.Add(new AudioSource(){UserName = lineSeq, DisplayName = program[0].ToString(), Source = PaSource.Program});
+							programSequence.AudioPrograms.Add(new AudioSource(){UserName = lineSeq, DisplayName = program[0].ToString(), Source = PaSource.source_program});
 						}
 					}
 
@@ -535,7 +535,7 @@ namespace PAConfig.ViewModel
 					foreach (var audioOut in audioOutLines)
 					{
 						audioOutputSourceList.Add(
-							new AudioSource() { DisplayName = audioOut.Value, UserName = audioOut.Key, Source = PaSource.OutputLine });
+							new AudioSource() { DisplayName = audioOut.Value, UserName = audioOut.Key, Source = PaSource.source_output });
 					}
 				}
 			}
@@ -552,7 +552,7 @@ namespace PAConfig.ViewModel
 					foreach (var audioIn in audioInLines)
 					{
 						audioSourceWithOutputList.Add(
-							new AudioSource() { DisplayName = audioIn.Value, UserName = audioIn.Key, Source = PaSource.Line });
+							new AudioSource() { DisplayName = audioIn.Value, UserName = audioIn.Key, Source = PaSource.source_line });
 					}
 				}
 				List<KeyValuePair<string, string>> outFaultLines = _zap.GetFaultIndicationOutputLines();
@@ -561,7 +561,7 @@ namespace PAConfig.ViewModel
 					foreach (var outFault in outFaultLines)
 					{
 						audioSourceWithOutputList.Add(
-							new AudioSource() {DisplayName = outFault.Value, UserName = outFault.Key, Source = PaSource.OutputLine});
+							new AudioSource() {DisplayName = outFault.Value, UserName = outFault.Key, Source = PaSource.source_output});
 					}
 				}
 
@@ -575,17 +575,17 @@ namespace PAConfig.ViewModel
 					{
 						if (regexMessage.Matches(audioMessage.Key).Count > 0)
 						{
-							audioSourceWithOutputList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.Message });
+							audioSourceWithOutputList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.source_msg });
 						}
 
 						if (regexClock.Matches(audioMessage.Key).Count > 0)
 						{
-							audioSourceWithOutputList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.Clock });
+							audioSourceWithOutputList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.source_chime });
 						}
 
 						if (regexTick.Matches(audioMessage.Key).Count > 0)
 						{
-							audioSourceWithOutputList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.Tick });
+							audioSourceWithOutputList.Add(new AudioSource() { DisplayName = audioMessage.Value, UserName = audioMessage.Key, Source = PaSource.source_tickt });
 						}
 					}
 				}
@@ -596,7 +596,7 @@ namespace PAConfig.ViewModel
 					foreach (var alarmSignal in alarmSignals)
 					{
 						audioSourceWithOutputList.Add(
-							new AudioSource() { DisplayName = alarmSignal.Value, UserName = alarmSignal.Key, Source = PaSource.Alarm });
+							new AudioSource() { DisplayName = alarmSignal.Value, UserName = alarmSignal.Key, Source = PaSource.source_alarm });
 					}
 				}
 
@@ -606,7 +606,7 @@ namespace PAConfig.ViewModel
 					foreach (var programSource in programSources)
 					{
 						audioSourceWithOutputList.Add(
-							new AudioSource() { DisplayName = programSource.Value, UserName = programSource.Key, Source = PaSource.Program});
+							new AudioSource() { DisplayName = programSource.Value, UserName = programSource.Key, Source = PaSource.source_program});
 					}
 				}
 
@@ -616,7 +616,7 @@ namespace PAConfig.ViewModel
 					foreach (var callEventSource in callEventSources)
 					{
 						audioSourceWithOutputList.Add(
-							new AudioSource() { DisplayName = callEventSource.Value, UserName = callEventSource.Key, Source = PaSource.Call });
+							new AudioSource() { DisplayName = callEventSource.Value, UserName = callEventSource.Key, Source = PaSource.local_mute });
 					}
 				}
 

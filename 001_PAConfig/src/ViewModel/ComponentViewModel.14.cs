@@ -228,7 +228,7 @@ namespace PAConfig.ViewModel
 					{
 						// An unparsable priority is logged and left at None, so one bad entry does
 						// not stop the rest from loading.
-						FaultPriority priority = FaultPriority.None;
+						FaultPriority priority = FaultPriority.none;
 						try
 						{
 							priority = (FaultPriority)Enum.Parse(typeof(FaultPriority), item.Item3);

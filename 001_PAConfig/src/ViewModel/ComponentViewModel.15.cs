@@ -208,7 +208,7 @@ namespace PAConfig.ViewModel
                 SiAuto.Main.LogString("Device CommentData", xml_config);
                 data.Close();
 
-                addResult = EditData("/comments", ZapOperation.CREATE, xml_config);
+                addResult = EditData("/comments", ZapOperation.Create, xml_config);
             }
             if (loadEndpoint)
             {
@@ -446,7 +446,7 @@ namespace PAConfig.ViewModel
             {
                 xml_config = CommonFunctions.FormatEndpointConfigString(data, new_id, 1, false).Item1;
                 SiAuto.Main.LogString("SipTrunk ConfigData", xml_config);
-                EditData("/domain/config/sip_trunks", ZapOperation.CREATE, xml_config);
+                EditData("/domain/config/sip_trunks", ZapOperation.Create, xml_config);
             }
             // Update the comment with proper data
             xml_comment = CommonFunctions.PrettyPrintXmlString(newEndpointData.CommentData.InnerXml);
@@ -454,7 +454,7 @@ namespace PAConfig.ViewModel
             {
                 xml_comment = CommonFunctions.FormatEndpointConfigString(data, new_id, 1, false).Item1;
                 SiAuto.Main.LogString("SipTrunk CommentData", xml_comment);
-                EditData("/comments", ZapOperation.CREATE, xml_comment);
+                EditData("/comments", ZapOperation.Create, xml_comment);
             }
 
             return new SipTrunkItem(parent, newEndpointData.Name, newEndpointData.DeviceImage)
@@ -677,7 +677,7 @@ namespace PAConfig.ViewModel
             string xmltagdata = passedData.Value;
             string path = node.XPath + "/keys";
 
-            EditData(path, ZapOperation.SET, xmltagdata);
+            EditData(path, ZapOperation.Set, xmltagdata);
 
             await ReloadDataTreeAsync(this.SelectedNodeItem, ComponentTreeView);
         }
@@ -791,7 +791,7 @@ namespace PAConfig.ViewModel
             // value.
             if (Regex.Match(userName, @"^\d{2}2\d{2,}0").Success && value.Equals("in_primary"))
             {
-                EditData(xml_path, ZapOperation.REMOVE, "", false, false);
+                EditData(xml_path, ZapOperation.Delete, "", false, false);
             }
             else
             {
@@ -818,7 +818,7 @@ namespace PAConfig.ViewModel
             string xmlData = "<destination><name>remote-1</name><remote><address>" + sysLogIpaddr + "</address><port>514</port><protocol>udp</protocol></remote><filter><facility>local0</facility><severity>debug</severity></filter></destination>";
             // An empty address removes the remote-1 destination. Otherwise it is merged with port
             // 514, UDP, facility local0 and severity debug.
-            EditData(xmlPath, string.IsNullOrEmpty(sysLogIpaddr) ? ZapOperation.REMOVE : ZapOperation.MERGE_CONFIG, xmlData, false, false);
+            EditData(xmlPath, string.IsNullOrEmpty(sysLogIpaddr) ? ZapOperation.Delete : ZapOperation.MERGE_CONFIG, xmlData, false, false);
         }
 
         private void SetEndpointItemAudioDeviceMode()

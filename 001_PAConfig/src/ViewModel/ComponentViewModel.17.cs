@@ -79,7 +79,7 @@ namespace PAConfig.ViewModel
 
             // With no receivers and no matching endpoints the target is deleted rather than
             // written as an empty avc_target element.
-            EditData(stAddrHostnameModPath, iCnt > 0 ? ZapOperation.EDIT : ZapOperation.DELETE, st_xml_hostname_mod.ToString(), false, false);
+            EditData(stAddrHostnameModPath, iCnt > 0 ? ZapOperation.EDIT : ZapOperation.Delete, st_xml_hostname_mod.ToString(), false, false);
         }
 
         // This only deals with receiving the remote systems/receivers etc.
@@ -158,9 +158,9 @@ namespace PAConfig.ViewModel
                     }
 
                     // When receivers exist, assign player destination first. (Same check as above.)
-                    EditData($"{st_avc_player_path}", iCnt > 0 ? ZapOperation.ADD : ZapOperation.DELETE, st_xml_avc_player_mod, false, false);
+                    EditData($"{st_avc_player_path}", iCnt > 0 ? ZapOperation.Add : ZapOperation.Delete, st_xml_avc_player_mod, false, false);
 
-                    EditData(st_avc_mod_path, iCnt > 0 ? ZapOperation.ADD : ZapOperation.DELETE, st_xml_mod.ToString(), false, false);
+                    EditData(st_avc_mod_path, iCnt > 0 ? ZapOperation.Add : ZapOperation.Delete, st_xml_mod.ToString(), false, false);
                 }
                 else
                 {
@@ -272,7 +272,7 @@ namespace PAConfig.ViewModel
                 // Audio program directory entries are written only if this edit succeeds.
                 if (EditData(
                         $"/config_endpoints/endpoints/endpoint[username='{endpointUsername}']/config/lines/line[kid='{st_kid}']",
-                        node.LineInKid.Equals("ln1") || node.LineInKid.Equals("ln2") ? ZapOperation.EDIT : ZapOperation.ADD,
+                        node.LineInKid.Equals("ln1") || node.LineInKid.Equals("ln2") ? ZapOperation.EDIT : ZapOperation.Add,
                         st_xml)
                     && node.AudioPrograms.Count > 0)
                 {
@@ -284,7 +284,7 @@ namespace PAConfig.ViewModel
                             $"<line_id>{st_kid}</line_id>" +
                             $"</dir>";
 
-                        EditData($"/domain/config/directory/dir[username='{prog.GetProgramUsername()}']", ZapOperation.ADD, st_xml);
+                        EditData($"/domain/config/directory/dir[username='{prog.GetProgramUsername()}']", ZapOperation.Add, st_xml);
                     }
                 }
             }

@@ -299,7 +299,7 @@ namespace PAConfig.ViewModel
 						// element itself, not on a child such as on_action.
 						var gpioXpath = item.XPath.Substring(0, item.XPath.LastIndexOf(']') + 1);
 
-						EditData(gpioXpath + "/gpio_type", ZapOperation.REPLACE, "<gpio_type>gpi</gpio_type>");
+						EditData(gpioXpath + "/gpio_type", ZapOperation.Replace, "<gpio_type>gpi</gpio_type>");
 					}
 
 					// The last path segment becomes the element name, e.g. ".../on_action" yields
@@ -321,11 +321,11 @@ namespace PAConfig.ViewModel
 					// The existing on/off actions are deleted and gpio_type forced to gpo before
 					// the append, so the node ends up holding one consistent output configuration.
 					comment = item.XPath + "/on_action";
-					EditData(comment, ZapOperation.DELETE, "", false, false);
+					EditData(comment, ZapOperation.Delete, "", false, false);
 					comment = item.XPath + "/off_action";
-					EditData(comment, ZapOperation.DELETE, "", false, false);
+					EditData(comment, ZapOperation.Delete, "", false, false);
 					comment = item.XPath + "/gpio_type";
-					EditData(comment, ZapOperation.REPLACE, "<gpio_type>gpo</gpio_type>", false, false);
+					EditData(comment, ZapOperation.Replace, "<gpio_type>gpo</gpio_type>", false, false);
 				}
 
 				//this copy-paste implementation is extra-ordinary, because PACS actions are not independent stuff like RemUIs, they are
@@ -405,7 +405,7 @@ namespace PAConfig.ViewModel
 
 			// Comments, header and reload happen only after the append succeeds; on failure the
 			// view is just told pasting finished.
-			if (EditData(comment, ZapOperation.APPEND, restoreType))
+			if (EditData(comment, ZapOperation.Append, restoreType))
 			{
 				SetComment(comment, actionToBePasted[1]);
 				// ActionToBePasted has 2 different semicolon separated strings, each can have 2 parts. The first semicolon string has the name of

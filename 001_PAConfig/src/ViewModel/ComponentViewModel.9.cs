@@ -29,18 +29,18 @@ namespace PAConfig.ViewModel
                 endpointItem.EndpointType.Equals("_ESC1_SSC"))
             {
                 retVal = this._zap.EditData($"{endpointItem.XPath}/lines/line[kid='ln1']", 
-                    ZapOperation.delete, string.Empty, false);
+                    ZapOperation.Delete, string.Empty, false);
             }
             else if (endpointItem.DeviceModel.Equals("TKIS-2") || 
                 endpointItem.DeviceModel.Equals("LCM-A") || endpointItem.DeviceModel.Equals("1670-Analog-Amplifier_TKIS-2"))
             {
                 retVal = this._zap.EditData($"{endpointItem.XPath}/lines/line[kid='mic']",
-                    ZapOperation.delete, string.Empty, false);
+                    ZapOperation.Delete, string.Empty, false);
             }
             else if (endpointItem.DeviceModel.Equals("TKIE-1") || endpointItem.DeviceModel.Equals("TKIE-2"))
             {
                 retVal = this._zap.EditData($"{endpointItem.XPath}/lines/line[kid='ln_in']",
-                    ZapOperation.delete, string.Empty, false);
+                    ZapOperation.Delete, string.Empty, false);
             }
 
             return retVal;
@@ -199,7 +199,7 @@ namespace PAConfig.ViewModel
                     // The fail_mode element is left out entirely when FailMode is empty, rather
                     // than written empty.
                     var failMode = string.IsNullOrEmpty(outputAction.FailMode) ? string.Empty : $"<fail_mode>{outputAction.FailMode}</fail_mode>";
-                    EditData(data.Key, ZapOperation.add,
+                    EditData(data.Key, ZapOperation.Add,
                         $"<gpio><kid>{kid}</kid><gpio_type>gpo</gpio_type><idle_mode>{outputAction.IdleState}</idle_mode>{failMode}<delay>{outputAction.GpoDelay}</delay></gpio>", false, false);
                 }
             }
@@ -209,7 +209,7 @@ namespace PAConfig.ViewModel
             commentPath = $"{data.Key}/gpo_function";
 
 
-            this.EditData(commentPath, ZapOperation.add, strData);
+            this.EditData(commentPath, ZapOperation.Add, strData);
             // The comment text is "Name;UserComment", for example "Alarm;lobby", and stays
             // "Alarm;" when the comment is empty.
             this.SetComment(commentPath, $"{outputAction.Name};{outputAction.UserComment}");

@@ -101,7 +101,7 @@ namespace PAConfig.ViewModel
 
             RegisterMessages();
 
-            _contentState = ContentState.Hide;
+            _contentState = ContentState.Hidden;
             // The initial connecting-lines state comes from the saved user settings.
             _showConnectingLines = Settings.Default.ShowConnectingLines;
         }

@@ -1739,7 +1739,7 @@ namespace PAConfig.ViewModel
         private void OnReceiveAudioSourcesList(List<AudioSource> list)
         {
             _alsoInlcude = new CollectionViewSource { Source = new Dictionary<string, string>() };
-            foreach (var source in list.Where(s => s.Source == PaSource.Also && s.UserName.EndsWith("0")))
+            foreach (var source in list.Where(s => s.Source == PaSource.source_line && s.UserName.EndsWith("0")))
             {
                 // The model request is synchronous, so receivedFromRequest is set when this
                 // returns.

@@ -2400,7 +2400,7 @@ namespace PAConfig.ViewModel
             var newItem = new AudioSource()
             {
                 DisplayName = displayName,
-                Source = PaSource.Input,
+                Source = PaSource.source_line,
                 UserName = ""
             };
             var sources = (IList<AudioSource>)_audioSources.Source;
@@ -2416,7 +2416,7 @@ namespace PAConfig.ViewModel
             var newItem = new AudioSource()
             {
                 DisplayName = displayName,
-                Source = PaSource.Input,
+                Source = PaSource.source_line,
                 UserName = ""
             };
             var sources = (IList<AudioSource>)_audioSources.Source;
@@ -2435,7 +2435,7 @@ namespace PAConfig.ViewModel
             var newItem = new AudioSource()
             {
                 DisplayName = displayName,
-                Source = PaSource.Output2,
+                Source = PaSource.source_output,
                 UserName = ""
             };
             var sources = (IList<AudioSource>)_audioFeedbackSources.Source;
@@ -2451,7 +2451,7 @@ namespace PAConfig.ViewModel
             var newItem = new AudioSource()
             {
                 DisplayName = displayName,
-                Source = PaSource.Output2,
+                Source = PaSource.source_output,
                 UserName = ""
             };
 
@@ -3205,54 +3205,54 @@ namespace PAConfig.ViewModel
 
         private static bool AlarmFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Alarm;
+            return (obj as AudioSource).Source == PaSource.source_alarm;
         }
 
         private static bool MessageFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Message;
+            return (obj as AudioSource).Source == PaSource.source_msg;
         }
 
         private static bool ProgramFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Program;
+            return (obj as AudioSource).Source == PaSource.source_program;
         }
 
         private static bool LineFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Input;
+            return (obj as AudioSource).Source == PaSource.source_line;
         }
 
         private static bool OutputLineFilter(object obj)
         {
             var item = obj as AudioSource;
-            return item.Source == PaSource.Output2 && !(item.DisplayName.EndsWith("ch1"));
+            return item.Source == PaSource.source_output && !(item.DisplayName.EndsWith("ch1"));
         }
 
         private static bool InputLineFilter(object obj)
         {
             var item = obj as AudioSource;
-            return (item.Source == PaSource.Input || item.Source == PaSource.Program) && (!item.DisplayName.EndsWith("main")) &&
+            return (item.Source == PaSource.source_line || item.Source == PaSource.source_program) && (!item.DisplayName.EndsWith("main")) &&
                    (!item.DisplayName.EndsWith("ln_out"));
         }
         private static bool LocalMuteFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.LocalMute;
+            return (obj as AudioSource).Source == PaSource.local_mute;
         }
 
         private static bool ChimeFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Chime;
+            return (obj as AudioSource).Source == PaSource.source_chime;
         }
 
         private static bool TickToneFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.TickTone;
+            return (obj as AudioSource).Source == PaSource.source_tickt;
         }
 
         private static bool ExcludeChimeFilter(object obj)
         {
-            return (obj as AudioSource).Source != PaSource.Chime;
+            return (obj as AudioSource).Source != PaSource.source_chime;
         }
 
         private static bool ToggleFilter(object obj)
@@ -3319,7 +3319,7 @@ namespace PAConfig.ViewModel
                 return true;
             }
 
-            return (obj as DomainStatus).Domain == DomainValues.DomainA;
+            return (obj as DomainStatus).Domain == DomainValues.domain_A;
         }
 
         private bool FilterByModel(object obj)
@@ -4233,9 +4233,9 @@ namespace PAConfig.ViewModel
         {
             return new List<OnAlarmAction>
             {
-                new OnAlarmAction { Name = "On Alarm start and stop", Action = OnAlarmCancel.AlarmCancelAll },
-                new OnAlarmAction { Name = "On Alarm start", Action = OnAlarmCancel.AlarmCancelStart },
-                new OnAlarmAction { Name = "On Alarm stop", Action = OnAlarmCancel.AlarmCancelStop }
+                new OnAlarmAction { Name = "On Alarm start and stop", Action = OnAlarmCancel.cancel },
+                new OnAlarmAction { Name = "On Alarm start", Action = OnAlarmCancel.cancel_start },
+                new OnAlarmAction { Name = "On Alarm stop", Action = OnAlarmCancel.cancel_stop }
             };
         }
 
@@ -4243,11 +4243,11 @@ namespace PAConfig.ViewModel
         {
             return new List<FaultPriorityLevel>
             {
-                new FaultPriorityLevel { Name = "Emergency", Priority = FaultPriority.Emergency },
-                new FaultPriorityLevel { Name = "Alert", Priority = FaultPriority.Alert },
-                new FaultPriorityLevel { Name = "Critical", Priority = FaultPriority.Critical },
-                new FaultPriorityLevel { Name = "Error", Priority = FaultPriority.Error },
-                new FaultPriorityLevel { Name = "Warning", Priority = FaultPriority.Warning },
+                new FaultPriorityLevel { Name = "Emergency", Priority = FaultPriority.emerg },
+                new FaultPriorityLevel { Name = "Alert", Priority = FaultPriority.alert },
+                new FaultPriorityLevel { Name = "Critical", Priority = FaultPriority.crit },
+                new FaultPriorityLevel { Name = "Error", Priority = FaultPriority.err },
+                new FaultPriorityLevel { Name = "Warning", Priority = FaultPriority.warning },
             };
         }
 
@@ -4255,9 +4255,9 @@ namespace PAConfig.ViewModel
         {
             return new List<DomainStatus>
             {
-                new DomainStatus { Name = "System A", Domain = DomainValues.DomainA },
-                new DomainStatus { Name = "System B", Domain = DomainValues.DomainB },
-                new DomainStatus { Name = "System A and B", Domain = DomainValues.DomainAB },
+                new DomainStatus { Name = "System A", Domain = DomainValues.domain_A },
+                new DomainStatus { Name = "System B", Domain = DomainValues.domain_B },
+                new DomainStatus { Name = "System A and B", Domain = DomainValues.domain_A_and_B },
             };
         }
 
@@ -4489,7 +4489,7 @@ namespace PAConfig.ViewModel
 
             // Input sources whose usernames end in "0" are looked up for device model; the
             // matching panel models are also offered as destinations.
-            foreach (var item in list.Where(s => s.Source == PaSource.Input && s.UserName.EndsWith("0")))
+            foreach (var item in list.Where(s => s.Source == PaSource.source_line && s.UserName.EndsWith("0")))
             {
                 RequestDeviceModel(item.UserName);
                 // Assumes the config request answers synchronously through the callback; otherwise
@@ -4559,7 +4559,7 @@ namespace PAConfig.ViewModel
             if (_stepDestinations == null)
             {
                 var dict = new Dictionary<string, string>();
-                foreach (var item in list.Where(s => s.Source == PaSource.Output2))
+                foreach (var item in list.Where(s => s.Source == PaSource.source_output))
                 {
                     dict.Add(item.UserName, item.DisplayName);
                 }
@@ -4568,7 +4568,7 @@ namespace PAConfig.ViewModel
             }
             else
             {
-                foreach (var item in list.Where(s => s.Source == PaSource.Output2))
+                foreach (var item in list.Where(s => s.Source == PaSource.source_output))
                 {
                     if ((_stepDestinations.Source as Dictionary<string, string>).ContainsKey(item.UserName))
                     {

@@ -1509,7 +1509,7 @@ namespace PAConfig.ViewModel
             {
                 foreach (var value in _faultStateList.Source as List<FaultState>)
                 {
-                    if (value.State == SrcState.any)
+                    if (value.State == SrcState.all)
                     {
                         SelectedFaultState = value;
                         break;
@@ -1958,7 +1958,7 @@ namespace PAConfig.ViewModel
             List<ZapDestination> result = new List<ZapDestination>();
             result.Add(new ZapDestination("System A", ZapServerType.system_A));
             result.Add(new ZapDestination("System B", ZapServerType.system_B));
-            result.Add(new ZapDestination("System A and B", ZapServerType.system_AB));
+            result.Add(new ZapDestination("System A and B", ZapServerType.system_A_and_B));
             return result;
         }
 
@@ -1973,19 +1973,19 @@ namespace PAConfig.ViewModel
         private static List<FaultPriorityLevel> GetFaultPriorityLevels()
         {
             List<FaultPriorityLevel> result = new List<FaultPriorityLevel>();
-            result.Add(new FaultPriorityLevel() { Name = "Emergency", Priority = FaultPriority.emergency });
+            result.Add(new FaultPriorityLevel() { Name = "Emergency", Priority = FaultPriority.emerg });
             result.Add(new FaultPriorityLevel() { Name = "Alert", Priority = FaultPriority.alert });
-            result.Add(new FaultPriorityLevel() { Name = "Critical", Priority = FaultPriority.critical });
-            result.Add(new FaultPriorityLevel() { Name = "Error", Priority = FaultPriority.error });
+            result.Add(new FaultPriorityLevel() { Name = "Critical", Priority = FaultPriority.crit });
+            result.Add(new FaultPriorityLevel() { Name = "Error", Priority = FaultPriority.err });
             return result;
         }
 
         private static List<FaultState> GetFaultStates()
         {
             List<FaultState> result = new List<FaultState>();
-            result.Add(new FaultState("Any", SrcState.any));
+            result.Add(new FaultState("Any", SrcState.all));
             result.Add(new FaultState("Active", SrcState.active));
-            result.Add(new FaultState("Not Acknowledged", SrcState.notAcknowledged));
+            result.Add(new FaultState("Not Acknowledged", SrcState.Acked));
             return result;
         }
 
@@ -2155,7 +2155,7 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.emergency ||
+            return (src.SysMsgLevel == FaultPriority.emerg ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2173,7 +2173,7 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.critical ||
+            return (src.SysMsgLevel == FaultPriority.crit ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2182,7 +2182,7 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.error ||
+            return (src.SysMsgLevel == FaultPriority.err ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2191,7 +2191,7 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.emergency ||
+            return (src.SysMsgLevel == FaultPriority.emerg ||
                     src.SysMsgLevel == FaultPriority.alert ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
@@ -2201,8 +2201,8 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.emergency ||
-                    src.SysMsgLevel == FaultPriority.critical ||
+            return (src.SysMsgLevel == FaultPriority.emerg ||
+                    src.SysMsgLevel == FaultPriority.crit ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2211,8 +2211,8 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.emergency ||
-                    src.SysMsgLevel == FaultPriority.error ||
+            return (src.SysMsgLevel == FaultPriority.emerg ||
+                    src.SysMsgLevel == FaultPriority.err ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2222,7 +2222,7 @@ namespace PAConfig.ViewModel
             if (string.IsNullOrEmpty(src.Label))
                 return false;
             return (src.SysMsgLevel == FaultPriority.alert ||
-                    src.SysMsgLevel == FaultPriority.critical ||
+                    src.SysMsgLevel == FaultPriority.crit ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2232,7 +2232,7 @@ namespace PAConfig.ViewModel
             if (string.IsNullOrEmpty(src.Label))
                 return false;
             return (src.SysMsgLevel == FaultPriority.alert ||
-                    src.SysMsgLevel == FaultPriority.error ||
+                    src.SysMsgLevel == FaultPriority.err ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2241,8 +2241,8 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.critical ||
-                    src.SysMsgLevel == FaultPriority.error ||
+            return (src.SysMsgLevel == FaultPriority.crit ||
+                    src.SysMsgLevel == FaultPriority.err ||
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2251,9 +2251,9 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.emergency ||
+            return (src.SysMsgLevel == FaultPriority.emerg ||
                     src.SysMsgLevel == FaultPriority.alert ||
-                    src.SysMsgLevel == FaultPriority.critical || 
+                    src.SysMsgLevel == FaultPriority.crit || 
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2262,9 +2262,9 @@ namespace PAConfig.ViewModel
             MsgData src = ((MsgData)obj);
             if (string.IsNullOrEmpty(src.Label))
                 return false;
-            return (src.SysMsgLevel == FaultPriority.emergency ||
+            return (src.SysMsgLevel == FaultPriority.emerg ||
                     src.SysMsgLevel == FaultPriority.alert ||
-                    src.SysMsgLevel == FaultPriority.error || 
+                    src.SysMsgLevel == FaultPriority.err || 
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2274,8 +2274,8 @@ namespace PAConfig.ViewModel
             if (string.IsNullOrEmpty(src.Label))
                 return false;
             return (src.SysMsgLevel == FaultPriority.alert ||
-                    src.SysMsgLevel == FaultPriority.critical ||
-                    src.SysMsgLevel == FaultPriority.error || 
+                    src.SysMsgLevel == FaultPriority.crit ||
+                    src.SysMsgLevel == FaultPriority.err || 
                     src.SysMsgLevel == FaultPriority.mixedPriorities);
         }
 
@@ -2493,7 +2493,7 @@ namespace PAConfig.ViewModel
             {
                 // This changes the State of the selected FaultState object itself, rather than
                 // selecting the "Any" entry.
-                SelectedFaultState.State = SrcState.any;
+                SelectedFaultState.State = SrcState.all;
                 RefreshFilterScript();
             }
         }
@@ -2530,7 +2530,7 @@ namespace PAConfig.ViewModel
                 }
                 else if (levelList.Count == 1)
                 {
-                    if (levelList.Contains(FaultPriority.emergency))
+                    if (levelList.Contains(FaultPriority.emerg))
                     {
                         _systemMessageList.View.Filter = emergencyFilter;
                     }
@@ -2538,67 +2538,67 @@ namespace PAConfig.ViewModel
                     {
                         _systemMessageList.View.Filter = alertFilter;
                     }
-                    else if (levelList.Contains(FaultPriority.critical))
+                    else if (levelList.Contains(FaultPriority.crit))
                     {
                         _systemMessageList.View.Filter = criticalFilter;
                     }
-                    else if (levelList.Contains(FaultPriority.error))
+                    else if (levelList.Contains(FaultPriority.err))
                     {
                         _systemMessageList.View.Filter = errorFilter;
                     }
                 }
                 else if (levelList.Count == 2)
                 {
-                    if (levelList.Contains(FaultPriority.emergency)
+                    if (levelList.Contains(FaultPriority.emerg)
                         && levelList.Contains(FaultPriority.alert))
                     {
                         _systemMessageList.View.Filter = emergencyAlertFilter;
                     }
-                    else if (levelList.Contains(FaultPriority.emergency)
-                        && levelList.Contains(FaultPriority.critical))
+                    else if (levelList.Contains(FaultPriority.emerg)
+                        && levelList.Contains(FaultPriority.crit))
                     {
                         _systemMessageList.View.Filter = emergencyCriticalFilter;
                     }
-                    else if (levelList.Contains(FaultPriority.emergency)
-                        && levelList.Contains(FaultPriority.error))
+                    else if (levelList.Contains(FaultPriority.emerg)
+                        && levelList.Contains(FaultPriority.err))
                     {
                         _systemMessageList.View.Filter = emergencyErrorFilter;
                     }
 
                     else if (levelList.Contains(FaultPriority.alert)
-                        && levelList.Contains(FaultPriority.critical))
+                        && levelList.Contains(FaultPriority.crit))
                     {
                         _systemMessageList.View.Filter = alertCriticalFilter;
                     }
                     else if (levelList.Contains(FaultPriority.alert)
-                        && levelList.Contains(FaultPriority.error))
+                        && levelList.Contains(FaultPriority.err))
                     {
                         _systemMessageList.View.Filter = alertErrorFilter;
                     }
 
-                    else if (levelList.Contains(FaultPriority.critical)
-                        && levelList.Contains(FaultPriority.error))
+                    else if (levelList.Contains(FaultPriority.crit)
+                        && levelList.Contains(FaultPriority.err))
                     {
                         _systemMessageList.View.Filter = criticalErrorFilter;
                     }
                 }
                 else if (levelList.Count == 3)
                 {
-                    if (levelList.Contains(FaultPriority.emergency)
+                    if (levelList.Contains(FaultPriority.emerg)
                         && levelList.Contains(FaultPriority.alert)
-                        && levelList.Contains(FaultPriority.critical))
+                        && levelList.Contains(FaultPriority.crit))
                     {
                         _systemMessageList.View.Filter = emergencyAlertCriticalFilter;
                     }
-                    else if (levelList.Contains(FaultPriority.emergency)
+                    else if (levelList.Contains(FaultPriority.emerg)
                         && levelList.Contains(FaultPriority.alert)
-                        && levelList.Contains(FaultPriority.error))
+                        && levelList.Contains(FaultPriority.err))
                     {
                         _systemMessageList.View.Filter = emergencyAlertErrorFilter;
                     }
                     else if (levelList.Contains(FaultPriority.alert)
-                        && levelList.Contains(FaultPriority.critical)
-                        && levelList.Contains(FaultPriority.error))
+                        && levelList.Contains(FaultPriority.crit)
+                        && levelList.Contains(FaultPriority.err))
                     {
                         _systemMessageList.View.Filter = alertCriticalErrorFilter;
                     }
@@ -2720,7 +2720,7 @@ namespace PAConfig.ViewModel
                 FilterScript.FilterZonesAndLines.AddRange(SelectedSource.Select(z => z.UserName).ToList());
             FilterScript.FilterLevels = SelectedPriorityLevels.Select(z => z.Priority.ToString()).ToList();
             // The "Any" state and no state are both written as an empty state.
-            if(SelectedFaultState != null && SelectedFaultState.State != SrcState.any)
+            if(SelectedFaultState != null && SelectedFaultState.State != SrcState.all)
                 FilterScript.FilterState = SelectedFaultState.State.ToString();
             else
                 FilterScript.FilterState = string.Empty;

@@ -190,9 +190,9 @@ namespace PAConfig.ViewModel
         {
             return new List<LedBrightnessMode>
             {
-                new LedBrightnessMode { Name = "Local Controlled Brightness", Mode = LedMode.LocalControlledBrightness },
-                new LedBrightnessMode { Name = "Master Controlled Brightness", Mode = LedMode.MasterControlledBrightness },
-                new LedBrightnessMode { Name = "Local Ambient light sensor Controlled Brightness", Mode = LedMode.LocalAmbientControlledBrightness }
+                new LedBrightnessMode { Name = "Local Controlled Brightness", Mode = LedMode.local },
+                new LedBrightnessMode { Name = "Master Controlled Brightness", Mode = LedMode.master },
+                new LedBrightnessMode { Name = "Local Ambient light sensor Controlled Brightness", Mode = LedMode.sensor }
             };
 
         }

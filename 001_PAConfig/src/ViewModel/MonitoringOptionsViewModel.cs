@@ -119,7 +119,7 @@ namespace PAConfig.ViewModel
 				_monitoringOptions.Mode = _selectedMode.Mode.ToString();
 
 				// general
-				if (_selectedMode.Mode == MonitoringMode.Off)
+				if (_selectedMode.Mode == MonitoringMode.off)
 				{
 					EnableLetMonitoring = false;
 					EnableSlmMonitoring = false;
@@ -127,13 +127,13 @@ namespace PAConfig.ViewModel
 				}
 
 				// use system setting
-				if (originalValue.Mode == MonitoringMode.Off && !ReferenceEquals(_selectedMode, originalValue))
+				if (originalValue.Mode == MonitoringMode.off && !ReferenceEquals(_selectedMode, originalValue))
 				{
 					UseSystemSetting = true;
 				}
 
 				// suspend monitoring
-				if (_selectedMode.Mode != MonitoringMode.Continuous)
+				if (_selectedMode.Mode != MonitoringMode.continuous)
 				{
 					SuspendMonitoring = false;
 					EnableRemoveLetFaults = false;
@@ -163,13 +163,13 @@ namespace PAConfig.ViewModel
 			{
 				_monitoringOptions.EnableLetMonitoring = value;
 
-				if (_selectedMode.Mode == MonitoringMode.Manual && !_monitoringOptions.EnableLetMonitoring)
+				if (_selectedMode.Mode == MonitoringMode.manual && !_monitoringOptions.EnableLetMonitoring)
 				{
 					EnableRemoveLetFaults = false;
 				}
 
 				// Turning on a check in Continuous mode also switches suspension on.
-				if (_selectedMode.Mode == MonitoringMode.Continuous && _monitoringOptions.EnableLetMonitoring)
+				if (_selectedMode.Mode == MonitoringMode.continuous && _monitoringOptions.EnableLetMonitoring)
 				{
 					SuspendMonitoring = true;
 				}
@@ -199,12 +199,12 @@ namespace PAConfig.ViewModel
 					EnableGroundFault = _defaultVaules.EnableGroundFault;
 				}
 
-				if (_selectedMode.Mode == MonitoringMode.Manual && !_monitoringOptions.EnableSlmMonitoring)
+				if (_selectedMode.Mode == MonitoringMode.manual && !_monitoringOptions.EnableSlmMonitoring)
 				{
 					EnableRemoveSlmFaults = false;
 				}
 
-				if (_selectedMode.Mode == MonitoringMode.Continuous && _monitoringOptions.EnableSlmMonitoring)
+				if (_selectedMode.Mode == MonitoringMode.continuous && _monitoringOptions.EnableSlmMonitoring)
 				{
 					SuspendMonitoring = true;
 				}
@@ -295,12 +295,12 @@ namespace PAConfig.ViewModel
 
 		public bool SuspendMonitoringOptions
 		{
-			get { return SelectedMode.Mode.Equals(MonitoringMode.Continuous) && (EnableLetMonitoring || EnableSlmMonitoring); }
+			get { return SelectedMode.Mode.Equals(MonitoringMode.continuous) && (EnableLetMonitoring || EnableSlmMonitoring); }
 		}
 
 		public bool ManualMonitoringOptions
 		{
-			get { return SelectedMode.Mode.Equals(MonitoringMode.Manual) && (EnableLetMonitoring || EnableSlmMonitoring); }
+			get { return SelectedMode.Mode.Equals(MonitoringMode.manual) && (EnableLetMonitoring || EnableSlmMonitoring); }
 		}
 
 		public bool SuspendMonitoring
@@ -475,17 +475,17 @@ namespace PAConfig.ViewModel
 				new MonitorMode
 				{
 					Name = Strings.MonitorMode_OffLabel,
-					Mode = MonitoringMode.Off
+					Mode = MonitoringMode.off
 				},
 				new MonitorMode
 				{
 					Name = Strings.MonitorMode_ContinuousLabel,
-					Mode = MonitoringMode.Continuous
+					Mode = MonitoringMode.continuous
 				},
 				new MonitorMode
 				{
 					Name = Strings.MonitorMode_ManualLabel,
-					Mode = MonitoringMode.Manual
+					Mode = MonitoringMode.manual
 				}
 			};
 		}

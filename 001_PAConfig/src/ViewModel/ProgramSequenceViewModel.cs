@@ -279,7 +279,7 @@ namespace PAConfig.ViewModel
 
         private static bool programFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Programs;
+            return (obj as AudioSource).Source == PaSource.source_program;
         }
 
         /// <summary>

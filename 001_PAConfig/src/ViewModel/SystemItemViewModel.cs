@@ -903,7 +903,7 @@ namespace PAConfig.ViewModel
             SiAuto.Main.LogMessage("Added New Message");
             _messageInsertMode = true;
             PendingMessageChanges = true;
-            SelectedMessage.Source = PaSource.Message;
+            SelectedMessage.Source = PaSource.source_msg;
             SelectedMessage.BeginEdit();
             Messenger.Default.Send("audio_message", "getNextDirno");
             Messenger.Default.Send("audio_message", "getNextFilenameIndex");
@@ -958,7 +958,7 @@ namespace PAConfig.ViewModel
             SiAuto.Main.LogMessage("Added New Chime");
             _chimeInsertMode = true;
             PendingChimeChanges = true;
-            SelectedChime.Source = PaSource.Chime;
+            SelectedChime.Source = PaSource.source_chime;
             SelectedChime.BeginEdit();
             Messenger.Default.Send("chime", "getNextDirno");
             Messenger.Default.Send("chime", "getNextFilenameIndex");
@@ -1012,7 +1012,7 @@ namespace PAConfig.ViewModel
             SiAuto.Main.LogMessage("Added New Program");
             _programInsertMode = true;
             PendingProgramChanges = true;
-            SelectedProgram.Source = PaSource.Program;
+            SelectedProgram.Source = PaSource.source_program;
             SelectedProgram.BeginEdit();
             Messenger.Default.Send("audio_program", "getNextDirno");
         }
@@ -1066,7 +1066,7 @@ namespace PAConfig.ViewModel
             SiAuto.Main.LogMessage("Added New Local Mute");
             _localMuteInsertMode = true;
             PendingLocalMuteChanges = true;
-            SelectedLocalMute.Source = PaSource.LocalMute;
+            SelectedLocalMute.Source = PaSource.local_mute;
             SelectedLocalMute.BeginEdit();
             Messenger.Default.Send("call_event", "getNextDirno");
         }
@@ -1816,7 +1816,7 @@ namespace PAConfig.ViewModel
             // Edits to them therefore do not change the objects in the received list.
             _messageSource = new ObservableCollection<MessageAudioSource>();
 
-            tmpList = list.FindAll(x => x.Source == PaSource.Message);
+            tmpList = list.FindAll(x => x.Source == PaSource.source_msg);
 
             foreach (var audioSource in tmpList)
             {
@@ -1836,7 +1836,7 @@ namespace PAConfig.ViewModel
 
             _chimeSource = new ObservableCollection<MessageAudioSource>();
 
-            tmpList = list.FindAll(x => x.Source == PaSource.Chime);
+            tmpList = list.FindAll(x => x.Source == PaSource.source_chime);
 
             foreach (var audioSource in tmpList)
             {
@@ -1856,7 +1856,7 @@ namespace PAConfig.ViewModel
 
             _tickToneSource = new ObservableCollection<MessageAudioSource>();
 
-            tmpList = list.FindAll(x => x.Source == PaSource.TickTone);
+            tmpList = list.FindAll(x => x.Source == PaSource.source_tickt);
 
             foreach (var audioSource in tmpList)
             {
@@ -1872,14 +1872,14 @@ namespace PAConfig.ViewModel
 
             // Programs and local mutes keep the received AudioSource instances. They are not
             // copied.
-            _programSource = new ObservableCollection<AudioSource>(list.FindAll(x => x.Source == PaSource.Program));
+            _programSource = new ObservableCollection<AudioSource>(list.FindAll(x => x.Source == PaSource.source_program));
 
             ProgramSource.CollectionChanged += AudioSource_CollectionChanged;
 
             ProgramListView = new CollectionViewSource { Source = _programSource };
             ProgramListView.SortDescriptions.Add(new SortDescription("UserName", ListSortDirection.Ascending));
 
-            _localMuteSource = new ObservableCollection<AudioSource>(list.FindAll(x => x.Source == PaSource.LocalMute));
+            _localMuteSource = new ObservableCollection<AudioSource>(list.FindAll(x => x.Source == PaSource.local_mute));
 
             LocalMuteSource.CollectionChanged += AudioSource_CollectionChanged;
 
@@ -2166,17 +2166,17 @@ namespace PAConfig.ViewModel
 
         private static bool MessageFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Message;
+            return (obj as AudioSource).Source == PaSource.source_msg;
         }
 
         private static bool ProgramFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Program;
+            return (obj as AudioSource).Source == PaSource.source_program;
         }
 
         private static bool LocalMuteFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.LocalMute;
+            return (obj as AudioSource).Source == PaSource.local_mute;
         }
 
         #endregion

@@ -668,9 +668,9 @@ namespace PAConfig.ViewModel
         {
             return new List<KeyValuePair<string, AvcRemoteSelectionStrategy>>
             {
-                new KeyValuePair<string, AvcRemoteSelectionStrategy>("Highest", AvcRemoteSelectionStrategy.Highest),
-                new KeyValuePair<string, AvcRemoteSelectionStrategy>("Average", AvcRemoteSelectionStrategy.Average),
-                new KeyValuePair<string, AvcRemoteSelectionStrategy>("Average Mid", AvcRemoteSelectionStrategy.AverageMid),
+                new KeyValuePair<string, AvcRemoteSelectionStrategy>("Highest", AvcRemoteSelectionStrategy.highest),
+                new KeyValuePair<string, AvcRemoteSelectionStrategy>("Average", AvcRemoteSelectionStrategy.average),
+                new KeyValuePair<string, AvcRemoteSelectionStrategy>("Average Mid", AvcRemoteSelectionStrategy.average_mid),
             };
         }
     }

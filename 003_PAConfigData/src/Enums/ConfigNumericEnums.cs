@@ -17,7 +17,8 @@ namespace PAConfigData.Enums
     public enum SnmpAccessLevel
     {
         Disabled,
-        Read
+        Read,
+        SnmpWrite
     }
 
     public enum AccessoryType
@@ -44,13 +45,15 @@ namespace PAConfigData.Enums
     public enum FirewallInterface
     {
         eth0,
-        none
+        none,
+        Any
     }
 
     public enum IPProtocol
     {
         tcp,
-        udp
+        udp,
+        Any
     }
 
     public enum LedMode
@@ -75,7 +78,13 @@ namespace PAConfigData.Enums
     {
         SmallContent = 1,
         NormalContent = 0,
-        LargeContent = 2
+        LargeContent = 2,
+
+        // The names the views use; FluidContentStateConverter pairs them with the fluid control's
+        // sizes in this order.
+        Maximized = SmallContent,
+        Minimized = NormalContent,
+        Hidden = LargeContent
     }
 
     public enum FaultAckLevel
@@ -110,7 +119,14 @@ namespace PAConfigData.Enums
         notice,
         info,
         debug,
-        none
+        none,
+
+        // Priorities of system message types that are no fault level
+        mixedPriorities,
+        noFaultPriority,
+        NoWarning,
+        normalCall,
+        silencedByPriority
     }
     public enum AlarmActivation
     {

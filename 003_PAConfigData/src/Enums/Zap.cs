@@ -86,7 +86,25 @@ namespace PAConfigData.Enums
         AddSiblingInto,
         ReplaceAtData,
         SetData,
-        NullData
+        NullData,
+
+        // The operations the WPF part names
+        Set,
+        Append,
+        Insert,
+        Post,
+        Update,
+        Modify,
+        EditComplex,
+        AddNodeItem,
+        ReplaceSpecific,
+        REPLACE_CONFIG,
+        MERGE_CONFIG,
+        EDIT,
+        ZAP_EDIT_xPATHOP_MERGE,
+        ZAP_EDIT_xPATHOP_COPYMERGE,
+        ZAP_EDIT_xPATHOP_OFFSET,
+        run
     }
 
     /// <summary>

@@ -29,16 +29,22 @@ namespace PAConfigData.Enums
     }
 
     /// <summary>
-    /// The level of a fault priority.
-    /// </summary>
-    public enum FaultPriorityLevel
-    {
-    }
-
-    /// <summary>
-    /// The kind of an audio source.
+    /// The kind of an audio source. The names are the ones an output action's source filter
+    /// stores in the configuration; all means no filter.
     /// </summary>
     public enum PaSource
     {
+        all,
+        source_line,
+        source_output,
+        source_alarm,
+        source_msg,
+        source_program,
+        source_chime,
+        source_tickt,
+        source_linemonitor,
+        local_mute,
+        ExtSource,
+        Sequence
     }
 }

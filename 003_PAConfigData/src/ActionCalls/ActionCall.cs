@@ -1,0 +1,13 @@
+using System;
+using PAConfigData.Component;
+
+namespace PAConfigData.ActionCalls
+{
+    /// <summary>
+    /// TODO
+    /// </summary>
+    [Serializable]
+    public class ActionCall : PaComponent
+    {
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using PAConfigData.Component;
+
+namespace PAConfigData.Programs
+{
+    /// <summary>
+    /// TODO
+    /// </summary>
+    [Serializable]
+    public class AudioProgram : PaComponent
+    {
+    }
+}

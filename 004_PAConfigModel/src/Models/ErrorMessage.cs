@@ -1,0 +1,17 @@
+using System.ComponentModel;
+
+namespace PAConfigModel.Models
+{
+    /// <summary>
+    /// TODO
+    /// </summary>
+    public class ErrorMessage : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

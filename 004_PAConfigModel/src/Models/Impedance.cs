@@ -1,0 +1,19 @@
+namespace PAConfigModel.Models
+{
+    /// <summary>
+    /// A line input impedance: the name the editor shows and the value the configuration holds
+    /// (high_imp, 600ohm).
+    /// </summary>
+    public class Impedance
+    {
+        public Impedance(string name, string value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public string Name { get; set; }
+
+        public string Value { get; set; }
+    }
+}
