@@ -18,6 +18,16 @@ namespace PAConfigData
     /// comments. A SOP path such as "/config_endpoints/endpoints/endpoint[username='013010']/config"
     /// is an XPath below that root; a leading '/' is optional. EditData applies the operation to
     /// the XML tree and GetData returns the text of the selected nodes.
+    /// Conventions the queries and the tree rest on: /domain/config/directory/dir entries name
+    /// every directory number (username, display, feature: endpoint, line (endpoint, line_id),
+    /// group, audio_message, chime, audio_program (endpoint), alarmsignal (alarm_params),
+    /// call_event, action, external_device, external_source); groups/group holds a zone's line
+    /// leaf-list; an endpoint username is system id (2 digits), device type digit, device id and
+    /// 0, its config/ab_inherit names the endpoint it inherits from, and its comments (path
+    /// relative to the endpoint, text) sit in the endpoint's own comments; the endpoints
+    /// __config#A and __config#B hold the settings of controller A and B of an A/B system
+    /// (their eth1 address is the controller's address, /config's eth1 that of the domain
+    /// controller).
     /// The logic is written in C# here, in the part that sees the model types; the adaptor script
     /// named to the constructor is not loaded.
     /// </summary>
@@ -161,7 +171,11 @@ namespace PAConfigData
 
         private bool Edit(string path, ZapOperation operation, string data)
         {
-            switch (operation)
+            if (IsOffset(operation))
+            {
+                return Offset(path, data);
+            }
+            switch (Canonical(operation))
             {
                 case ZapOperation.AddSiblingInto:
                 case ZapOperation.SetData:

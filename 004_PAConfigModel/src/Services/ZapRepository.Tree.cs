@@ -1,0 +1,308 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using PAConfigData.Actions;
+using PAConfigData.Alarms;
+using PAConfigData.Enums;
+using PAConfigModel.Models;
+
+namespace PAConfigData
+{
+    /// <summary>
+    /// The model objects built from the database. The tree (GetNodeList) is one system node
+    /// (/domain/config) holding an endpoint per device (header: its directory display) and the
+    /// "Integration" node with the SIP trunks. Endpoints come as load-on-demand placeholders;
+    /// GetEndpoint builds one with its configuration: a node per container of its config (keys,
+    /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
+    /// actions as "Press Action", "On Action" ... with their InputAction), each node's leaves in
+    /// its DeviceProperties.
+    /// </summary>
+    public partial class ZapRepository
+    {
+        private static readonly Dictionary<string, string> SectionHeaders = new Dictionary<string, string>
+        {
+            { "keys", "Programmable Keys" }, { "gpis", "Control Inputs" }, { "gpos", "Control Outputs" },
+            { "gpios", "Control In/Outputs" }, { "lines", "Audio Lines" }
+        };
+
+        private static readonly Dictionary<string, string> ActionHeaders = new Dictionary<string, string>
+        {
+            { "press_action", "Press Action" }, { "release_action", "Release Action" },
+            { "on_action", "On Action" }, { "off_action", "Off Action" }, { "action", "On Action" }
+        };
+
+        /// <summary>Leaves whose text stays text even when it looks like a number.</summary>
+        private static readonly string[] TextLeaves = { "username", "display", "st_ind", "zone", "ab_inherit", "pin" };
+
+        public object GetNodeList()
+        {
+            var system = new SystemItem(null, "System", "/domain/config");
+            foreach (var endpoint in Endpoints().Where(e => !((string)e.Element("username") ?? "__").StartsWith("__")))
+            {
+                system.Items.Add(NewEndpointItem(system, endpoint));
+            }
+            var integration = NodeItem.CreateNodeItem(system, "Integration", "/domain/config/sip_trunks");
+            foreach (var trunk in Root.XPathSelectElements("./domain/config/sip_trunks/sip_trunk"))
+            {
+                var id = (string)trunk.Element("id");
+                var path = $"/domain/config/sip_trunks/sip_trunk[id='{id}']";
+                var name = (string)Root.XPathSelectElement($"./comments/comment[path='/domain/config/sip_trunks/sip_trunk[id=\"{id}\"]']/text");
+                var item = new SipTrunkItem(integration, name ?? "SIP Trunk " + id, path) { DeviceType = "SipTrunk" };
+                Fill(item, trunk);
+                integration.Items.Add(item);
+            }
+            system.Items.Add(integration);
+            return new NodeList { system };
+        }
+
+        /// <summary>
+        /// The endpoint with its whole configuration, a child of parent; null when the database
+        /// has no such endpoint.
+        /// </summary>
+        public object GetEndpoint(object parent, string username, bool keepExpandedConfig = false)
+        {
+            var endpoint = Endpoints().FirstOrDefault(e => (string)e.Element("username") == username);
+            if (endpoint == null)
+            {
+                return null;
+            }
+            var item = NewEndpointItem(parent as NodeItem, endpoint);
+            item.IsLoadOnDemand = false;
+            var config = endpoint.Element("config") ?? new XElement("config");
+            Fill(item, config);
+            AddChildren(item, config, item.XPath, EndpointPath(username));
+            return item;
+        }
+
+        /// <summary>
+        /// Adds the endpoint (an &lt;endpoint&gt; element) to the database and returns it built as
+        /// GetEndpoint does.
+        /// </summary>
+        public object AddEndpointData(string xmlData, object parent, string username)
+        {
+            EditData("/config_endpoints/endpoints", ZapOperation.AddSiblingInto, xmlData);
+            return GetEndpoint(parent, username);
+        }
+
+        /// <summary>
+        /// A node of the path whose DeviceProperties hold the node's leaves; with inherit, the
+        /// leaves it lacks come from the same node of the endpoint it inherits from (ab_inherit).
+        /// </summary>
+        public object GetNodeItem(string path, string header, bool inherit = true)
+        {
+            var item = NodeItem.CreateNodeItem(null, header, path);
+            var element = Root.XPathSelectElement(ToXPath(path));
+            if (element != null)
+            {
+                Fill(item, element);
+            }
+            var owner = Regex.Match(path, @"endpoint\[username='([^']+)'\]");
+            var from = owner.Success ? (string)Endpoints().FirstOrDefault(e => (string)e.Element("username") == owner.Groups[1].Value)?.Element("config")?.Element("ab_inherit") : null;
+            var inherited = inherit && !string.IsNullOrEmpty(from) ? Root.XPathSelectElement(ToXPath(path.Replace(owner.Value, $"endpoint[username='{from}']"))) : null;
+            if (inherited != null)
+            {
+                var properties = (IDictionary<string, object>)item.DeviceProperties;
+                foreach (var leaf in inherited.Elements().Where(e => !e.HasElements && !properties.ContainsKey(e.Name.LocalName)))
+                {
+                    properties[leaf.Name.LocalName] = LeafValue(leaf);
+                }
+            }
+            return item;
+        }
+
+        /// <summary>
+        /// The input action stored at the path (a press/release/on/off action, or the node holding
+        /// one): the action's element name is its SetupAction, its activation leaf its
+        /// Activation; name and user comment come from the comment ("name;comment") kept for it.
+        /// </summary>
+        public object GetInputAction(string path)
+        {
+            var element = Root.XPathSelectElement(ToXPath(path));
+            if (element != null && !ActionHeaders.ContainsKey(element.Name.LocalName))
+            {
+                var action = element.Elements().FirstOrDefault(e => ActionHeaders.ContainsKey(e.Name.LocalName) && e.HasElements);
+                if (action != null)
+                {
+                    path += "/" + action.Name.LocalName;
+                }
+                element = action;
+            }
+            var setup = element?.Elements().FirstOrDefault();
+            if (setup == null)
+            {
+                return null;
+            }
+            var comment = Comment(path)?.Split(';');
+            return new InputAction
+            {
+                SetupAction = setup.Name.LocalName,
+                Activation = (string)setup.Element("activation"),
+                Name = comment?[0] ?? setup.Name.LocalName,
+                UserComment = comment?.Length > 1 ? comment[1] : null
+            };
+        }
+
+        /// <summary>
+        /// The groups (zones) with their directory display: without includeHidden only the groups
+        /// the directory lists as zones (feature group), with it the system's other groups too
+        /// (sequences, allGroups ...). With loadEndpoints each zone holds its member lines.
+        /// </summary>
+        public object LoadGroups(bool loadEndpoints = false, bool includeHidden = false)
+        {
+            var zones = new ZoneList();
+            foreach (var group in Root.XPathSelectElements("./domain/config/groups/group"))
+            {
+                var username = (string)group.Element("username");
+                var dir = DirEntries().FirstOrDefault(d => (string)d.Element("username") == username);
+                if (!includeHidden && (dir == null || Feature(dir) != "group"))
+                {
+                    continue;
+                }
+                var zone = new Zone(username, (string)dir?.Element("display") ?? (string)group.Element("display") ?? username);
+                if (loadEndpoints)
+                {
+                    foreach (var line in group.Elements("line"))
+                    {
+                        zone.Endpoints.Add(new Endpoint(line.Value) { DisplayName = Display(line.Value) ?? line.Value });
+                    }
+                }
+                zones.Add(zone);
+            }
+            return zones;
+        }
+
+        /// <summary>
+        /// The alarm signal of the directory: display, sequence, repeats and amplitude
+        /// (alarm_params).
+        /// </summary>
+        public object GetAlarm(string username)
+        {
+            var dir = DirEntries().FirstOrDefault(d => (string)d.Element("username") == username && Feature(d) == "alarmsignal");
+            if (dir == null)
+            {
+                return null;
+            }
+            var parameters = dir.Element("alarm_params");
+            var alarm = new PaAlarm { AlarmId = username, Name = (string)dir.Element("display"), Feature = Feature(dir) };
+            alarm.Sequence = (string)parameters?.Element("sequence") ?? alarm.Sequence;
+            alarm.Repeats = (int?)parameters?.Element("repeats") ?? alarm.Repeats;
+            alarm.Amplitude = (int?)parameters?.Element("amplitude") ?? alarm.Amplitude;
+            return alarm;
+        }
+
+        private EndpointItem NewEndpointItem(NodeItem parent, XElement endpoint)
+        {
+            var username = (string)endpoint.Element("username");
+            var config = endpoint.Element("config");
+            var from = (string)config?.Element("ab_inherit");
+            var item = new EndpointItem(parent, Display(username) ?? username, EndpointPath(username) + "/config", null)
+            {
+                DeviceType = (string)config?.Element("model") ?? (string)endpoint.Element("device_type"),
+                EndpointType = (string)endpoint.Element("endpoint_type"),
+                IsBackupAmplifier = (bool?)config?.Element("backup_amp") ?? false,
+                InheritFrom = string.IsNullOrEmpty(from) ? null : Display(from) ?? from,
+                IsPaired = !string.IsNullOrEmpty(from) || Endpoints().Any(e => (string)e.Element("config")?.Element("ab_inherit") == username)
+            };
+            item.AbSystem = (string)config?.Element("ab_system");
+            return item;
+        }
+
+        /// <summary>
+        /// A node for each container child of element (path is element's path, owner the
+        /// endpoint's path for the comments).
+        /// </summary>
+        private void AddChildren(NodeItem parent, XElement element, string path, string owner)
+        {
+            foreach (var child in element.Elements().Where(e => e.HasElements))
+            {
+                var name = child.Name.LocalName;
+                var key = ListKeys.Select(k => child.Element(k)).FirstOrDefault(k => k != null && !k.HasElements);
+                var childPath = key == null ? $"{path}/{name}" : $"{path}/{name}[{key.Name.LocalName}='{key.Value}']";
+                string header;
+                if (ActionHeaders.TryGetValue(name, out header))
+                {
+                    var actionNode = NodeItem.CreateNodeItem(parent, header, childPath);
+                    if (GetInputAction(childPath) is InputAction action)
+                    {
+                        actionNode.InputActions.Add(action);
+                    }
+                    parent.Items.Add(actionNode);
+                    continue;
+                }
+                header = SectionHeaders.TryGetValue(name, out header) ? header
+                    : key != null ? (string)child.Element("display") ?? key.Value
+                    : CultureInfo.InvariantCulture.TextInfo.ToTitleCase(name.Replace('_', ' '));
+                NodeItem node;
+                switch (name)
+                {
+                    case "gpo":
+                        node = new GpoItem(parent, header, childPath)
+                        {
+                            Kid = key?.Value,
+                            GpoDelay = (uint?)child.Element("delay") ?? 0,
+                            IdleMode = (string)child.Element("idle_mode"),
+                            FailMode = (string)child.Element("fail_mode")
+                        };
+                        break;
+                    case "gpi":
+                        node = new GpiItem(parent, header, childPath);
+                        break;
+                    default:
+                        node = NodeItem.CreateNodeItem(parent, header, childPath);
+                        break;
+                }
+                Fill(node, child);
+                node.UserComment = Comment(childPath);
+                AddChildren(node, child, childPath, owner);
+                parent.Items.Add(node);
+            }
+        }
+
+        /// <summary>The node's leaves into its DeviceProperties.</summary>
+        private static void Fill(NodeItem item, XElement element)
+        {
+            var properties = (IDictionary<string, object>)item.DeviceProperties;
+            foreach (var leaf in element.Elements().Where(e => !e.HasElements))
+            {
+                properties[leaf.Name.LocalName] = LeafValue(leaf);
+            }
+        }
+
+        /// <summary>A leaf as bool, long, double or text.</summary>
+        private static object LeafValue(XElement leaf)
+        {
+            var text = leaf.Value;
+            if (text == "true" || text == "false")
+            {
+                return text == "true";
+            }
+            if (!TextLeaves.Contains(leaf.Name.LocalName) && !ListKeys.Contains(leaf.Name.LocalName) && Regex.IsMatch(text, @"^-?(0|[1-9]\d{0,8})$"))
+            {
+                return long.Parse(text, CultureInfo.InvariantCulture);
+            }
+            if (Regex.IsMatch(text, @"^-?\d+\.\d+$"))
+            {
+                return double.Parse(text, CultureInfo.InvariantCulture);
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// The comment text kept for a path: below its endpoint (path relative to the endpoint,
+        /// quotes as double quotes) or in /comments.
+        /// </summary>
+        private string Comment(string path)
+        {
+            var owner = Regex.Match(path, @"^/config_endpoints/endpoints/endpoint\[username='\d{6,}'\]");
+            var relative = path.Substring(owner.Length).Replace('\'', '"');
+            var comments = owner.Success ? Root.XPathSelectElement(ToXPath(owner.Value + "/comments")) : Root.Element("comments");
+            return (string)comments?.Elements("comment").FirstOrDefault(c => (string)c.Element("path") == relative)?.Element("text");
+        }
+
+        private static string EndpointPath(string username) => $"/config_endpoints/endpoints/endpoint[username='{username}']";
+    }
+}

@@ -1,0 +1,160 @@
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Threading;
+using PAConfig.Tests.Model;
+using PAConfigData;
+using PAConfigData.Actions;
+using PAConfigData.Enums;
+using PAConfigData.Interfaces;
+using PAConfigData.Providers;
+using PAConfigModel.Models;
+using PAConfigModel.Services;
+using Xunit;
+
+namespace PAConfig.Tests.Repository
+{
+    /// <summary>
+    /// The configuration database behind the tree, the editors' lists and the transfer to and
+    /// from a controller (a stand-in on 127.0.0.1, reached through the address in the database).
+    /// </summary>
+    [Collection(PAConfig.Tests.Data.ZapStandIn.Collection)]
+    public class ZapRepositoryTreeAndSyncTests
+    {
+        private const string EndpointA = "/config_endpoints/endpoints/endpoint[username='013010']";
+        private readonly string _root = ModelTestSetup.NewFolder();
+
+        /// <summary>An A/B project made from the templates, as the new-project wizard makes it.</summary>
+        private ZapRepository NewProject(string name = "Ship")
+        {
+            DispatcherHelper.Initialize();
+            ModelTestSetup.InstallTemplates();
+            var service = new ConfigProjectService(new ConfigProjectFileService());
+            service.SetConfigProjectPath(_root, (list, error) => Assert.Null(error));
+            var parameters = new ProjectParameters
+            {
+                SystemAid = 1, SystemBid = 2, IpAddressA = "127.0.0.1", IpAddressB = "127.0.0.2", NumberOfZones = 2,
+                NumberOfAudioMessages = 2, NumberOfAudioPrograms = 1, AlphaComIpAddress = "127.0.0.3", AlphaComName = "AlphaCom", AmplifierLineVoltage = "100V"
+            };
+            service.CreateNewProject(new DirectoryInfo(Path.Combine(_root, name)), parameters, name, "", "ABSystem");
+            IProject project = service.ConfigProjects.Single(p => p.ProjectName == name);
+            var zap = new ZapRepository("zap_adaptor.lua");
+            zap.SetDataBasePath(project.Path, project.ConfigFileName);
+            Assert.NotNull(zap.LoadLocalDataBase());
+            zap.SetAutoSave();
+            return zap;
+        }
+
+        [Fact]
+        public void ProjectFromTemplates_OpensIntoTheSystemWithItsEndpointsAndTrunks()
+        {
+            using (var zap = NewProject())
+            {
+                var system = Assert.IsType<SystemItem>(Assert.Single((NodeList)zap.GetNodeList()));
+                var endpoints = system.Items.OfType<EndpointItem>().ToList();
+                Assert.Equal(new[] { "ESC1 A", "ESC1 B" }, endpoints.Select(e => e.Header));
+                Assert.Equal(new[] { "013010", "023010" }, endpoints.Select(e => e.UserName));
+                Assert.All(endpoints, e => Assert.True(e.IsLoadOnDemand && e.DeviceType == "ESC1"));
+                var trunk = Assert.Single(system.Items.Single(i => i.Header == "Integration").Items);
+                Assert.Equal("AlphaCom", trunk.Header);
+
+                var endpoint = Assert.IsType<EndpointItem>(zap.GetEndpoint(system, "013010"));
+                Assert.False(endpoint.IsLoadOnDemand);
+                Assert.Equal("A", endpoint.AbSystem);
+                Assert.Equal("Voice", endpoint.Items.Single(i => i.Header == "Audio").DeviceProperties.mode);
+                Assert.Null(zap.GetEndpoint(system, "019990"));
+            }
+        }
+
+        [Fact]
+        public void EditData_ShowsInTheXml_AndInTheRebuiltEndpoint()
+        {
+            using (var zap = NewProject())
+            {
+                zap.EditData(EndpointA + "/config/keys", ZapOperation.AddSiblingInto, "<keys><key><kid>p1</kid><press_action><lamp_test><activation>start</activation></lamp_test></press_action></key></keys>");
+                zap.EditData(EndpointA + "/config/gpos", ZapOperation.AddSiblingInto, "<gpos><gpo><kid>gpo1</kid><delay>3</delay><idle_mode>normal_open</idle_mode></gpo></gpos>");
+                zap.EditData(EndpointA + "/comments", ZapOperation.SetData, "<comments><comment><path>/config/keys/key[kid=\"p1\"]/press_action</path><text>Lamp Test;deck lamps</text></comment></comments>");
+
+                Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
+                var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
+                var key = endpoint.Items.Single(i => i.Header == "Programmable Keys").Items.Single();
+                Assert.True(key.IsDAK);
+                var press = Assert.Single(key.Items);
+                Assert.Equal("Press Action - deck lamps", press.Header);
+                var action = Assert.IsType<InputAction>(Assert.Single(press.InputActions));
+                Assert.Equal(new[] { "lamp_test", "start", "Lamp Test", "deck lamps" }, new[] { action.SetupAction, action.Activation, action.Name, action.UserComment });
+                var gpo = endpoint.GetGpoItem("gpo1");
+                Assert.Equal(3u, gpo.GpoDelay);
+                Assert.True(gpo.IsCO);
+            }
+        }
+
+        [Fact]
+        public void ListQueries_ReturnWhatTheDatabaseHolds()
+        {
+            using (var zap = NewProject())
+            {
+                Assert.Equal(new[] { "94001", "94002" }, zap.GetAudioMessages().Select(m => m.Key));
+                Assert.Equal("Program 1", zap.GetAudioPrograms().Single().Value);
+                Assert.Equal(new[] { "Zone 1", "Zone 2" }, ((ZoneList)zap.LoadGroups(false, false)).Select(z => z.DisplayName));
+                var dir = zap.GetListData("/domain/config/directory/dir[username='9001']").Single();
+                Assert.Equal("feature:group|username:9001|display:Zone 1", dir);
+                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ch1</kid><enable>true</enable></line></lines>");
+                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<line><kid>ln1</kid></line>", 0);
+                Assert.Equal(new[] { "kid:ln1", "kid:ch1|enable:True" }, zap.GetListData(EndpointA + "/config/lines/line"));
+            }
+        }
+
+        [Fact]
+        public void NextNumbers_SkipTheUsedOnes_AndReportHoles()
+        {
+            using (var zap = NewProject())
+            {
+                Assert.Equal("94003", zap.GetNextDirno("audio_message", 0));
+                Assert.Equal("9003", zap.GetNextDirno("group", 0));
+                Assert.Null(zap.GetNextDirno("unknown", 0));
+                Assert.Equal(3u, zap.GetNextFilenameIndex("audio_message"));
+                Assert.Null(zap.GetNextFilenameIndex("chime"));
+
+                zap.EditData("/config_endpoints/endpoints", ZapOperation.AddSiblingInto, "<endpoints><endpoint><username>012030</username></endpoint></endpoints>");
+                Assert.Equal(new object[] { 4, 1 }, zap.GetDeviceId("2", "01"));
+                Assert.Equal(new object[] { 2, 2 }, zap.GetDeviceId("3", "01"));
+            }
+        }
+
+        [Fact]
+        public void SyncToController_SendsTheConfiguration_AndSyncFromController_MergesBackWhatTheControllerHolds()
+        {
+            using (var controller = new ControllerStandIn())
+            using (var zap = NewProject())
+            {
+                zap.Port = controller.Port;
+                Assert.True(zap.SyncToController("A", "admin:pw", out var err), err);
+                Assert.Contains("<display>ESC1 A</display>", controller.Held["/domain"]);
+                Assert.Contains("<username>013010</username>", controller.Held["/config_endpoints"]);
+                Assert.Contains("127.0.0.1/24", controller.Held["/config"]);
+
+                controller.Held["/domain"] = controller.Held["/domain"].Replace("Zone 1", "Bridge");
+                zap.EditData("/domain/config/directory/dir[username='9002']", ZapOperation.Delete, null);
+                Assert.True(zap.SyncFromController(out err), err);
+                Assert.Equal(new object[] { "Bridge", "Zone 2" }, zap.GetData("/domain/config/directory/dir[feature='group']/display"));
+                Assert.Equal("127.0.0.1", zap.GetDomainIpAddress(null, out var address) ? address : null);
+            }
+        }
+
+        [Fact]
+        public void ASilentController_GivesTheTimeoutError()
+        {
+            using (var controller = new ControllerStandIn { Silent = true })
+            using (var zap = NewProject())
+            {
+                zap.Port = controller.Port;
+                zap.Timeout = 300;
+                Assert.False(zap.SyncToController("A", null, out var err));
+                Assert.Equal("Error: timeout", err);
+                Assert.False(zap.SyncFromController(out err));
+                Assert.Equal("Error: timeout", err);
+                Assert.Equal(0, zap.GetAndMergeConnectedIPs("127.0.0.1"));
+            }
+        }
+    }
+}
