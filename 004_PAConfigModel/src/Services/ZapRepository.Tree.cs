@@ -147,28 +147,25 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// The groups (zones) with their directory display: without includeHidden only the groups
-        /// the directory lists as zones (feature group), with it the system's other groups too
-        /// (sequences, allGroups ...). With loadEndpoints each zone holds its member lines.
+        /// The groups with their directory display and their member lines (Endpoints): the
+        /// groups the directory lists as zones (feature group), and with includeSequences or
+        /// showInBackground the system's other groups too (sequences, allGroups ...).
         /// </summary>
-        public object LoadGroups(bool loadEndpoints = false, bool includeHidden = false)
+        public object LoadGroups(bool includeSequences = false, bool showInBackground = false)
         {
             var zones = new ZoneList();
             foreach (var group in Root.XPathSelectElements("./domain/config/groups/group"))
             {
                 var username = (string)group.Element("username");
                 var dir = DirEntries().FirstOrDefault(d => (string)d.Element("username") == username);
-                if (!includeHidden && (dir == null || Feature(dir) != "group"))
+                if (!includeSequences && !showInBackground && (dir == null || Feature(dir) != "group"))
                 {
                     continue;
                 }
                 var zone = new Zone(username, (string)dir?.Element("display") ?? (string)group.Element("display") ?? username);
-                if (loadEndpoints)
+                foreach (var line in group.Elements("line"))
                 {
-                    foreach (var line in group.Elements("line"))
-                    {
-                        zone.Endpoints.Add(new Endpoint(line.Value) { DisplayName = Display(line.Value) ?? line.Value });
-                    }
+                    zone.Endpoints.Add(new Endpoint(line.Value) { DisplayName = Display(line.Value) ?? line.Value });
                 }
                 zones.Add(zone);
             }
