@@ -6,6 +6,7 @@ using Xunit;
 
 namespace PAConfig.Tests.Data
 {
+    [Collection(ZapStandIn.Collection)]
     public class ZapClientTests
     {
         [Fact]

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace PAConfig.Tests.Data
 {
+    [Collection(ZapStandIn.Collection)]
     public class ZapMonitoringClientTests
     {
         private static string Next(BlockingCollection<string> requests, string containing)

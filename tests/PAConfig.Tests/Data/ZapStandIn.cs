@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Xunit;
 
 namespace PAConfig.Tests.Data
 {
@@ -16,6 +17,12 @@ namespace PAConfig.Tests.Data
     /// </summary>
     internal sealed class ZapStandIn : IDisposable
     {
+        /// <summary>The tests that talk to a stand-in run one after another.</summary>
+        public const string Collection = "ZAP stand-in";
+
+        [CollectionDefinition(Collection)]
+        public class StandInCollection { }
+
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<NetworkStream> _streams = new List<NetworkStream>();
 
@@ -23,6 +30,10 @@ namespace PAConfig.Tests.Data
         {
             _listener.Start();
             new Thread(Accept) { IsBackground = true }.Start();
+            // Under Mono the first asynchronous connect of a process can take more than a second,
+            // longer than the clients' connect timeouts: make it here.
+            using (var warmUp = new TcpClient())
+                warmUp.BeginConnect("127.0.0.1", Port, null, null).AsyncWaitHandle.WaitOne(10000);
         }
 
         public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
