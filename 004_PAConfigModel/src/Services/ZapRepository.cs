@@ -320,8 +320,15 @@ namespace PAConfigData
             return steps;
         }
 
-        private static string ToXPath(string path)
+        private string ToXPath(string path)
         {
+            // __SSC names the domain controller's own endpoint (its ESC1 that is not controller B).
+            if (path.Contains("username='__SSC'"))
+            {
+                var controller = Root.Element("config_endpoints")?.Element("endpoints")?.Elements("endpoint")
+                    .FirstOrDefault(e => (string)e.Element("device_type") == "ESC1" && (string)e.Element("config")?.Element("ab_system") != "B");
+                path = path.Replace("username='__SSC'", $"username='{(string)controller?.Element("username")}'");
+            }
             return path.StartsWith("/") ? "." + path : "./" + path;
         }
 

@@ -138,6 +138,7 @@ namespace PAConfig.Tests.Repository
                 Assert.True(zap.SyncFromController(out err), err);
                 Assert.Equal(new object[] { "Bridge", "Zone 2" }, zap.GetData("/domain/config/directory/dir[feature='group']/display"));
                 Assert.Equal("127.0.0.1", zap.GetDomainIpAddress(null, out var address) ? address : null);
+                Assert.Equal("013010", zap.GetData("/config_endpoints/endpoints/endpoint[username='__SSC']/config/username")[0]);
             }
         }
 
