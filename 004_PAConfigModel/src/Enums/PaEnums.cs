@@ -47,4 +47,22 @@ namespace PAConfigData.Enums
         ExtSource,
         Sequence
     }
+
+    /// <summary>
+    /// Kinds of group: zones, and the source groups that hold a program sequence
+    /// (sequence_&lt;number&gt;).
+    /// </summary>
+    public enum GroupType
+    {
+        Zone,
+        Source
+    }
+
+    /// <summary>
+    /// Reference components (profiles) that tree nodes stand for.
+    /// </summary>
+    public enum ReferenceComponentType
+    {
+        DefaultVadSettings
+    }
 }

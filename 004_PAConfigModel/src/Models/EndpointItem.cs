@@ -198,6 +198,11 @@ namespace PAConfigModel.Models
             }
         }
 
+        /// <summary>
+        /// The endpoint's audio lines (the nodes under its "Audio Lines" node).
+        /// </summary>
+        public IEnumerable<NodeItem> Lines => Items.Where(x => x.Header == "Audio Lines").SelectMany(x => x.Items);
+
         public int DeviceId
         {
             get

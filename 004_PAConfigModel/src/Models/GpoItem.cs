@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Text;
 
 namespace PAConfigModel.Models
 {
@@ -12,8 +14,8 @@ namespace PAConfigModel.Models
         private uint _gpoDelay;
         private string _idleMode;
         private string _failMode;
-        private int? _limitHigh;
-        private int? _limitLow;
+        private double? _limitHigh;
+        private double? _limitLow;
 
         public GpoItem(NodeItem parent, string header, string path)
             : base(parent, header, path)
@@ -44,13 +46,13 @@ namespace PAConfigModel.Models
             set { _failMode = value; RaisePropertyChanged("FailMode"); }
         }
 
-        public int? LimitHigh
+        public double? LimitHigh
         {
             get { return _limitHigh; }
             set { _limitHigh = value; RaisePropertyChanged("LimitHigh"); }
         }
 
-        public int? LimitLow
+        public double? LimitLow
         {
             get { return _limitLow; }
             set { _limitLow = value; RaisePropertyChanged("LimitLow"); }
@@ -59,6 +61,40 @@ namespace PAConfigModel.Models
         public object Clone()
         {
             return MemberwiseClone();
+        }
+
+        /// <summary>
+        /// Compares the output settings of two outputs of the same path.
+        /// </summary>
+        public override bool Equals(NodeItem other)
+        {
+            var gpo = other as GpoItem;
+            return gpo != null && XPath == gpo.XPath && GpoDelay == gpo.GpoDelay && IdleMode == gpo.IdleMode
+                && FailMode == gpo.FailMode && LimitHigh == gpo.LimitHigh && LimitLow == gpo.LimitLow;
+        }
+
+        /// <summary>
+        /// The output's settings for its node; an empty fail mode and unset limits are left out.
+        /// </summary>
+        public string GetConfigString()
+        {
+            var sb = new StringBuilder("<gpo>");
+            sb.Append($"<kid>{Kid}</kid><idle_mode>{IdleMode}</idle_mode>");
+            if (!string.IsNullOrEmpty(FailMode))
+            {
+                sb.Append($"<fail_mode>{FailMode}</fail_mode>");
+            }
+            sb.Append($"<delay>{GpoDelay}</delay>");
+            if (LimitHigh.HasValue)
+            {
+                sb.Append(string.Format(CultureInfo.InvariantCulture, "<limit_high>{0}</limit_high>", LimitHigh));
+            }
+            if (LimitLow.HasValue)
+            {
+                sb.Append(string.Format(CultureInfo.InvariantCulture, "<limit_low>{0}</limit_low>", LimitLow));
+            }
+            sb.Append("</gpo>");
+            return sb.ToString();
         }
     }
 }

@@ -7,6 +7,7 @@ using PACommon;
 using PAConfigData;
 using PAConfigData.Actions;
 using PAConfigData.Component;
+using PAConfigData.Enums;
 using PAConfigModel.Factories;
 using PAConfigModel.Helpers;
 using PAConfigModel.Properties;
@@ -165,6 +166,42 @@ namespace PAConfigModel.Models
 
         [Browsable(false)]
         public ObservableCollection<NodeItem> Items { get; private set; }
+
+        /// <summary>
+        /// The node's children (the same collection as Items).
+        /// </summary>
+        [Browsable(false)]
+        public ObservableCollection<NodeItem> ChildNodes => Items;
+
+        /// <summary>
+        /// The kind of reference component (profile) this node stands for; null for other nodes.
+        /// </summary>
+        [Browsable(false)]
+        public ReferenceComponentType? RefComponentType { get; set; }
+
+        /// <summary>
+        /// All nodes below this one, depth first.
+        /// </summary>
+        public IEnumerable<NodeItem> Descendants()
+        {
+            foreach (var item in Items)
+            {
+                yield return item;
+                foreach (var descendant in item.Descendants())
+                {
+                    yield return descendant;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value of a leaf of this node in DeviceProperties, or null when the node has none.
+        /// </summary>
+        protected object DeviceProperty(string name)
+        {
+            object value;
+            return ((IDictionary<string, object>)DeviceProperties).TryGetValue(name, out value) ? value : null;
+        }
 
         [Browsable(false)]
         public readonly dynamic DeviceProperties;

@@ -76,6 +76,13 @@ namespace PAConfigModel.Models
         }
 
         /// <summary>
+        /// A group named sequence_&lt;number&gt; holds a program sequence (a source group);
+        /// the others are zones.
+        /// </summary>
+        public PAConfigData.Enums.GroupType GroupType =>
+            _userName != null && _userName.StartsWith("sequence_") ? PAConfigData.Enums.GroupType.Source : PAConfigData.Enums.GroupType.Zone;
+
+        /// <summary>
         /// Display name for the zone
         /// </summary>
         [DisplayName("Display Name")]
