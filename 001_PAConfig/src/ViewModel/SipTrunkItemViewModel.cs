@@ -258,7 +258,7 @@ namespace PAConfig.ViewModel
                 // depends on the mode.
                 DisplayName = _untouchedValues.Header;
                 HostConfiguration = CommonFunctions.IsIpAddressStringValid(_untouchedValues.Host) ?
-                    SipTrunkHostConfiguration.IpAddress : SipTrunkHostConfiguration.HostName;
+                    SipTrunkHostConfiguration.IpAddress : SipTrunkHostConfiguration.Hostname;
                 Host = _untouchedValues.Host;
                 DisableMonitoring = _untouchedValues.DisableMonitoring;
                 AssignToSystem = GetAssignToABSystemType(_untouchedValues.AbSystem);
@@ -318,7 +318,7 @@ namespace PAConfig.ViewModel
             }
 
             _hostConfiguration = CommonFunctions.IsIpAddressStringValid(_sipTrunkItem.Host) ?
-                SipTrunkHostConfiguration.IpAddress : SipTrunkHostConfiguration.HostName;
+                SipTrunkHostConfiguration.IpAddress : SipTrunkHostConfiguration.Hostname;
 
             // Fields were set directly to avoid the dirty flag, and this makes sure the editor
             // opens clean.

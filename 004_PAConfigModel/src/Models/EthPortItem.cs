@@ -1,9 +1,7 @@
-using System;
-
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// The Ethernet switch node of a device; its ports are edited as EthPort items. All behaviour comes from NodeItem.
     /// </summary>
     public class EthPortItem : NodeItem
     {

@@ -1,9 +1,8 @@
-using System;
-
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// An audio line of a device in the device-type groups; the node that audio programs are
+    /// assigned to. All behaviour comes from NodeItem.
     /// </summary>
     public class LineItem : NodeItem
     {

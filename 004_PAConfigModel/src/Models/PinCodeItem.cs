@@ -1,9 +1,7 @@
-using System;
-
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// The PIN codes node of a device; its entries are edited as PinCode items. All behaviour comes from NodeItem.
     /// </summary>
     public class PinCodeItem : NodeItem
     {

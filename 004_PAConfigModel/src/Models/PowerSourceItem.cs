@@ -1,9 +1,7 @@
-using System;
-
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// The power sources node of a device; its entries are edited as PowerSource items. All behaviour comes from NodeItem.
     /// </summary>
     public class PowerSourceItem : NodeItem
     {

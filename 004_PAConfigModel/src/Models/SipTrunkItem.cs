@@ -1,17 +1,99 @@
 using System;
+using System.Text;
 
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// A SIP trunk (/domain/config/sip_trunks/sip_trunk[id=...]): its id, display name (the
+    /// header), host, whether monitoring is off, the system it is assigned to (ab_system, none for
+    /// both) and, for a trunk to another system, that system's controller A id. The values start
+    /// from the node's stored leaves.
     /// </summary>
-    public class SipTrunkItem : NodeItem
+    public class SipTrunkItem : EndpointItem, ICloneable
     {
-        public SipTrunkItem(NodeItem parent) : base(parent) { }
+        private bool _loaded;
+        private string _trunkId;
+        private string _host;
+        private bool _disableMonitoring;
+        private string _exigoAcontrollerId;
 
-        public SipTrunkItem(NodeItem parent, string header, string path)
-            : base(parent, header, path)
+        public SipTrunkItem(NodeItem parent, string header, string imageUri)
+            : base(parent, header, imageUri)
         {
+        }
+
+        public SipTrunkItem(NodeItem parent, string header, string path, string imageUri)
+            : base(parent, header, path, imageUri)
+        {
+        }
+
+        public string TrunkId
+        {
+            get { Load(); return _trunkId; }
+            set { Load(); _trunkId = value; RaisePropertyChanged("TrunkId"); }
+        }
+
+        public string Host
+        {
+            get { Load(); return _host; }
+            set { Load(); _host = value; RaisePropertyChanged("Host"); }
+        }
+
+        public bool DisableMonitoring
+        {
+            get { Load(); return _disableMonitoring; }
+            set { Load(); _disableMonitoring = value; RaisePropertyChanged("DisableMonitoring"); }
+        }
+
+        /// <summary>
+        /// "0" for a trunk on controller A, the other system's trunk id for one on controller B,
+        /// null when it is not set.
+        /// </summary>
+        public string ExigoAcontrollerId
+        {
+            get { Load(); return _exigoAcontrollerId; }
+            set { Load(); _exigoAcontrollerId = value; RaisePropertyChanged("ExigoAcontrollerId"); }
+        }
+
+        private void Load()
+        {
+            if (_loaded) return;
+            _loaded = true;
+            _trunkId = DeviceProperty("id")?.ToString();
+            _host = DeviceProperty("host") as string;
+            _disableMonitoring = DeviceProperty("disable_monitoring") as bool? ?? false;
+            _exigoAcontrollerId = DeviceProperty("exigo_a_controller")?.ToString();
+            if (AbSystem == null && DeviceProperty("ab_system") is string abSystem)
+            {
+                AbSystem = abSystem;
+            }
+        }
+
+        public new object Clone()
+        {
+            Load();
+            return MemberwiseClone();
+        }
+
+        /// <summary>
+        /// The trunk's sip_trunk element; ab_system and exigo_a_controller are written only when
+        /// set.
+        /// </summary>
+        public string GetConfigString()
+        {
+            var sb = new StringBuilder("<sip_trunk>");
+            sb.Append($"<id>{TrunkId}</id><display>{Header}</display><host>{Host}</host>");
+            sb.Append($"<disable_monitoring>{(DisableMonitoring ? "true" : "false")}</disable_monitoring>");
+            if (!string.IsNullOrEmpty(AbSystem))
+            {
+                sb.Append($"<ab_system>{AbSystem}</ab_system>");
+            }
+            if (!string.IsNullOrEmpty(ExigoAcontrollerId))
+            {
+                sb.Append($"<exigo_a_controller>{ExigoAcontrollerId}</exigo_a_controller>");
+            }
+            sb.Append("</sip_trunk>");
+            return sb.ToString();
         }
     }
 }

@@ -1,9 +1,7 @@
-using System;
-
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// The system node, root of the configuration tree (/domain/config). All behaviour comes from NodeItem.
     /// </summary>
     public class SystemItem : NodeItem
     {

@@ -1,9 +1,7 @@
-using System;
-
 namespace PAConfigModel.Models
 {
     /// <summary>
-    /// TODO
+    /// The system MIB (fault and call filter scripts) node of a device. All behaviour comes from NodeItem.
     /// </summary>
     public class VsSystemMibItem : NodeItem
     {
