@@ -51,7 +51,7 @@ namespace PAConfigData
                 var id = (string)trunk.Element("id");
                 var path = $"/domain/config/sip_trunks/sip_trunk[id='{id}']";
                 var name = (string)Root.XPathSelectElement($"./comments/comment[path='/domain/config/sip_trunks/sip_trunk[id=\"{id}\"]']/text");
-                var item = new SipTrunkItem(integration, name ?? "SIP Trunk " + id, path) { DeviceType = "SipTrunk" };
+                var item = new SipTrunkItem(integration, name ?? "SIP Trunk " + id, path, null) { DeviceType = "SipTrunk", IsLoadOnDemand = false };
                 Fill(item, trunk);
                 integration.Items.Add(item);
             }
@@ -247,6 +247,12 @@ namespace PAConfigData
                         break;
                     case "gpi":
                         node = new GpiItem(parent, header, childPath);
+                        break;
+                    case "line":
+                        node = InputLineIds.Contains(key?.Value) ? new LineInItem(parent, header, childPath) : (NodeItem)new LineItem(parent, header, childPath);
+                        break;
+                    case "snmp_settings":
+                        node = new SnmpAcItem(parent, header, childPath);
                         break;
                     default:
                         node = NodeItem.CreateNodeItem(parent, header, childPath);
