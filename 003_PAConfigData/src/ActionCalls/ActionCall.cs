@@ -1,13 +1,27 @@
 using System;
+using System.Xml;
+using System.Xml.Serialization;
 using PAConfigData.Component;
 
 namespace PAConfigData.ActionCalls
 {
     /// <summary>
-    /// TODO
+    /// An action call of the component library (XML root "action_call"): dropped on the system, it
+    /// adds action directory numbers (feature action) that inputs can call. Name is not
+    /// serialized; the library takes it from the file.
     /// </summary>
-    [Serializable]
+    [Serializable, XmlRoot("action_call")]
     public class ActionCall : PaComponent
     {
+        [XmlIgnore]
+        public override string Name { get; set; }
+
+        [XmlAnyElement("directorydata")]
+        public XmlNode DirectoryData { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

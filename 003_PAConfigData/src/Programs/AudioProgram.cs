@@ -1,13 +1,33 @@
 using System;
+using System.Xml;
+using System.Xml.Serialization;
 using PAConfigData.Component;
 
 namespace PAConfigData.Programs
 {
     /// <summary>
-    /// TODO
+    /// An audio program (XML root "program"): a component of the library that is dropped on an
+    /// audio line, or a program of the system with its directory number (Feature, 95...) and the
+    /// endpoint that plays it. Name is not serialized; the library takes it from the file.
     /// </summary>
-    [Serializable]
+    [Serializable, XmlRoot("program")]
     public class AudioProgram : PaComponent
     {
+        [XmlIgnore]
+        public override string Name { get; set; }
+
+        [XmlElement("feature")]
+        public string Feature { get; set; }
+
+        [XmlElement("endpoint")]
+        public string Endpoint { get; set; }
+
+        [XmlAnyElement("directorydata")]
+        public XmlNode DirectoryData { get; set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -1,11 +1,39 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using PAConfigData.Properties;
+
 namespace PAConfigData.Actions
 {
     /// <summary>
     /// An action that drives an output (GPO): its idle and fail states, switching delay and
-    /// analogue limits.
+    /// analogue limits, which go to the output itself, and the function that switches it, which
+    /// goes to the output's gpo_function (GetConfigString): the calls (sources, zones, call types,
+    /// call state, priority range) or the ZAP state (subscription path and filter script, ZAP
+    /// destination) it follows, the alarm tone state and the repulse duration. A setting that is
+    /// null is not written; in the component library a setting that is present is one the editor
+    /// offers (FromConfig reads them).
     /// </summary>
     public class OutputAction : Action
     {
+        private static readonly string[][] ConfigElements =
+        {
+            new[] { "sources", nameof(Sources) }, new[] { "zones", nameof(Zones) },
+            new[] { "call_types", nameof(CallTypes) }, new[] { "call_state", nameof(CallState) },
+            new[] { "low_priority", nameof(LowPriority) }, new[] { "high_priority", nameof(HighPriority) },
+            new[] { "path", nameof(SubscriptionPath) }, new[] { "filter", nameof(FilterExpression) },
+            new[] { "zap_destination", nameof(ZapDestination) }, new[] { "repulse_duration", nameof(RepulseDuration) }
+        };
+
+        public OutputAction()
+        {
+            UserComment = "";
+            Sources = new List<string>();
+            Zones = new List<string>();
+        }
+
         public string Username { get; set; }
 
         public string UserComment { get; set; }
@@ -16,8 +44,134 @@ namespace PAConfigData.Actions
 
         public uint? GpoDelay { get; set; }
 
-        public int? LimitHigh { get; set; }
+        public double? LimitHigh { get; set; }
 
-        public int? LimitLow { get; set; }
+        public double? LimitLow { get; set; }
+
+        public List<string> Sources { get; set; }
+
+        public List<string> Zones { get; set; }
+
+        public List<string> CallTypes { get; set; }
+
+        public string CallState { get; set; }
+
+        public int? LowPriority { get; set; }
+
+        public int? HighPriority { get; set; }
+
+        /// <summary>Whether the editor offers a priority (range) for the action.</summary>
+        public bool UsePriority { get; set; }
+
+        /// <summary>The ZAP state path followed (faults or warnings).</summary>
+        public string SubscriptionPath { get; set; }
+
+        /// <summary>The Lua filter script over the followed state.</summary>
+        public string FilterExpression { get; set; }
+
+        public string ZapDestination { get; set; }
+
+        /// <summary>Whether the output follows the alarm tone state (on, off).</summary>
+        public bool? StateAlarmTone { get; set; }
+
+        public double? RepulseDuration { get; set; }
+
+        /// <summary>
+        /// The source kind the sources are filtered by (a PaSource name); kept with the action's
+        /// comment.
+        /// </summary>
+        public string SourceFilter { get; set; }
+
+        public bool? SingleSource { get; set; }
+
+        public bool? SingleZone { get; set; }
+
+        /// <summary>
+        /// Every output action but the backup takeover (which belongs to its amplifier) can be
+        /// copied to another output.
+        /// </summary>
+        public bool CanActionBeCopied()
+        {
+            return !"Backup Takeover".Equals(Name);
+        }
+
+        /// <summary>
+        /// The description of the action kind, from the resources (OutputAction_&lt;name&gt;Description,
+        /// the name without spaces); the name itself when there is none.
+        /// </summary>
+        public void SetDescription()
+        {
+            var key = (Name ?? string.Empty).Replace(" ", string.Empty);
+            Description = Strings.ResourceManager.GetString($"OutputAction_{key}Description", Strings.Culture) ?? Name;
+        }
+
+        /// <summary>
+        /// The clipboard form: the function, the name and the user comment, separated by ';'.
+        /// </summary>
+        public string CopyToClipboardData()
+        {
+            return $"{GetConfigString()};{Name};{UserComment}";
+        }
+
+        /// <summary>
+        /// The output's gpo_function element with the settings that are set.
+        /// </summary>
+        public override string GetConfigString()
+        {
+            var element = new XElement("gpo_function");
+            foreach (var pair in ConfigElements)
+            {
+                var value = typeof(OutputAction).GetProperty(pair[1]).GetValue(this);
+                if (value is List<string> list)
+                {
+                    element.Add(list.Select(v => new XElement(pair[0], v)));
+                }
+                else if (value != null)
+                {
+                    element.Add(new XElement(pair[0], value));
+                }
+            }
+            if (StateAlarmTone.HasValue)
+            {
+                element.Add(new XElement("state_alarm_tone", StateAlarmTone.Value ? "on" : "off"));
+            }
+            return element.ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>
+        /// The action that a gpo_function element (or a library entry of the same form) describes.
+        /// </summary>
+        public static OutputAction FromConfig(XElement function)
+        {
+            var action = new OutputAction();
+            foreach (var pair in ConfigElements)
+            {
+                var elements = function.Elements(pair[0]).ToList();
+                if (elements.Count == 0)
+                {
+                    continue;
+                }
+                var property = typeof(OutputAction).GetProperty(pair[1]);
+                if (property.PropertyType == typeof(List<string>))
+                {
+                    property.SetValue(action, elements.Where(e => e.Value.Length > 0).Select(e => e.Value).ToList());
+                }
+                else
+                {
+                    var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                    var text = elements[0].Value;
+                    property.SetValue(action, type == typeof(string) ? text
+                        : text.Length == 0 ? null
+                        : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture));
+                }
+            }
+            var tone = (string)function.Element("state_alarm_tone");
+            action.StateAlarmTone = tone == null ? (bool?)null : tone == "on";
+            action.UsePriority = function.Element("use_priority") != null && XmlConvert.ToBoolean((string)function.Element("use_priority"));
+            action.IdleState = (string)function.Element("idle_mode");
+            action.FailMode = (string)function.Element("fail_mode");
+            action.GpoDelay = (uint?)function.Element("delay");
+            return action;
+        }
     }
 }
