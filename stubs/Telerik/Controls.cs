@@ -506,6 +506,15 @@ namespace Telerik.Windows.Controls
                 parent = parent is Visual ? VisualTreeHelper.GetParent(parent) ?? LogicalTreeHelper.GetParent(parent) : LogicalTreeHelper.GetParent(parent);
             return parent as T;
         }
+
+        /// <summary>The nearest visual ancestor of the given type, or null.</summary>
+        public static T GetVisualParent<T>(this DependencyObject element) where T : DependencyObject
+        {
+            var parent = element == null ? null : VisualTreeHelper.GetParent(element);
+            while (parent != null && !(parent is T))
+                parent = VisualTreeHelper.GetParent(parent);
+            return parent as T;
+        }
     }
 }
 
