@@ -196,9 +196,7 @@ namespace Telerik.Windows.Controls
         /// </summary>
         internal bool Select(RadTreeViewItem container)
         {
-            var item = ItemContainerGenerator.ItemFromContainer(container);
-            if (item == DependencyProperty.UnsetValue)
-                item = container.DataContext ?? container;
+            var item = container.Item ?? container;
             var preview = new RadRoutedEventArgs(PreviewSelectedEvent, item);
             container.RaiseEvent(preview);
             if (preview.Handled)
@@ -224,8 +222,7 @@ namespace Telerik.Windows.Controls
 
         internal void Deselect(RadTreeViewItem container)
         {
-            var item = ItemContainerGenerator.ItemFromContainer(container);
-            SelectedItems.Remove(item == DependencyProperty.UnsetValue ? container : item);
+            SelectedItems.Remove(container.Item ?? container);
         }
 
         internal void RaiseLoadOnDemand(RadTreeViewItem container)
@@ -239,7 +236,7 @@ namespace Telerik.Windows.Controls
         private bool _selecting;
 
         /// <summary>The data item this container shows.</summary>
-        public object Item => ParentTreeView?.ItemContainerGenerator.ItemFromContainer(this) is var item && item != DependencyProperty.UnsetValue && item != null
+        public object Item => ItemsControlFromItemContainer(this)?.ItemContainerGenerator.ItemFromContainer(this) is var item && item != DependencyProperty.UnsetValue && item != null
             ? item
             : DataContext;
 
