@@ -9,22 +9,65 @@ namespace PAConfigModel.Models
     /// both) and, for a trunk to another system, that system's controller A id. The values start
     /// from the node's stored leaves.
     /// </summary>
-    public class SipTrunkItem : EndpointItem, ICloneable
+    public class SipTrunkItem : NodeItem, ICloneable
     {
         private bool _loaded;
+        private string _endpointInfo;
+        private string _fullDeviceName;
+        private string _abSystem;
         private string _trunkId;
         private string _host;
         private bool _disableMonitoring;
         private string _exigoAcontrollerId;
 
         public SipTrunkItem(NodeItem parent, string header, string imageUri)
-            : base(parent, header, imageUri)
+            : base(parent, header)
         {
+            ImageUri = imageUri;
         }
 
         public SipTrunkItem(NodeItem parent, string header, string path, string imageUri)
-            : base(parent, header, path, imageUri)
+            : base(parent, header, path)
         {
+            ImageUri = imageUri;
+        }
+
+        public string ImageUri { get; set; }
+
+        /// <summary>
+        /// The trunk's device information, "name;description;image" as the library's comment
+        /// gives it (the parts after the name may be missing); the header when it is not set.
+        /// </summary>
+        public string EndpointInfo
+        {
+            get { return _endpointInfo ?? Header ?? string.Empty; }
+            set
+            {
+                _endpointInfo = value;
+                var parts = (value ?? string.Empty).Split(';');
+                _fullDeviceName = parts[0];
+                DeviceDescription = parts.Length > 1 ? parts[1] : null;
+                if (parts.Length > 2)
+                {
+                    ImageUri = parts[2];
+                }
+            }
+        }
+
+        /// <summary>
+        /// The device name from EndpointInfo; "SIP Trunk" when it is not set.
+        /// </summary>
+        public string FullDeviceName => string.IsNullOrEmpty(_fullDeviceName) ? "SIP Trunk" : _fullDeviceName;
+
+        public string DeviceDescription { get; private set; }
+
+        /// <summary>
+        /// The system (A or B) the trunk is assigned to; null or empty for both.
+        /// </summary>
+        public string AbSystem
+        {
+            get { Load(); return _abSystem; }
+            set { Load(); _abSystem = value; RaisePropertyChanged("AbSystem"); }
         }
 
         public string TrunkId
@@ -63,13 +106,10 @@ namespace PAConfigModel.Models
             _host = DeviceProperty("host") as string;
             _disableMonitoring = DeviceProperty("disable_monitoring") as bool? ?? false;
             _exigoAcontrollerId = DeviceProperty("exigo_a_controller")?.ToString();
-            if (AbSystem == null && DeviceProperty("ab_system") is string abSystem)
-            {
-                AbSystem = abSystem;
-            }
+            _abSystem = DeviceProperty("ab_system") as string;
         }
 
-        public new object Clone()
+        public object Clone()
         {
             Load();
             return MemberwiseClone();
