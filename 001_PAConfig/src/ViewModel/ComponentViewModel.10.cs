@@ -4,29 +4,20 @@ using Gurock.SmartInspect;
 using PAConfigData;
 using PAConfigModel.Models;
 using PAConfigData.Alarms;
-using PAConfigData.IntegrationDevices;
 using PAConfigData.Programs;
-using PAConfigModel.Models.Enums;
 using PAConfigData.Interfaces;
-using PAConfigData.NetworkDiscovery;
-using PAConfigData.Directories;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
-using PAConfigModel.Utils;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
-using PAConfig.Utils;
-using PACommon.Network;
-using PAConfig.Models;
-using PAConfigData.Statuses;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         private IEnumerable<NodeItem> FindNotGroupedNodeItemLines(string username)
         {

@@ -21,28 +21,14 @@ using PAConfigData.EventRules;
 using PAConfigData.Interfaces;
 using PAConfigModel.Interfaces;
 using PAConfigModel.Models;
-using PAConfigModel.Models.PackageManager;
 using PACommon;
 using Telerik.Windows.Controls;
 
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : GalaSoft.MvvmLight.ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
-        private readonly IConfigProjectFileService _configProjectFileService;
-        private ZapRepository _zap;
-        private IProject _currentProject;
-        internal static RadTreeView ComponentTreeView;
-
-        private List<AudioSource> audioSourceList;
-        private List<ExternalEndpoint> externalEndpointList;
-        private List<ExternalSource> externalSourceList;
-        private List<DeviceEndpoint> deviceEndpointList;
-        private List<AudioSource> audioSourceWithOutputList;
-        private List<IEndpointEMT> allEndpointsList;
-
-        public NodeItem SelectedNodeItem { get; set; }
 
         private void OnReceivePinCodeRequest(string path)
         {

@@ -17,7 +17,7 @@ namespace PAConfig.ViewModel
     using PAConfigModel.Models;
     using Telerik.Windows.Controls;
 
-    public partial class ComponentViewModel : ViewModelBase, System.IDisposable
+    public partial class ComponentViewModel
     {
         /// <summary>The on receive set audio lines.</summary>
         /// <param name="audioLinesData">The audio lines data.</param>
@@ -207,7 +207,7 @@ namespace PAConfig.ViewModel
             if (val != null && val[0] != null)
             {
                 // Load the endpoint line voltage
-                model = new AudioLines(val[0].ToString(), fromProfile: false, oneChannelMode, linesEnabled);
+                model = new AudioLines(val[0].ToString(), from_profile: false, oneChannelMode, linesEnabled);
             }
             else
             {
@@ -218,7 +218,7 @@ namespace PAConfig.ViewModel
 
                 if (val != null && val[0] != null)
                 {
-                    model = new AudioLines(val[0].ToString(), fromProfile: true, oneChannelMode, linesEnabled);
+                    model = new AudioLines(val[0].ToString(), from_profile: true, oneChannelMode, linesEnabled);
                 }
             }
 

@@ -9,7 +9,6 @@ using PAConfigData;
 using PAConfigData.Enums;
 using PAConfigModel.Interfaces;
 using PAConfigModel.Models;
-using PAConfigModel.Models.Event;
 using Telerik.Windows.Controls;
 using System;
 using System.Collections.Generic;
@@ -20,12 +19,10 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using PAConfig.Controls;
-using PAConfigData.SettingsParserUtil;
-using static PAConfigModel.ExigoGlobal;
 
 namespace PAConfig.ViewModel
 {
-	public partial class ComponentViewModel : ViewModelBase, IDisposable
+	public partial class ComponentViewModel
 	{
 		private void OnReceiveOutputDestinationRequest(string path)
 		{

@@ -19,11 +19,10 @@ using PAConfigData.Interfaces;
 using PAConfigModel;
 using PAConfigModel.Interfaces;
 using PAConfigModel.Models;
-using PAConfig.View;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
 		private void LookupExternalEndpoints()
 		{

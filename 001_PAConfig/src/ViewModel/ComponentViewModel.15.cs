@@ -20,26 +20,19 @@ using GalaSoft.MvvmLight.Threading;
 using Gurock.SmartInspect;
 
 using PACommon;
-using PACommon.NLog;
 using PAConfig.Controls;
-using PAConfig.Interfaces;
 using PAConfig.Properties;
 using PAConfigData;
 using PAConfigData.Component;
-using PAConfigData.ConfigAction;
-using PAConfigData.ConfigAction.Collections;
 using PAConfigData.Devices;
 using PAConfigData.Enums;
 using PAConfigData.Interfaces;
-using PAConfigModel.Collections;
-using PAConfigModel.EmsClient;
-using PAConfigModel.Exceptions;
 using PAConfigModel.Interfaces;
 using PAConfigModel.Models;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         // Add a Device
         private async Task<EndpointItem> AddDevice(int inheritId, PaDevice newEndpointData, bool loadEndpoint = true)

@@ -8,7 +8,6 @@ using PAConfigData.Enums;
 using PAConfigData.Interfaces;
 using PAConfigModel;
 using PAConfigModel.Models;
-using PAConfigModel.RadWindowMessages;
 using PACommon;
 using System;
 using System.Collections.Generic;
@@ -19,7 +18,6 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Navigation;
 using System.Text.RegularExpressions;
-using GalaSoft.MvvmLight.Messaging.Messages;
 using GalaSoft.MvvmLight.Threading;
 using Telerik.Windows.Controls.GridView;
 using System.Windows.Media.Effects;
@@ -31,7 +29,7 @@ using static Gurock.SmartInspect.SiAuto;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         private void HandleLineVolOverrideSetting(int oldValue, int newValue, string endpointUsername, string lineKid)
         {

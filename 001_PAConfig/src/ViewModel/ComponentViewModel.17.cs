@@ -12,7 +12,6 @@ using System.Text;
 using PAConfigModel.Helpers;
 using PAConfig.Properties;
 using System.Text.RegularExpressions;
-using PACommon.Enums;
 using System.Collections;
 using PAConfig.Controls;
 using System.Linq;
@@ -20,7 +19,7 @@ using PACommon;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         #region Methods
         private void updateAvcReceiversHostname(KeyValuePair<string, Dictionary<string, string>> kvp)

@@ -2,14 +2,13 @@ using GalaSoft.MvvmLight;
 using PAConfigModel;
 using System;
 using Telerik.Windows.Data;
-using ParentChildGrid.Abstract;
 using Gurock.SmartInspect;
 using System.Timers;
 using PACommon;
 
 namespace PAConfig.ViewModel
 {
-	public partial class ComponentViewModel : ViewModelBase, IDisposable
+	public partial class ComponentViewModel
 	{
 	}
 

@@ -26,7 +26,7 @@ using Telerik.Windows.Controls.FileDialogs;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         private void OnItemDoubleClicked()
         {

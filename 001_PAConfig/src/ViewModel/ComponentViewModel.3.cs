@@ -3,9 +3,6 @@ using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using Gurock.SmartInspect;
 using PACommon;
-using PACommon.Constants;
-using PACommon.Exceptions;
-using PACommon.Extensions;
 using PAConfig.Helpers;
 using PAConfig.Properties;
 using PAConfigData;
@@ -33,7 +30,7 @@ namespace PAConfig.ViewModel
     ///     See http://www.galasoft.ch/mvvm
     ///   </para>
     /// </summary>
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         #region Public Methods
 

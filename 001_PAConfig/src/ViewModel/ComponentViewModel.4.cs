@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows;
-using PAConfig.View;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
@@ -16,18 +15,15 @@ using Telerik.Windows.Data;
 using PACommon;
 using PAConfigData.Actions;
 using PAConfigData.Devices;
-using PAConfigModel.Parsers;
 using PAConfigModel.Models;
-using PAConfigModel.CreatorHelpers;
 using PAConfigModel.Helpers;
 using PAConfigData.Alarms;
 using PAConfigData.ActionCalls;
 using PAConfigData.EventRules;
-using PAConfigData.Triggers;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         /// <summary>
         /// Subscribes this view model to every message it serves; a call runs once per instance,

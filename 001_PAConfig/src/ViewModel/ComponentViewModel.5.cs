@@ -11,7 +11,6 @@ using PAConfigModel.Models;
 using PACommon;
 using Telerik.Windows.Controls;
 using System.ComponentModel.DataAnnotations;
-using PAConfigData.Util;
 using PAConfigData.Enums;
 using static Gurock.SmartInspect.SiAuto;
 using System.Windows;
@@ -20,11 +19,10 @@ using Telerik.Windows.Controls.TreeView;
 using System.Text.RegularExpressions;
 using PAConfigModel;
 using System.Security.Principal;
-using PACommon.Extensions;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         /// <summary>
         /// The selection is walked in reverse and each paired endpoint is recorded by the name its

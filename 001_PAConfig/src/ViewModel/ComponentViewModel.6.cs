@@ -17,7 +17,6 @@ namespace PAConfig.ViewModel
     using Telerik.Windows.Controls;
     using PAConfigModel.Models;
     using PAConfigData.Component;
-    using PAConfigData.Configuration;
     using PAConfigData.Actions;
     using PAConfigData.Interfaces;
     using PAConfigData.Enums;
@@ -25,14 +24,13 @@ namespace PAConfig.ViewModel
     using PAConfig.Properties;
     using PAConfigModel.Helpers;
     using Gurock.SmartInspect;
-    using PAConfigData.Collections;
 
     /// <summary>
     /// This view model manages the data model from which the tree view of endpoint
     /// and group configurations is populated.  When a component is selected, a view is
     /// opened for the component.
     /// </summary>
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         #region Methods
         /// <summary>
@@ -623,7 +621,7 @@ namespace PAConfig.ViewModel
                 // zone reference set.
                 if (groupUsername.Equals(member.PrimaryZone))
                 {
-                    SetZoneReference(member, groupUsername, primary: true);
+                    SetZoneReference(member, groupUsername, true);
                 }
             }
 

@@ -22,7 +22,7 @@ namespace PAConfig.ViewModel
     /// <summary>
     /// This class contains properties that the main View can data bind to.
     /// </summary>
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         private void ConfigureAvcProfile(string group, string avcNodeUsername, string profilePath, bool addDefaultAlgorithm, string receiversList, bool putConfig)
         {
@@ -324,7 +324,7 @@ namespace PAConfig.ViewModel
                 // endpoint and its XPath ends in a ch, amp or ln_out line.
                 if (nodeItems.Count() == 0 && match.Success)
                 {
-                    SelectedNodeItem.SetEventHandler();
+                    SelectedNodeItem.SetEventHandler(true);
                     SelectedNodeItem.DeviceProperties.zone = zone;
                 }
             }
@@ -342,7 +342,7 @@ namespace PAConfig.ViewModel
 
                     SiAuto.Main.LogObject("Found NodeItem", nodeItem);
 
-                    nodeItem.SetEventHandler();
+                    nodeItem.SetEventHandler(true);
                     nodeItem.DeviceProperties.zone = zone;
                 }
             }
@@ -517,7 +517,7 @@ namespace PAConfig.ViewModel
 
             SetComment(path, inputAction.Name + ";" + inputAction.UserComment + sequenceNumber);
 
-            if (FindInheritedInputActionItem(path, out NodeItem nodeItem))
+            if (FindInheritedInputActionItem(path, out NodeItem nodeItem, 0))
             {
                 // The action is only added to the inherited item if that item has no input actions
                 // yet.

@@ -16,7 +16,7 @@ using Telerik.Windows.Controls.TreeView;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         /// <summary>
         /// Searches the tree for the last node with this XPath whose input-action count equals

@@ -17,7 +17,7 @@ namespace PAConfig.ViewModel
 
     using Telerik.Windows.Controls;
 
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel
     {
         private object RemoveInheritedLines(EndpointItem endpointItem)
         {

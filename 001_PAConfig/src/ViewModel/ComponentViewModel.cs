@@ -22,10 +22,11 @@ using PAConfigData.Interfaces;
 using PAConfigModel.Interfaces;
 using PAConfigModel.Models;
 using GalaSoft.MvvmLight.Threading;
+using Nito.AsyncEx;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel : ViewModelBase, IDisposable
+    public partial class ComponentViewModel : GalaSoft.MvvmLight.ViewModelBase, IDisposable
     {
 
         #region Fields

@@ -5,11 +5,10 @@ using System.Windows;
 using Telerik.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Data;
-using PAConfigModel.Tools;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel: ViewModelBase
+    public partial class EndpointItemViewModel
     {
 
         #region CO4

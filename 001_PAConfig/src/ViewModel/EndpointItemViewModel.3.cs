@@ -5,7 +5,7 @@ using Telerik.Windows.Controls;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel : ViewModelBase
+    public partial class EndpointItemViewModel
     {
         #region Amplifier and Control Output Priority Selection
 

@@ -14,7 +14,7 @@ using PAConfig.Properties;
 namespace PAConfig.ViewModel
 {
 #pragma warning disable 0067
-    public partial class EndpointItemViewModel : ViewModelBase
+    public partial class EndpointItemViewModel
     {
         #region Backup
 

@@ -2,17 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Windows.Data;
-using PAConfig.Common;
-using PAConfig.Data;
-using PAConfig.Data.DeviceManager;
-using PAConfigModel.Dao;
 using PAConfigModel.Models;
 using Telerik.Windows.Controls;
 using IEnumerable = System.Collections.IEnumerable;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel : ViewModelBase
+    public partial class EndpointItemViewModel
     {
         #region LC Backup Selections
 
