@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Globalization;
 
 namespace PAConfigModel.Models
@@ -7,10 +9,12 @@ namespace PAConfigModel.Models
     /// A general purpose input of an endpoint; the node that input actions are dropped on.
     /// A monitored input tells its states apart by voltage: below LowClosed it is shorted, from
     /// LowClosed closed, from LowOpen open and from LowNotConnected not connected, so the three
-    /// lower limits must rise in that order.
+    /// lower limits must rise in that order. The values start from the node's stored leaves (its
+    /// thresholds child for the limits).
     /// </summary>
     public class GpiItem : NodeItem, ICloneable
     {
+        private bool _loaded;
         private bool _monitored;
         private double _lowClosed;
         private double _lowOpen = 0.9;
@@ -24,26 +28,26 @@ namespace PAConfigModel.Models
 
         public bool Monitored
         {
-            get { return _monitored; }
-            set { _monitored = value; RaisePropertyChanged("Monitored"); }
+            get { Load(); return _monitored; }
+            set { Load(); _monitored = value; RaisePropertyChanged("Monitored"); }
         }
 
         public double LowClosed
         {
-            get { return _lowClosed; }
-            set { _lowClosed = value; RaisePropertyChanged("LowClosed"); }
+            get { Load(); return _lowClosed; }
+            set { Load(); _lowClosed = value; RaisePropertyChanged("LowClosed"); }
         }
 
         public double LowOpen
         {
-            get { return _lowOpen; }
-            set { _lowOpen = value; RaisePropertyChanged("LowOpen"); }
+            get { Load(); return _lowOpen; }
+            set { Load(); _lowOpen = value; RaisePropertyChanged("LowOpen"); }
         }
 
         public double LowNotConnected
         {
-            get { return _lowNotConnected; }
-            set { _lowNotConnected = value; RaisePropertyChanged("LowNotConnected"); }
+            get { Load(); return _lowNotConnected; }
+            set { Load(); _lowNotConnected = value; RaisePropertyChanged("LowNotConnected"); }
         }
 
         /// <summary>
@@ -53,6 +57,27 @@ namespace PAConfigModel.Models
         {
             get { return _hasMonitor; }
             set { _hasMonitor = value; RaisePropertyChanged("HasMonitor"); }
+        }
+
+        private void Load()
+        {
+            if (_loaded) return;
+            _loaded = true;
+            _monitored = DeviceProperty("monitored") as bool? ?? false;
+            var thresholds = Items.FirstOrDefault(i => i.XPath != null && i.XPath.EndsWith("/thresholds"));
+            if (thresholds != null)
+            {
+                var limits = (IDictionary<string, object>)thresholds.DeviceProperties;
+                _lowClosed = Limit(limits, "limit_low_closed", _lowClosed);
+                _lowOpen = Limit(limits, "limit_low_open", _lowOpen);
+                _lowNotConnected = Limit(limits, "limit_low_not_connected", _lowNotConnected);
+            }
+        }
+
+        private static double Limit(IDictionary<string, object> limits, string name, double fallback)
+        {
+            object value;
+            return limits.TryGetValue(name, out value) ? Convert.ToDouble(value, CultureInfo.InvariantCulture) : fallback;
         }
 
         public bool AreLowValuesValid()
@@ -72,6 +97,7 @@ namespace PAConfigModel.Models
 
         public object Clone()
         {
+            Load();
             return MemberwiseClone();
         }
 
