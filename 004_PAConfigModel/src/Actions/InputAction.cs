@@ -74,6 +74,10 @@ namespace PAConfigData.Actions
         public InputAction()
         {
             UserComment = "";
+            Sources = new List<string>();
+            Zones = new List<string>();
+            AlsoIncludeZones = new List<string>();
+            AlwaysIncludeZones = new List<string>();
             ModifyId = new List<string>();
         }
 
