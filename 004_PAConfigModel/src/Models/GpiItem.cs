@@ -18,7 +18,7 @@ namespace PAConfigModel.Models
         private bool _monitored;
         private double _lowClosed;
         private double _lowOpen = 0.9;
-        private double _lowNotConnected;
+        private double _lowNotConnected = 1.2;
         private bool _hasMonitor = true;
 
         public GpiItem(NodeItem parent, string header, string path)
