@@ -8,6 +8,8 @@ using System.Xml.XPath;
 using PAConfigData.Actions;
 using PAConfigData.Alarms;
 using PAConfigData.Enums;
+using PAConfigData.Messages;
+using PAConfigData.Programs;
 using PAConfigModel.Models;
 
 namespace PAConfigData
@@ -116,34 +118,33 @@ namespace PAConfigData
 
         /// <summary>
         /// The input action stored at the path (a press/release/on/off action, or the node holding
-        /// one): the action's element name is its SetupAction, its activation leaf its
-        /// Activation; name and user comment come from the comment ("name;comment") kept for it.
+        /// one), read as InputAction.FromConfig reads it; name, user comment and sequence number
+        /// come from the comment ("name;comment;sequence") kept for it.
         /// </summary>
         public object GetInputAction(string path)
         {
             var element = Root.XPathSelectElement(ToXPath(path));
             if (element != null && !ActionHeaders.ContainsKey(element.Name.LocalName))
             {
-                var action = element.Elements().FirstOrDefault(e => ActionHeaders.ContainsKey(e.Name.LocalName) && e.HasElements);
-                if (action != null)
+                var holder = element.Elements().FirstOrDefault(e => ActionHeaders.ContainsKey(e.Name.LocalName) && e.HasElements);
+                if (holder != null)
                 {
-                    path += "/" + action.Name.LocalName;
+                    path = PathOf(holder);
                 }
-                element = action;
+                element = holder;
             }
-            var setup = element?.Elements().FirstOrDefault();
+            var setup = element?.Elements().FirstOrDefault(e => e.Name != "kid");
             if (setup == null)
             {
                 return null;
             }
+            var action = InputAction.FromConfig(setup);
             var comment = Comment(path)?.Split(';');
-            return new InputAction
-            {
-                SetupAction = setup.Name.LocalName,
-                Activation = (string)setup.Element("activation"),
-                Name = comment?[0] ?? setup.Name.LocalName,
-                UserComment = comment?.Length > 1 ? comment[1] : null
-            };
+            action.Name = comment?[0] ?? setup.Name.LocalName;
+            action.UserComment = comment?.Length > 1 ? comment[1] : null;
+            action.SequenceNumber = comment?.Length > 2 && uint.TryParse(comment[2], out var sequence) ? sequence : 0;
+            action.SetDescription();
+            return action;
         }
 
         /// <summary>
@@ -189,6 +190,43 @@ namespace PAConfigData
             alarm.Repeats = (int?)parameters?.Element("repeats") ?? alarm.Repeats;
             alarm.Amplitude = (int?)parameters?.Element("amplitude") ?? alarm.Amplitude;
             return alarm;
+        }
+
+        /// <summary>
+        /// The audio program of the directory: display, directory number (Feature) and the
+        /// endpoint that plays it.
+        /// </summary>
+        public object GetProgram(string username)
+        {
+            var dir = DirEntries().FirstOrDefault(d => (string)d.Element("username") == username && Feature(d) == "audio_program");
+            return dir == null ? null : new AudioProgram { Name = (string)dir.Element("display"), Feature = username, Endpoint = (string)dir.Element("endpoint"), DirectoryData = ToXmlNode(dir) };
+        }
+
+        /// <summary>
+        /// The audio message (message, chime or tick tone) of the directory.
+        /// </summary>
+        public object GetMessage(string username)
+        {
+            var dir = DirEntries().FirstOrDefault(d => (string)d.Element("username") == username && (Feature(d) == "audio_message" || Feature(d) == "chime" || Feature(d) == "tick_tone"));
+            return dir == null ? null : new Message { Name = (string)dir.Element("display"), DirectoryData = ToXmlNode(dir) };
+        }
+
+        /// <summary>
+        /// The audio programs that the path names (directory entries, or leaves holding program
+        /// numbers such as a sequence's lines); null when it names none.
+        /// </summary>
+        public object[] FindAudioProgram(string xpath)
+        {
+            var programs = Root.XPathSelectElements(ToXPath(xpath))
+                .Select(e => GetProgram(e.Name == "dir" ? (string)e.Element("username") : e.Value)).Where(p => p != null).ToArray();
+            return programs.Length > 0 ? programs : null;
+        }
+
+        private static System.Xml.XmlNode ToXmlNode(XElement dir)
+        {
+            var document = new System.Xml.XmlDocument();
+            document.LoadXml(new XElement("directorydata", dir).ToString(SaveOptions.DisableFormatting));
+            return document.DocumentElement;
         }
 
         private EndpointItem NewEndpointItem(NodeItem parent, XElement endpoint)

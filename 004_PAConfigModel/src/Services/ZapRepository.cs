@@ -336,13 +336,5 @@ namespace PAConfigData
         {
             _document = null;
         }
-
-        #region Queries, node tree and controller sync (not yet written)
-
-        public object GetMessage(string username) => throw new NotImplementedException();
-        public object GetProgram(string username) => throw new NotImplementedException();
-        public object[] FindAudioProgram(string xpath) => throw new NotImplementedException();
-
-        #endregion
     }
 }

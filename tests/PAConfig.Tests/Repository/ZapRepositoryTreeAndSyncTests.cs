@@ -95,6 +95,8 @@ namespace PAConfig.Tests.Repository
             {
                 Assert.Equal(new[] { "94001", "94002" }, zap.GetAudioMessages().Select(m => m.Key));
                 Assert.Equal("Program 1", zap.GetAudioPrograms().Single().Value);
+                Assert.Equal("Program 1", ((PAConfigData.Programs.AudioProgram)zap.GetProgram("95001")).Name);
+                Assert.Null(zap.GetProgram("94001"));
                 Assert.Equal(new[] { "Zone 1", "Zone 2" }, ((ZoneList)zap.LoadGroups(false, false)).Select(z => z.DisplayName));
                 var dir = zap.GetListData("/domain/config/directory/dir[username='9001']").Single();
                 Assert.Equal("feature:group|username:9001|display:Zone 1", dir);
