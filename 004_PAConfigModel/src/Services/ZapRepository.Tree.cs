@@ -20,8 +20,8 @@ namespace PAConfigData
     /// "Integration" node with the SIP trunks. Endpoints come as load-on-demand placeholders;
     /// GetEndpoint builds one with its configuration: a node per container of its config (keys,
     /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
-    /// actions as "Press Action", "On Action" ... with their InputAction), each node's leaves in
-    /// its DeviceProperties.
+    /// actions as "Press Action", "On Action" ... with their InputAction, an output's
+    /// gpo_function as its OutputAction), each node's leaves in its DeviceProperties.
     /// </summary>
     public partial class ZapRepository
     {
@@ -258,9 +258,19 @@ namespace PAConfigData
                 var key = ListKeys.Select(k => child.Element(k)).FirstOrDefault(k => k != null && !k.HasElements);
                 var childPath = key == null ? $"{path}/{name}" : $"{path}/{name}[{key.Name.LocalName}='{key.Value}']";
                 string header;
+                if (name == "gpo_function")
+                {
+                    var output = OutputAction.FromConfig(child);
+                    var comment = Comment(childPath)?.Split(';');
+                    output.Name = comment?[0];
+                    output.UserComment = comment?.Length > 1 ? comment[1] : null;
+                    output.SetDescription();
+                    parent.OutputActions.Add(output);
+                    continue;
+                }
                 if (ActionHeaders.TryGetValue(name, out header))
                 {
-                    var actionNode = NodeItem.CreateNodeItem(parent, header, childPath);
+                    var actionNode = NodeItem.CreateNodeItem(parent, key?.Value == "2" ? "Off Action" : header, childPath);
                     if (GetInputAction(childPath) is InputAction action)
                     {
                         actionNode.InputActions.Add(action);

@@ -71,7 +71,7 @@ namespace PAConfig.Tests.Repository
             using (var zap = NewProject())
             {
                 zap.EditData(EndpointA + "/config/keys", ZapOperation.AddSiblingInto, "<keys><key><kid>p1</kid><press_action><lamp_test><activation>start</activation></lamp_test></press_action></key></keys>");
-                zap.EditData(EndpointA + "/config/gpos", ZapOperation.AddSiblingInto, "<gpos><gpo><kid>gpo1</kid><delay>3</delay><idle_mode>normal_open</idle_mode></gpo></gpos>");
+                zap.EditData(EndpointA + "/config/gpos", ZapOperation.AddSiblingInto, "<gpos><gpo><kid>gpo1</kid><delay>3</delay><idle_mode>normal_open</idle_mode><gpo_function><call_state>active</call_state></gpo_function></gpo></gpos>");
                 zap.EditData(EndpointA + "/comments", ZapOperation.SetData, "<comments><comment><path>/config/keys/key[kid=\"p1\"]/press_action</path><text>Lamp Test;deck lamps</text></comment></comments>");
 
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
@@ -85,6 +85,7 @@ namespace PAConfig.Tests.Repository
                 var gpo = endpoint.GetGpoItem("gpo1");
                 Assert.Equal(3u, gpo.GpoDelay);
                 Assert.True(gpo.IsCO);
+                Assert.Equal("active", Assert.Single(gpo.OutputActions).CallState);
             }
         }
 
