@@ -55,6 +55,7 @@ namespace PAConfigData
                 var name = (string)Root.XPathSelectElement($"./comments/comment[path='/domain/config/sip_trunks/sip_trunk[id=\"{id}\"]']/text");
                 var item = new SipTrunkItem(integration, name ?? "SIP Trunk " + id, path, null) { DeviceType = "SipTrunk", IsLoadOnDemand = false };
                 Fill(item, trunk);
+                AddChildren(item, trunk, path);
                 integration.Items.Add(item);
             }
             system.Items.Add(integration);
@@ -76,7 +77,7 @@ namespace PAConfigData
             item.IsLoadOnDemand = false;
             var config = endpoint.Element("config") ?? new XElement("config");
             Fill(item, config);
-            AddChildren(item, config, item.XPath, EndpointPath(username));
+            AddChildren(item, config, item.XPath);
             return item;
         }
 
@@ -247,10 +248,9 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// A node for each container child of element (path is element's path, owner the
-        /// endpoint's path for the comments).
+        /// A node for each container child of element (path is element's path).
         /// </summary>
-        private void AddChildren(NodeItem parent, XElement element, string path, string owner)
+        private void AddChildren(NodeItem parent, XElement element, string path)
         {
             foreach (var child in element.Elements().Where(e => e.HasElements))
             {
@@ -302,13 +302,22 @@ namespace PAConfigData
                     case "snmp_settings":
                         node = new SnmpAcItem(parent, header, childPath);
                         break;
+                    case "gui":
+                        node = new GuiItem(parent, header, childPath);
+                        break;
+                    case "recorder":
+                        node = new RecorderItem(parent, header, childPath);
+                        break;
+                    case "priority_map":
+                        node = new PriorityMapItem(parent, header, childPath);
+                        break;
                     default:
                         node = NodeItem.CreateNodeItem(parent, header, childPath);
                         break;
                 }
                 Fill(node, child);
                 node.UserComment = Comment(childPath);
-                AddChildren(node, child, childPath, owner);
+                AddChildren(node, child, childPath);
                 parent.Items.Add(node);
             }
         }
