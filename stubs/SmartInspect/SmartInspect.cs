@@ -88,10 +88,12 @@ namespace Gurock.SmartInspect
         public void EnterMethod(object instance) => Enter(Level.Debug, instance?.GetType().Name);
         public void EnterMethod(Level level, string name) => Enter(level, name);
         public void EnterMethod(Level level, object instance, string name) => Enter(level, $"{instance?.GetType().Name}.{name}");
+        public void EnterMethod(object instance, string name) => Enter(Level.Debug, $"{instance?.GetType().Name}.{name}");
         public void LeaveMethod(string name) => Leave(Level.Debug, name);
         public void LeaveMethod(object instance) => Leave(Level.Debug, instance?.GetType().Name);
         public void LeaveMethod(Level level, string name) => Leave(level, name);
         public void LeaveMethod(Level level, object instance, string name) => Leave(level, $"{instance?.GetType().Name}.{name}");
+        public void LeaveMethod(object instance, string name) => Leave(Level.Debug, $"{instance?.GetType().Name}.{name}");
         public void EnterThread(string name) => Enter(Level.Debug, "Thread " + name);
         public void EnterThread(Level level, string name) => Enter(level, "Thread " + name);
         public void LeaveThread(string name) => Leave(Level.Debug, "Thread " + name);

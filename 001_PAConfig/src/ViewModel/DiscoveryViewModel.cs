@@ -11,6 +11,7 @@ using System.Threading;
 using System.Windows.Data;
 
 using GalaSoft.MvvmLight;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;

@@ -9,14 +9,8 @@ using Gurock.SmartInspect;
 using PAConfigData.Enums;
 using PAConfigModel.Models;
 using System.Windows;
-using PAConfigData.Helper;
 using PAConfigData.Interfaces;
-using PAConfigModel.Interface;
 using PACommon;
-using PAConfig.Annotations;
-using PAConfigData.Services.Notification;
-using PAConfigModel.Messages;
-using PAConfigModel.ViewModel;
 using System.Runtime.CompilerServices;
 
 

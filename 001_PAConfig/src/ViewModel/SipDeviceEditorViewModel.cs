@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
@@ -306,7 +307,7 @@ namespace PAConfig.ViewModel
 
 			//close editor
 			CloseWindow(control);
-            if (CommonFunctions.DirnoIsInSolneniaRange(SipFeature, _dirnoRangeIndex))
+            if (CommonFunctions.DirnoIsInExigoRange(SipFeature, _dirnoRangeIndex))
             {
                 RadWindow.Alert(Strings.SipDeviceEditor_RangeConflictMessage);
             }

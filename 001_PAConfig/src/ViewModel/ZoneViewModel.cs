@@ -1,5 +1,6 @@
 using Gurock.SmartInspect;
 using GalaSoft.MvvmLight;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
@@ -821,6 +822,14 @@ namespace PAConfig.ViewModel
                 }
             }
             Zones = null;
+        }
+
+        /// <summary>
+        /// The zone list was emptied at once: no zone or member stays selected.
+        /// </summary>
+        private void ResetZone()
+        {
+            NullSelection();
         }
 
         /// <summary>
