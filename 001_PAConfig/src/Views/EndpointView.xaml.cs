@@ -512,7 +512,7 @@ namespace PAConfig.Views
             xaml.Append("xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' ");
             xaml.Append("xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' ");
             xaml.Append("xmlns:System='clr-namespace:System;assembly=mscorlib' ");
-            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=NormeTec' ");
+            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=ExigoManagementTool' ");
             xaml.Append("xmlns:telerik='http://schemas.telerik.com/2008/xaml/presentation'>");
 
             xaml.Append("<DataTemplate.Resources>");
@@ -593,7 +593,7 @@ namespace PAConfig.Views
             xaml.Append("xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation' ");
             xaml.Append("xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' ");
             xaml.Append("xmlns:System='clr-namespace:System;assembly=mscorlib' ");
-            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=NormeTec' ");
+            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=ExigoManagementTool' ");
             xaml.Append("xmlns:telerik='http://schemas.telerik.com/2008/xaml/presentation'>");
 
             xaml.Append("<DataTemplate.Resources>");
@@ -632,7 +632,7 @@ namespace PAConfig.Views
             xaml.Append("xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' ");
             xaml.Append("xmlns:System='clr-namespace:System;assembly=mscorlib' ");
             xaml.Append("xmlns:paCommon='clr-namespace:PACommon;assembly=PACommon' ");
-            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=NormeTec' ");
+            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=ExigoManagementTool' ");
             xaml.Append("xmlns:telerik='http://schemas.telerik.com/2008/xaml/presentation'>");
 
             xaml.Append("<DataTemplate.Resources>");
@@ -663,7 +663,7 @@ namespace PAConfig.Views
             xaml.Append("xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' ");
             xaml.Append("xmlns:System='clr-namespace:System;assembly=mscorlib' ");
             xaml.Append("xmlns:paCommon='clr-namespace:PACommon;assembly=PACommon' ");
-            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=NormeTec' ");
+            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=ExigoManagementTool' ");
             xaml.Append("xmlns:telerik='http://schemas.telerik.com/2008/xaml/presentation'>");
 
             xaml.Append("<DataTemplate.Resources>");
@@ -691,7 +691,7 @@ namespace PAConfig.Views
             xaml.Append("xmlns:x='http://schemas.microsoft.com/winfx/2006/xaml' ");
             xaml.Append("xmlns:System='clr-namespace:System;assembly=mscorlib' ");
             xaml.Append("xmlns:paCommon='clr-namespace:PACommon;assembly=PACommon' ");
-            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=NormeTec' ");
+            xaml.Append("xmlns:converters='clr-namespace:PAConfig.Converters;assembly=ExigoManagementTool' ");
             xaml.Append("xmlns:telerik='http://schemas.telerik.com/2008/xaml/presentation'>");
 
             xaml.Append("<DataTemplate.Resources>");
