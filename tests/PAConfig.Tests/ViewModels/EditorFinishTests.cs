@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
+using PAConfig.ViewModel;
+using PAConfigModel.Models;
+using Xunit;
+
+namespace PAConfig.Tests.ViewModels
+{
+    /// <summary>
+    /// An editor's Finish sends its item on the token and message type that ComponentViewModel
+    /// registers for it (ComponentViewModel itself can't load under Mono: it holds WPF controls).
+    /// </summary>
+    public class EditorFinishTests
+    {
+        [Fact]
+        public void PriorityMapFinishSendsTheOrderedLimitsAndDropsOneOutOfOrder()
+        {
+            DispatcherHelper.Initialize();
+            const string path = "/config_endpoints/endpoints/endpoint[username='__sip#1']/config/sip_trunk/priority_map";
+            var editor = new PriorityMapEditorViewModel(new PriorityMapItem(null, "Priority map", path));
+            var sent = new List<KeyValuePair<string, string>>();
+            var listener = new object();
+            Messenger.Default.Register<KeyValuePair<string, string>>(listener, "setSipPriorities", sent.Add);
+            try
+            {
+                editor.NonUrgentLimit = 40;
+                editor.NormalLimit = 30;
+                editor.UrgentLimit = 20;
+                editor.EmergencyLimit = 10;
+                editor.UrgentLimit = 35; // above normal: dropped
+                Assert.True(editor.FinishCommand.CanExecute(null));
+                editor.FinishCommand.Execute(null);
+
+                var map = Assert.Single(sent);
+                Assert.Equal(path, map.Key);
+                Assert.Equal("<priority_map><emergency>10</emergency><urgent>20</urgent><normal>30</normal><non_urgent>40</non_urgent></priority_map>", map.Value);
+                Assert.False(editor.PendingChanges);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(listener);
+            }
+        }
+    }
+}
