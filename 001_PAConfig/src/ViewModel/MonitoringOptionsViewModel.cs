@@ -74,7 +74,7 @@ namespace PAConfig.ViewModel
 				DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveSystemConfiguration(configItem));
 			});
 
-			Messenger.Default.Send(ViewModelMessage.InstallTemporaryHandlers);
+			Messenger.Default.Send(ViewModelMessage.GetSystemConfiguration);
 		}
 
 		#endregion Constructors
