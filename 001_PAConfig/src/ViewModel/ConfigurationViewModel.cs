@@ -11,6 +11,7 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using Gurock.SmartInspect;
 using GalaSoft.MvvmLight;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
@@ -1375,7 +1376,7 @@ namespace PAConfig.ViewModel
             // Each system replaces the view model built for the one before, so with several
             // ConfigSystems only the last one remains as CurrentProjectVM. With none, the old view
             // model is kept.
-            foreach (var zapConfig in _currentProject.ConfigSystems)
+            foreach (var zapConfig in _currentProject.ConfigSystems.OfType<ZapConfig>())
             {
                 SetProjectViewModel(_currentProject, projectPath, zapConfig);
             }
@@ -1395,7 +1396,7 @@ namespace PAConfig.ViewModel
                 _currentProject = newProject;
                 ProjectName = newProject.ProjectName;
                 var projectPath = newProject.Path;
-                foreach (var zapConfig in newProject.ConfigSystems)
+                foreach (var zapConfig in newProject.ConfigSystems.OfType<ZapConfig>())
                 {
                     SetProjectViewModel(newProject, projectPath, zapConfig);
                 }

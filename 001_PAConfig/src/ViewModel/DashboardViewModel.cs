@@ -1,4 +1,5 @@
 using GalaSoft.MvvmLight;
+using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
