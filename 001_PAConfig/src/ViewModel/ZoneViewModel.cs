@@ -459,7 +459,7 @@ namespace PAConfig.ViewModel
                     {
                         Closed = OnDeleteSyncedEndpointConfirmClosed,
                         Owner = Application.Current.MainWindow,
-                        Content = new ZoneDeleteSyncedEndpointsMessage(endpoint.DisplayName, syncedEndpoint.DisplayName, keepSync),
+                        Content = new ZoneSyncSelector(endpoint.DisplayName, syncedEndpoint.DisplayName, keepSync),
                         ContentStyle = Application.Current.Resources["CustomRadConfirmStyle"] as Style
                     });
                 }
