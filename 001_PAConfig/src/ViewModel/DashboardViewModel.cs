@@ -150,6 +150,10 @@ namespace PAConfig.ViewModel
             Messenger.Default.Register<string>(this, "ReceivedZapNotify", (action => { DispatcherHelper.CheckBeginInvokeOnUI(() => { OnReceiveZapNotify(action); }); }));
             Messenger.Default.Register<ZoneList>(this, "zoneList", (action => { DispatcherHelper.CheckBeginInvokeOnUI(() => { OnReceiveZoneList(action); }); }));
             Messenger.Default.Register<List<AudioSource>>(this, "audioSourceList", (action => { DispatcherHelper.CheckBeginInvokeOnUI(() => { OnReceiveAudioSourcesList(action); }); }));
+            // The call and fault handlers map usernames through these lists: ask for them (zones
+            // first, the audio source handler reads them).
+            Messenger.Default.Send(ViewModelMessage.GetZoneList);
+            Messenger.Default.Send(ViewModelMessage.GetAudioSourceList);
 
             // Live calls. Ended calls move to DeletedCallList.
             CallList = new ObservableCollection<ActiveCall>();
