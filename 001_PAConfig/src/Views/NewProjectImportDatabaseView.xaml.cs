@@ -1,12 +1,14 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CommonServiceLocator;
 using Microsoft.Win32;
 using PAConfig.ViewModel;
 using PAConfigData.Interfaces;
+using PAConfigData.Projects.Systems;
 using PAConfigModel.Interfaces;
 
 namespace PAConfig.Views
@@ -111,7 +113,7 @@ namespace PAConfig.Views
             viewModel.ImportError = string.Empty;
             viewModel.SetProjectNameSetCommand.Execute(ProjectName);
             viewModel.SetSourcePathCommand.Execute(fileInfo.DirectoryName);
-            foreach (var configSystem in project.ConfigSystems)
+            foreach (var configSystem in project.ConfigSystems.OfType<ZapConfig>())
             {
                 // Each database file is checked and listed in project order; duplicates are
                 // neither skipped nor merged.

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using PAConfigModel.Models;
 using Telerik.Windows.Controls;
+using SelectionChangedEventArgs = Telerik.Windows.Controls.SelectionChangedEventArgs;
 
 namespace PAConfig.Views
 {
