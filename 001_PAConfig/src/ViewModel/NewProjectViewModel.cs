@@ -3,7 +3,6 @@ using System.IO;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
-using GalaSoft.MvvmLight.Threading;
 using Gurock.SmartInspect;
 using PACommon;
 using PAConfig.Properties;
@@ -43,13 +42,14 @@ namespace PAConfig.ViewModel
             _configProjectFileService = configProjectFileService;
             Reset();
 
-            // The form closes when the new project's data is being written; the next use starts
-            // on the first page.
+            // The form closes when it is cancelled, finished, or when the new project's data is
+            // being written; the next use starts on the first page. That last message comes from a
+            // worker thread while Finish waits for it, and the wizard's state is only read on the
+            // UI thread after that, so the state is reset where the message arrives.
             Messenger.Default.Register<ViewModelMessage>(this, action =>
-                DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                {
-                    if (action == ViewModelMessage.NewProjectFormClose) Reset();
-                }));
+            {
+                if (action == ViewModelMessage.NewProjectFormClose) Reset();
+            });
         }
 
         public override void Cleanup()
