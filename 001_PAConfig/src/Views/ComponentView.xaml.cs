@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using PAConfigModel.Command;
 using PAConfigModel.Models;
 using PAConfig.Helpers;
 using PAConfig.ViewModel;
