@@ -216,6 +216,9 @@ namespace Telerik.Windows.Controls
 
         private void ShowValue()
         {
+            // While the user types, text that already reads as the value is left as typed.
+            if (_text.IsKeyboardFocused && double.TryParse(_text.Text, NumberStyles.Number, NumberFormatInfo, out var typed) && typed == Value)
+                return;
             var digits = IsInteger ? 0 : NumberDecimalDigits >= 0 ? NumberDecimalDigits : NumberFormatInfo.NumberDecimalDigits;
             _text.IsReadOnly = !IsEditable;
             _text.Text = Value.ToString("F" + digits, NumberFormatInfo);
@@ -242,7 +245,19 @@ namespace Telerik.Windows.Controls
     public class RadWatermarkTextBox : TextBox
     {
         public static readonly DependencyProperty WatermarkContentProperty =
-            DependencyProperty.Register("WatermarkContent", typeof(object), typeof(RadWatermarkTextBox), new PropertyMetadata((d, e) => ((UIElement)d).InvalidateVisual()));
+            DependencyProperty.Register("WatermarkContent", typeof(object), typeof(RadWatermarkTextBox), new PropertyMetadata((d, e) => ((RadWatermarkTextBox)d)._adorner?.InvalidateVisual()));
+
+        private WatermarkAdorner _adorner;
+
+        public RadWatermarkTextBox()
+        {
+            Loaded += (s, e) =>
+            {
+                var layer = System.Windows.Documents.AdornerLayer.GetAdornerLayer(this);
+                if (layer != null && _adorner == null)
+                    layer.Add(_adorner = new WatermarkAdorner(this));
+            };
+        }
 
         public object WatermarkContent
         {
@@ -255,24 +270,34 @@ namespace Telerik.Windows.Controls
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
-            InvalidateVisual();
+            _adorner?.InvalidateVisual();
         }
 
         protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnIsKeyboardFocusWithinChanged(e);
-            InvalidateVisual();
+            _adorner?.InvalidateVisual();
         }
 
-        protected override void OnRender(DrawingContext drawingContext)
+        private sealed class WatermarkAdorner : System.Windows.Documents.Adorner
         {
-            base.OnRender(drawingContext);
-            var hidden = !string.IsNullOrEmpty(Text) || (WatermarkBehavior != WatermarkBehavior.HideOnTextEntered && IsKeyboardFocusWithin);
-            if (hidden || WatermarkContent == null)
-                return;
-            var text = new FormattedText(WatermarkContent.ToString(), CultureInfo.CurrentCulture, FlowDirection,
-                new Typeface(FontFamily, FontStyle, FontWeight, FontStretch), FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(this).PixelsPerDip);
-            drawingContext.DrawText(text, new Point(Padding.Left + BorderThickness.Left + 3, Padding.Top + BorderThickness.Top + 1));
+            private readonly RadWatermarkTextBox _box;
+
+            public WatermarkAdorner(RadWatermarkTextBox box) : base(box)
+            {
+                _box = box;
+                IsHitTestVisible = false;
+            }
+
+            protected override void OnRender(DrawingContext drawingContext)
+            {
+                var hidden = !string.IsNullOrEmpty(_box.Text) || (_box.WatermarkBehavior != WatermarkBehavior.HideOnTextEntered && _box.IsKeyboardFocusWithin);
+                if (hidden || _box.WatermarkContent == null)
+                    return;
+                var text = new FormattedText(_box.WatermarkContent.ToString(), CultureInfo.CurrentCulture, _box.FlowDirection,
+                    new Typeface(_box.FontFamily, _box.FontStyle, _box.FontWeight, _box.FontStretch), _box.FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(_box).PixelsPerDip);
+                drawingContext.DrawText(text, new Point(_box.Padding.Left + _box.BorderThickness.Left + 3, _box.Padding.Top + _box.BorderThickness.Top + 1));
+            }
         }
     }
 
@@ -284,8 +309,8 @@ namespace Telerik.Windows.Controls
     }
 
     /// <summary>
-    /// A text box that offers the ItemsSource entries containing the typed text and adds the chosen
-    /// one to SelectedItems (Multiple) or sets it as SelectedItem (Single).
+    /// An editable list of the ItemsSource entries that adds the chosen one to SelectedItems
+    /// (Multiple) or sets it as SelectedItem (Single).
     /// </summary>
     public class RadAutoCompleteBox : ComboBox
     {
@@ -301,7 +326,6 @@ namespace Telerik.Windows.Controls
         public RadAutoCompleteBox()
         {
             IsEditable = true;
-            IsTextSearchEnabled = false;
         }
 
         public IEnumerable SelectedItems
@@ -330,19 +354,10 @@ namespace Telerik.Windows.Controls
 
         public string SearchText => Text;
 
-        /// <summary>Shows the drop-down filtered to the items whose text contains searchText.</summary>
+        /// <summary>Opens the drop-down; typing moves to the first item that starts with the text.</summary>
         public void Populate(string searchText)
         {
-            Items.Filter = item => string.IsNullOrEmpty(searchText)
-                || (item?.ToString() ?? "").IndexOf(searchText, StringComparison.CurrentCultureIgnoreCase) >= 0;
             IsDropDownOpen = true;
-        }
-
-        protected override void OnKeyUp(KeyEventArgs e)
-        {
-            base.OnKeyUp(e);
-            if (e.Key != Key.Enter && e.Key != Key.Escape && e.Key != Key.Down && e.Key != Key.Up)
-                Populate(Text);
         }
 
         protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e)
