@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using Gurock.SmartInspect;
 using PACommon;
 using PAConfig.Properties;
@@ -84,6 +85,16 @@ namespace PAConfig.ViewModel
                 Nodes[0].SetExpanded(true);
                 GroupOrUngroupDevices();
 
+                // The zone view gets the project's zones, their member changes going to the
+                // database; queued, so that it comes after the zone view empties its list for the
+                // project change.
+                var zones = (ZoneList)_zap.LoadGroups();
+                foreach (var zone in zones)
+                {
+                    zone.EndpointsLoaded = true;
+                }
+                DispatcherHelper.RunAsync(() => Messenger.Default.Send(zones, "initZoneList"));
+
                 Messenger.Default.Send(IsAbSystem() ? ViewModelMessage.ABProjectLoaded : ViewModelMessage.SingleProjectLoaded);
                 Messenger.Default.Send(ViewModelMessage.ProjectLoaded);
             }
@@ -150,10 +161,16 @@ namespace PAConfig.ViewModel
         {
             Messenger.Default.Send(ViewModelMessage.SetApplicationBusy);
 
+            var lines = _zap.GetLeafListData($"/domain/config/directory/dir[endpoint='{item.UserName}']/username");
             bool deleted = await Task.Run(() => DeleteOneEndpointInZdb(item));
             if (deleted)
             {
                 item.Parent?.Items.Remove(item);
+                // The zone view drops the endpoint and its lines from every zone that held them.
+                foreach (var username in lines.Prepend(item.UserName))
+                {
+                    Messenger.Default.Send(new KeyValuePair<string, string>(null, username), "deleteZoneMember");
+                }
                 amplifierList.Clear();
                 ctrlOutputList.Clear();
                 audioSourceList.Clear();

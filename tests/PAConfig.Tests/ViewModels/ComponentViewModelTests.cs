@@ -7,6 +7,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Nito.AsyncEx;
 using PAConfig.Tests.Model;
@@ -144,11 +145,14 @@ namespace PAConfig.Tests.ViewModels
                 var endpoint = vm.Nodes[0].Items.Single(x => x.Header == "ENA 1");
                 typeof(ComponentViewModel).GetField("ComponentTreeView", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, TreeViewSelecting(endpoint));
                 vm.SelectedNodeItem = endpoint;
+                var droppedFromZones = new List<string>();
+                Messenger.Default.Register<KeyValuePair<string, string>>(droppedFromZones, "deleteZoneMember", m => droppedFromZones.Add(m.Value));
 
                 // The delete runs on the thread pool and comes back to this thread, as to the UI thread.
                 AsyncContext.Run(() => vm.DeleteCommand.Execute(null));
 
                 Assert.DoesNotContain(endpoint, vm.Nodes[0].Items);
+                Assert.Contains("012011", droppedFromZones);
             });
             var zap = Reload(project);
             Assert.Null(zap.GetData("/config_endpoints/endpoints/endpoint[username='012010']"));
