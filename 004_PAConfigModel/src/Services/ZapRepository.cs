@@ -142,9 +142,25 @@ namespace PAConfigData
             return result;
         }
 
+        /// <summary>
+        /// EditData on every node that the path selects (each by its position); a path that
+        /// selects none is made as EditData makes it. Delete and the offsets take every node anyway.
+        /// </summary>
         public object MeditData(string path, ZapOperation operation, string data, bool forceSave = false)
         {
-            return EditData(path, operation, data, forceSave);
+            var nodes = Root.XPathSelectElements(ToXPath(path)).ToList();
+            if (nodes.Count < 2 || IsOffset(operation) || Canonical(operation) == ZapOperation.Delete)
+            {
+                return EditData(path, operation, data, forceSave);
+            }
+            var paths = nodes.Select(n => string.Join("/", n.AncestorsAndSelf().TakeWhile(a => a != Root).Reverse()
+                .Select(a => $"{a.Name.LocalName}[{a.ElementsBeforeSelf(a.Name).Count() + 1}]"))).ToList();
+            var result = paths.Aggregate(false, (done, each) => Edit(each, operation, data) | done);
+            if (forceSave || _autoSaveFile != null)
+            {
+                Root.Document.Save(_autoSaveFile ?? _dataBaseFile);
+            }
+            return result;
         }
 
         /// <summary>
