@@ -728,7 +728,9 @@ namespace PAConfig.ViewModel
         private void AddActionDirectoryNumbers(string numbers)
         {
             int addNumbers = int.Parse(numbers);
-            var dirnos = _zap.GetListData(@"/domain/config/directory/dir[feature='action']");
+            // As "a|b|name:number" entries, the number last (a list entry ends in its display,
+            // which the user may rename).
+            var dirnos = _zap.GetLeafListData(@"/domain/config/directory/dir[feature='action']/username").Select(x => $"dir|action|username:{x}").ToList();
             // HandleActionStringRange needs ascending order to find the first gap.
             dirnos.Sort(new DirnoComparer()); // Ascending order
             int dirnoIndex = _currentProject.DirnoRangeIndex;
