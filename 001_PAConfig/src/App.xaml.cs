@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using PACommon;
-using PACommon.Extensions;
 using PAConfig.Properties;
 using GalaSoft.MvvmLight.Threading;
 using Gurock.SmartInspect;
