@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
+using PACommon;
+using PAConfig.Properties;
+using PAConfig.ViewModel;
+using PAConfigModel.Services;
+using Xunit;
+
+namespace PAConfig.Tests.ViewModels
+{
+    /// <summary>
+    /// The automatic transfer the command line asks for (App writes it to the settings) runs once
+    /// the project is loaded, once only, and the option is then spent. The projects view model
+    /// holds a CollectionViewSource, so this runs where WPF loads (not under Mono).
+    /// </summary>
+    public class StartTransferTests
+    {
+        [WpfOnlyFact]
+        public void TheCommandLinesSendRunsOnceWhenTheProjectIsLoaded()
+        {
+            DispatcherHelper.Initialize();
+            var main = new MainWindowViewModel(
+                new ConfigProjectsViewModel(new ConfigProjectService(new ConfigProjectFileService())),
+                new ConfigurationViewModel(new ZoneViewModel()),
+                new TransferControlViewModel());
+            var sent = new List<ViewModelMessage>();
+            var listener = new object();
+            Messenger.Default.Register<ViewModelMessage>(listener, m =>
+            {
+                if (m == ViewModelMessage.SendDataToServer || m == ViewModelMessage.GetDataFromServer) sent.Add(m);
+            });
+            try
+            {
+                Settings.Default.AutomaticTransferOption = AutomaticTransferOption.Send;
+                Messenger.Default.Send(ViewModelMessage.ProjectLoaded);
+                Messenger.Default.Send(ViewModelMessage.ProjectLoaded);
+
+                Assert.Equal(new[] { ViewModelMessage.SendDataToServer }, sent);
+                Assert.Equal(AutomaticTransferOption.None, Settings.Default.AutomaticTransferOption);
+            }
+            finally
+            {
+                Messenger.Default.Unregister(listener);
+                main.Cleanup();
+            }
+        }
+    }
+}
