@@ -10,6 +10,7 @@ using Gurock.SmartInspect;
 using PACommon;
 using PAConfig.Properties;
 using PAConfig.Views;
+using PAConfigData.Interfaces;
 using Telerik.Windows.Controls;
 using ViewModelBase = GalaSoft.MvvmLight.ViewModelBase;
 
@@ -31,6 +32,7 @@ namespace PAConfig.ViewModel
         private string _busyMessage;
         private bool _isProjectLoaded;
         private bool _started;
+        private IProject _dashboardProject;
         private Window _newProjectWindow;
 
         /// <summary>
@@ -61,8 +63,6 @@ namespace PAConfig.ViewModel
             base.Cleanup();
         }
 
-        public string DisplayName => Strings.MainWindowViewModel_DisplayName;
-
         /// <summary>
         /// The screen shown. The dashboard is made the first time it is shown.
         /// </summary>
@@ -80,7 +80,7 @@ namespace PAConfig.ViewModel
 
         /// <summary>
         /// The dashboard reads its project when it is made, so it is made when first shown and
-        /// made anew for each project loaded after that.
+        /// made anew for each other project loaded after that.
         /// </summary>
         public DashboardViewModel Dashboard =>
             SimpleIoc.Default.ContainsCreated<DashboardViewModel>() || SelectedContent == ContentType.Dashboard
@@ -224,7 +224,8 @@ namespace PAConfig.ViewModel
         }
 
         /// <summary>
-        /// A project is loaded: a dashboard already made is made anew for it. After the first load
+        /// A project is loaded: a dashboard made for another project is made anew for this one (a
+        /// reload of the same project keeps it and its connection). After the first load
         /// the automatic transfer the command line gave runs, and the configuration view model
         /// gets PinCodeItemChange, on which it ends the option (and starts monitoring when the
         /// settings ask for it). A failed transfer sets LastTransferOptionFailed
@@ -234,13 +235,14 @@ namespace PAConfig.ViewModel
         {
             _isProjectLoaded = true;
 
-            if (SimpleIoc.Default.ContainsCreated<DashboardViewModel>())
+            if (SimpleIoc.Default.ContainsCreated<DashboardViewModel>() && _dashboardProject != _configProjects.SelectedProject)
             {
                 ServiceLocator.Current.GetInstance<DashboardViewModel>().Cleanup();
                 SimpleIoc.Default.Unregister<DashboardViewModel>();
                 SimpleIoc.Default.Register<DashboardViewModel>();
                 RaisePropertyChanged(() => Dashboard);
             }
+            _dashboardProject = _configProjects.SelectedProject;
 
             if (_started) return;
             _started = true;
