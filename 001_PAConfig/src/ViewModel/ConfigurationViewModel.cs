@@ -1450,8 +1450,8 @@ namespace PAConfig.ViewModel
             {
                 _docking = docking;
             }
-            // The folder is not created here; File.Open throws if it does not exist.
             var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Exigo Management Tool", CommonFunctions.GetEMTMainVersion(), "RadDocking_Layout.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
 
             FileStream fileSave = null;
             try
