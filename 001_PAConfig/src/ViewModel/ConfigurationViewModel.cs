@@ -655,7 +655,7 @@ namespace PAConfig.ViewModel
                             SelectedItem = fanAmplifierItem;
                             break;
                         case FanControllerItem fanControllerItem:
-                            DeviceProperties = fanControllerItem;
+                            DeviceProperties = new FanControllerViewModel(fanControllerItem);
                             SelectedItem = fanControllerItem;
                             break;
                         default:
