@@ -79,8 +79,18 @@ namespace PAConfig
 			base.OnExit(e);
 		}
 
+		/// <summary>
+		/// Where projects are kept unless another folder is chosen in the settings; a project named
+		/// on the command line is looked for here.
+		/// </summary>
+		private static string ProjectsFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+			"Exigo", CommonFunctions.GetEMTMainVersion(), "Projects");
+
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
+			if (string.IsNullOrEmpty(Settings.Default.SelectedDatabasePath))
+				Settings.Default.SelectedDatabasePath = Directory.CreateDirectory(ProjectsFolder).FullName;
+
 			// One argument opens the project. A second argument must parse as an
 			// AutomaticTransferOption, otherwise it falls back to None. Any other count only
 			// resets the option.
@@ -117,8 +127,7 @@ namespace PAConfig
 
 		private static void SetStartupProject(string projectName)
 		{
-			string projPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
-				"Exigo", CommonFunctions.GetEMTMainVersion(), "Projects", projectName);
+			string projPath = Path.Combine(ProjectsFolder, projectName);
 
 			Settings.Default.CurrentProject.ProjectName = projectName;
 			Settings.Default.CurrentProject.Path = projPath;
