@@ -1,4 +1,5 @@
 using CommonServiceLocator;
+using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
 using PAConfig.ViewModel;
 using PAConfigModel.Interfaces;
@@ -16,6 +17,9 @@ namespace PAConfig.Tests.ViewModels
         public void LocatorHandsOutTheRealServices()
         {
             DispatcherHelper.Initialize();
+            // ComponentViewModelTests registers its own file service (where WPF loads); the
+            // locator registers the program's when it is first made, here.
+            SimpleIoc.Default.Unregister<IConfigProjectFileService>();
             var locator = new ViewModelLocator();
 
             var projects = ServiceLocator.Current.GetInstance<IConfigProjectService>();
