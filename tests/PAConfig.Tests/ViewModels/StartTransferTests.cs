@@ -20,10 +20,11 @@ namespace PAConfig.Tests.ViewModels
         public void TheCommandLinesSendRunsOnceWhenTheProjectIsLoaded()
         {
             DispatcherHelper.Initialize();
-            var main = new MainWindowViewModel(
-                new ConfigProjectsViewModel(new ConfigProjectService(new ConfigProjectFileService())),
-                new ConfigurationViewModel(new ZoneViewModel()),
-                new TransferControlViewModel());
+            var zone = new ZoneViewModel();
+            var configuration = new ConfigurationViewModel(zone);
+            var projects = new ConfigProjectsViewModel(new ConfigProjectService(new ConfigProjectFileService()));
+            var transfer = new TransferControlViewModel();
+            var main = new MainWindowViewModel(projects, configuration, transfer);
             var sent = new List<ViewModelMessage>();
             var listener = new object();
             Messenger.Default.Register<ViewModelMessage>(listener, m =>
@@ -43,6 +44,10 @@ namespace PAConfig.Tests.ViewModels
             {
                 Messenger.Default.Unregister(listener);
                 main.Cleanup();
+                transfer.Cleanup();
+                projects.Cleanup();
+                configuration.Cleanup();
+                zone.Cleanup();
             }
         }
     }
