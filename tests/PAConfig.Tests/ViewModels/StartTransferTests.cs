@@ -14,11 +14,15 @@ namespace PAConfig.Tests.ViewModels
     /// the project is loaded, once only, and the option is then spent. The projects view model
     /// holds a CollectionViewSource, so this runs where WPF loads (not under Mono).
     /// </summary>
+    [CollectionDefinition(nameof(StartTransferTests), DisableParallelization = true)]
+    [Collection(nameof(StartTransferTests))]
     public class StartTransferTests
     {
         [WpfOnlyFact]
         public void TheCommandLinesSendRunsOnceWhenTheProjectIsLoaded()
         {
+            // The handlers run on the UI dispatcher: this thread's, alone (no other test runs now).
+            DispatcherHelper.Reset();
             DispatcherHelper.Initialize();
             var zone = new ZoneViewModel();
             var configuration = new ConfigurationViewModel(zone);
