@@ -56,17 +56,7 @@ namespace PAConfig.ViewModel
 			}
 			else {
 				if (Properties.Settings.Default.SelectedDatabasePath.Length > 0) {
-					_configProjectService.SetConfigProjectPath(
-						Properties.Settings.Default.SelectedDatabasePath,
-						(projects, error) => {
-							ConfigProjects = new CollectionViewSource { Source = projects };
-							ConfigProjects.Filter += ProjectsFilter;
-
-							ConfigProjects.SortDescriptions.Add(
-								new System.ComponentModel.SortDescription(
-									"ProjectName",
-									System.ComponentModel.ListSortDirection.Ascending));
-						});
+					SetConfigProjectPath();
 				}
 
 				Messenger.Default.Register<PropertyChangedMessage<IProject>>(
@@ -85,6 +75,10 @@ namespace PAConfig.ViewModel
 				Messenger.Default.Register<KeyValuePair<ViewModelMessage, string>>(
 					this,
 					action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnReceiveAnnotatedViewModelMessage(action)));
+
+				Messenger.Default.Register<PropertyChangedMessage<string>>(
+					this,
+					action => DispatcherHelper.CheckBeginInvokeOnUI(() => OnStringPropertyChanged(action.PropertyName, action.NewValue)));
 			}
 
 			_configProjectService.OnConfigProjectUpdated += ConfigProjectServiceOnConfigProjectUpdated;
@@ -629,6 +623,32 @@ namespace PAConfig.ViewModel
 
 				RaisePropertyChanged(e.PropertyName, null, ((IProject)sender).ProjectComment, true);
 			}
+		}
+
+		private void SetConfigProjectPath()
+		{
+			_configProjectService.SetConfigProjectPath(
+				Properties.Settings.Default.SelectedDatabasePath,
+				(projects, error) => {
+					ConfigProjects = new CollectionViewSource { Source = projects };
+					ConfigProjects.Filter += ProjectsFilter;
+
+					ConfigProjects.SortDescriptions.Add(
+						new System.ComponentModel.SortDescription(
+							"ProjectName",
+							System.ComponentModel.ListSortDirection.Ascending));
+					RaisePropertyChanged("ConfigProjects");
+				});
+		}
+
+		private void OnStringPropertyChanged(string propertyName, string newValue)
+		{
+			if (propertyName != "DataBaseFolder")
+				return;
+
+			Settings.Default.SelectedDatabasePath = newValue;
+			Settings.Default.Save();
+			SetConfigProjectPath();
 		}
 
 		private void OnIProjectPropertyChanged(object sender, string propertyName, IProject newValue)
