@@ -111,24 +111,49 @@ namespace Telerik.Windows.Controls
             FindByPath(path, true);
         }
 
+        /// <summary>Bindable both ways: follows the tree's selection, and a value set from outside is selected.</summary>
+        public static readonly new DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register("SelectedItem", typeof(object), typeof(RadTreeView),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((RadTreeView)d).SelectItem(e.NewValue)));
+
+        private bool _followingSelection;
+
+        protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
+        {
+            base.OnSelectedItemChanged(e);
+            _followingSelection = true;
+            SetCurrentValue(SelectedItemProperty, e.NewValue);
+            _followingSelection = false;
+        }
+
         /// <summary>The selected data item; setting it selects that item's container, null clears the selection.</summary>
         public new object SelectedItem
         {
             get => base.SelectedItem;
             set
             {
-                if (value == null)
-                {
-                    if (SelectedContainer != null)
-                        SelectedContainer.IsSelected = false;
-                    SelectedItems.Clear();
-                    SelectedContainer = null;
-                    return;
-                }
-                var container = FindContainer(this, value);
-                if (container != null)
-                    container.IsSelected = true;
+                if (Equals(GetValue(SelectedItemProperty), value))
+                    SelectItem(value);
+                else
+                    SetCurrentValue(SelectedItemProperty, value);
             }
+        }
+
+        private void SelectItem(object value)
+        {
+            if (_followingSelection)
+                return;
+            if (value == null)
+            {
+                if (SelectedContainer != null)
+                    SelectedContainer.IsSelected = false;
+                SelectedItems.Clear();
+                SelectedContainer = null;
+                return;
+            }
+            var container = FindContainer(this, value);
+            if (container != null)
+                container.IsSelected = true;
         }
 
         private static RadTreeViewItem FindContainer(ItemsControl parent, object item)
