@@ -9,7 +9,7 @@ namespace PAConfigModel.Models
     /// setting that comes from the system profile rather than the device itself. Two ports are
     /// the same port when their ids match. EndEdit reports "EthPort" so the editor stores it.
     /// </summary>
-    public class EthPort : INotifyPropertyChanged, IEditableObject, IEquatable<EthPort>
+    public class EthPort : EditableEntry, IEquatable<EthPort>
     {
         struct EthPortData
         {
@@ -19,7 +19,10 @@ namespace PAConfigModel.Models
         }
         private EthPortData ethPortData;
         private EthPortData backupData;
-        private bool inTxn;
+
+        public EthPort() : base("EthPort")
+        {
+        }
 
         [Display(Name = "Port"), ReadOnly(true)]
         public string PortId
@@ -54,42 +57,17 @@ namespace PAConfigModel.Models
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = ethPortData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            ethPortData = backupData;
+            PortId = ethPortData.portId;
+            Monitored = ethPortData.monitored;
+            FromProfile = ethPortData.fromProfile;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = ethPortData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                ethPortData = backupData;
-                PortId = ethPortData.portId;
-                Monitored = ethPortData.monitored;
-                FromProfile = ethPortData.fromProfile;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new EthPortData();
-                inTxn = false;
-                OnPropertyChanged("EthPort");
-            }
-        }
+        protected override void DropBackup() => backupData = new EthPortData();
 
         public bool Equals(EthPort other)
         {

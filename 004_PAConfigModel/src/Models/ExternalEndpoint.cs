@@ -8,7 +8,7 @@ namespace PAConfigModel.Models
     /// An external device (external fault source) of the system directory: its directory number and name.
     /// EndEdit reports "ExternalEndpoint" so the editor stores the entry.
     /// </summary>
-    public class ExternalEndpoint : INotifyPropertyChanged, IEditableObject, IEndpointEMT
+    public class ExternalEndpoint : EditableEntry, IEndpointEMT
     {
         struct EndpointData
         {
@@ -17,9 +17,8 @@ namespace PAConfigModel.Models
         }
         private EndpointData endpointData;
         private EndpointData backupData;
-        private bool inTxn;
 
-        public ExternalEndpoint()
+        public ExternalEndpoint() : base("ExternalEndpoint")
         {
             endpointData = new EndpointData { username = "", displayName = "" };
         }
@@ -45,40 +44,15 @@ namespace PAConfigModel.Models
                 OnPropertyChanged(nameof(DisplayName));
             }
         }
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = endpointData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            endpointData = backupData;
+            Username = endpointData.username;
+            DisplayName = endpointData.displayName;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = endpointData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                endpointData = backupData;
-                Username = endpointData.username;
-                DisplayName = endpointData.displayName;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new EndpointData();
-                inTxn = false;
-                OnPropertyChanged("ExternalEndpoint");
-            }
-        }
+        protected override void DropBackup() => backupData = new EndpointData();
     }
 }

@@ -8,7 +8,7 @@ namespace PAConfigModel.Models
     /// An external audio source of the system directory: its directory number and name.
     /// EndEdit reports "ExternalSource" so the editor stores the entry.
     /// </summary>
-    public class ExternalSource : INotifyPropertyChanged, IEditableObject
+    public class ExternalSource : EditableEntry
     {
         struct EndpointData
         {
@@ -17,9 +17,8 @@ namespace PAConfigModel.Models
         }
         private EndpointData endpointData;
         private EndpointData backupData;
-        private bool inTxn;
 
-        public ExternalSource()
+        public ExternalSource() : base("ExternalSource")
         {
             endpointData = new EndpointData { username = "", displayName = "" };
         }
@@ -45,40 +44,15 @@ namespace PAConfigModel.Models
                 OnPropertyChanged(nameof(DisplayName));
             }
         }
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = endpointData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            endpointData = backupData;
+            Username = endpointData.username;
+            DisplayName = endpointData.displayName;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = endpointData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                endpointData = backupData;
-                Username = endpointData.username;
-                DisplayName = endpointData.displayName;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new EndpointData();
-                inTxn = false;
-                OnPropertyChanged("ExternalSource");
-            }
-        }
+        protected override void DropBackup() => backupData = new EndpointData();
     }
 }

@@ -11,7 +11,7 @@ namespace PAConfigModel.Models
     /// entry that comes from the device profile. EndEdit reports "FirewallFilter" so the editor
     /// stores it.
     /// </summary>
-    public class FirewallFilter : INotifyPropertyChanged, IEditableObject, IEquatable<FirewallFilter>
+    public class FirewallFilter : EditableEntry, IEquatable<FirewallFilter>
     {
         struct FirewallFilterData
         {
@@ -24,9 +24,8 @@ namespace PAConfigModel.Models
         }
         private FirewallFilterData filterData;
         private FirewallFilterData backupData;
-        private bool inTxn;
 
-        public FirewallFilter()
+        public FirewallFilter() : base("FirewallFilter")
         {
             filterData.name = "";
             filterData.port = "";
@@ -103,47 +102,22 @@ namespace PAConfigModel.Models
         /// True while an edit holds changes that are not yet committed.
         /// </summary>
         [Browsable(false)]
-        public bool IsChanged => inTxn && !filterData.Equals(backupData);
+        public bool IsChanged => InTxn && !filterData.Equals(backupData);
 
-        public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = filterData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            filterData = backupData;
+            Name = filterData.name;
+            Port = filterData.port;
+            Protocol = filterData.protocol;
+            FilterChain = filterData.filterChain;
+            Iface = filterData.iface;
+            FromProfile = filterData.fromProfile;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = filterData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                filterData = backupData;
-                Name = filterData.name;
-                Port = filterData.port;
-                Protocol = filterData.protocol;
-                FilterChain = filterData.filterChain;
-                Iface = filterData.iface;
-                FromProfile = filterData.fromProfile;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new FirewallFilterData();
-                inTxn = false;
-                OnPropertyChanged("FirewallFilter");
-            }
-        }
+        protected override void DropBackup() => backupData = new FirewallFilterData();
 
         public bool Equals(FirewallFilter other)
         {

@@ -8,7 +8,7 @@ namespace PAConfigModel.Models
     /// A Flowire endpoint: its directory number and name, and whether its missing report is delayed (do_missing_debounce).
     /// EndEdit reports "Flowire" so the editor stores the entry.
     /// </summary>
-    public class FlowireEndpoint : INotifyPropertyChanged, IEditableObject
+    public class FlowireEndpoint : EditableEntry
     {
         struct EndpointData
         {
@@ -17,9 +17,8 @@ namespace PAConfigModel.Models
         }
         private EndpointData endpointData;
         private EndpointData backupData;
-        private bool inTxn;
 
-        public FlowireEndpoint()
+        public FlowireEndpoint() : base("Flowire")
         {
             endpointData = new EndpointData { username = "", displayName = "" };
         }
@@ -68,40 +67,15 @@ namespace PAConfigModel.Models
             DoMissingDebounce = bool.TryParse(receivedData, out var value) && value;
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = endpointData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            endpointData = backupData;
+            Username = endpointData.username;
+            DisplayName = endpointData.displayName;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = endpointData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                endpointData = backupData;
-                Username = endpointData.username;
-                DisplayName = endpointData.displayName;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new EndpointData();
-                inTxn = false;
-                OnPropertyChanged("Flowire");
-            }
-        }
+        protected override void DropBackup() => backupData = new EndpointData();
     }
 }

@@ -12,7 +12,7 @@ namespace PAConfigModel.Models
     /// (a.b.c.d/n); a static address must lie in that network, so the device stays reachable.
     /// EndEdit reports "Iface" so the editor stores the interface.
     /// </summary>
-    public class Iface : INotifyPropertyChanged, IEditableObject, IDataErrorInfo, ICloneable
+    public class Iface : EditableEntry, IDataErrorInfo, ICloneable
     {
         private static readonly Regex CidrRegex = new Regex(@"^((25[0-5]|2[0-4]\d|[01]?\d{1,2})\.){3}(25[0-5]|2[0-4]\d|[01]?\d{1,2})/(3[0-2]|[012]?\d)$");
 
@@ -25,9 +25,8 @@ namespace PAConfigModel.Models
         }
         private IfaceData ifaceData;
         private IfaceData backupData;
-        private bool inTxn;
 
-        public Iface()
+        public Iface() : base("Iface")
         {
             ifaceData.ipAddress = "";
         }
@@ -80,7 +79,7 @@ namespace PAConfigModel.Models
         public string ValidateAddress { get; set; }
 
         [Browsable(false)]
-        public bool PendingChanges => inTxn && !ifaceData.Equals(backupData);
+        public bool PendingChanges => InTxn && !ifaceData.Equals(backupData);
 
         #region IDataErrorInfo
 
@@ -126,49 +125,19 @@ namespace PAConfigModel.Models
 
         #endregion
 
-        public object Clone()
+        public object Clone() => CloneUnheard();
+
+        protected override void Backup() => backupData = ifaceData;
+
+        protected override void Restore()
         {
-            var clone = (Iface)MemberwiseClone();
-            clone.PropertyChanged = null;
-            return clone;
+            ifaceData = backupData;
+            IfaceName = ifaceData.ifaceName;
+            IfaceDescription = ifaceData.description;
+            IpAddress = ifaceData.ipAddress;
+            UseDhcp = ifaceData.useDhcp;
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = ifaceData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                ifaceData = backupData;
-                IfaceName = ifaceData.ifaceName;
-                IfaceDescription = ifaceData.description;
-                IpAddress = ifaceData.ipAddress;
-                UseDhcp = ifaceData.useDhcp;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new IfaceData();
-                inTxn = false;
-                OnPropertyChanged("Iface");
-            }
-        }
+        protected override void DropBackup() => backupData = new IfaceData();
     }
 }

@@ -8,7 +8,7 @@ namespace PAConfigModel.Models
     /// failed tests raise a fault, and its description. Edited in a data form; EndEdit reports
     /// "Let" so the editor stores the entry.
     /// </summary>
-    public class Let : INotifyPropertyChanged, IEditableObject
+    public class Let : EditableEntry
     {
         struct LetData
         {
@@ -19,9 +19,8 @@ namespace PAConfigModel.Models
         }
         private LetData letData;
         private LetData backupData;
-        private bool inTxn;
 
-        public Let()
+        public Let() : base("Let")
         {
             letData.description = "";
         }
@@ -70,42 +69,17 @@ namespace PAConfigModel.Models
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = letData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            letData = backupData;
+            Kid = letData.kid;
+            Enabled = letData.enabled;
+            FailedCounter = letData.failedCounter;
+            Description = letData.description;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = letData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                letData = backupData;
-                Kid = letData.kid;
-                Enabled = letData.enabled;
-                FailedCounter = letData.failedCounter;
-                Description = letData.description;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new LetData();
-                inTxn = false;
-                OnPropertyChanged("Let");
-            }
-        }
+        protected override void DropBackup() => backupData = new LetData();
     }
 }

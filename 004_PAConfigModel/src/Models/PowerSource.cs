@@ -9,7 +9,7 @@ namespace PAConfigModel.Models
     /// FromProfile marks a setting that comes from the system profile. Two sources are the same
     /// source when their ids match. EndEdit reports "PowerSource" so the editor stores it.
     /// </summary>
-    public class PowerSource : INotifyPropertyChanged, IEditableObject, IEquatable<PowerSource>
+    public class PowerSource : EditableEntry, IEquatable<PowerSource>
     {
         struct PowerSourceData
         {
@@ -20,8 +20,11 @@ namespace PAConfigModel.Models
         }
         private PowerSourceData powerSourceData;
         private PowerSourceData backupData;
-        private bool inTxn;
         private bool isEditable = true;
+
+        public PowerSource() : base("PowerSource")
+        {
+        }
 
         [Browsable(false)]
         public string PowerSourceID
@@ -78,43 +81,18 @@ namespace PAConfigModel.Models
             }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-        private void OnPropertyChanged(string propertyName)
+        protected override void Backup() => backupData = powerSourceData;
+
+        protected override void Restore()
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            powerSourceData = backupData;
+            PowerSourceID = powerSourceData.powerSourceId;
+            PowerSourceDescription = powerSourceData.description;
+            Monitored = powerSourceData.monitored;
+            FromProfile = powerSourceData.fromProfile;
         }
 
-        public void BeginEdit()
-        {
-            if (!inTxn)
-            {
-                backupData = powerSourceData;
-                inTxn = true;
-            }
-        }
-
-        public void CancelEdit()
-        {
-            if (inTxn)
-            {
-                powerSourceData = backupData;
-                PowerSourceID = powerSourceData.powerSourceId;
-                PowerSourceDescription = powerSourceData.description;
-                Monitored = powerSourceData.monitored;
-                FromProfile = powerSourceData.fromProfile;
-                inTxn = false;
-            }
-        }
-
-        public void EndEdit()
-        {
-            if (inTxn)
-            {
-                backupData = new PowerSourceData();
-                inTxn = false;
-                OnPropertyChanged("PowerSource");
-            }
-        }
+        protected override void DropBackup() => backupData = new PowerSourceData();
 
         public bool Equals(PowerSource other)
         {
