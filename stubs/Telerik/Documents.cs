@@ -1,12 +1,19 @@
-// Replacement for Telerik UI for WPF: the rich text box (a WPF RichTextBox), the PDF viewer
-// placeholder, document format provider registration and the docking control's layout saving.
+// Replacement for Telerik UI for WPF: the rich text box (a WPF RichTextBox), the RTF data
+// provider that fills it, the PDF viewer placeholder, document format provider registration and
+// the docking control's layout saving.
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Primitives;
 using System.IO;
+using System.Text;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Markup;
 using System.Xml.Linq;
 using Telerik.Windows.Documents.FormatProviders;
 using Telerik.Windows.Documents.UI.Layers;
+
+[assembly: XmlnsDefinition("http://schemas.telerik.com/2008/xaml/presentation", "Telerik.Windows.Documents.FormatProviders.Rtf")]
 
 namespace Telerik.Windows.Documents.UI.Layers
 {
@@ -56,6 +63,35 @@ namespace Telerik.Windows.Documents.FormatProviders.Rtf
         public string Name => "Rtf";
 
         public IEnumerable<string> SupportedExtensions => new[] { ".rtf" };
+    }
+
+    /// <summary>Puts the RTF text it is given into its rich text box (WPF's RTF reader).</summary>
+    public class RtfDataProvider : FrameworkElement
+    {
+        public static readonly DependencyProperty RtfProperty =
+            DependencyProperty.Register("Rtf", typeof(string), typeof(RtfDataProvider), new PropertyMetadata((d, e) => ((RtfDataProvider)d).Load()));
+        public static readonly DependencyProperty RichTextBoxProperty =
+            DependencyProperty.Register("RichTextBox", typeof(RichTextBox), typeof(RtfDataProvider), new PropertyMetadata((d, e) => ((RtfDataProvider)d).Load()));
+
+        public string Rtf
+        {
+            get => (string)GetValue(RtfProperty);
+            set => SetValue(RtfProperty, value);
+        }
+
+        public RichTextBox RichTextBox
+        {
+            get => (RichTextBox)GetValue(RichTextBoxProperty);
+            set => SetValue(RichTextBoxProperty, value);
+        }
+
+        private void Load()
+        {
+            if (RichTextBox == null || Rtf == null)
+                return;
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(Rtf)))
+                new TextRange(RichTextBox.Document.ContentStart, RichTextBox.Document.ContentEnd).Load(stream, DataFormats.Rtf);
+        }
     }
 }
 
