@@ -44,6 +44,7 @@ namespace PAConfig.ViewModel
             SimpleIoc.Default.Register<HelpViewModel>();
             SimpleIoc.Default.Register<OperationViewModel>();
             SimpleIoc.Default.Register<DeviceConfigurationViewModel>();
+            SimpleIoc.Default.Register<ComponentLibraryViewModel>();
         }
 
         public MainWindowViewModel Main => ServiceLocator.Current.GetInstance<MainWindowViewModel>();
@@ -70,6 +71,8 @@ namespace PAConfig.ViewModel
 
         public DeviceConfigurationViewModel DeviceConfiguration => ServiceLocator.Current.GetInstance<DeviceConfigurationViewModel>();
 
+        public ComponentLibraryViewModel ComponentLibrary => ServiceLocator.Current.GetInstance<ComponentLibraryViewModel>();
+
         /// <summary>
         /// Called when the main window closes: every view model that was made lets go of its
         /// messages, connections and held credentials.
@@ -87,6 +90,7 @@ namespace PAConfig.ViewModel
             Cleanup<TransferControlViewModel>();
             Cleanup<HelpViewModel>();
             Cleanup<OperationViewModel>();
+            Cleanup<ComponentLibraryViewModel>();
             Cleanup<MainWindowViewModel>();
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -10,6 +11,13 @@ using PAConfig.ViewModel;
 using Telerik.Windows;
 using Gurock.SmartInspect;
 using Telerik.Windows.Controls;
+using GalaSoft.MvvmLight.Messaging;
+using PACommon;
+using PAConfigData.ActionCalls;
+using PAConfigData.Actions;
+using PAConfigData.Component;
+using PAConfigData.Devices;
+using PAConfigData.Programs;
 
 namespace PAConfig.Views
 {
@@ -69,6 +77,67 @@ namespace PAConfig.Views
         return;
 
       VisualStateManager.GoToState(item, "MouseOver", true);
+    }
+
+    private void endpointTreeView_Drop(object sender, DragEventArgs e)
+    {
+      // A component dragged from the library (ComponentLibraryView) onto a tree item: the message
+      // for its kind opens the editor or selector that adds it there.
+      var node = (e.OriginalSource as FrameworkElement).ParentOfType<RadTreeViewItem>()?.DataContext as NodeItem;
+      if (node == null)
+        return;
+
+      switch (e.Data.GetData(typeof(PaComponent)))
+      {
+        case InputAction inputAction when node.IsInputActionAllowed(inputAction):
+          Messenger.Default.Send(new KeyValuePair<NodeItem, InputAction>(node, inputAction), "InputActionDropped");
+          break;
+        // The same rule as pasting an output action.
+        case OutputAction outputAction when node.CanPasteOutputAction && node.IsOutputActionAllowed(outputAction.Name):
+          Messenger.Default.Send(new KeyValuePair<NodeItem, OutputAction>(node, outputAction), "OutputActionDropped");
+          break;
+        case AudioProgram audioProgram:
+          Messenger.Default.Send(new KeyValuePair<NodeItem, AudioProgram>(node, audioProgram), "AudioProgramDropped");
+          break;
+        case ActionCall actionCall:
+          Messenger.Default.Send(new KeyValuePair<NodeItem, ActionCall>(node, actionCall), "ActionCallDropped");
+          break;
+        case PaDevice device:
+          OnDeviceDropped(node, device);
+          break;
+      }
+    }
+
+    private void OnDeviceDropped(NodeItem node, PaDevice device)
+    {
+      var endpoint = node as EndpointItem;
+      var pair = new KeyValuePair<NodeItem, PaDevice>(node, device);
+      // A trunk is told by its type id, as ComponentViewModel adds it; a device dropped on a trunk
+      // belongs to that trunk.
+      if (device.DeviceTypeId == "sip_trunk")
+        Messenger.Default.Send(pair, "SipTrunkDropped");
+      else if (node is SipTrunkItem)
+        Messenger.Default.Send(pair, "SipDeviceDropped");
+      else if (device.Name == PACommon.Constants.AGA_BOARD)
+      {
+        if (endpoint?.SupportsAgaBoardExpansion == true)
+          Messenger.Default.Send(new KeyValuePair<string, object>(node.XPath, device), "newAgaExpansionBoardDropped");
+      }
+      // An expansion module's data is a block of keys, which the selector adds to the endpoint's keys.
+      else if (device.ConfigData?["keys"] != null)
+      {
+        if (endpoint?.SupportsTA10Expansion == true)
+          Messenger.Default.Send(pair, "ExpansionModuleDropped");
+      }
+      // A/B systems choose the controller (or a pair) first; elsewhere an amplifier (as
+      // DeviceSelectorViewModel.IsDeviceAmplifier tells one) is asked whether it is a backup, and
+      // any other device is added as it is.
+      else if ((this.DataContext as ComponentViewModel)?.Nodes.FirstOrDefault()?.Items.OfType<EndpointItem>().FirstOrDefault()?.AbSystem != null)
+        Messenger.Default.Send(pair, "newABDeviceDropped");
+      else if (device.DeviceTypeId == "2" && (device.AllowedAsBackupAmp ?? true))
+        Messenger.Default.Send(pair, MessengerTokens.NewAmplifierDropped);
+      else
+        Messenger.Default.Send<object>(device.Clone(), "newEndpoint");
     }
 
     private void endpointTreeView_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
