@@ -89,8 +89,9 @@ namespace PAConfig.Views
 
       switch (e.Data.GetData(typeof(PaComponent)))
       {
+        // The editor writes its settings into the action it gets, so it gets a copy of the library's.
         case InputAction inputAction when node.IsInputActionAllowed(inputAction):
-          Messenger.Default.Send(new KeyValuePair<NodeItem, InputAction>(node, inputAction), "InputActionDropped");
+          Messenger.Default.Send(new KeyValuePair<NodeItem, InputAction>(node, (InputAction)inputAction.Clone()), "InputActionDropped");
           break;
         // The same rule as pasting an output action.
         case OutputAction outputAction when node.CanPasteOutputAction && node.IsOutputActionAllowed(outputAction.Name):
