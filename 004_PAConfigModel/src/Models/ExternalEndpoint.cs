@@ -1,5 +1,3 @@
-using System.ComponentModel;
-using System.ComponentModel.DataAnnotations;
 using PAConfigModel.Interfaces;
 
 namespace PAConfigModel.Models
@@ -8,51 +6,10 @@ namespace PAConfigModel.Models
     /// An external device (external fault source) of the system directory: its directory number and name.
     /// EndEdit reports "ExternalEndpoint" so the editor stores the entry.
     /// </summary>
-    public class ExternalEndpoint : EditableEntry, IEndpointEMT
+    public class ExternalEndpoint : DirectoryNumberEntry, IEndpointEMT
     {
-        struct EndpointData
-        {
-            internal string username;
-            internal string displayName;
-        }
-        private EndpointData endpointData;
-        private EndpointData backupData;
-
         public ExternalEndpoint() : base("ExternalEndpoint")
         {
-            endpointData = new EndpointData { username = "", displayName = "" };
         }
-
-        [Display(Name = "Dirno"), Required]
-        public string Username
-        {
-            get => endpointData.username;
-            set
-            {
-                endpointData.username = value;
-                OnPropertyChanged(nameof(Username));
-            }
-        }
-
-        [Display(Name = "Name"), Required]
-        public string DisplayName
-        {
-            get => endpointData.displayName;
-            set
-            {
-                endpointData.displayName = value;
-                OnPropertyChanged(nameof(DisplayName));
-            }
-        }
-        protected override void Backup() => backupData = endpointData;
-
-        protected override void Restore()
-        {
-            endpointData = backupData;
-            Username = endpointData.username;
-            DisplayName = endpointData.displayName;
-        }
-
-        protected override void DropBackup() => backupData = new EndpointData();
     }
 }
