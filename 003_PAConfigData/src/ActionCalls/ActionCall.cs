@@ -1,5 +1,4 @@
 using System;
-using System.Xml;
 using System.Xml.Serialization;
 using PAConfigData.Component;
 
@@ -11,17 +10,7 @@ namespace PAConfigData.ActionCalls
     /// serialized; the library takes it from the file.
     /// </summary>
     [Serializable, XmlRoot("action_call")]
-    public class ActionCall : PaComponent
+    public class ActionCall : DirectoryDataComponent
     {
-        [XmlIgnore]
-        public override string Name { get; set; }
-
-        [XmlAnyElement("directorydata")]
-        public XmlNode DirectoryData { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

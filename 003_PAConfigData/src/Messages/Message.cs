@@ -1,5 +1,4 @@
 using System;
-using System.Xml;
 using System.Xml.Serialization;
 using PAConfigData.Component;
 
@@ -10,17 +9,7 @@ namespace PAConfigData.Messages
     /// Name is not serialized; the library takes it from the file.
     /// </summary>
     [Serializable, XmlRoot("message")]
-    public class Message : PaComponent
+    public class Message : DirectoryDataComponent
     {
-        [XmlIgnore]
-        public override string Name { get; set; }
-
-        [XmlAnyElement("directorydata")]
-        public XmlNode DirectoryData { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Xml;
 using System.Xml.Serialization;
 using PAConfigData.Component;
 
@@ -11,23 +10,12 @@ namespace PAConfigData.Programs
     /// endpoint that plays it. Name is not serialized; the library takes it from the file.
     /// </summary>
     [Serializable, XmlRoot("program")]
-    public class AudioProgram : PaComponent
+    public class AudioProgram : DirectoryDataComponent
     {
-        [XmlIgnore]
-        public override string Name { get; set; }
-
         [XmlElement("feature")]
         public string Feature { get; set; }
 
         [XmlElement("endpoint")]
         public string Endpoint { get; set; }
-
-        [XmlAnyElement("directorydata")]
-        public XmlNode DirectoryData { get; set; }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 }
