@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Xml;
 using System.Xml.Linq;
 using PAConfigData.Properties;
 
@@ -225,27 +224,7 @@ namespace PAConfigData.Actions
         public override string GetConfigString()
         {
             var element = new XElement(SetupAction);
-            foreach (var pair in ConfigElements)
-            {
-                var property = typeof(InputAction).GetProperty(pair[1]);
-                var value = property.GetValue(this);
-                if (value is List<string> list)
-                {
-                    element.Add(list.Select(v => new XElement(pair[0], v)));
-                }
-                else if (value is bool flag)
-                {
-                    // A plain (not nullable) flag only counts when it is set.
-                    if (flag || property.PropertyType != typeof(bool))
-                    {
-                        element.Add(new XElement(pair[0], XmlConvert.ToString(flag)));
-                    }
-                }
-                else if (value != null && !(pair[0] == "activation" && (string)value == string.Empty))
-                {
-                    element.Add(new XElement(pair[0], value));
-                }
-            }
+            ActionElements.Write(element, ConfigElements, this);
             return element.ToString(SaveOptions.DisableFormatting);
         }
 
@@ -272,32 +251,7 @@ namespace PAConfigData.Actions
         public static InputAction FromConfig(XElement setup)
         {
             var action = new InputAction { SetupAction = setup.Name.LocalName };
-            foreach (var pair in ConfigElements.Concat(LibraryElements))
-            {
-                var elements = setup.Elements(pair[0]).ToList();
-                if (elements.Count == 0)
-                {
-                    continue;
-                }
-                var property = typeof(InputAction).GetProperty(pair[1]);
-                if (property.PropertyType == typeof(List<string>))
-                {
-                    property.SetValue(action, elements.Where(e => e.Value.Length > 0).Select(e => e.Value).ToList());
-                }
-                else
-                {
-                    var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                    var text = elements[0].Value;
-                    object value = type == typeof(string) ? text
-                        : text.Length == 0 ? null
-                        : type == typeof(bool) ? XmlConvert.ToBoolean(text.ToLowerInvariant())
-                        : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
-                    if (value != null || Nullable.GetUnderlyingType(property.PropertyType) != null)
-                    {
-                        property.SetValue(action, value);
-                    }
-                }
-            }
+            ActionElements.Read(setup, ConfigElements.Concat(LibraryElements), action);
             return action;
         }
 

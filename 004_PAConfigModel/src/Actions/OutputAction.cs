@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using PAConfigData.Properties;
@@ -119,18 +118,7 @@ namespace PAConfigData.Actions
         public override string GetConfigString()
         {
             var element = new XElement("gpo_function");
-            foreach (var pair in ConfigElements)
-            {
-                var value = typeof(OutputAction).GetProperty(pair[1]).GetValue(this);
-                if (value is List<string> list)
-                {
-                    element.Add(list.Select(v => new XElement(pair[0], v)));
-                }
-                else if (value != null)
-                {
-                    element.Add(new XElement(pair[0], value));
-                }
-            }
+            ActionElements.Write(element, ConfigElements, this);
             if (StateAlarmTone.HasValue)
             {
                 element.Add(new XElement("state_alarm_tone", StateAlarmTone.Value ? "on" : "off"));
@@ -144,27 +132,7 @@ namespace PAConfigData.Actions
         public static OutputAction FromConfig(XElement function)
         {
             var action = new OutputAction();
-            foreach (var pair in ConfigElements)
-            {
-                var elements = function.Elements(pair[0]).ToList();
-                if (elements.Count == 0)
-                {
-                    continue;
-                }
-                var property = typeof(OutputAction).GetProperty(pair[1]);
-                if (property.PropertyType == typeof(List<string>))
-                {
-                    property.SetValue(action, elements.Where(e => e.Value.Length > 0).Select(e => e.Value).ToList());
-                }
-                else
-                {
-                    var type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                    var text = elements[0].Value;
-                    property.SetValue(action, type == typeof(string) ? text
-                        : text.Length == 0 ? null
-                        : Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture));
-                }
-            }
+            ActionElements.Read(function, ConfigElements, action);
             var tone = (string)function.Element("state_alarm_tone");
             action.StateAlarmTone = tone == null ? (bool?)null : tone == "on";
             action.UsePriority = function.Element("use_priority") != null && XmlConvert.ToBoolean((string)function.Element("use_priority"));
