@@ -12,9 +12,8 @@ namespace PAConfigModel.Models
     /// lower limits must rise in that order. The values start from the node's stored leaves (its
     /// thresholds child for the limits).
     /// </summary>
-    public class GpiItem : NodeItem, ICloneable
+    public class GpiItem : LeafSettingsItem
     {
-        private bool _loaded;
         private bool _monitored;
         private double _lowClosed;
         private double _lowOpen = 0.9;
@@ -59,10 +58,8 @@ namespace PAConfigModel.Models
             set { _hasMonitor = value; RaisePropertyChanged("HasMonitor"); }
         }
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _monitored = DeviceProperty("monitored") as bool? ?? false;
             var thresholds = Items.FirstOrDefault(i => i.XPath != null && i.XPath.EndsWith("/thresholds"));
             if (thresholds != null)
@@ -93,12 +90,6 @@ namespace PAConfigModel.Models
             var gpi = other as GpiItem;
             return gpi != null && XPath == gpi.XPath && Monitored == gpi.Monitored
                 && LowClosed == gpi.LowClosed && LowOpen == gpi.LowOpen && LowNotConnected == gpi.LowNotConnected;
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
 
         /// <summary>

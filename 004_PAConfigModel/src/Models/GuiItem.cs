@@ -7,9 +7,8 @@ namespace PAConfigModel.Models
     /// which the display returns to idle (0 is off). The values start from the node's stored
     /// leaves.
     /// </summary>
-    public class GuiItem : NodeItem, ICloneable
+    public class GuiItem : LeafSettingsItem
     {
-        private bool _loaded;
         private string _dateFormat;
         private int _timeout;
 
@@ -32,18 +31,10 @@ namespace PAConfigModel.Models
             set { Load(); _timeout = value; RaisePropertyChanged("Timeout"); }
         }
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _dateFormat = DeviceProperty("date_format") as string;
             _timeout = Convert.ToInt32(DeviceProperty("timeout") ?? 0);
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
 
         /// <summary>

@@ -8,9 +8,8 @@ namespace PAConfigModel.Models
     /// Null means the device has no such setting. The values start from the node's stored
     /// leaves; the editor writes them back through DeviceProperties.
     /// </summary>
-    public class LineInItem : NodeItem, ICloneable
+    public class LineInItem : LeafSettingsItem
     {
-        private bool _loaded;
         private string _lineInKid;
         private string _directoryNumber;
         private int _gain;
@@ -78,10 +77,8 @@ namespace PAConfigModel.Models
             set { _selectedAudioProgram = value; RaisePropertyChanged("SelectedAudioProgram"); }
         }
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _lineInKid = DeviceProperty("kid") as string;
             _directoryNumber = DeviceProperty("username")?.ToString();
             _gain = Convert.ToInt32(DeviceProperty("gain") ?? 0);
@@ -89,12 +86,6 @@ namespace PAConfigModel.Models
             _phantomMic = DeviceProperty("ph_mic_enable") as bool?;
             _phantomMicMonitoring = DeviceProperty("ph_mic_monitor_enable") as bool?;
             _pilotToneSensing = DeviceProperty("pilot_tone_sensing_enable") as bool?;
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
     }
 }

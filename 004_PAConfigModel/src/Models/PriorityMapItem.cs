@@ -7,9 +7,8 @@ namespace PAConfigModel.Models
     /// priority of each class, rising from emergency over urgent and normal to non urgent. The
     /// values start from the node's stored leaves.
     /// </summary>
-    public class PriorityMapItem : NodeItem, ICloneable
+    public class PriorityMapItem : LeafSettingsItem
     {
-        private bool _loaded;
         private int _emergencyLowLimit;
         private int _urgentLowLimit;
         private int _normalLowLimit;
@@ -46,20 +45,12 @@ namespace PAConfigModel.Models
             set { Load(); _nonUrgentLowLimit = value; RaisePropertyChanged("NonUrgentLowLimit"); }
         }
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _emergencyLowLimit = Convert.ToInt32(DeviceProperty("emergency") ?? 0);
             _urgentLowLimit = Convert.ToInt32(DeviceProperty("urgent") ?? 0);
             _normalLowLimit = Convert.ToInt32(DeviceProperty("normal") ?? 0);
             _nonUrgentLowLimit = Convert.ToInt32(DeviceProperty("non_urgent") ?? 0);
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
 
         /// <summary>

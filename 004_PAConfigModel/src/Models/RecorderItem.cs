@@ -6,9 +6,8 @@ namespace PAConfigModel.Models
     /// The recorder settings of an audio line: the gain, and (from the node's device leaf)
     /// whether it records the line input. The values start from the node's stored leaves.
     /// </summary>
-    public class RecorderItem : NodeItem, ICloneable
+    public class RecorderItem : LeafSettingsItem
     {
-        private bool _loaded;
         private short _gain;
 
         public RecorderItem(NodeItem parent) : base(parent) { }
@@ -29,10 +28,8 @@ namespace PAConfigModel.Models
         /// </summary>
         public bool IsLineInAudioLine => "line_input".Equals(DeviceProperty("device") as string);
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _gain = Convert.ToInt16(DeviceProperty("gain") ?? 0);
         }
 
@@ -40,12 +37,6 @@ namespace PAConfigModel.Models
         {
             var recorder = other as RecorderItem;
             return recorder != null && XPath == recorder.XPath && Gain == recorder.Gain;
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
 
         /// <summary>

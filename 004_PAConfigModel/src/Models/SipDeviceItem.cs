@@ -8,9 +8,8 @@ namespace PAConfigModel.Models
     /// with directory number, display name and the system it is assigned to. The values start
     /// from the node's stored leaves.
     /// </summary>
-    public class SipDeviceItem : NodeItem, ICloneable
+    public class SipDeviceItem : LeafSettingsItem
     {
-        private bool _loaded;
         private string _userName;
         private string _displayName;
         private string _abSystem;
@@ -43,19 +42,11 @@ namespace PAConfigModel.Models
             set { Load(); _abSystem = value; RaisePropertyChanged("AbSystem"); }
         }
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _userName = DeviceProperty("username")?.ToString();
             _displayName = DeviceProperty("display") as string ?? Header;
             _abSystem = DeviceProperty("ab_system") as string;
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
 
         /// <summary>

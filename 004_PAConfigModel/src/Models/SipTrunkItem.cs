@@ -9,9 +9,8 @@ namespace PAConfigModel.Models
     /// both) and, for a trunk to another system, that system's controller A id. The values start
     /// from the node's stored leaves.
     /// </summary>
-    public class SipTrunkItem : NodeItem, ICloneable
+    public class SipTrunkItem : LeafSettingsItem
     {
-        private bool _loaded;
         private string _endpointInfo;
         private string _fullDeviceName;
         private string _abSystem;
@@ -98,21 +97,13 @@ namespace PAConfigModel.Models
             set { Load(); _exigoAcontrollerId = value; RaisePropertyChanged("ExigoAcontrollerId"); }
         }
 
-        private void Load()
+        protected override void LoadValues()
         {
-            if (_loaded) return;
-            _loaded = true;
             _trunkId = DeviceProperty("id")?.ToString();
             _host = DeviceProperty("host") as string;
             _disableMonitoring = DeviceProperty("disable_monitoring") as bool? ?? false;
             _exigoAcontrollerId = DeviceProperty("exigo_a_controller")?.ToString();
             _abSystem = DeviceProperty("ab_system") as string;
-        }
-
-        public object Clone()
-        {
-            Load();
-            return MemberwiseClone();
         }
 
         /// <summary>
