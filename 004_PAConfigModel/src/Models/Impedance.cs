@@ -4,16 +4,12 @@ namespace PAConfigModel.Models
     /// A line input impedance: the name the editor shows and the value the configuration holds
     /// (high_imp, 600ohm).
     /// </summary>
-    public class Impedance
+    public class Impedance : FeatureType
     {
         public Impedance(string name, string value)
         {
             Name = name;
             Value = value;
         }
-
-        public string Name { get; set; }
-
-        public string Value { get; set; }
     }
 }
