@@ -190,7 +190,7 @@ namespace PAConfig.ViewModel
                     //look for the iface eth1 ip in the profile
                     var objects = _zap.GetData("/config_endpoints/endpoints/endpoint[username='__config#B']/config/os_ip/interfaces/iface[name='eth1']/ipv4_cidr");
 
-                    if (objects[0] != null)
+                    if (objects?[0] != null)
                     {
                         validationAddress = objects[0].ToString();
                     }
@@ -200,7 +200,7 @@ namespace PAConfig.ViewModel
                     //look for the iface eth1 ip in the global config
                     var objects = _zap.GetData("/config/os_ip/interfaces/iface[name='eth1']/ipv4_cidr");
 
-                    if (objects[0] != null)
+                    if (objects?[0] != null)
                     {
                         validationAddress = objects[0].ToString();
                     }

@@ -379,21 +379,19 @@ namespace PAConfig.ViewModel
         {
             List<KeyValuePair<string, string>> result = new List<KeyValuePair<string, string>>();
             object[] val = _zap.GetData("/config_endpoints/profile_set[creator='emt']/profile[ref='_mib2']/config/snmp_settings/mib_2_settings/sys_name");
-            // GetData is assumed to return a non-null array here; only its first element is
-            // checked.
-            if (val[0] != null)
+            if (val?[0] != null)
                 result.Add(new KeyValuePair<string, string>("sysName", val[0].ToString()));
             else
                 result.Add(new KeyValuePair<string, string>("sysName", ""));
 
             val = _zap.GetData("/config_endpoints/profile_set[creator='emt']/profile[ref='_mib2']/config/snmp_settings/mib_2_settings/sys_location");
-            if (val[0] != null)
+            if (val?[0] != null)
                 result.Add(new KeyValuePair<string, string>("sysLocation", val[0].ToString()));
             else
                 result.Add(new KeyValuePair<string, string>("sysLocation", ""));
 
             val = _zap.GetData("/config_endpoints/profile_set[creator='emt']/profile[ref='_mib2']/config/snmp_settings/mib_2_settings/sys_contact");
-            if (val[0] != null)
+            if (val?[0] != null)
                 result.Add(new KeyValuePair<string, string>("sysContact", val[0].ToString()));
             else
                 result.Add(new KeyValuePair<string, string>("sysContact", ""));

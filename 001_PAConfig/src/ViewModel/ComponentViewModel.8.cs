@@ -304,7 +304,7 @@ namespace PAConfig.ViewModel
             while (true)
             {
                 var xPathData = _zap.GetData(xPath + "/username");
-                if (xPathData[0] == null)
+                if (xPathData?[0] == null)
                     break;
                 RemoveProgramFromLines(xPathData[0].ToString());
             }

@@ -113,17 +113,17 @@ namespace PAConfigData
 
         /// <summary>
         /// [0] the id after the highest id in use for the device type in the system, [1] the lowest
-        /// free id (lower than [0] when there are holes). Usernames are system id (2 digits),
-        /// device type digit, id and a trailing 0.
+        /// free id (lower than [0] when there are holes), [2] the usernames of the free ids below
+        /// [0]. Usernames are system id (2 digits), device type digit, id and a trailing 0.
         /// </summary>
         public object[] GetDeviceId(string deviceType, string systemId, string deviceName = null)
         {
             var pattern = new Regex("^" + Regex.Escape(systemId + deviceType) + @"(\d+)0$");
             var used = new HashSet<int>(Endpoints().Select(e => pattern.Match((string)e.Element("username") ?? ""))
                 .Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)));
-            var first = 1;
-            while (used.Contains(first)) first++;
-            return new object[] { used.Count == 0 ? 1 : used.Max() + 1, first };
+            var next = used.Count == 0 ? 1 : used.Max() + 1;
+            var free = Enumerable.Range(1, next - 1).Where(id => !used.Contains(id)).ToList();
+            return new object[] { next, free.Count > 0 ? free[0] : next, free.Select(id => $"{systemId}{deviceType}{id:00}0").ToList() };
         }
 
         /// <summary>

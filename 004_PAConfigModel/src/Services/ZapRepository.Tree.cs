@@ -150,7 +150,7 @@ namespace PAConfigData
 
         /// <summary>
         /// The groups with their directory display and their member lines (Endpoints): the
-        /// groups the directory lists as zones (feature group), and with includeSequences or
+        /// groups the directory lists as zones (feature group, program sequences aside), and with includeSequences or
         /// showInBackground the system's other groups too (sequences, allGroups ...).
         /// </summary>
         public object LoadGroups(bool includeSequences = false, bool showInBackground = false)
@@ -160,7 +160,7 @@ namespace PAConfigData
             {
                 var username = (string)group.Element("username");
                 var dir = DirEntries().FirstOrDefault(d => (string)d.Element("username") == username);
-                if (!includeSequences && !showInBackground && (dir == null || Feature(dir) != "group"))
+                if (!includeSequences && !showInBackground && (dir == null || Feature(dir) != "group" || username.StartsWith("sequence_")))
                 {
                     continue;
                 }

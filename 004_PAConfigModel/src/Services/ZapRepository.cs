@@ -39,6 +39,9 @@ namespace PAConfigData
         /// </summary>
         private static readonly string[] ListKeys = { "username", "ref", "creator", "kid", "name", "id", "port_id", "path", "hostname" };
 
+        /// <summary>Leaf-lists (a group's member lines and groups, a profile's destinations): a value is added beside the ones held.</summary>
+        private static readonly string[] LeafLists = { "line", "group", "destination" };
+
         private readonly string _adaptorFile;
         private string _schemaPath;
         private string _registryFile;
@@ -250,7 +253,7 @@ namespace PAConfigData
 
         /// <summary>
         /// Merges one child into node: a list entry with the stored entry of the same key, a
-        /// leaf-list value with the same value, a single container or leaf with its namesake;
+        /// leaf-list value (repeated, or named in LeafLists) with the same value, a single container or leaf with its namesake;
         /// anything else is added.
         /// </summary>
         private static void MergeEntry(XElement node, XElement child, bool repeated)
@@ -262,7 +265,7 @@ namespace PAConfigData
             {
                 match = stored.FirstOrDefault(e => (string)e.Element(key.Name) == key.Value);
             }
-            else if (!child.HasElements && (repeated || stored.Count > 1))
+            else if (!child.HasElements && (repeated || stored.Count > 1 || LeafLists.Contains(child.Name.LocalName)))
             {
                 match = stored.FirstOrDefault(e => !e.HasElements && e.Value == child.Value);
             }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GalaSoft.MvvmLight.Threading;
@@ -98,12 +99,27 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal("Program 1", zap.GetAudioPrograms().Single().Value);
                 Assert.Equal("Program 1", ((PAConfigData.Programs.AudioProgram)zap.GetProgram("95001")).Name);
                 Assert.Null(zap.GetProgram("94001"));
+                zap.EditData("/domain/config/directory/dir[username='sequence_1']", ZapOperation.Create, "<dir><feature>group</feature><username>sequence_1</username><display>Sequence</display></dir>");
+                zap.EditData("/domain/config/groups/group[username='sequence_1']", ZapOperation.Replace, "<group><username>sequence_1</username><line>95001</line></group>");
                 Assert.Equal(new[] { "Zone 1", "Zone 2" }, ((ZoneList)zap.LoadGroups(false, false)).Select(z => z.DisplayName));
+                Assert.Equal("Sequence", ((ZoneList)zap.LoadGroups(false, true)).Single(z => z.GroupType == PAConfigData.Enums.GroupType.Source).DisplayName);
                 var dir = zap.GetListData("/domain/config/directory/dir[username='9001']").Single();
                 Assert.Equal("feature:group|username:9001|display:Zone 1", dir);
                 zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ch1</kid><enable>true</enable></line></lines>");
                 zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<line><kid>ln1</kid></line>", 0);
                 Assert.Equal(new[] { "kid:ln1", "kid:ch1|enable:True" }, zap.GetListData(EndpointA + "/config/lines/line"));
+            }
+        }
+
+        [Fact]
+        public void AGroupsMembers_AreAddedBesideTheOneItHolds()
+        {
+            using (var zap = NewProject())
+            {
+                const string Zone = "/domain/config/groups/group[username='9001']";
+                zap.EditData(Zone, ZapOperation.Add, "<line>013010</line>");
+                zap.EditData(Zone, ZapOperation.Add, "<line>023010</line>");
+                Assert.Equal(new[] { "013010", "023010" }, zap.GetLeafListData(Zone + "/line"));
             }
         }
 
@@ -119,8 +135,8 @@ namespace PAConfig.Tests.Repository
                 Assert.Null(zap.GetNextFilenameIndex("chime"));
 
                 zap.EditData("/config_endpoints/endpoints", ZapOperation.AddSiblingInto, "<endpoints><endpoint><username>012030</username></endpoint></endpoints>");
-                Assert.Equal(new object[] { 4, 1 }, zap.GetDeviceId("2", "01"));
-                Assert.Equal(new object[] { 2, 2 }, zap.GetDeviceId("3", "01"));
+                Assert.Equal(new object[] { 4, 1, new List<string> { "012010", "012020" } }, zap.GetDeviceId("2", "01"));
+                Assert.Equal(new object[] { 2, 2, new List<string>() }, zap.GetDeviceId("3", "01"));
             }
         }
 
