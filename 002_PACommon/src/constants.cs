@@ -532,7 +532,6 @@ namespace PACommon
         EndpointLoaded,
         HideBusyIndicator,
         InformationalMessage,
-        InstallTemporaryHandlers,
         IsAbSystemConfig,
         LoadProjectStep,
         Log,

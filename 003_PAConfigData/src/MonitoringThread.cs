@@ -214,8 +214,9 @@ namespace PAConfigData
             }
             catch (System.IO.IOException ex)
             {
-                // A read timeout without a notification is normal, so it is not logged.
-                if (!(ex.InnerException is SocketException soex) || soex.SocketErrorCode != SocketError.TimedOut)
+                // 10060 is the Winsock timed-out code. A read timeout without a notification is
+                // normal, so it is not logged.
+                if (!(ex.InnerException is SocketException soex) || soex.ErrorCode != 10060)
                 {
                     SiAuto.Main.LogException(ex);
                 }
@@ -352,8 +353,7 @@ namespace PAConfigData
 
 
         /// <summary>
-        /// Keeps reading until the text ends with "\f\n" and no more data is waiting, or the peer
-        /// closes. On an
+        /// Keeps reading until the text ends with "\f\n" and no more data is waiting. On an
         /// exception, the exception message is returned in place of the response.
         /// </summary>
         private string Read(NetworkStream stream)
@@ -374,8 +374,6 @@ namespace PAConfigData
                     {
                         // Read the first batch of the TcpServer response bytes.
                         var bytes = stream.Read(data, 0, data.Length);
-                        // Zero bytes: the peer closed the connection, and nothing more will come.
-                        if (bytes == 0) break;
                         sb.Append(System.Text.Encoding.UTF8.GetString(data, 0, bytes));
                     } while (stream.DataAvailable || !sb.ToString().EndsWith("\f\n"));
 

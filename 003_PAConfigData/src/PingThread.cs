@@ -159,8 +159,8 @@ namespace PAConfigData
             catch (System.IO.IOException ex)
             {
                 var soex = ex.InnerException as System.Net.Sockets.SocketException;
-                // A timeout is logged under its own label but still counts as a failure.
-                if (soex != null && soex.SocketErrorCode == System.Net.Sockets.SocketError.TimedOut)
+                // A 10060 timeout is logged under its own label but still counts as a failure.
+                if (soex != null && soex.ErrorCode == 10060)
                 {
                     SiAuto.Main.LogException("Ping Timeout ("+target+")", soex);
                 }

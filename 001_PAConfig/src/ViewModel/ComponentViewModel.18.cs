@@ -11,7 +11,7 @@ using System.Dynamic;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel
+    public partial class ComponentViewModel : ViewModelBase, IDisposable
     {
         #region Tree children requests/inits/updates
         private void OnReceiveNodeItemNotificationMessage(NotificationMessageAction<PAConfigModel.Models.NodeItem> msg)

@@ -15,7 +15,7 @@ using System.Xml;
 
 namespace PAConfig.ViewModel
 {
-    public partial class ComponentViewModel
+    public partial class ComponentViewModel : ViewModelBase, IDisposable
     {
         class AmcCredentials
         {

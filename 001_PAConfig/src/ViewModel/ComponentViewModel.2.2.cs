@@ -8,7 +8,7 @@ using PACommon;
 
 namespace PAConfig.ViewModel
 {
-	public partial class ComponentViewModel
+	public partial class ComponentViewModel : ViewModelBase, IDisposable
 	{
 	}
 

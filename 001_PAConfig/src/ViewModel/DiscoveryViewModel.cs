@@ -341,7 +341,7 @@ namespace PAConfig.ViewModel
             switch (message)
             {
                 case ViewModelMessage.GetIpFromDiscoveredDevice:
-                    // Re-announces the current selection after a connection reset.
+                    // Re-announces the current selection when asked for the discovered device's address.
                     Messenger.Default.Send(_selectedEndpoint?.IpAddress ?? string.Empty, "discoveredIp");
                     break;
             }

@@ -8,7 +8,7 @@ using System.Windows.Data;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel
+    public partial class EndpointItemViewModel: ViewModelBase
     {
 
         #region CO4

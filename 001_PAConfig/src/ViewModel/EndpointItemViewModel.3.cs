@@ -5,7 +5,7 @@ using Telerik.Windows.Controls;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel
+    public partial class EndpointItemViewModel : ViewModelBase
     {
         #region Amplifier and Control Output Priority Selection
 

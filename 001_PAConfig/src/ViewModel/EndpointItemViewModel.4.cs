@@ -14,7 +14,7 @@ using PAConfig.Properties;
 namespace PAConfig.ViewModel
 {
 #pragma warning disable 0067
-    public partial class EndpointItemViewModel
+    public partial class EndpointItemViewModel : ViewModelBase
     {
         #region Backup
 

@@ -8,7 +8,7 @@ using IEnumerable = System.Collections.IEnumerable;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel
+    public partial class EndpointItemViewModel : ViewModelBase
     {
         #region LC Backup Selections
 

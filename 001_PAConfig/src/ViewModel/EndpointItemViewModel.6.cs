@@ -7,7 +7,7 @@ using PAConfigModel.Models;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel
+    public partial class EndpointItemViewModel : ViewModelBase
     {
         /// <summary>
         /// Control-output filter for slot 3. Like the amplifier setters, it chooses by "system set"

@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace PAConfig.ViewModel
 {
-    public partial class EndpointItemViewModel
+    public partial class EndpointItemViewModel : Telerik.Windows.Controls.ViewModelBase
     {
         #region Util
 

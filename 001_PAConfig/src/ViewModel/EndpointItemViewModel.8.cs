@@ -3,7 +3,7 @@ using System;
 using Telerik.Windows.Controls;
 
 namespace PAConfig.ViewModel {
-    public partial class EndpointItemViewModel {
+    public partial class EndpointItemViewModel : ViewModelBase {
 
         /// <summary>
         /// Filter for the priority 16 control output list. An entry is hidden when PRI4CO to

@@ -25,7 +25,7 @@ namespace PAConfig.ViewModel
     /// <summary>
     /// This class contains properties that a View can data bind to.
     /// </summary>
-    public partial class EndpointItemViewModel : Telerik.Windows.Controls.ViewModelBase
+    public partial class EndpointItemViewModel : ViewModelBase
     {
         #region Fields
 
