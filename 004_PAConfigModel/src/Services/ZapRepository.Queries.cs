@@ -227,14 +227,14 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// Puts the id at position count of every leaf-list named listName that lists groups
-        /// (such as the zone destinations), unless it is there already.
+        /// Puts the id at position count of every leaf-list named listName that lists all the
+        /// zones (such as a destination of every zone), unless it is there already.
         /// </summary>
         public object AddToLeafList(string listName, string id, int count)
         {
-            var groups = new HashSet<string>(Root.XPathSelectElements("./domain/config/groups/group/username").Select(u => u.Value));
+            var zones = ((IEnumerable<PAConfigModel.Models.Zone>)LoadGroups()).Select(z => z.UserName).ToList();
             var lists = Root.Descendants(listName).Where(e => !e.HasElements).GroupBy(e => e.Parent)
-                .Where(g => g.All(e => groups.Contains(e.Value)) && g.All(e => e.Value != id)).ToList();
+                .Where(g => zones.Count > 0 && new HashSet<string>(g.Select(e => e.Value)).SetEquals(zones) && g.All(e => e.Value != id)).ToList();
             foreach (var list in lists)
             {
                 var entries = list.ToList();

@@ -190,6 +190,7 @@ namespace PAConfigData
 
         private bool Edit(string path, ZapOperation operation, string data)
         {
+            path = path.Trim(); // some callers' paths begin with a space
             if (IsOffset(operation))
             {
                 return Offset(path, data);

@@ -75,6 +75,8 @@ namespace PAConfig.Tests.Repository
                 zap.EditData(EndpointA + "/config/gpos", ZapOperation.AddSiblingInto, "<gpos><gpo><kid>gpo1</kid><delay>3</delay><idle_mode>normal_open</idle_mode><gpo_function><call_state>active</call_state></gpo_function></gpo></gpos>");
                 zap.EditData(EndpointA + "/comments", ZapOperation.SetData, "<comments><comment><path>/config/keys/key[kid=\"p1\"]/press_action</path><text>Lamp Test;deck lamps</text></comment></comments>");
 
+                zap.EditData(" /domain/config/registrar_settings", ZapOperation.Set, "<registrar_settings><missing_report_time>30</missing_report_time></registrar_settings>");
+                Assert.Equal("30", zap.GetData("/domain/config/registrar_settings/missing_report_time")[0]);
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
                 var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
                 var key = endpoint.Items.Single(i => i.Header == "Programmable Keys").Items.Single();
@@ -112,14 +114,23 @@ namespace PAConfig.Tests.Repository
         }
 
         [Fact]
-        public void AGroupsMembers_AreAddedBesideTheOneItHolds()
+        public void LeafListValues_GoBesideTheOnesHeld_AndANewZoneJoinsTheListsOfAllZones()
         {
             using (var zap = NewProject())
             {
                 const string Zone = "/domain/config/groups/group[username='9001']";
+                const string Keys = EndpointA + "/config/keys/key";
                 zap.EditData(Zone, ZapOperation.Add, "<line>013010</line>");
                 zap.EditData(Zone, ZapOperation.Add, "<line>023010</line>");
                 Assert.Equal(new[] { "013010", "023010" }, zap.GetLeafListData(Zone + "/line"));
+
+                zap.EditData("/domain/config", ZapOperation.Post, "<config><groups><group><username>allEndpoints</username><line>013010</line></group></groups></config>");
+                zap.EditData(EndpointA + "/config/keys", ZapOperation.AddSiblingInto, "<keys><key><kid>p1</kid><press_action><call><destination>9001</destination><destination>9002</destination></call></press_action></key>" +
+                    "<key><kid>p2</kid><press_action><call><destination>9001</destination></call></press_action></key></keys>");
+                zap.AddToLeafList("destination", "9003", 2);
+                Assert.Equal(new[] { "9001", "9002", "9003" }, zap.GetLeafListData(Keys + "[kid='p1']/press_action/call/destination"));
+                Assert.Equal(new[] { "9001" }, zap.GetLeafListData(Keys + "[kid='p2']/press_action/call/destination"));
+                Assert.Equal(new[] { "allEndpoints" }, zap.GetLeafListData("/config_endpoints/profile_set[creator='emt']/profile[ref='_monitoring']/destination"));
             }
         }
 
