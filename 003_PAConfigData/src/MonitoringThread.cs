@@ -353,8 +353,8 @@ namespace PAConfigData
 
 
         /// <summary>
-        /// Keeps reading until the text ends with "\f\n" and no more data is waiting. On an
-        /// exception, the exception message is returned in place of the response.
+        /// Keeps reading until the text ends with "\f\n" and no more data is waiting, or the peer
+        /// closes. On an exception, the exception message is returned in place of the response.
         /// </summary>
         private string Read(NetworkStream stream)
         {
@@ -374,6 +374,8 @@ namespace PAConfigData
                     {
                         // Read the first batch of the TcpServer response bytes.
                         var bytes = stream.Read(data, 0, data.Length);
+                        // Zero bytes: the peer closed the connection, and nothing more will come.
+                        if (bytes == 0) break;
                         sb.Append(System.Text.Encoding.UTF8.GetString(data, 0, bytes));
                     } while (stream.DataAvailable || !sb.ToString().EndsWith("\f\n"));
 
