@@ -332,7 +332,7 @@ namespace PAConfigData
             }
         }
 
-        /// <summary>A leaf as bool, long, double or text.</summary>
+        /// <summary>A leaf as bool, int, double or text (int, as the editors read a number into an int?).</summary>
         private static object LeafValue(XElement leaf)
         {
             var text = leaf.Value;
@@ -342,7 +342,7 @@ namespace PAConfigData
             }
             if (!TextLeaves.Contains(leaf.Name.LocalName) && !ListKeys.Contains(leaf.Name.LocalName) && Regex.IsMatch(text, @"^-?(0|[1-9]\d{0,8})$"))
             {
-                return long.Parse(text, CultureInfo.InvariantCulture);
+                return int.Parse(text, CultureInfo.InvariantCulture);
             }
             if (Regex.IsMatch(text, @"^-?\d+\.\d+$"))
             {

@@ -77,6 +77,8 @@ namespace PAConfig.Tests.Repository
 
                 zap.EditData(" /domain/config/registrar_settings", ZapOperation.Set, "<registrar_settings><missing_report_time>30</missing_report_time></registrar_settings>");
                 Assert.Equal("30", zap.GetData("/domain/config/registrar_settings/missing_report_time")[0]);
+                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ln1</kid><gain>12</gain></line></lines>");
+                Assert.Equal(12, new PAConfig.ViewModel.LineInViewModel((NodeItem)zap.GetNodeItem(EndpointA + "/config/lines/line[kid='ln1']", "Line 1")).Gain);
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
                 var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
                 var key = endpoint.Items.Single(i => i.Header == "Programmable Keys").Items.Single();
