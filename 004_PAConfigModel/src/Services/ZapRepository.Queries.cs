@@ -275,11 +275,12 @@ namespace PAConfigData
             return names.Count > 0;
         }
 
-        private void Save()
+        /// <summary>Writes the edits to the auto-save file, or with force to the database file when there is none.</summary>
+        private void Save(bool force = false)
         {
-            if (_autoSaveFile != null)
+            if (force || _autoSaveFile != null)
             {
-                Root.Document.Save(_autoSaveFile);
+                Root.Document.Save(_autoSaveFile ?? _dataBaseFile);
             }
         }
 

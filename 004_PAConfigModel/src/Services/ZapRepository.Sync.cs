@@ -135,7 +135,7 @@ namespace PAConfigData
                 if (local != null) local.ReplaceWith(tree);
                 else Root.Add(tree);
             }
-            Root.Document.Save(_autoSaveFile ?? _dataBaseFile);
+            Save(true);
             err = _dataBaseFile;
             return true;
         }

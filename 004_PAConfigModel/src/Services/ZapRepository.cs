@@ -42,31 +42,23 @@ namespace PAConfigData
         /// <summary>Leaf-lists (a group's member lines and groups, a profile's destinations): a value is added beside the ones held.</summary>
         private static readonly string[] LeafLists = { "line", "group", "destination" };
 
-        private readonly string _adaptorFile;
-        private string _schemaPath;
-        private string _registryFile;
-        private string _dbScriptPath;
         private string _dataBaseFile;
         private string _autoSaveFile;
         private XDocument _document;
 
         public ZapRepository(string adaptorFile)
         {
-            _adaptorFile = adaptorFile;
         }
 
         private XElement Root => _document?.Root ?? throw new InvalidOperationException("No database loaded");
 
         public object SetSchemaPath(string path, string registryFile)
         {
-            _schemaPath = path;
-            _registryFile = registryFile;
             return Directory.Exists(path);
         }
 
         public object SetDbScriptPath(string path)
         {
-            _dbScriptPath = path;
             return Directory.Exists(path);
         }
 
@@ -138,10 +130,7 @@ namespace PAConfigData
         public object EditData(string path, ZapOperation operation, string data, bool forceSave = false)
         {
             var result = Edit(path, operation, data);
-            if (forceSave || _autoSaveFile != null)
-            {
-                Root.Document.Save(_autoSaveFile ?? _dataBaseFile);
-            }
+            Save(forceSave);
             return result;
         }
 
@@ -159,10 +148,7 @@ namespace PAConfigData
             var paths = nodes.Select(n => string.Join("/", n.AncestorsAndSelf().TakeWhile(a => a != Root).Reverse()
                 .Select(a => $"{a.Name.LocalName}[{a.ElementsBeforeSelf(a.Name).Count() + 1}]"))).ToList();
             var result = paths.Aggregate(false, (done, each) => Edit(each, operation, data) | done);
-            if (forceSave || _autoSaveFile != null)
-            {
-                Root.Document.Save(_autoSaveFile ?? _dataBaseFile);
-            }
+            Save(forceSave);
             return result;
         }
 
