@@ -21,7 +21,8 @@ namespace PAConfigData
     /// GetEndpoint builds one with its configuration: a node per container of its config (keys,
     /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
     /// actions as "Press Action", "On Action" ... with their InputAction, an output's
-    /// gpo_function as its OutputAction), each node's leaves in its DeviceProperties.
+    /// gpo_function as its OutputAction, voice activity detection as its VadItem, with its
+    /// actions as action[kid=1] and action[kid=2]), each node's leaves in its DeviceProperties.
     /// </summary>
     public partial class ZapRepository
     {
@@ -134,7 +135,7 @@ namespace PAConfigData
                 }
                 element = holder;
             }
-            var setup = element?.Elements().FirstOrDefault(e => e.Name != "kid");
+            var setup = element?.Elements().FirstOrDefault(e => e.Name != "kid" && e.Name != "on_event"); // a keyed action names its event
             if (setup == null)
             {
                 return null;
@@ -252,11 +253,12 @@ namespace PAConfigData
         /// </summary>
         private void AddChildren(NodeItem parent, XElement element, string path)
         {
-            foreach (var child in element.Elements().Where(e => e.HasElements))
+            foreach (var child in element.Elements().Where(e => e.HasElements || e.Name == "voice_activity_detection"))
             {
                 var name = child.Name.LocalName;
                 var key = ListKeys.Select(k => child.Element(k)).FirstOrDefault(k => k != null && !k.HasElements);
-                var childPath = key == null ? $"{path}/{name}" : $"{path}/{name}[{key.Name.LocalName}='{key.Value}']";
+                var childPath = key == null ? $"{path}/{name}" : name == "action" && key.Value.All(char.IsDigit) ? $"{path}/action[kid={key.Value}]" // as the editors name an action
+                    : $"{path}/{name}[{key.Name.LocalName}='{key.Value}']";
                 string header;
                 if (name == "gpo_function")
                 {
@@ -307,6 +309,15 @@ namespace PAConfigData
                         break;
                     case "recorder":
                         node = new RecorderItem(parent, header, childPath);
+                        break;
+                    case "voice_activity_detection":
+                        var reactivation = (int?)child.Element("min_reactivation_time") ?? -1;
+                        node = new VadItem(parent)
+                        {
+                            Header = header, XPath = childPath, VadEnabled = bool.TryParse((string)child.Element("vad_enabled"), out var enabled) && enabled,
+                            MinAmplitude = (int?)child.Element("min_amplitude") ?? 0, MinDuration = (uint?)child.Element("min_audio_duration") ?? 350,
+                            MinReactivationTimeEnabled = reactivation != -1, MinReactivationTime = reactivation, ReportOffTime = (uint?)child.Element("report_off_time") ?? 200
+                        };
                         break;
                     case "priority_map":
                         node = new PriorityMapItem(parent, header, childPath);

@@ -91,6 +91,12 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal(3u, gpo.GpoDelay);
                 Assert.True(gpo.IsCO);
                 Assert.Equal("active", Assert.Single(gpo.OutputActions).CallState);
+
+                zap.EditData(EndpointA + "/config/voice_activity_detection", ZapOperation.Create, new VadItem(null) { VadEnabled = true, MinAmplitude = -30 }.GetConfigString());
+                var vad = Assert.IsType<VadItem>(((EndpointItem)zap.GetEndpoint(null, "013010")).Items.Single(i => i.IsVAD));
+                Assert.Equal(new object[] { true, -30, 350u, false }, new object[] { vad.VadEnabled, vad.MinAmplitude, vad.MinDuration, vad.MinReactivationTimeEnabled });
+                Assert.Equal(new[] { "On Action", "Off Action" }, vad.Items.Select(i => i.Header));
+                Assert.EndsWith("/voice_activity_detection/action[kid=2]", vad.Items[1].XPath);
             }
         }
 
