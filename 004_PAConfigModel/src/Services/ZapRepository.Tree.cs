@@ -299,7 +299,9 @@ namespace PAConfigData
                         node = new GpiItem(parent, header, childPath);
                         break;
                     case "line":
-                        node = InputLineIds.Contains(key?.Value) ? new LineInItem(parent, header, childPath) : (NodeItem)new LineItem(parent, header, childPath);
+                        // ln_in and mic stay plain nodes: the editor knows them by their path.
+                        node = key?.Value == "ln1" || key?.Value == "ln2" ? new LineInItem(parent, header, childPath)
+                            : InputLineIds.Contains(key?.Value) ? NodeItem.CreateNodeItem(parent, header, childPath) : new LineItem(parent, header, childPath);
                         break;
                     case "snmp_settings":
                         node = new SnmpAcItem(parent, header, childPath);

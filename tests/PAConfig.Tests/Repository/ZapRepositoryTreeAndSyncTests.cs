@@ -77,7 +77,7 @@ namespace PAConfig.Tests.Repository
 
                 zap.EditData(" /domain/config/registrar_settings", ZapOperation.Set, "<registrar_settings><missing_report_time>30</missing_report_time></registrar_settings>");
                 Assert.Equal("30", zap.GetData("/domain/config/registrar_settings/missing_report_time")[0]);
-                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ln1</kid><gain>12</gain></line></lines>");
+                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ln1</kid><gain>12</gain></line><line><kid>mic</kid></line></lines>");
                 Assert.Equal(12, new PAConfig.ViewModel.LineInViewModel((NodeItem)zap.GetNodeItem(EndpointA + "/config/lines/line[kid='ln1']", "Line 1")).Gain);
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
                 var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
@@ -87,6 +87,8 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal("Press Action - deck lamps", press.Header);
                 var action = Assert.IsType<InputAction>(Assert.Single(press.InputActions));
                 Assert.Equal(new[] { "lamp_test", "start", "Lamp Test", "deck lamps" }, new[] { action.SetupAction, action.Activation, action.Name, action.UserComment });
+                var lines = endpoint.Items.Single(i => i.Header == "Audio Lines").Items;
+                Assert.Equal(new[] { typeof(LineInItem), typeof(NodeItem) }, lines.Select(l => l.GetType()));
                 var gpo = endpoint.GetGpoItem("gpo1");
                 Assert.Equal(3u, gpo.GpoDelay);
                 Assert.True(gpo.IsCO);
