@@ -22,7 +22,9 @@ namespace PAConfigData
     /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
     /// actions as "Press Action", "On Action" ... with their InputAction, an output's
     /// gpo_function as its OutputAction, voice activity detection as its VadItem, with its
-    /// actions as action[kid=1] and action[kid=2]), each node's leaves in its DeviceProperties.
+    /// actions as action[kid=1] and action[kid=2], interfaces, Ethernet ports, firewall filters,
+    /// LETs and power sources as one list node at their entries' path), each node's leaves in its
+    /// DeviceProperties.
     /// </summary>
     public partial class ZapRepository
     {
@@ -324,13 +326,32 @@ namespace PAConfigData
                     case "priority_map":
                         node = new PriorityMapItem(parent, header, childPath);
                         break;
+                    // A list that its editor reads and edits entry by entry: one node at the entries' path.
+                    case "interfaces":
+                        node = new IfaceItem(parent) { Header = header, XPath = childPath + "/iface" };
+                        break;
+                    case "eth_switch":
+                        node = new EthPortItem(parent, header, childPath + "/port");
+                        break;
+                    case "firewall":
+                        node = new FirewallFilterItem(parent) { Header = header, XPath = childPath + "/filter" };
+                        break;
+                    case "lets":
+                        node = new LetItem(parent) { Header = header, XPath = childPath + "/let" };
+                        break;
+                    case "power_sources":
+                        node = new PowerSourceItem(parent, header, childPath + "/power_source");
+                        break;
                     default:
                         node = NodeItem.CreateNodeItem(parent, header, childPath);
                         break;
                 }
                 Fill(node, child);
                 node.UserComment = Comment(childPath);
-                AddChildren(node, child, childPath);
+                if (node.XPath == childPath)
+                {
+                    AddChildren(node, child, childPath);
+                }
                 parent.Items.Add(node);
             }
         }

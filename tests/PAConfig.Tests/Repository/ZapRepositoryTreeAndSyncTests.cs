@@ -79,6 +79,7 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal("30", zap.GetData("/domain/config/registrar_settings/missing_report_time")[0]);
                 zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ln1</kid><gain>12</gain></line><line><kid>mic</kid></line></lines>");
                 Assert.Equal(12, new PAConfig.ViewModel.LineInViewModel((NodeItem)zap.GetNodeItem(EndpointA + "/config/lines/line[kid='ln1']", "Line 1")).Gain);
+                zap.EditData(EndpointA + "/config/os_ip/interfaces/iface[name='eth0']/ipv4_cidr", ZapOperation.ReplaceAtData, "<ipv4_cidr>127.0.0.5/24</ipv4_cidr>");
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
                 var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
                 var key = endpoint.Items.Single(i => i.Header == "Programmable Keys").Items.Single();
@@ -89,6 +90,8 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal(new[] { "lamp_test", "start", "Lamp Test", "deck lamps" }, new[] { action.SetupAction, action.Activation, action.Name, action.UserComment });
                 var lines = endpoint.Items.Single(i => i.Header == "Audio Lines").Items;
                 Assert.Equal(new[] { typeof(LineInItem), typeof(NodeItem) }, lines.Select(l => l.GetType()));
+                var ifaces = Assert.IsType<IfaceItem>(endpoint.Items.Single(i => i.Header == "Os Ip").Items.Single());
+                Assert.Equal(EndpointA + "/config/os_ip/interfaces/iface", ifaces.XPath);
                 var gpo = endpoint.GetGpoItem("gpo1");
                 Assert.Equal(3u, gpo.GpoDelay);
                 Assert.True(gpo.IsCO);
