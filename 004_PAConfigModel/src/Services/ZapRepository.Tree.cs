@@ -152,7 +152,7 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// The groups with their directory display and their member lines (Endpoints): the
+        /// The groups with their directory display, settings (enabled unless stored otherwise) and their member lines (Endpoints): the
         /// groups the directory lists as zones (feature group, program sequences aside), and with includeSequences or
         /// showInBackground the system's other groups too (sequences, allGroups ...).
         /// </summary>
@@ -167,7 +167,18 @@ namespace PAConfigData
                 {
                     continue;
                 }
-                var zone = new Zone(username, (string)dir?.Element("display") ?? (string)group.Element("display") ?? username);
+                var zone = new Zone(username, (string)dir?.Element("display") ?? (string)group.Element("display") ?? username)
+                {
+                    Enabled = !bool.TryParse((string)group.Element("enabled"), out var enabled) || enabled,
+                    IsBasicZone = bool.TryParse((string)group.Element("is_basic_zone"), out var basic) && basic
+                };
+                // The zone editor keeps the rest in the group's comment: "description:…;vol_override_on_audio_pri:N;override_pb_delay:B;".
+                foreach (var field in (Comment($"/domain/config/groups/group[username='{username}']") ?? "").Split(';').Select(f => f.Split(new[] { ':' }, 2)).Where(f => f.Length == 2))
+                {
+                    if (field[0] == "description") zone.Description = field[1];
+                    else if (field[0] == "vol_override_on_audio_pri" && int.TryParse(field[1], out var priority)) { zone.VolOverridePriority = priority; zone.EnableVolOverridePriority = priority > 0; }
+                    else if (field[0] == "override_pb_delay") zone.DisablePlaybackDelay = bool.TryParse(field[1], out var off) && off;
+                }
                 foreach (var line in group.Elements("line"))
                 {
                     zone.Endpoints.Add(new Endpoint(line.Value) { DisplayName = Display(line.Value) ?? line.Value });

@@ -117,6 +117,12 @@ namespace PAConfig.Tests.Repository
                 zap.EditData("/domain/config/directory/dir[username='sequence_1']", ZapOperation.Create, "<dir><feature>group</feature><username>sequence_1</username><display>Sequence</display></dir>");
                 zap.EditData("/domain/config/groups/group[username='sequence_1']", ZapOperation.Replace, "<group><username>sequence_1</username><line>95001</line></group>");
                 Assert.Equal(new[] { "Zone 1", "Zone 2" }, ((ZoneList)zap.LoadGroups(false, false)).Select(z => z.DisplayName));
+                zap.EditData("/domain/config", ZapOperation.EditComplex, "<config><groups><group><username>9001</username><is_basic_zone>True</is_basic_zone><enabled>False</enabled></group></groups></config>");
+                zap.EditData("/comments/comment[path='/domain/config/groups/group[username=\"9001\"]']", ZapOperation.EditComplex,
+                    "<comment><path>/domain/config/groups/group[username=\"9001\"]</path><text>description:Deck;vol_override_on_audio_pri:5;override_pb_delay:True;</text></comment>");
+                var zones = (ZoneList)zap.LoadGroups();
+                Assert.Equal(new object[] { false, true, "Deck", 5, true, true }, new object[] { zones[0].Enabled, zones[0].IsBasicZone, zones[0].Description, zones[0].VolOverridePriority, zones[0].EnableVolOverridePriority, zones[0].DisablePlaybackDelay });
+                Assert.True(zones[1].Enabled);
                 Assert.Equal("Sequence", ((ZoneList)zap.LoadGroups(false, true)).Single(z => z.GroupType == PAConfigData.Enums.GroupType.Source).DisplayName);
                 var dir = zap.GetListData("/domain/config/directory/dir[username='9001']").Single();
                 Assert.Equal("feature:group|username:9001|display:Zone 1", dir);
