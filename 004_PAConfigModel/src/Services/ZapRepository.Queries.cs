@@ -159,14 +159,17 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// The number after the highest file number of the feature's message files (message07.wav
-        /// gives 8), or null when the feature has none yet.
+        /// The number after the highest file number of the feature's message files (the first
+        /// digits of the file name, as the editors read them: #7 or message07.wav gives 8), or null
+        /// when the feature has none yet. Chimes are the entries numbered 93…, which the chime
+        /// editor stores as audio messages.
         /// </summary>
         public uint? GetNextFilenameIndex(string feature)
         {
-            var numbers = Root.XPathSelectElements("./domain/config/directory/dir").Where(d => Feature(d) == feature)
-                .Select(d => Regex.Match((string)d.Element("message_params")?.Element("filename") ?? "", @"(\d+)\.\w+$"))
-                .Where(m => m.Success).Select(m => uint.Parse(m.Groups[1].Value)).ToList();
+            Func<XElement, bool> chime = d => Feature(d) == "chime" || ((string)d.Element("username") ?? "").StartsWith("93");
+            var numbers = DirEntries().Where(d => feature == "chime" ? chime(d) : Feature(d) == feature && !chime(d))
+                .Select(d => Regex.Match((string)d.Element("message_params")?.Element("filename") ?? "", @"\d+"))
+                .Where(m => m.Success).Select(m => uint.Parse(m.Value)).ToList();
             return numbers.Count == 0 ? (uint?)null : numbers.Max() + 1;
         }
 

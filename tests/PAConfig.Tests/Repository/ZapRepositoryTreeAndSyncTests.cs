@@ -163,6 +163,9 @@ namespace PAConfig.Tests.Repository
                 Assert.Null(zap.GetNextDirno("unknown", 0));
                 Assert.Equal(3u, zap.GetNextFilenameIndex("audio_message"));
                 Assert.Null(zap.GetNextFilenameIndex("chime"));
+                zap.EditData("/domain/config/directory", ZapOperation.Set, "<directory><dir><feature>audio_message</feature><username>94003</username><message_params><filename>#7</filename></message_params></dir>" +
+                    "<dir><feature>audio_message</feature><username>93001</username><message_params><filename>#501</filename></message_params></dir></directory>");
+                Assert.Equal(new uint?[] { 8, 502 }, new[] { zap.GetNextFilenameIndex("audio_message"), zap.GetNextFilenameIndex("chime") });
 
                 zap.EditData("/config_endpoints/endpoints", ZapOperation.AddSiblingInto, "<endpoints><endpoint><username>012030</username></endpoint></endpoints>");
                 Assert.Equal(new object[] { 4, 1, new List<string> { "012010", "012020" } }, zap.GetDeviceId("2", "01"));
