@@ -17,14 +17,15 @@ namespace PAConfigData
     /// <summary>
     /// The model objects built from the database. The tree (GetNodeList) is one system node
     /// (/domain/config) holding an endpoint per device (header: its directory display) and the
-    /// "Integration" node with the SIP trunks. Endpoints come as load-on-demand placeholders;
+    /// "Integration" node with the SIP trunks and their SIP devices. Endpoints come as load-on-demand placeholders;
     /// GetEndpoint builds one with its configuration: a node per container of its config (keys,
     /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
     /// actions as "Press Action", "On Action" ... with their InputAction, an output's
     /// gpo_function as its OutputAction, voice activity detection as its VadItem, with its
     /// actions as action[kid=1] and action[kid=2], interfaces, Ethernet ports, firewall filters,
-    /// LETs and power sources as one list node at their entries' path), each node's leaves in its
-    /// DeviceProperties.
+    /// LETs, power sources, PIN codes and NTP servers as one list node at their entries' path; audio
+    /// lines, LEDs, AGC, NTP, MIB-2, monitoring options and SLM thresholds as the items their
+    /// editors take, with their settings), each node's leaves in its DeviceProperties.
     /// </summary>
     public partial class ZapRepository
     {
@@ -39,6 +40,12 @@ namespace PAConfigData
             { "press_action", "Press Action" }, { "release_action", "Release Action" },
             { "on_action", "On Action" }, { "off_action", "Off Action" }, { "action", "On Action" }
         };
+
+        /// <summary>Settings that their editor stores even when empty (all off), so that they get a node then too.</summary>
+        private static readonly string[] KeptEmpty = { "voice_activity_detection", "monitoring_options", "leds", "agc", "mib_2_settings", "lets" };
+
+        /// <summary>Settings that their editor reads and writes whole: no nodes below them.</summary>
+        private static readonly string[] WholeSettings = { "leds", "agc", "ntp", "mib_2_settings", "monitoring_options", "slm_thresholds" };
 
         /// <summary>Leaves whose text stays text even when it looks like a number.</summary>
         private static readonly string[] TextLeaves = { "username", "display", "st_ind", "zone", "ab_inherit", "pin" };
@@ -59,6 +66,14 @@ namespace PAConfigData
                 var item = new SipTrunkItem(integration, name ?? "SIP Trunk " + id, path, null) { DeviceType = "SipTrunk", IsLoadOnDemand = false };
                 Fill(item, trunk);
                 AddChildren(item, trunk, path);
+                // Its devices: the directory entries that name the trunk (trunk_id), as the SIP device editor adds and edits them.
+                foreach (var dir in DirEntries().Where(d => d.Descendants("trunk_id").Any(t => t.Value == id)))
+                {
+                    var dirPath = $"/domain/config/directory/dir[username='{(string)dir.Element("username")}']";
+                    var device = new SipDeviceItem(item, (string)dir.Element("display") ?? (string)dir.Element("username"), dirPath) { UserComment = Comment(dirPath) };
+                    Fill(device, dir);
+                    item.Items.Add(device);
+                }
                 integration.Items.Add(item);
             }
             system.Items.Add(integration);
@@ -266,7 +281,7 @@ namespace PAConfigData
         /// </summary>
         private void AddChildren(NodeItem parent, XElement element, string path)
         {
-            foreach (var child in element.Elements().Where(e => e.HasElements || e.Name == "voice_activity_detection"))
+            foreach (var child in element.Elements().Where(e => e.HasElements || KeptEmpty.Contains(e.Name.LocalName)))
             {
                 var name = child.Name.LocalName;
                 var key = ListKeys.Select(k => child.Element(k)).FirstOrDefault(k => k != null && !k.HasElements);
@@ -299,6 +314,9 @@ namespace PAConfigData
                 NodeItem node;
                 switch (name)
                 {
+                    case var _ when child.Element("pin_code") != null: // the PIN codes' container, known by its entries
+                        node = new PinCodeItem(parent, header, childPath + "/pin_code");
+                        break;
                     case "gpo":
                         node = new GpoItem(parent, header, childPath)
                         {
@@ -337,6 +355,64 @@ namespace PAConfigData
                     case "priority_map":
                         node = new PriorityMapItem(parent, header, childPath);
                         break;
+                    case "lines":
+                        node = new AudioLinesItem(parent) { Header = header, XPath = childPath };
+                        break;
+                    // Settings read as their editor writes them (GetConfigString, or the edits of its messages).
+                    case "leds":
+                        node = new LedItem(parent)
+                        {
+                            Header = header, XPath = childPath, Mode = (string)child.Element("mode"), Brightness = (uint?)child.Element("brightness"),
+                            MinBrightness = (uint?)child.Element("min_brigthness"), FaultType = (string)child.Element("fault_type")
+                        };
+                        break;
+                    case "agc":
+                        var tlv = child.Element("params_TLV320AIC");
+                        node = new AgcItem(parent)
+                        {
+                            Header = header, XPath = childPath, Mode = (string)child.Element("mode"), AttackTime = (uint?)tlv?.Element("attack_time") ?? 0,
+                            DecayTime = (uint?)tlv?.Element("decay_time") ?? 0, Hysteresis = (uint?)tlv?.Element("hysteresis") ?? 0,
+                            GainHysteresis = (uint?)tlv?.Element("gain_hysteresis") ?? 0, MaxPga = (uint?)tlv?.Element("max_pga") ?? 0,
+                            NoiseDebounce = (uint?)tlv?.Element("noise_debounce") ?? 0, SignalDebounce = (uint?)tlv?.Element("signal_debounce") ?? 0,
+                            NoiseThreshold = (uint?)tlv?.Element("noise_threshold") ?? 0, TargetLevel = (uint?)tlv?.Element("target_level") ?? 0
+                        };
+                        break;
+                    case "ntp":
+                        node = new NtpItem(parent) { Header = header, XPath = childPath, Enabled = Flag(child, "enabled"), Region = (string)child.Element("region"), Zone = (string)child.Element("zone") };
+                        node.Items.Add(new NtpServerItem(node) { Header = "Server", XPath = childPath + "/server" }); // its servers, edited by hostname
+                        break;
+                    case "mib_2_settings":
+                        node = new Mib2Item(parent)
+                        {
+                            Header = header, XPath = childPath, SysName = (string)child.Element("sys_name") ?? "",
+                            SysLocation = (string)child.Element("sys_location") ?? "", SysContact = (string)child.Element("sys_contact") ?? ""
+                        };
+                        break;
+                    case "monitoring_options":
+                        var slm = child.Element("enabled_slm_report_options");
+                        var manual = child.Element("manual_monitoring_options");
+                        var options = new MonitoringOptionsItem(parent)
+                        {
+                            Header = header, XPath = childPath, Mode = (string)child.Element("monitor_mode") ?? "off",
+                            EnableLetMonitoring = Flag(child, "enable_let_monitoring"), EnableSlmMonitoring = Flag(child, "enable_slm_monitoring"),
+                            EnableDetailedLineFaultReport = Flag(slm, "enable_detailed_line_fault_reporting"), EnableLoadChange = Flag(slm, "enable_load_change"),
+                            EnableGroundFault = slm == null || Flag(slm, "enable_ground_fault"), SuspendMonitoring = Flag(child, "suspend_monitoring"),
+                            SuspendMonitoringPriorityLevel = (int?)child.Element("suspend_monitoring_priority_level") ?? 20,
+                            EnableRemoveSlmFaults = Flag(manual, "enable_remove_slm_faults"), EnableRemoveLetFaults = Flag(manual, "enable_remove_let_faults"),
+                            ReportFaultsAsWarning = (string)child.Element("severity") == "warning"
+                        };
+                        options.UseSystemSetting = child.Element("severity") == null && (options.EnableLetMonitoring || options.EnableSlmMonitoring);
+                        node = options;
+                        break;
+                    case "slm_thresholds":
+                        node = new SlmThresholdsItem(parent)
+                        {
+                            Header = header, XPath = childPath, FaultMin = Level(child, "ground_fault", "level_min"), FaultMax = Level(child, "ground_fault", "level_max"),
+                            CurrentMin = Level(child, "pilot_current", "level_min"), CurrentMax = Level(child, "pilot_current", "level_max"),
+                            PhaseMin = Level(child, "pilot_phase", "level_min"), PhaseMax = Level(child, "pilot_phase", "level_max"),
+                            VoltageMin = Level(child, "pilot_voltage", "level_min"), VoltageMax = Level(child, "pilot_voltage", "level_max")
+                        };
+                        break;
                     // A list that its editor reads and edits entry by entry: one node at the entries' path.
                     case "interfaces":
                         node = new IfaceItem(parent) { Header = header, XPath = childPath + "/iface" };
@@ -359,13 +435,19 @@ namespace PAConfigData
                 }
                 Fill(node, child);
                 node.UserComment = Comment(childPath);
-                if (node.XPath == childPath)
+                if (node.XPath == childPath && !WholeSettings.Contains(name))
                 {
                     AddChildren(node, child, childPath);
                 }
                 parent.Items.Add(node);
             }
         }
+
+        private static bool Flag(XElement element, string leaf) => bool.TryParse((string)element?.Element(leaf), out var value) && value;
+
+        /// <summary>A level of a monitored signal (monitor_signal by its kid); 0 when not stored.</summary>
+        private static short Level(XElement thresholds, string kid, string leaf) =>
+            (short)((int?)thresholds.Elements("monitor_signal").FirstOrDefault(s => (string)s.Element("kid") == kid)?.Element(leaf) ?? 0);
 
         /// <summary>The node's leaves into its DeviceProperties.</summary>
         private static void Fill(NodeItem item, XElement element)

@@ -57,6 +57,12 @@ namespace PAConfig.Tests.Repository
                 Assert.All(endpoints, e => Assert.True(e.IsLoadOnDemand && e.DeviceType == "ESC1"));
                 var trunk = Assert.Single(system.Items.Single(i => i.Header == "Integration").Items);
                 Assert.Equal("AlphaCom", trunk.Header);
+                // A SIP device (a directory entry naming the trunk) comes under its trunk, for the SIP device editor.
+                var trunkId = System.Text.RegularExpressions.Regex.Match(trunk.XPath, @"id='(\d+)'").Groups[1].Value;
+                zap.EditData("/domain/config/directory", ZapOperation.ZAP_EDIT_xPATHOP_COPYMERGE, $"<directory><dir><username>7001</username><display>7001@AlphaCom</display><trunk_id>{trunkId}</trunk_id></dir></directory>");
+                var integration = ((NodeList)zap.GetNodeList())[0].Items.Single(i => i.Header == "Integration");
+                var device = Assert.IsType<SipDeviceItem>(Assert.Single(Assert.IsType<SipTrunkItem>(Assert.Single(integration.Items)).Items.OfType<SipDeviceItem>()));
+                Assert.Equal(new[] { "7001", "7001@AlphaCom", "/domain/config/directory/dir[username='7001']" }, new[] { device.UserName, device.DisplayName, device.XPath });
 
                 var endpoint = Assert.IsType<EndpointItem>(zap.GetEndpoint(system, "013010"));
                 Assert.False(endpoint.IsLoadOnDemand);
@@ -102,6 +108,24 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal(new object[] { true, -30, 350u, false }, new object[] { vad.VadEnabled, vad.MinAmplitude, vad.MinDuration, vad.MinReactivationTimeEnabled });
                 Assert.Equal(new[] { "On Action", "Off Action" }, vad.Items.Select(i => i.Header));
                 Assert.EndsWith("/voice_activity_detection/action[kid=2]", vad.Items[1].XPath);
+
+                // Device settings saved as their editors save them come back as the items those editors take.
+                var led = new LedItem(null) { Mode = "sensor", MinBrightness = 10, FaultType = "local" };
+                zap.EditData(EndpointA + "/config/leds", ZapOperation.Update, led.GetConfigString());
+                var ntp = new NtpItem(null) { Enabled = true, Region = "Europe", Zone = "Oslo" };
+                zap.EditData(EndpointA + "/config/os_ip/ntp", ZapOperation.Insert, ntp.GetConfigString());
+                zap.EditData(EndpointA + "/config/os_ip/ntp/server[hostname='time.local']", ZapOperation.Insert, "<server><hostname>time.local</hostname></server>");
+                var monitoring = new MonitoringOptionsItem(null) { Mode = "continuous", EnableSlmMonitoring = true, ReportFaultsAsWarning = true, SuspendMonitoring = true };
+                zap.EditData(EndpointA + "/config/lines/line[kid='ln1']/monitoring_options", ZapOperation.Update, monitoring.GetConfigString());
+                endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
+                Assert.True(led.Equals(Assert.IsType<LedItem>(endpoint.Items.Single(i => i.XPath == EndpointA + "/config/leds"))));
+                var osIp = endpoint.Items.Single(i => i.Header == "Os Ip");
+                var ntpItem = osIp.Items.OfType<NtpItem>().Single();
+                Assert.True(ntp.Equals(ntpItem));
+                var servers = Assert.IsType<NtpServerItem>(Assert.Single(ntpItem.Items));
+                Assert.Equal(new[] { "hostname:time.local" }, zap.GetListData(servers.XPath));
+                var lineIn = Assert.IsType<AudioLinesItem>(endpoint.Items.Single(i => i.Header == "Audio Lines")).Items.OfType<LineInItem>().Single();
+                Assert.True(monitoring.Equals(lineIn.Items.OfType<MonitoringOptionsItem>().Single()));
             }
         }
 
