@@ -286,11 +286,11 @@ namespace PAConfig.ViewModel
             string fileText = File.ReadAllText(file_path);
             if (item.Item1 != _currentProject.SystemIdIndex)
             {
-                // Before renumbering, any existing username that already starts with the target A
-                // or B prefix and has four or more more digits counts as a conflict. The whole
-                // change is abandoned if one is found, so the file is left unwritten.
-                string conflicts = FindConflictingUsernames(fileText, "\"" + $"({item.Item1:00}" + "\\d{4,})\"");
-                conflicts += FindConflictingUsernames(fileText, "\"" + $"({item.Item2:00}" + "\\d{4,})\"");
+                // Before renumbering, any existing value (element text) that already starts with
+                // the target A or B prefix and has four or more more digits counts as a conflict.
+                // The whole change is abandoned if one is found, so the file is left unwritten.
+                string conflicts = FindConflictingUsernames(fileText, ">" + $"({item.Item1:00}" + "\\d{4,})<");
+                conflicts += FindConflictingUsernames(fileText, ">" + $"({item.Item2:00}" + "\\d{4,})<");
                 if (conflicts.Length > 0)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
@@ -305,31 +305,32 @@ namespace PAConfig.ViewModel
                 var sip_trunk_list = _zap.GetListData("/domain/config/sip_trunks/sip_trunk");
                 if (sip_trunk_list?.Count > 0) fileText = SetNewTrunkIDs(item, fileText, sip_trunk_list);
 
-                // Moves every quoted number of the form "0<old id><3+ digits>" to the new
+                // Moves every element value of the form >0<old id><3+ digits>< to the new
                 // two-digit system id while keeping the tail, e.g. with old id 1 and new id 12,
-                // "01234" becomes "12234". The old prefix is always written with a leading zero,
-                // so this assumes the old id is a single digit.
+                // <username>01234</username> becomes <username>12234</username>. The old prefix
+                // is always written with a leading zero, so this assumes the old id is a single
+                // digit.
+                fileText = Regex.Replace(fileText, ">0" + _currentProject.SystemIdIndex.ToString() + "((?<idx>\\d{3,}))<",
+                    ">" + $"{item.Item1:00}" + "${idx}<");
+                // Same renumbering for numbers in double quotes inside element text, as the
+                // comment paths hold them (endpoint[username="01234"]). The element-value pass
+                // above does not match these.
                 fileText = Regex.Replace(fileText, "\"0" + _currentProject.SystemIdIndex.ToString() + "((?<idx>\\d{3,}))\"",
                     "\"" + $"{item.Item1:00}" + "${idx}\"");
-                // Same renumbering for numbers quoted with an escaped quote ("…\"") inside string
-                // values. The plain-quote pass above does not match these because the closing
-                // quote is preceded by a backslash.
-                fileText = Regex.Replace(fileText, "\"0" + _currentProject.SystemIdIndex.ToString() + "((?<idx>\\d{3,}))\\\\\"",
-                    "\"" + $"{item.Item1:00}" + "${idx}\\\"");
-                fileText = Regex.Replace(fileText, "\\tcontroller_id = " + _currentProject.SystemIdIndex.ToString(),
-                    "\tcontroller_id = " + item.Item1.ToString());
+                fileText = Regex.Replace(fileText, "<controller_id>" + _currentProject.SystemIdIndex.ToString() + "<",
+                    "<controller_id>" + item.Item1.ToString() + "<");
                 if (IsAbSystem())
                 {
                     // The B side uses the old id plus one. A leading zero is added only while that
                     // value stays below 10, e.g. old id 9 gives "10" and old id 3 gives "04".
-                    string s0 = _currentProject.SystemIdIndex + 1 >= 10 ? "\"" : "\"0";
+                    string s0 = _currentProject.SystemIdIndex + 1 >= 10 ? "" : "0";
                     string s1 = $"{_currentProject.SystemIdIndex + 1}";
-                    string s2 = "((?<idx>\\d{3,}))\"";
-                    fileText = Regex.Replace(fileText, s0 + s1 + s2, "\"" + $"{item.Item2:00}" + "${idx}\"");
-                    s2 = "((?<idx>\\d{3,}))\\\\\"";
-                    fileText = Regex.Replace(fileText, s0 + s1 + s2, "\"" + $"{item.Item2:00}" + "${idx}\\\"");
-                    fileText = Regex.Replace(fileText, "\\tcontroller_id = " + (_currentProject.SystemIdIndex + 1).ToString(),
-                        "\tcontroller_id = " + item.Item2.ToString());
+                    string s2 = "((?<idx>\\d{3,}))<";
+                    fileText = Regex.Replace(fileText, ">" + s0 + s1 + s2, ">" + $"{item.Item2:00}" + "${idx}<");
+                    s2 = "((?<idx>\\d{3,}))\"";
+                    fileText = Regex.Replace(fileText, "\"" + s0 + s1 + s2, "\"" + $"{item.Item2:00}" + "${idx}\"");
+                    fileText = Regex.Replace(fileText, "<controller_id>" + (_currentProject.SystemIdIndex + 1).ToString() + "<",
+                        "<controller_id>" + item.Item2.ToString() + "<");
                 }
             }
 
@@ -338,7 +339,7 @@ namespace PAConfig.ViewModel
                 // Directory numbers have the form 9, a feature digit, the range index, then more
                 // digits. A conflict is any feature digit 3 to 8 already combined with the new
                 // range index.
-                string conflicts = FindConflictingUsernames(fileText, "\"(9[3-8]" + item.Item3.ToString() + "\\d{1,})\"");
+                string conflicts = FindConflictingUsernames(fileText, ">(9[3-8]" + item.Item3.ToString() + "\\d{1,})<");
                 if (conflicts.Length > 0)
                 {
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>
@@ -354,14 +355,14 @@ namespace PAConfig.ViewModel
                 // Only numbers with exactly two trailing digits are moved, and here the feature
                 // digit may be 3 to 9.
                 fileText = Regex.Replace(fileText,
+                    ">9((?<feature>[3-9]))" + _currentProject.DirnoRangeIndex.ToString() + "((?<idx>\\d{2}))<",
+                    ">9${feature}" + item.Item3.ToString() + "${idx}<");
+                fileText = Regex.Replace(fileText,
                     "\"9((?<feature>[3-9]))" + _currentProject.DirnoRangeIndex.ToString() + "((?<idx>\\d{2}))\"",
                     "\"9${feature}" + item.Item3.ToString() + "${idx}\"");
-                fileText = Regex.Replace(fileText,
-                    "\"9((?<feature>[3-9]))" + _currentProject.DirnoRangeIndex.ToString() + "((?<idx>\\d{2}))\\\\\"",
-                    "\"9${feature}" + item.Item3.ToString() + "${idx}\\\"");
             }
-            // The database file is changed directly on disk, so the server connection is rebuilt
-            // afterwards to pick up the new contents.
+            // The database file is changed directly on disk, so the database is loaded again
+            // afterwards (ReconnectToZapServerRequest) to pick up the new contents.
             File.WriteAllText(file_path, fileText);
 
             Messenger.Default.Send(ViewModelMessage.ReconnectToZapServerRequest);
@@ -406,9 +407,9 @@ namespace PAConfig.ViewModel
                         // Plain text replacement over the whole file. If an earlier trunk's new id
                         // equals a later trunk's old id, that later pass also rewrites the earlier
                         // one; the processing order above is what keeps the ranges apart.
-                        text = Regex.Replace(text, "\\tid = \"" + old_trunk_id.ToString() + "\"", "\tid = \"" + new_trunk_id.ToString() + "\"");
-                        text = Regex.Replace(text, "\\ttrunk_id = \"" + old_trunk_id.ToString() + "\"", "\ttrunk_id = \"" + new_trunk_id.ToString() + "\"");
-                        text = Regex.Replace(text, "\\[id=\\\\\"" + old_trunk_id.ToString() + "\\\\\"", "[id=\\\"" + new_trunk_id.ToString() + "\\\"");
+                        text = Regex.Replace(text, "<id>" + old_trunk_id.ToString() + "<", "<id>" + new_trunk_id.ToString() + "<");
+                        text = Regex.Replace(text, "<trunk_id>" + old_trunk_id.ToString() + "<", "<trunk_id>" + new_trunk_id.ToString() + "<");
+                        text = Regex.Replace(text, "\\[id=\"" + old_trunk_id.ToString() + "\"", "[id=\"" + new_trunk_id.ToString() + "\"");
                         // Only the first "id:" field of each trunk's '|'-separated parameter list
                         // is used.
                         break;

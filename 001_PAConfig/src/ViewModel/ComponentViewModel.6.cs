@@ -360,6 +360,9 @@ namespace PAConfig.ViewModel
                 case ViewModelMessage.GetSystemIdIndex:
                     Messenger.Default.Send(_currentProject.SystemIdIndex, "systemIdIndex");
                     break;
+                case ViewModelMessage.ReconnectToZapServerRequest:
+                    this.SetZapSource();
+                    break;
                 case ViewModelMessage.GetSipTrunks:
                     this.LookupSipTrunks();
                     break;
