@@ -382,11 +382,10 @@ namespace PAConfigModel.Models
             get
             {
                 // Empty paths, the domain config and the GUI/SNMP/MIB profiles all count as
-                // "System". The bracket in the pattern is a regex character class, not literal
-                // XPath.
+                // "System".
                 if (string.IsNullOrEmpty(XPath) ||
                     XPath.Equals("/domain/config")||
-                    Regex.Match(XPath, @"profile[ref='(_gui|_snmpAC|_mib2)']").Success)
+                    Regex.Match(XPath, @"profile\[ref='(_gui|_snmpAC|_mib2)'\]").Success)
                 {
                     return "System";
                 }
