@@ -16,7 +16,8 @@ namespace PAConfigData
 {
     /// <summary>
     /// The model objects built from the database. The tree (GetNodeList) is one system node
-    /// (/domain/config) holding an endpoint per device (header: its directory display) and the
+    /// (/domain/config) holding an endpoint per device (header: its directory display), the
+    /// system-wide SNMP and MIB-2 settings of the emt profiles _snmpAC and _mib2, and the
     /// "Integration" node with the SIP trunks and their SIP devices. Endpoints come as load-on-demand placeholders;
     /// GetEndpoint builds one with its configuration: a node per container of its config (keys,
     /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
@@ -56,6 +57,15 @@ namespace PAConfigData
             foreach (var endpoint in Endpoints().Where(e => !((string)e.Element("username") ?? "__").StartsWith("__")))
             {
                 system.Items.Add(NewEndpointItem(system, endpoint));
+            }
+            // The system-wide SNMP settings (_snmpAC) and MIB-2 (_mib2), kept as profiles that their editors save whole.
+            foreach (var profile in new[] { "[ref='_snmpAC']/config", "[ref='_mib2']/config/snmp_settings" }.Select(p => "/config_endpoints/profile_set[creator='emt']/profile" + p))
+            {
+                var settings = Root.XPathSelectElement(ToXPath(profile));
+                if (settings != null)
+                {
+                    AddChildren(system, settings, profile);
+                }
             }
             var integration = NodeItem.CreateNodeItem(system, "Integration", "/domain/config/sip_trunks");
             foreach (var trunk in Root.XPathSelectElements("./domain/config/sip_trunks/sip_trunk"))

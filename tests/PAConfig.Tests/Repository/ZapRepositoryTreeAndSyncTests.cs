@@ -63,6 +63,13 @@ namespace PAConfig.Tests.Repository
                 var integration = ((NodeList)zap.GetNodeList())[0].Items.Single(i => i.Header == "Integration");
                 var device = Assert.IsType<SipDeviceItem>(Assert.Single(Assert.IsType<SipTrunkItem>(Assert.Single(integration.Items)).Items.OfType<SipDeviceItem>()));
                 Assert.Equal(new[] { "7001", "7001@AlphaCom", "/domain/config/directory/dir[username='7001']" }, new[] { device.UserName, device.DisplayName, device.XPath });
+                // The system-wide SNMP profile (made by the wizard) and MIB-2 profile (as its editor saves it) come under the system, for their editors.
+                const string Profile = "/config_endpoints/profile_set[creator='emt']/profile";
+                zap.EditData(Profile + "[ref='_mib2']", ZapOperation.Update, PACommon.CommonFunctions.GetMib2Profile("Ship", "Deck", ""));
+                system = (SystemItem)((NodeList)zap.GetNodeList())[0];
+                Assert.Equal(Profile + "[ref='_snmpAC']/config/snmp_settings", Assert.IsType<SnmpAcItem>(Assert.Single(system.Items.OfType<SnmpAcItem>())).XPath);
+                var mib2 = Assert.Single(system.Items.OfType<Mib2Item>());
+                Assert.Equal(new[] { Profile + "[ref='_mib2']/config/snmp_settings/mib_2_settings", "Ship", "Deck", "", "System" }, new[] { mib2.XPath, mib2.SysName, mib2.SysLocation, mib2.SysContact, mib2.RootHeader });
 
                 var endpoint = Assert.IsType<EndpointItem>(zap.GetEndpoint(system, "013010"));
                 Assert.False(endpoint.IsLoadOnDemand);
