@@ -158,7 +158,7 @@ namespace PAConfigModel.Models
             return traps[name];
         }
 
-        private void SetTrap(string name, bool value, string propertyName)
+        internal void SetTrap(string name, bool value, string propertyName)
         {
             traps[name] = value;
             RaisePropertyChanged(propertyName);

@@ -25,7 +25,7 @@ namespace PAConfigData
     /// gpo_function as its OutputAction, voice activity detection as its VadItem, with its
     /// actions as action[kid=1] and action[kid=2], interfaces, Ethernet ports, firewall filters,
     /// LETs, power sources, PIN codes and NTP servers as one list node at their entries' path; audio
-    /// lines, LEDs, AGC, NTP, MIB-2, monitoring options and SLM thresholds as the items their
+    /// lines, LEDs, AGC, NTP, SNMP, MIB-2, monitoring options and SLM thresholds as the items their
     /// editors take, with their settings), each node's leaves in its DeviceProperties.
     /// </summary>
     public partial class ZapRepository
@@ -345,7 +345,22 @@ namespace PAConfigData
                             : InputLineIds.Contains(key?.Value) ? NodeItem.CreateNodeItem(parent, header, childPath) : new LineItem(parent, header, childPath);
                         break;
                     case "snmp_settings":
-                        node = new SnmpAcItem(parent, header, childPath);
+                        // Read as the SNMP editor writes it (GetSnmpSettings); a device on the global settings keeps no access level and no traps.
+                        var access = child.Element("access_control");
+                        var trapSettings = child.Element("trap_settings");
+                        var snmp = new SnmpAcItem(parent, header, childPath)
+                        {
+                            Community = (string)access?.Element("community"), NmsIp = (string)access?.Element("nms_ip"), Port = (ushort?)(int?)access?.Element("snmp_port"),
+                            AccessLevel = (string)access?.Element("access") == "rw" ? SnmpAccessLevel.SnmpWrite : (string)access?.Element("access") == "ro" ? SnmpAccessLevel.Read : SnmpAccessLevel.Disabled,
+                            SnmpV1 = Flag(child.Element("version_control"), "version_1"), SnmpV2c = Flag(child.Element("version_control"), "version_2c"),
+                            SnmpTrapReceiver = (string)trapSettings?.Element("trap_address"), SnmpInformReceiver = (string)trapSettings?.Element("inform_address"),
+                            UseGlobalSettings = access?.Element("access") == null && trapSettings?.Element("traps") == null
+                        };
+                        foreach (var trap in child.Descendants("trap"))
+                        {
+                            snmp.SetTrap((string)trap.Element("name"), Flag(trap, "enabled"), null);
+                        }
+                        node = snmp;
                         break;
                     case "gui":
                         node = new GuiItem(parent, header, childPath);

@@ -66,8 +66,13 @@ namespace PAConfig.Tests.Repository
                 // The system-wide SNMP profile (made by the wizard) and MIB-2 profile (as its editor saves it) come under the system, for their editors.
                 const string Profile = "/config_endpoints/profile_set[creator='emt']/profile";
                 zap.EditData(Profile + "[ref='_mib2']", ZapOperation.Update, PACommon.CommonFunctions.GetMib2Profile("Ship", "Deck", ""));
+                var traps = new SnmpAcItem(null).GetAllTraps();
+                traps["Fuse Broken"] = true;
+                zap.EditData(Profile + "[ref='_snmpAC']", ZapOperation.Modify, PACommon.CommonFunctions.GetSnmpAcProfile("deck", "rw", "127.0.0.9", 161, new Dictionary<string, bool> { { "version_1", false }, { "version_2c", true } }, "127.0.0.8", null, traps));
                 system = (SystemItem)((NodeList)zap.GetNodeList())[0];
-                Assert.Equal(Profile + "[ref='_snmpAC']/config/snmp_settings", Assert.IsType<SnmpAcItem>(Assert.Single(system.Items.OfType<SnmpAcItem>())).XPath);
+                var snmp = Assert.Single(system.Items.OfType<SnmpAcItem>());
+                Assert.Equal(new object[] { Profile + "[ref='_snmpAC']/config/snmp_settings", "deck", SnmpAccessLevel.SnmpWrite, "127.0.0.9", (ushort?)161, false, true, "127.0.0.8", true, false, false },
+                    new object[] { snmp.XPath, snmp.Community, snmp.AccessLevel, snmp.NmsIp, snmp.Port, snmp.SnmpV1, snmp.SnmpV2c, snmp.SnmpTrapReceiver, snmp.SnmpTrapFuseBroken, snmp.SnmpTrapOvertemperature, snmp.UseGlobalSettings });
                 var mib2 = Assert.Single(system.Items.OfType<Mib2Item>());
                 Assert.Equal(new[] { Profile + "[ref='_mib2']/config/snmp_settings/mib_2_settings", "Ship", "Deck", "", "System" }, new[] { mib2.XPath, mib2.SysName, mib2.SysLocation, mib2.SysContact, mib2.RootHeader });
 
