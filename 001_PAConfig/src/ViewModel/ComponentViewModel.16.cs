@@ -364,6 +364,10 @@ namespace PAConfig.ViewModel
             // The database file is changed directly on disk, so the database is loaded again
             // afterwards (ReconnectToZapServerRequest) to pick up the new contents.
             File.WriteAllText(file_path, fileText);
+            _currentProject.SystemIdIndex = item.Item1;
+            _currentProject.DirnoRangeIndex = item.Item3;
+            _configProjectFileService.SetConfigSystemElement("SystemIdIndex", item.Item1, _currentProject.Path);
+            _configProjectFileService.SetConfigSystemElement("DirnoRangeIndex", item.Item3, _currentProject.Path);
 
             Messenger.Default.Send(ViewModelMessage.ReconnectToZapServerRequest);
         }
