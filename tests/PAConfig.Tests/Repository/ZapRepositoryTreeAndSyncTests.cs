@@ -209,6 +209,53 @@ namespace PAConfig.Tests.Repository
             }
         }
 
+        /// <summary>
+        /// Each device of the component library is added as ComponentViewModel.AddDevice adds one
+        /// on controller A: its data, formatted for the system and the next device id, becomes the
+        /// endpoint (named by its first username), its directory entries and comment are written,
+        /// and the tree shows it with its lines and keys.
+        /// </summary>
+        [Fact]
+        public void LibraryDevices_AddAsEndpoints_WithTheirUsernamesLinesAndDirectory()
+        {
+            using (var zap = NewProject())
+            {
+                var system = ((NodeList)zap.GetNodeList())[0];
+                var devices = new ComponentsProvider<PAConfigData.Devices.PaDevice>(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Templates", "Components")).GetDevices();
+                Assert.Equal(new[] { "EAPII-1", "ENA2200", "IP Speaker", "TKIS-2" }, devices.Where(d => d.ConfigData?["endpoint"] != null).Select(d => d.Name));
+                // An expansion module's keys, formatted for the panel number as the expansion panel selector adds them.
+                var module = Assert.Single(devices, d => d.ConfigData?["keys"] != null);
+                var keys = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(module.ConfigData.InnerXml)), 2, 0).Item1;
+                Assert.Equal(Enumerable.Range(1, 8).Select(i => $"e2-p{i}"), System.Xml.Linq.XElement.Parse(keys).Elements("key").Select(k => (string)k.Element("kid")));
+                var expected = new Dictionary<string, string[]>
+                {
+                    { "ENA2200", new[] { "012010", "ENA2200", "ch1", "ch2" } }, { "EAPII-1", new[] { "011010", "EAPII-1", "Programmable Keys" } },
+                    { "TKIS-2", new[] { "015020", "TKIS-2", "amp", "ln_out" } }, { "IP Speaker", new[] { "015010", "IP-SPEAKER", "amp" } }
+                };
+                foreach (var device in devices.Where(d => d.ConfigData?["endpoint"] != null))
+                {
+                    var id = (int)zap.GetDeviceId(device.DeviceTypeId, "01", device.Name)[0];
+                    var config = PACommon.CommonFunctions.InsertConfigItem(device.ConfigData.InnerXml, "audio", "<mode>Voice</mode>");
+                    var formatted = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(config)), id, 1, 0, true, false, false, 0);
+                    var xml = PACommon.CommonFunctions.InsertConfigItem(formatted.Item1, "snmp_settings", PACommon.CommonFunctions.GetMib2Config($"{device.Name} A{id}", "", ""));
+                    var endpoint = Assert.IsType<EndpointItem>(zap.AddEndpointData(xml, system, formatted.Item2));
+                    var directory = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(device.DirectoryData.InnerXml)), id, 1, true, false).Item1;
+                    Assert.True((bool)zap.EditData("/domain/config", ZapOperation.REPLACE_CONFIG, $"<config>{directory}<groups><group><username>allEndpoints</username><line>{formatted.Item2}</line></group></groups></config>"));
+                    var comment = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(device.CommentData.InnerXml)), id, 1, true).Item1;
+                    Assert.True((bool)zap.EditData("/comments", ZapOperation.Create, comment));
+
+                    endpoint = Assert.IsType<EndpointItem>(zap.GetEndpoint(system, formatted.Item2));
+                    var shown = new[] { endpoint.UserName, endpoint.DeviceType }.Concat(endpoint.Lines.Any() ? endpoint.Lines.Select(l => (string)((IDictionary<string, object>)l.DeviceProperties)["kid"]) : endpoint.Items.Where(i => i.Header == "Programmable Keys").Select(i => i.Header));
+                    Assert.Equal(expected[device.Name], shown);
+                    Assert.Equal($"{device.Name} A{id}", endpoint.Header);
+                }
+                var added = ((NodeList)zap.GetNodeList())[0].Items.OfType<EndpointItem>().Where(e => e.DeviceType != "ESC1").ToList();
+                Assert.Equal(new[] { "EAPII-1 A1", "ENA2200 A1", "IP Speaker A1", "TKIS-2 A2" }, added.Select(e => e.Header));
+                Assert.Contains(new KeyValuePair<string, string>("012013", "ENA2200 A1, ch1"), zap.GetFaultIndicationOutputLines());
+                Assert.Subset(new HashSet<string>(zap.GetLeafListData("/domain/config/groups/group[username='allEndpoints']/line")), new HashSet<string>(added.Select(e => e.UserName)));
+            }
+        }
+
         [Fact]
         public void SyncToController_SendsTheConfiguration_AndSyncFromController_MergesBackWhatTheControllerHolds()
         {
