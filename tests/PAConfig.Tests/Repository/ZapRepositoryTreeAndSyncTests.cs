@@ -249,6 +249,12 @@ namespace PAConfig.Tests.Repository
                     Assert.Equal(expected[device.Name], shown);
                     Assert.Equal($"{device.Name} A{id}", endpoint.Header);
                 }
+                // An amplifier added as a backup takes the primaries' outputs as its active amplifiers; a primary leaves the element out.
+                var ena = devices.Single(d => d.Name == "ENA2200");
+                System.Func<bool, System.Xml.Linq.XElement> amplifier = backup => System.Xml.Linq.XElement.Parse(PACommon.CommonFunctions.FormatEndpointConfigString(
+                    new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(ena.ConfigData.InnerXml)), 3, 1, 0, true, backup, false, 0).Item1).Element("config");
+                Assert.Equal(6, amplifier(true).Element("backup_amplifier").Elements("active_amp").Count());
+                Assert.Null(amplifier(false).Element("backup_amplifier"));
                 var added = ((NodeList)zap.GetNodeList())[0].Items.OfType<EndpointItem>().Where(e => e.DeviceType != "ESC1").ToList();
                 Assert.Equal(new[] { "EAPII-1 A1", "ENA2200 A1", "IP Speaker A1", "TKIS-2 A2" }, added.Select(e => e.Header));
                 Assert.Contains(new KeyValuePair<string, string>("012013", "ENA2200 A1, ch1"), zap.GetFaultIndicationOutputLines());
