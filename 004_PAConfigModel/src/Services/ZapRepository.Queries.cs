@@ -106,7 +106,7 @@ namespace PAConfigData
                 {
                     var username = (string)e.Element("username");
                     var config = e.Element("config");
-                    return Tuple.Create(username, Display(username) ?? username, (bool?)config?.Element("backup_amp") ?? false,
+                    return Tuple.Create(username, Display(username) ?? username, config?.Element("backup_amplifier") != null,
                         (string)config?.Element("ab_system"), (string)config?.Element("model"));
                 }).ToList();
         }

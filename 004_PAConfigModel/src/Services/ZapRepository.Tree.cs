@@ -278,7 +278,7 @@ namespace PAConfigData
             {
                 DeviceType = (string)config?.Element("model") ?? (string)endpoint.Element("device_type"),
                 EndpointType = (string)endpoint.Element("endpoint_type"),
-                IsBackupAmplifier = (bool?)config?.Element("backup_amp") ?? false,
+                IsBackupAmplifier = config?.Element("backup_amplifier") != null,
                 InheritFrom = string.IsNullOrEmpty(from) ? null : Display(from) ?? from,
                 IsPaired = !string.IsNullOrEmpty(from) || Endpoints().Any(e => (string)e.Element("config")?.Element("ab_inherit") == username)
             };

@@ -259,6 +259,10 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal(new[] { "EAPII-1 A1", "ENA2200 A1", "IP Speaker A1", "TKIS-2 A2" }, added.Select(e => e.Header));
                 Assert.Contains(new KeyValuePair<string, string>("012013", "ENA2200 A1, ch1"), zap.GetFaultIndicationOutputLines());
                 Assert.Subset(new HashSet<string>(zap.GetLeafListData("/domain/config/groups/group[username='allEndpoints']/line")), new HashSet<string>(added.Select(e => e.UserName)));
+                // A backup amplifier is told from a primary by its filled backup_amplifier element.
+                var backupAmplifier = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(ena.ConfigData.InnerXml)), 2, 1, 0, true, true, false, 0);
+                Assert.True(Assert.IsType<EndpointItem>(zap.AddEndpointData(backupAmplifier.Item1, system, backupAmplifier.Item2)).IsBackupAmplifier);
+                Assert.Equal(new[] { false, true }, zap.GetAmplifiersList(1).Select(a => a.Item3));
             }
         }
 
