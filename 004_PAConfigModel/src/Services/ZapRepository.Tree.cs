@@ -26,7 +26,8 @@ namespace PAConfigData
     /// actions as action[kid=1] and action[kid=2], interfaces, Ethernet ports, firewall filters,
     /// LETs, power sources, PIN codes and NTP servers as one list node at their entries' path; audio
     /// lines, LEDs, AGC, NTP, SNMP, MIB-2, monitoring options and SLM thresholds as the items their
-    /// editors take, with their settings), each node's leaves in its DeviceProperties.
+    /// editors take, with their settings), each node's leaves in its DeviceProperties; a controller
+    /// (ESC1) also with its own settings (/config, on controller B __config#B's), their os_ip as its DomainAddressItem.
     /// </summary>
     public partial class ZapRepository
     {
@@ -106,6 +107,13 @@ namespace PAConfigData
             var config = endpoint.Element("config") ?? new XElement("config");
             Fill(item, config);
             AddChildren(item, config, item.XPath);
+            // A controller (ESC1) shows its own settings too: /config on the domain controller, __config#B's config on controller B.
+            var own = item.DeviceType != "ESC1" ? null : item.AbSystem == "B" ? EndpointPath("__config#B") + "/config" : "/config";
+            var ownConfig = own == null ? null : Root.XPathSelectElement(ToXPath(own));
+            if (ownConfig != null)
+            {
+                AddChildren(item, ownConfig, own);
+            }
             return item;
         }
 
@@ -437,6 +445,10 @@ namespace PAConfigData
                             PhaseMin = Level(child, "pilot_phase", "level_min"), PhaseMax = Level(child, "pilot_phase", "level_max"),
                             VoltageMin = Level(child, "pilot_voltage", "level_min"), VoltageMax = Level(child, "pilot_voltage", "level_max")
                         };
+                        break;
+                    case "os_ip" when path == "/config" || path.Contains("__config#"): // a controller's own os_ip: the Domain Address editor's node, its interfaces below it
+                        var network = child.Element("audio_network_settings");
+                        node = new DomainAddressItem(parent) { Header = "Domain Address", XPath = childPath, MultiCastBaseAddress = (string)network?.Element("mcast_base_address"), MultiCastRule = (string)network?.Element("mcast_rule") };
                         break;
                     // A list that its editor reads and edits entry by entry: one node at the entries' path.
                     case "interfaces":

@@ -81,6 +81,14 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal("A", endpoint.AbSystem);
                 Assert.Equal("Voice", endpoint.Items.Single(i => i.Header == "Audio").DeviceProperties.mode);
                 Assert.Null(zap.GetEndpoint(system, "019990"));
+                // Each controller holds its own settings (/config, on controller B __config#B's): os_ip as the Domain Address node, with its interfaces and the multicast settings its editor writes.
+                zap.EditData("/config/os_ip/audio_network_settings", ZapOperation.Create, "<audio_network_settings><mcast_base_address>239.0.0.0</mcast_base_address><mcast_rule>default</mcast_rule></audio_network_settings>");
+                foreach (var (username, own, address) in new[] { ("013010", "/config", "239.0.0.0"), ("023010", "/config_endpoints/endpoints/endpoint[username='__config#B']/config", null) })
+                {
+                    var domain = Assert.IsType<DomainAddressItem>(((EndpointItem)zap.GetEndpoint(system, username)).Items.Single(i => i is DomainAddressItem));
+                    var ifaces = domain.Items.OfType<IfaceItem>().Single();
+                    Assert.Equal(new[] { own + "/os_ip", address, own + "/os_ip/interfaces/iface", "Domain Address", "ESC1" }, new[] { domain.XPath, domain.MultiCastBaseAddress, ifaces.XPath, ifaces.Parent.Header, ifaces.RootNodeItem.DeviceType });
+                }
             }
         }
 
