@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Common;
 using System.Data.Entity;
+using System.IO;
 using System.Linq;
 using PAConfigData.Enums;
 using PAConfigData.LogEntities;
@@ -50,6 +51,8 @@ namespace PAConfigData
 
         public LogDbRepository(string logDbPath)
         {
+            // A new project has no Log folder yet: it is made here when missing.
+            Directory.CreateDirectory(logDbPath);
             var connection = DbProviderFactories
                 .GetFactory("System.Data.SQLite.EF6")
                 .CreateConnection();

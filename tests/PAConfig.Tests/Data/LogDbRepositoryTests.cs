@@ -12,8 +12,9 @@ namespace PAConfig.Tests.Data
         [Fact]
         public void CallsAndFaultsAreKeptReadAndCleared()
         {
-            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            var project = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(project);
+            var dir = project + "\\Log";
             try
             {
                 using (var repository = new LogDbRepository(dir))
@@ -43,8 +44,7 @@ namespace PAConfig.Tests.Data
             }
             finally
             {
-                Directory.Delete(dir, true);
-                File.Delete(dir + "\\emt.log.db");
+                Directory.Delete(project, true);
             }
         }
     }
