@@ -166,6 +166,7 @@ namespace PAConfig.ViewModel
                 case ViewModelMessage.HideBusyIndicator:
                 case ViewModelMessage.BusyIndicatorHide:
                 case ViewModelMessage.SpinnerUp:
+                case ViewModelMessage.UpdateTreeView:
                     IsBusy = false;
                     BusyMessage = string.Empty;
                     break;
