@@ -210,9 +210,7 @@ namespace PAConfigData.Enums
     public enum AvcAdjustType
     {
         positive,
-        negative,
-        AVC_ADJUST_POSITIVE,
-        AVC_ADJUST_NEGATIVE
+        negative
     }
 
     public enum AgcMode

@@ -132,7 +132,7 @@ namespace PAConfigModel.Models
 
             configString.Append("<algorithm>");
             // Every value is a number or an enum, so nothing needs XML escaping. The enum prints
-            // as its member name, for example AVC_ADJUST_POSITIVE.
+            // as its member name, for example positive.
             configString.Append(String.Format("<adjust_mode>{0}</adjust_mode>", SelectedAdjustType.Value));
             configString.Append(String.Format("<threshold>{0}</threshold>", Threshold));
             configString.Append(String.Format("<upper_threshold>{0}</upper_threshold>", UpperThreshold));
@@ -161,8 +161,8 @@ namespace PAConfigModel.Models
         {
             return new List<KeyValuePair<String, AvcAdjustType>>()
             {
-                new KeyValuePair<string, AvcAdjustType>("Positive", AvcAdjustType.AVC_ADJUST_POSITIVE),
-                new KeyValuePair<string, AvcAdjustType>("Negative", AvcAdjustType.AVC_ADJUST_NEGATIVE)
+                new KeyValuePair<string, AvcAdjustType>("Positive", AvcAdjustType.positive),
+                new KeyValuePair<string, AvcAdjustType>("Negative", AvcAdjustType.negative)
             };
         }
     }
