@@ -37,7 +37,7 @@ namespace PAConfigData
         /// Leaves that identify an entry of a list (endpoint, profile, dir, line ...), so that an
         /// added entry merges with the stored entry of the same key instead of doubling it.
         /// </summary>
-        private static readonly string[] ListKeys = { "username", "ref", "creator", "kid", "name", "id", "port_id", "path", "hostname" };
+        private static readonly string[] ListKeys = { "kid", "username", "ref", "creator", "name", "id", "port_id", "path", "hostname" };
 
         /// <summary>Leaf-lists (a group's member lines and groups, a profile's destinations): a value is added beside the ones held.</summary>
         private static readonly string[] LeafLists = { "line", "group", "destination" };

@@ -103,7 +103,7 @@ namespace PAConfig.Tests.Repository
 
                 zap.EditData(" /domain/config/registrar_settings", ZapOperation.Set, "<registrar_settings><missing_report_time>30</missing_report_time></registrar_settings>");
                 Assert.Equal("30", zap.GetData("/domain/config/registrar_settings/missing_report_time")[0]);
-                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ln1</kid><gain>12</gain></line><line><kid>mic</kid></line></lines>");
+                zap.EditData(EndpointA + "/config/lines", ZapOperation.AddSiblingInto, "<lines><line><kid>ln1</kid><username>013011</username><gain>12</gain></line><line><kid>mic</kid></line></lines>");
                 Assert.Equal(12, new PAConfig.ViewModel.LineInViewModel((NodeItem)zap.GetNodeItem(EndpointA + "/config/lines/line[kid='ln1']", "Line 1")).Gain);
                 zap.EditData(EndpointA + "/config/os_ip/interfaces/iface[name='eth0']/ipv4_cidr", ZapOperation.ReplaceAtData, "<ipv4_cidr>127.0.0.5/24</ipv4_cidr>");
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
@@ -116,6 +116,7 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal(new[] { "lamp_test", "start", "Lamp Test", "deck lamps" }, new[] { action.SetupAction, action.Activation, action.Name, action.UserComment });
                 var lines = endpoint.Items.Single(i => i.Header == "Audio Lines").Items;
                 Assert.Equal(new[] { typeof(LineInItem), typeof(NodeItem) }, lines.Select(l => l.GetType()));
+                Assert.Equal(EndpointA + "/config/lines/line[kid='ln1']", lines[0].XPath); // keyed by kid, as its callers name it, also with a username
                 var ifaces = Assert.IsType<IfaceItem>(endpoint.Items.Single(i => i.Header == "Os Ip").Items.Single());
                 Assert.Equal(EndpointA + "/config/os_ip/interfaces/iface", ifaces.XPath);
                 var gpo = endpoint.GetGpoItem("gpo1");
