@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Ioc;
@@ -226,8 +227,9 @@ namespace PAConfig.ViewModel
 
         /// <summary>
         /// A project is loaded: a dashboard made for another project is made anew for this one (a
-        /// reload of the same project keeps it and its connection). After the first load
-        /// the automatic transfer the command line gave runs, and the configuration view model
+        /// reload of the same project keeps it and its connection). After the first load, once
+        /// the main window is up (its dialogs are owned by it), the automatic transfer the command
+        /// line gave runs, and the configuration view model
         /// gets PinCodeItemChange, on which it ends the option (and starts monitoring when the
         /// settings ask for it). A failed transfer sets LastTransferOptionFailed
         /// (TransferControlViewModel), and with AutomaticShutdown the program ends after it.
@@ -247,7 +249,11 @@ namespace PAConfig.ViewModel
 
             if (_started) return;
             _started = true;
+            DispatcherHelper.UIDispatcher.InvokeAsync(StartAutomaticTransfer, DispatcherPriority.ApplicationIdle);
+        }
 
+        private void StartAutomaticTransfer()
+        {
             switch (Settings.Default.AutomaticTransferOption)
             {
                 case AutomaticTransferOption.Send:

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using PACommon;
@@ -11,7 +12,8 @@ namespace PAConfig.Tests.ViewModels
 {
     /// <summary>
     /// The automatic transfer the command line asks for (App writes it to the settings) runs once
-    /// the project is loaded, once only, and the option is then spent. The projects view model
+    /// the project is loaded and the dispatcher is idle (the main window is up), once only, and the
+    /// option is then spent. The projects view model
     /// holds a CollectionViewSource, so this runs where WPF loads (not under Mono).
     /// </summary>
     [CollectionDefinition(nameof(StartTransferTests), DisableParallelization = true)]
@@ -40,6 +42,7 @@ namespace PAConfig.Tests.ViewModels
                 Settings.Default.AutomaticTransferOption = AutomaticTransferOption.Send;
                 Messenger.Default.Send(ViewModelMessage.ProjectLoaded);
                 Messenger.Default.Send(ViewModelMessage.ProjectLoaded);
+                Dispatcher.CurrentDispatcher.Invoke(() => { }, DispatcherPriority.ApplicationIdle);
 
                 Assert.Equal(new[] { ViewModelMessage.SendDataToServer }, sent);
                 Assert.Equal(AutomaticTransferOption.None, Settings.Default.AutomaticTransferOption);
