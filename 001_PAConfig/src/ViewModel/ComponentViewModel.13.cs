@@ -84,7 +84,10 @@ namespace PAConfig.ViewModel
 					string creds = par.Credentials;
 
 						string error;
-						if (!HasControllerAccess(sysId, amcCredentials.Credentials, out error) || !zap.SyncToController(sysId, creds, out error))
+						var synced = HasControllerAccess(sysId, amcCredentials.Credentials, out error) && zap.SyncToController(sysId, creds, out error);
+						// The transfer log lists what the sync returned for the controller, or its error.
+						Messenger.Default.Send(new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.TransferOutput, (string.IsNullOrEmpty(sysId) ? "" : "Controller " + sysId + ": ") + error));
+						if (!synced)
 						{
 							e.Result = false;
 							throw new ApplicationException(error);
@@ -308,8 +311,9 @@ namespace PAConfig.ViewModel
 					try
 					{
 						string error;
-						if (!HasControllerAccess(par.SystemId, amcCredentials.Credentials, out error) ||
-							!zap.SyncFromController(out error))
+						var synced = HasControllerAccess(par.SystemId, amcCredentials.Credentials, out error) && zap.SyncFromController(out error);
+						Messenger.Default.Send(new KeyValuePair<ViewModelMessage, string>(ViewModelMessage.TransferOutput, error));
+						if (!synced)
 						{
 							e.Result = false;
 							throw new ApplicationException(error);
