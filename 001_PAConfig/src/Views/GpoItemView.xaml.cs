@@ -1,0 +1,27 @@
+using GalaSoft.MvvmLight;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PAConfig.Views
+{
+    /// <summary>
+    /// Interaction logic for GpoItemView.xaml
+    /// </summary>
+    public partial class GpoItemView : UserControl
+    {
+        public GpoItemView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Calls Cleanup on the view model when the view unloads. A DataContext that is null or not
+        /// a ViewModelBase throws.
+        /// </summary>
+        private void Root_Unloaded(object sender, RoutedEventArgs e)
+        {
+            var vm = (ViewModelBase)DataContext;
+            vm.Cleanup();
+        }
+    }
+}
