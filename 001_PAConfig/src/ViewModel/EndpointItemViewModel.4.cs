@@ -455,7 +455,7 @@ namespace PAConfig.ViewModel
             // A true argument selects the "unset" message and false selects the "set" message.
             // Callers pass the current state, not the requested one.
             string message = setValue ? Strings.EndpointPropertiesView_NotifyUnsetSyncInputCmd : Strings.EndpointPropertiesView_NotifySetSyncInputCmd;
-            // RadWindow.Confirm does not block. The change is applied only in the Closed handler,
+            // The change is applied only in the Closed handler,
             // so _setSyncInputCmd must be assigned before this call.
             RadWindow.Confirm(new DialogParameters()
             {

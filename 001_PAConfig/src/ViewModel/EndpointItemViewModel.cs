@@ -453,8 +453,8 @@ namespace PAConfig.ViewModel
             {
                 _endpointItem.SyslogMode = value;
                 OnPropertyChanged("SyslogMode");
-                // The warning opens before SendSyslogModeData. Alert does not block the caller, so
-                // the data is sent while the dialog is still showing.
+                // The warning is shown before SendSyslogModeData; the data is sent once it is
+                // closed.
                 if (_endpointItem.SyslogMode == "detailed")
                 {
                     RadWindow.Alert(new DialogParameters

@@ -1454,7 +1454,7 @@ namespace PAConfig.ViewModel
                 {
                     case SequenceVerifyStatus.Unverified:
 
-                        // The decision is made asynchronously in OnConfirmVerifySequenceClosed.
+                        // The decision is made in OnConfirmVerifySequenceClosed.
                         RadWindow.Confirm("Your Sequence is not verified. Continue?", OnConfirmVerifySequenceClosed);
                         break;
                     case SequenceVerifyStatus.VerifiedError:
