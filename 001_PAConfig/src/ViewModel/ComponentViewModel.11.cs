@@ -919,7 +919,7 @@ namespace PAConfig.ViewModel
             // Build new EventRule config string
             StringBuilder sb = new StringBuilder();
 
-            sb.Append("<rule>");
+            sb.Append("<event_rules><rule>");
             sb.Append($"<name>modbus{coilNumber}#0</name>");
             sb.Append("<condition><modbus>");
             sb.Append($"<index>{coilNumber}</index><value>0</value>");
@@ -939,7 +939,7 @@ namespace PAConfig.ViewModel
             sb.Append("<id>1</id>");
             sb.Append("<rpc></rpc>");
             sb.Append("</action>");
-            sb.Append("</rule>");
+            sb.Append("</rule></event_rules>");
 
             _zap.EditData("config/event_rules", ZapOperation.Add, sb.ToString(), false);
 

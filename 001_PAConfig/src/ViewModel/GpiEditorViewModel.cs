@@ -2706,9 +2706,9 @@ namespace PAConfig.ViewModel
 
         private void SelectedSourceOperations()
         {
-            // The source id prefix decides which typed id field receives it. LineId always
-            // receives it, and a later match in the list below overrides an earlier
-            // SelectedSource.
+            // The source id prefix decides which typed id field receives it (a source of no such
+            // prefix goes to LineId, as InputAction.SourceId stores it), and a later match in the
+            // list below overrides an earlier SelectedSource.
             if (SetAction.SourceId != null && !Name.Equals("Live Speech"))
             {
                 if (Regex.Match(SetAction.SourceId, @"^96").Success)
@@ -2730,8 +2730,6 @@ namespace PAConfig.ViewModel
                 {
                     SetAction.MuteID = SetAction.SourceId;
                 }
-
-                SetAction.LineId = SetAction.SourceId;
             }
             else if (SetAction.SourceId != null && Name.Equals("Live Speech"))
             {

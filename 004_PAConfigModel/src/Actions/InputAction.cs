@@ -40,7 +40,7 @@ namespace PAConfigData.Actions
             new[] { "single_zone", nameof(SingleZone) }, new[] { "auto_select", nameof(AutoSelect) },
             new[] { "clear_selection", nameof(ClearSelection) }, new[] { "clear_other_zones", nameof(ClearOtherZones) },
             new[] { "on_busy", nameof(OnBusy) }, new[] { "on_interrupt", nameof(OnInterrupt) },
-            new[] { "on_alarm", nameof(OnAlarm) }, new[] { "on_call_event", nameof(OnCallEvent) },
+            new[] { "on_alarm", nameof(OnAlarm) },
             new[] { "is_alarm", nameof(IsAlarm) }, new[] { "one_time_escalation", nameof(OneTimeEscalation) },
             new[] { "override_priority", nameof(OverridePriority) }, new[] { "override_chime", nameof(OverrideChime) },
             new[] { "override_use_ptt", nameof(OverrideUsePtt) }, new[] { "override_volume_offset", nameof(OverrideVolumeOffset) },
@@ -110,10 +110,24 @@ namespace PAConfigData.Actions
         public uint? Repetitions { get; set; }
 
         /// <summary>
-        /// The source the editor selected; it is stored as the alarm, message, program, mute or
-        /// line id that its directory number names.
+        /// The source the editor selected; it is stored as the alarm, message, program or mute id
+        /// that its directory number names (96, 94, 95, 97), any other source as the line id.
         /// </summary>
-        public string SourceId { get; set; }
+        public string SourceId
+        {
+            get { return _sourceId; }
+            set
+            {
+                _sourceId = value;
+                var prefix = value?.Length > 2 ? value.Substring(0, 2) : null;
+                if (prefix == "96") AlarmId = value;
+                else if (prefix == "94") MessageId = value;
+                else if (prefix == "95") ProgramId = value;
+                else if (prefix == "97") MuteID = value;
+                else if (value != null) LineId = value;
+            }
+        }
+        private string _sourceId;
         public string AlarmId { get; set; }
         public string MessageId { get; set; }
         public string ProgramId { get; set; }
@@ -135,6 +149,8 @@ namespace PAConfigData.Actions
         public string OnBusy { get; set; }
         public string OnInterrupt { get; set; }
         public string OnAlarm { get; set; }
+
+        /// <summary>The event a keyed action (voice activity detection, action call) runs on: its on_event.</summary>
         public string OnCallEvent { get; set; }
         public bool? IsAlarm { get; set; }
         public bool? OneTimeEscalation { get; set; }
@@ -224,7 +240,8 @@ namespace PAConfigData.Actions
         public override string GetConfigString()
         {
             var element = new XElement(SetupAction);
-            ActionElements.Write(element, ConfigElements, this);
+            // A program step's sources are its sequence's programs.
+            ActionElements.Write(element, ConfigElements.Where(p => p[1] != nameof(Sources) || SequenceSources == null), this);
             return element.ToString(SaveOptions.DisableFormatting);
         }
 
@@ -237,11 +254,12 @@ namespace PAConfigData.Actions
         }
 
         /// <summary>
-        /// The action element wrapped in a keyed action element (&lt;action&gt;&lt;kid&gt;...).
+        /// The action element wrapped in a keyed action element (&lt;action&gt;&lt;kid&gt;...), with the event it runs on.
         /// </summary>
         public string GetConfigString(string actionElement, string kid)
         {
-            return $"<{actionElement}><kid>{kid}</kid>{GetConfigString()}</{actionElement}>";
+            var onEvent = OnCallEvent == null ? string.Empty : $"<on_event>{OnCallEvent}</on_event>";
+            return $"<{actionElement}><kid>{kid}</kid>{onEvent}{GetConfigString()}</{actionElement}>";
         }
 
         /// <summary>

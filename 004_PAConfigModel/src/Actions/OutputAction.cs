@@ -105,6 +105,18 @@ namespace PAConfigData.Actions
         }
 
         /// <summary>
+        /// A copy whose lists are copies too, so editing one leaves the other alone.
+        /// </summary>
+        public object Clone()
+        {
+            var clone = (OutputAction)MemberwiseClone();
+            clone.Sources = Sources == null ? null : new List<string>(Sources);
+            clone.Zones = Zones == null ? null : new List<string>(Zones);
+            clone.CallTypes = CallTypes == null ? null : new List<string>(CallTypes);
+            return clone;
+        }
+
+        /// <summary>
         /// The clipboard form: the function, the name and the user comment, separated by ';'.
         /// </summary>
         public string CopyToClipboardData()
@@ -135,7 +147,8 @@ namespace PAConfigData.Actions
             ActionElements.Read(function, ConfigElements, action);
             var tone = (string)function.Element("state_alarm_tone");
             action.StateAlarmTone = tone == null ? (bool?)null : tone == "on";
-            action.UsePriority = function.Element("use_priority") != null && XmlConvert.ToBoolean((string)function.Element("use_priority"));
+            // The library offers a priority by use_priority; a stored action uses one when it holds one.
+            action.UsePriority = function.Element("use_priority") != null ? XmlConvert.ToBoolean((string)function.Element("use_priority")) : action.LowPriority != null;
             action.IdleState = (string)function.Element("idle_mode");
             action.FailMode = (string)function.Element("fail_mode");
             action.GpoDelay = (uint?)function.Element("delay");

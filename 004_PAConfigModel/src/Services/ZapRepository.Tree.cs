@@ -154,14 +154,14 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// The input action stored at the path (a press/release/on/off action, or the node holding
-        /// one), read as InputAction.FromConfig reads it; name, user comment and sequence number
-        /// come from the comment ("name;comment;sequence") kept for it.
+        /// The input action stored at the path (a press/release/on/off action, an event rule's rpc, or the node holding
+        /// one), read as InputAction.FromConfig reads it, with the event a keyed action runs on and a stored timeout as used;
+        /// name, user comment and sequence number come from the comment ("name;comment;sequence") kept for it.
         /// </summary>
         public object GetInputAction(string path)
         {
             var element = Root.XPathSelectElement(ToXPath(path));
-            if (element != null && !ActionHeaders.ContainsKey(element.Name.LocalName))
+            if (element != null && !ActionHeaders.ContainsKey(element.Name.LocalName) && element.Name != "rpc")
             {
                 var holder = element.Elements().FirstOrDefault(e => ActionHeaders.ContainsKey(e.Name.LocalName) && e.HasElements);
                 if (holder != null)
@@ -176,6 +176,9 @@ namespace PAConfigData
                 return null;
             }
             var action = InputAction.FromConfig(setup);
+            action.OnCallEvent = (string)element.Element("on_event");
+            action.UseTimeout = action.Timeout != null; // a stored timeout is one in use
+            action.UseDeleteTimeout = action.DeleteTimeout != null;
             var comment = Comment(path)?.Split(';');
             action.Name = comment?[0] ?? setup.Name.LocalName;
             action.UserComment = comment?.Length > 1 ? comment[1] : null;
@@ -303,13 +306,14 @@ namespace PAConfigData
             {
                 var name = child.Name.LocalName;
                 var key = ListKeys.Select(k => child.Element(k)).FirstOrDefault(k => k != null && !k.HasElements);
-                var childPath = key == null ? $"{path}/{name}" : name == "action" && key.Value.All(char.IsDigit) ? $"{path}/action[kid={key.Value}]" // as the editors name an action
+                var childPath = key == null ? $"{path}/{name}" : name == "action" && key.Name == "kid" && key.Value.All(char.IsDigit) ? $"{path}/action[kid={key.Value}]" // as the editors name an action
+                    : name == "action" && key.Name == "id" ? $"{path}/action[id='{key.Value}']/rpc" // an event rule's action, held in its rpc
                     : $"{path}/{name}[{key.Name.LocalName}='{key.Value}']";
                 string header;
                 if (name == "gpo_function")
                 {
                     var output = OutputAction.FromConfig(child);
-                    var comment = Comment(childPath)?.Split(';');
+                    var comment = Comment($"{path}/{name}")?.Split(';'); // where the output's receiver keeps it (childPath is keyed by its path)
                     output.Name = comment?[0];
                     output.UserComment = comment?.Length > 1 ? comment[1] : null;
                     output.SetDescription();
@@ -475,6 +479,11 @@ namespace PAConfigData
                 if (node.XPath == childPath && !WholeSettings.Contains(name))
                 {
                     AddChildren(node, child, childPath);
+                }
+                // A key or GPI offers its actions also before it holds them, at the paths the action editor writes them to.
+                foreach (var action in (node.IsDAK ? new[] { "press_action", "release_action" } : node.IsCI ? new[] { "on_action", "off_action" } : new string[0]).Where(a => child.Element(a)?.HasElements != true))
+                {
+                    node.Items.Add(NodeItem.CreateNodeItem(node, ActionHeaders[action], $"{childPath}/{action}"));
                 }
                 parent.Items.Add(node);
             }

@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using PAConfigData;
 using PAConfigData.Actions;
 using PAConfigData.Component;
+using PAConfigData.Enums;
 using PAConfigData.Providers;
+using PAConfigModel.Models;
 using Xunit;
 
 namespace PAConfig.Tests.Models
@@ -73,6 +76,63 @@ namespace PAConfig.Tests.Models
             var parts = action.CopyToClipboardData().Split(';');
             Assert.Equal(new[] { action.GetConfigString(), "Fault Indication", "hall" }, parts);
             Assert.Equal(action.GetConfigString(), OutputAction.FromConfig(function).GetConfigString());
+        }
+
+        [Fact]
+        public void InputAction_WritesTheChosenSourceAsTheIdItsNumberNames_AndAProgramStepsSourcesOnce()
+        {
+            var library = Library().GetInputActions();
+            var alarm = (InputAction)library.Single(a => a.Name == "Alarm").Clone();
+            var speech = (InputAction)library.Single(a => a.Name == "Live Speech").Clone();
+            var step = (InputAction)library.Single(a => a.Name == "Advanced Program Control").Clone();
+
+            alarm.SourceId = "96001";
+            speech.SourceId = "0110010";
+            step.SequenceSources = new List<string> { "95001", "95002" };
+
+            var setup = XElement.Parse(alarm.GetConfigString());
+            Assert.Equal("96001", (string)setup.Element("alarm"));
+            Assert.Null(setup.Element("line"));
+            Assert.Equal("96001", InputAction.FromConfig(setup).AlarmId);
+            Assert.Equal("0110010", (string)XElement.Parse(speech.GetConfigString()).Element("line"));
+            // Saved, read back and saved again, as reopening and finishing does.
+            var reopened = InputAction.FromConfig(XElement.Parse(step.GetConfigString()));
+            Assert.Equal(new[] { "95001", "95002" }, XElement.Parse(reopened.GetConfigString()).Elements("sources").Select(e => e.Value));
+        }
+
+        [Fact]
+        public void StoredActions_ReadBackAsTheReceiversWroteThem()
+        {
+            const string endpoint = "/config_endpoints/endpoints/endpoint[username='013010']";
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "config.data.zdb"), "<data><config_endpoints><endpoints><endpoint><username>013010</username><config><keys><key><kid>p1</kid></key></keys>" +
+                "<gpos><gpo><kid>gpo1</kid></gpo><gpo><kid>gpo2</kid></gpo></gpos>" + new VadItem(null) { VadEnabled = true }.GetConfigString() + "</config></endpoint></endpoints></config_endpoints><comments/></data>");
+            using (var zap = new ZapRepository("zap_adaptor.lua"))
+            {
+                zap.SetDataBasePath(folder, "config.data.zdb");
+                Assert.NotNull(zap.LoadLocalDataBase());
+                // As OnReceiveActionData writes them: a key's press action, a VAD's keyed action.
+                var press = endpoint + "/config/keys/key[kid='p1']/press_action";
+                zap.EditData(press, ZapOperation.Put, new InputAction { SetupAction = "lamp_test", Activation = "start", Timeout = 30 }.GetConfigString("press_action"));
+                var vad = endpoint + "/config/voice_activity_detection/action[kid=2]";
+                zap.EditData(vad, ZapOperation.Put, new InputAction { SetupAction = "group_setup", Activation = "stop", OnCallEvent = "off" }.GetConfigString("action", "2"));
+                // As OnReceiveOutputActionData writes them: the gpo_function and its comment.
+                var fault = new OutputAction { Name = "Fault Indication", UserComment = "hall", SubscriptionPath = "/domain/state/alerts/alert", FilterExpression = "" };
+                zap.EditData(endpoint + "/config/gpos/gpo[kid='gpo1']/gpo_function", ZapOperation.Add, fault.GetConfigString());
+                zap.EditData(endpoint + "/comments", ZapOperation.run, "<comments><comment><path>/config/gpos/gpo[kid=\"gpo1\"]/gpo_function</path><text>Fault Indication;hall</text></comment></comments>");
+                zap.EditData(endpoint + "/config/gpos/gpo[kid='gpo2']/gpo_function", ZapOperation.Add, new OutputAction { Name = "Volume Override", LowPriority = 50 }.GetConfigString());
+
+                var timed = (InputAction)zap.GetInputAction(press);
+                Assert.True(timed.UseTimeout);
+                Assert.Equal(30L, timed.Timeout);
+                Assert.Equal("off", zap.GetData(vad + "/on_event")[0]);
+                Assert.Equal("off", ((InputAction)zap.GetInputAction(vad)).OnCallEvent);
+                var gpos = ((EndpointItem)zap.GetEndpoint(null, "013010")).Items.Single(i => i.Header == "Control Outputs").Items;
+                var named = Assert.Single(gpos[0].OutputActions);
+                Assert.Equal(new[] { "Fault Indication", "hall" }, new[] { named.Name, named.UserComment });
+                Assert.True(Assert.Single(gpos[1].OutputActions).UsePriority);
+            }
         }
 
         [Fact]

@@ -97,7 +97,8 @@ namespace PAConfig.Tests.Repository
         {
             using (var zap = NewProject())
             {
-                zap.EditData(EndpointA + "/config/keys", ZapOperation.AddSiblingInto, "<keys><key><kid>p1</kid><press_action><lamp_test><activation>start</activation></lamp_test></press_action></key></keys>");
+                zap.EditData(EndpointA + "/config/keys", ZapOperation.AddSiblingInto, "<keys><key><kid>p1</kid><press_action><lamp_test><activation>start</activation></lamp_test></press_action></key><key><kid>1</kid></key></keys>");
+                zap.EditData(EndpointA + "/config/gpis", ZapOperation.AddSiblingInto, "<gpis><gpi><kid>gpi1</kid><debounce>50</debounce></gpi></gpis>");
                 zap.EditData(EndpointA + "/config/gpos", ZapOperation.AddSiblingInto, "<gpos><gpo><kid>gpo1</kid><delay>3</delay><idle_mode>normal_open</idle_mode><gpo_function><call_state>active</call_state></gpo_function></gpo></gpos>");
                 zap.EditData(EndpointA + "/comments", ZapOperation.SetData, "<comments><comment><path>/config/keys/key[kid=\"p1\"]/press_action</path><text>Lamp Test;deck lamps</text></comment></comments>");
 
@@ -108,10 +109,16 @@ namespace PAConfig.Tests.Repository
                 zap.EditData(EndpointA + "/config/os_ip/interfaces/iface[name='eth0']/ipv4_cidr", ZapOperation.ReplaceAtData, "<ipv4_cidr>127.0.0.5/24</ipv4_cidr>");
                 Assert.Contains("<kid>p1</kid>", zap.GetXmlData(EndpointA + "/config/keys"));
                 var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
-                var key = endpoint.Items.Single(i => i.Header == "Programmable Keys").Items.Single();
+                var keys = endpoint.Items.Single(i => i.Header == "Programmable Keys").Items;
+                var key = keys[0];
                 Assert.True(key.IsDAK);
-                var press = Assert.Single(key.Items);
+                var press = key.Items[0];
                 Assert.Equal("Press Action - deck lamps", press.Header);
+                // A key and a GPI holding no action yet offer the action nodes the action editor fills, at the paths it writes to.
+                var gpi = endpoint.Items.Single(i => i.Header == "Control Inputs").Items.Single();
+                Assert.Equal(new[] { "Release Action", "Press Action", "Release Action", "On Action", "Off Action" }, key.Items.Skip(1).Concat(keys[1].Items).Concat(gpi.Items).Select(i => i.Header));
+                Assert.Equal(new[] { EndpointA + "/config/keys/key[kid='1']/press_action", EndpointA + "/config/gpis/gpi[kid='gpi1']/off_action" }, new[] { keys[1].Items[0].XPath, gpi.Items[1].XPath });
+                Assert.True(keys[1].Items.All(i => i.IsDAKAction && i.InputActions.Count == 0) && gpi.IsCI && gpi.Items.All(i => i.IsCIAction));
                 var action = Assert.IsType<InputAction>(Assert.Single(press.InputActions));
                 Assert.Equal(new[] { "lamp_test", "start", "Lamp Test", "deck lamps" }, new[] { action.SetupAction, action.Activation, action.Name, action.UserComment });
                 var lines = endpoint.Items.Single(i => i.Header == "Audio Lines").Items;
@@ -129,6 +136,14 @@ namespace PAConfig.Tests.Repository
                 Assert.Equal(new object[] { true, -30, 350u, false }, new object[] { vad.VadEnabled, vad.MinAmplitude, vad.MinDuration, vad.MinReactivationTimeEnabled });
                 Assert.Equal(new[] { "On Action", "Off Action" }, vad.Items.Select(i => i.Header));
                 Assert.EndsWith("/voice_activity_detection/action[kid=2]", vad.Items[1].XPath);
+                // A Modbus event rule's action is keyed by its id and held in its rpc, where the action editor and paste look for it.
+                zap.EditData("config/event_rules", ZapOperation.Add, "<event_rules><rule><name>modbus3#0</name><condition><modbus><index>3</index><value>0</value></modbus></condition><action><id>1</id><rpc></rpc></action></rule>" +
+                    "<rule><name>modbus3#1</name><condition><modbus><index>3</index><value>1</value></modbus></condition><action><id>1</id><rpc></rpc></action></rule></event_rules>");
+                var rules = ((EndpointItem)zap.GetEndpoint(null, "013010")).Items.Single(i => i.XPath == "/config/event_rules").Items;
+                Assert.Equal(2, rules.Count(r => r.IsModbusEvent));
+                var ruleAction = rules[1].Items.Single(i => i.XPath.EndsWith("/rpc"));
+                Assert.Equal(new object[] { "/config/event_rules/rule[name='modbus3#1']/action[id='1']/rpc", "On Action", true, true },
+                    new object[] { ruleAction.XPath, ruleAction.Header, ruleAction.IsModbusEventAction, ruleAction.CanPasteInputAction });
 
                 // Device settings saved as their editors save them come back as the items those editors take.
                 var led = new LedItem(null) { Mode = "sensor", MinBrightness = 10, FaultType = "local" };
