@@ -4006,6 +4006,7 @@ namespace PAConfig.ViewModel
             SetAction.DisableStepRollover = DisableStepRollover;
 
             SetAction.Codec = AudioCodec;
+            SetAction.UserComment = UserComment;
 
             AddActionToNode();
             PendingChanges = false;

@@ -1791,6 +1791,7 @@ namespace PAConfig.ViewModel
         private void SetOutputActionProperties()
         {
             SetAction.AlreadyExists = true;
+            SetAction.UserComment = UserComment;
             SetAction.IdleState = SelectedIdleMode;
             SetAction.FailMode = SelectedFailMode;
             if (IsDelayAlwaysZero)
@@ -1799,6 +1800,7 @@ namespace PAConfig.ViewModel
 
             SetAction.LimitHigh = LimitHigh;
             SetAction.LimitLow = LimitLow;
+            SetAction.RepulseDuration = RepulseDuration;
 
             // With a range, both bounds are stored. For Volume Override, only the single value is
             // kept, in LowPriority, and HighPriority is cleared. Other actions keep what they had.

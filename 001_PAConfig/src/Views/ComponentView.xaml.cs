@@ -93,9 +93,9 @@ namespace PAConfig.Views
         case InputAction inputAction when node.IsInputActionAllowed(inputAction):
           Messenger.Default.Send(new KeyValuePair<NodeItem, InputAction>(node, (InputAction)inputAction.Clone()), "InputActionDropped");
           break;
-        // The same rule as pasting an output action.
+        // The same rule as pasting an output action; the editor gets a copy too.
         case OutputAction outputAction when node.CanPasteOutputAction && node.IsOutputActionAllowed(outputAction.Name):
-          Messenger.Default.Send(new KeyValuePair<NodeItem, OutputAction>(node, outputAction), "OutputActionDropped");
+          Messenger.Default.Send(new KeyValuePair<NodeItem, OutputAction>(node, (OutputAction)outputAction.Clone()), "OutputActionDropped");
           break;
         case AudioProgram audioProgram:
           Messenger.Default.Send(new KeyValuePair<NodeItem, AudioProgram>(node, audioProgram), "AudioProgramDropped");
