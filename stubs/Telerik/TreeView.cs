@@ -1,9 +1,10 @@
 // Replacement for Telerik UI for WPF: RadTreeView and RadTreeViewItem (a WPF TreeView with
-// multiple selection, selection preview events, load on demand and path lookup), with their
-// event arguments.
+// multiple selection kept on the items as SelectionMode says, selection preview events, load on
+// demand and path lookup), with their event arguments.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -52,6 +53,8 @@ namespace Telerik.Windows.Controls
         public RadTreeView()
         {
             SelectedItems = new ObservableCollection<object>();
+            // Clearing SelectedItems unselects their items.
+            SelectedItems.CollectionChanged += (s, e) => { if (e.Action == NotifyCollectionChangedAction.Reset) UnselectOthers(this); };
         }
 
         public SelectionMode SelectionMode
@@ -226,23 +229,35 @@ namespace Telerik.Windows.Controls
             container.RaiseEvent(preview);
             if (preview.Handled)
                 return false;
-            var multiple = SelectionMode != SelectionMode.Single && (SelectionMode == SelectionMode.Multiple || KeyboardModifiers.IsControlDown || KeyboardModifiers.IsShiftDown);
+            var multiple = AddsToSelection;
             var removed = multiple ? new ArrayList() : new ArrayList(SelectedItems.Where(x => x != item).ToList());
             var changing = new SelectionChangedEventArgs(PreviewSelectionChangedEvent, removed, new ArrayList { item });
             changing.Source = this;
             RaiseEvent(changing);
             if (changing.Handled)
                 return false;
-            if (!multiple)
-            {
-                SelectedItems.Clear();
-                if (SelectedContainer != null && SelectedContainer != container)
-                    SelectedContainer.IsSelected = false;
-            }
             if (!SelectedItems.Contains(item))
                 SelectedItems.Add(item);
+            foreach (var old in removed)
+                SelectedItems.Remove(old);
             SelectedContainer = container;
+            UnselectOthers(this);
             return true;
+        }
+
+        /// <summary>Whether a selection adds to the selected items, as SelectionMode and the Shift and Control keys say.</summary>
+        internal bool AddsToSelection => SelectionMode != SelectionMode.Single && (SelectionMode == SelectionMode.Multiple || KeyboardModifiers.IsControlDown || KeyboardModifiers.IsShiftDown);
+
+        /// <summary>Unselects every item that is no longer among SelectedItems.</summary>
+        private void UnselectOthers(ItemsControl parent)
+        {
+            foreach (var child in parent.Items)
+                if (parent.ItemContainerGenerator.ContainerFromItem(child) is RadTreeViewItem container)
+                {
+                    if (container.IsSelected && !SelectedItems.Contains(container.Item ?? container))
+                        container.IsSelected = false;
+                    UnselectOthers(container);
+                }
         }
 
         internal void Deselect(RadTreeViewItem container)
@@ -259,6 +274,28 @@ namespace Telerik.Windows.Controls
     public class RadTreeViewItem : TreeViewItem
     {
         private bool _selecting;
+
+        static RadTreeViewItem()
+        {
+            // WPF's tree unselects the item selected before; while the tree selects several, an
+            // item it still holds among its SelectedItems stays selected.
+            IsSelectedProperty.OverrideMetadata(typeof(RadTreeViewItem), new FrameworkPropertyMetadata { CoerceValueCallback = (d, value) =>
+                (bool)value || ((RadTreeViewItem)d).ParentTreeView is RadTreeView tree && tree.AddsToSelection && tree.SelectedItems.Contains(((RadTreeViewItem)d).Item) });
+        }
+
+        /// <summary>Set as the current value, so a binding of the item's IsSelected stays in place.</summary>
+        public new bool IsSelected
+        {
+            get => base.IsSelected;
+            set => SetCurrentValue(IsSelectedProperty, value);
+        }
+
+        /// <summary>Set as the current value, so a binding of the item's IsExpanded stays in place.</summary>
+        public new bool IsExpanded
+        {
+            get => base.IsExpanded;
+            set => SetCurrentValue(IsExpandedProperty, value);
+        }
 
         /// <summary>The data item this container shows.</summary>
         public object Item => ItemsControlFromItemContainer(this)?.ItemContainerGenerator.ItemFromContainer(this) is var item && item != DependencyProperty.UnsetValue && item != null
