@@ -107,9 +107,10 @@ namespace PAConfigData
                     try
                     {
                         var result = socket.BeginConnect(ipAddress, port, null, null);
-                        // The wait is bounded by tcpResponseTimeoutMs. If it times out, connected
-                        // stays false and the pending attempt ends when the client is disposed.
-                        connected = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(tcpResponseTimeoutMs));
+                        // The wait is bounded by tcpResponseTimeoutMs. If it times out or the
+                        // attempt is refused, connected stays false; a pending attempt ends when
+                        // the client is disposed.
+                        connected = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(tcpResponseTimeoutMs)) && socket.Connected;
                     }
                     catch (ArgumentException)
                     {

@@ -42,7 +42,8 @@ namespace PAConfigData
                     try
                     {
                         var result = socket.BeginConnect(ipAddress, port, null, null);
-                        connected = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(tcpResponseTimeoutMs));
+                        // A refused attempt also ends the wait: connected only when the socket is.
+                        connected = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(tcpResponseTimeoutMs)) && socket.Connected;
                     }
                     catch (ArgumentException)
                     {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using PAConfigData;
 using PACommon;
@@ -52,6 +54,24 @@ namespace PAConfig.Tests.Data
                 device.Silent = true;
                 Assert.True(disconnected.Wait(10000));
                 Assert.True(SpinWait.SpinUntil(() => !monitoring.IsMonitoringConnected, 5000));
+            }
+        }
+
+        [Fact]
+        public void MonitoringAPortNothingListensOn_ReportsNoConnection()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (var monitoring = new ZapMonitoringClient("127.0.0.1", port, (100, 1000, 1), 10))
+            {
+                var disconnected = new ManualResetEventSlim();
+                monitoring.NotifyDisconnected += (s, e) => disconnected.Set();
+
+                monitoring.ConnectMonitoring(ZapSessionType.Dashboard);
+                Assert.True(disconnected.Wait(10000));
+                Assert.False(monitoring.IsMonitoringConnected);
             }
         }
     }
