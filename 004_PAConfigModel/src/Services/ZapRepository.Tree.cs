@@ -17,14 +17,15 @@ namespace PAConfigData
     /// <summary>
     /// The model objects built from the database. The tree (GetNodeList) is one system node
     /// (/domain/config) holding an endpoint per device (header: its directory display), the
-    /// system-wide SNMP and MIB-2 settings of the emt profiles _snmpAC and _mib2, and the
+    /// system-wide SNMP, MIB-2 and NTP settings of the emt profiles _snmpAC, _mib2 and _ntp, the GUI settings of _gui, and the
     /// "Integration" node with the SIP trunks and their SIP devices. Endpoints come as load-on-demand placeholders;
     /// GetEndpoint builds one with its configuration: a node per container of its config (keys,
     /// gpis, gpos, gpios and lines under their tree headers, list entries under their key,
     /// actions as "Press Action", "On Action" ... with their InputAction, an output's
     /// gpo_function as its OutputAction, voice activity detection as its VadItem, with its
     /// actions as action[kid=1] and action[kid=2], interfaces, Ethernet ports, firewall filters,
-    /// LETs, power sources, PIN codes and NTP servers as one list node at their entries' path; audio
+    /// LETs, power sources, PIN codes and NTP servers as one list node at their entries' path (Ethernet ports, firewall filters and
+    /// power sources also when the device holds none, as their editors take them from the profiles); audio
     /// lines, LEDs, AGC, NTP, SNMP, MIB-2, monitoring options and SLM thresholds as the items their
     /// editors take, with their settings), each node's leaves in its DeviceProperties; a controller
     /// (ESC1) also with its own settings (/config, on controller B __config#B's), their os_ip as its DomainAddressItem.
@@ -43,8 +44,11 @@ namespace PAConfigData
             { "on_action", "On Action" }, { "off_action", "Off Action" }, { "action", "On Action" }
         };
 
-        /// <summary>Settings that their editor stores even when empty (all off), so that they get a node then too.</summary>
-        private static readonly string[] KeptEmpty = { "voice_activity_detection", "monitoring_options", "leds", "agc", "mib_2_settings", "lets" };
+        /// <summary>
+        /// Settings that their editor stores even when empty (all off), and lists whose editors fill them from the
+        /// profiles, so that they get a node then too.
+        /// </summary>
+        private static readonly string[] KeptEmpty = { "voice_activity_detection", "monitoring_options", "leds", "agc", "mib_2_settings", "lets", "eth_switch", "firewall", "power_sources", "gui" };
 
         /// <summary>Settings that their editor reads and writes whole: no nodes below them.</summary>
         private static readonly string[] WholeSettings = { "leds", "agc", "ntp", "mib_2_settings", "monitoring_options", "slm_thresholds" };
@@ -59,8 +63,8 @@ namespace PAConfigData
             {
                 system.Items.Add(NewEndpointItem(system, endpoint));
             }
-            // The system-wide SNMP settings (_snmpAC) and MIB-2 (_mib2), kept as profiles that their editors save whole.
-            foreach (var profile in new[] { "[ref='_snmpAC']/config", "[ref='_mib2']/config/snmp_settings" }.Select(p => "/config_endpoints/profile_set[creator='emt']/profile" + p))
+            // The system-wide SNMP settings (_snmpAC), MIB-2 (_mib2) and NTP (_ntp, as the new-project wizard writes it), kept as profiles that their editors save whole.
+            foreach (var profile in new[] { "[ref='_snmpAC']/config", "[ref='_mib2']/config/snmp_settings", "[ref='_ntp']/config/os_ip" }.Select(p => "/config_endpoints/profile_set[creator='emt']/profile" + p))
             {
                 var settings = Root.XPathSelectElement(ToXPath(profile));
                 if (settings != null)
@@ -68,6 +72,9 @@ namespace PAConfigData
                     AddChildren(system, settings, profile);
                 }
             }
+            // The GUI settings that their editor saves in the _gui profile, also before the profile holds them.
+            const string gui = "/config_endpoints/profile_set[creator='emt']/profile[ref='_gui']/config";
+            AddChildren(system, new XElement("config", Root.XPathSelectElement(ToXPath(gui + "/gui")) ?? new XElement("gui")), gui);
             var integration = NodeItem.CreateNodeItem(system, "Integration", "/domain/config/sip_trunks");
             foreach (var trunk in Root.XPathSelectElements("./domain/config/sip_trunks/sip_trunk"))
             {
@@ -106,6 +113,13 @@ namespace PAConfigData
             item.IsLoadOnDemand = false;
             var config = endpoint.Element("config") ?? new XElement("config");
             Fill(item, config);
+            // Its Ethernet ports, firewall filters and power sources also when it holds none: their editors fill them from the _gui, _defaultCallPanels and _dip profiles.
+            config = new XElement(config);
+            foreach (var list in new[] { "os_ip", "os_ip/eth_switch", "os_ip/firewall", "power_sources" }.Where(l => config.XPathSelectElement(l) == null))
+            {
+                var steps = list.Split('/');
+                (steps.Length > 1 ? config.Element(steps[0]) : config).Add(new XElement(steps.Last()));
+            }
             AddChildren(item, config, item.XPath);
             // A controller (ESC1) shows its own settings too: /config on the domain controller, __config#B's config on controller B.
             var own = item.DeviceType != "ESC1" ? null : item.AbSystem == "B" ? EndpointPath("__config#B") + "/config" : "/config";

@@ -75,6 +75,14 @@ namespace PAConfig.Tests.Repository
                     new object[] { snmp.XPath, snmp.Community, snmp.AccessLevel, snmp.NmsIp, snmp.Port, snmp.SnmpV1, snmp.SnmpV2c, snmp.SnmpTrapReceiver, snmp.SnmpTrapFuseBroken, snmp.SnmpTrapOvertemperature, snmp.UseGlobalSettings });
                 var mib2 = Assert.Single(system.Items.OfType<Mib2Item>());
                 Assert.Equal(new[] { Profile + "[ref='_mib2']/config/snmp_settings/mib_2_settings", "Ship", "Deck", "", "System" }, new[] { mib2.XPath, mib2.SysName, mib2.SysLocation, mib2.SysContact, mib2.RootHeader });
+                // The NTP profile that the wizard writes, and the GUI settings of the _gui profile (before and after their editor saves them).
+                Assert.Equal(Profile + "[ref='_ntp']/config/os_ip/ntp/server", Assert.Single(Assert.Single(system.Items.OfType<NtpItem>()).Items).XPath);
+                var gui = Assert.Single(system.Items.OfType<GuiItem>());
+                gui.DateFormat = "yyyy-mm-dd";
+                gui.Timeout = 60;
+                zap.EditData(gui.XPath, ZapOperation.REPLACE_CONFIG, gui.GetConfigString());
+                gui = Assert.Single(((NodeList)zap.GetNodeList())[0].Items.OfType<GuiItem>());
+                Assert.Equal(new object[] { Profile + "[ref='_gui']/config/gui", "yyyy-mm-dd", 60, "System" }, new object[] { gui.XPath, gui.DateFormat, gui.Timeout, gui.RootHeader });
 
                 var endpoint = Assert.IsType<EndpointItem>(zap.GetEndpoint(system, "013010"));
                 Assert.False(endpoint.IsLoadOnDemand);
@@ -124,7 +132,7 @@ namespace PAConfig.Tests.Repository
                 var lines = endpoint.Items.Single(i => i.Header == "Audio Lines").Items;
                 Assert.Equal(new[] { typeof(LineInItem), typeof(NodeItem) }, lines.Select(l => l.GetType()));
                 Assert.Equal(EndpointA + "/config/lines/line[kid='ln1']", lines[0].XPath); // keyed by kid, as its callers name it, also with a username
-                var ifaces = Assert.IsType<IfaceItem>(endpoint.Items.Single(i => i.Header == "Os Ip").Items.Single());
+                var ifaces = endpoint.Items.Single(i => i.Header == "Os Ip").Items.OfType<IfaceItem>().Single();
                 Assert.Equal(EndpointA + "/config/os_ip/interfaces/iface", ifaces.XPath);
                 var gpo = endpoint.GetGpoItem("gpo1");
                 Assert.Equal(3u, gpo.GpoDelay);
@@ -254,7 +262,7 @@ namespace PAConfig.Tests.Repository
                 var expected = new Dictionary<string, string[]>
                 {
                     { "ENA2200", new[] { "012010", "ENA2200", "ch1", "ch2" } }, { "EAPII-1", new[] { "011010", "EAPII-1", "Programmable Keys" } },
-                    { "TKIS-2", new[] { "015020", "TKIS-2", "amp", "ln_out" } }, { "IP Speaker", new[] { "015010", "IP-SPEAKER", "amp" } }
+                    { "TKIS-2", new[] { "015020", "TKIS-2", "amp", "ln_out", "mic" } }, { "IP Speaker", new[] { "015010", "IP-SPEAKER", "amp" } }
                 };
                 foreach (var device in devices.Where(d => d.ConfigData?["endpoint"] != null))
                 {
@@ -272,6 +280,12 @@ namespace PAConfig.Tests.Repository
                     var shown = new[] { endpoint.UserName, endpoint.DeviceType }.Concat(endpoint.Lines.Any() ? endpoint.Lines.Select(l => (string)((IDictionary<string, object>)l.DeviceProperties)["kid"]) : endpoint.Items.Where(i => i.Header == "Programmable Keys").Select(i => i.Header));
                     Assert.Equal(expected[device.Name], shown);
                     Assert.Equal($"{device.Name} A{id}", endpoint.Header);
+                    // Its Ethernet ports, firewall filters and power sources (from the profiles), the panel's LEDs and the kit's microphone AGC: the nodes their editors open from.
+                    var nodes = endpoint.Descendants().ToList();
+                    Assert.Equal(new[] { "/os_ip/eth_switch/port", "/os_ip/firewall/filter", "/power_sources/power_source" }.Select(p => endpoint.XPath + p),
+                        new NodeItem[] { nodes.OfType<EthPortItem>().Single(), nodes.OfType<FirewallFilterItem>().Single(), nodes.OfType<PowerSourceItem>().Single() }.Select(n => n.XPath));
+                    Assert.Equal(device.Name == "EAPII-1", nodes.OfType<LedItem>().Any());
+                    Assert.Equal(device.Name == "TKIS-2" ? "disabled" : null, nodes.OfType<AgcItem>().SingleOrDefault()?.Mode);
                 }
                 // An amplifier added as a backup takes the primaries' outputs as its active amplifiers; a primary leaves the element out.
                 var ena = devices.Single(d => d.Name == "ENA2200");
