@@ -1338,6 +1338,7 @@ namespace PAConfig.ViewModel
             switch (message)
             {
                 case ViewModelMessage.ReloadDatabase:
+                case ViewModelMessage.DataExchanged: // a Get wrote the controller's configuration to the database
                     ReloadDatabase();
                     break;
                 case ViewModelMessage.ResetDockingLayout:
