@@ -49,6 +49,7 @@ namespace PAConfig.Tests.Model
                 Assert.Equal("94001", zap.GetData("/domain/config/directory/dir[feature='audio_message']/username")[0]);
                 Assert.Equal("ESC1 1", zap.GetData("/config_endpoints/endpoints/endpoint[username='013010']/config/snmp_settings/mib_2_settings/sys_name")[0]);
                 Assert.Single(zap.GetData("/config_endpoints/profile_set[creator='emt']/profile[ref='_ntp']"));
+                Assert.Null(((PAConfigModel.Models.EndpointItem)zap.GetEndpoint(null, "013010")).AbSystem); // a stand-alone system: no A/B marking
 
                 zap.EditData("/config_endpoints/endpoints/endpoint[username='013010']/config/audio/mode", ZapOperation.AddSiblingInto, "<mode>HD-Audio</mode>");
                 zap.SaveDBfile();
