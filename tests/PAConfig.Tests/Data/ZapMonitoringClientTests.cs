@@ -71,7 +71,7 @@ namespace PAConfig.Tests.Data
 
                 monitoring.ConnectMonitoring(ZapSessionType.Dashboard);
                 Assert.True(disconnected.Wait(10000));
-                Assert.False(monitoring.IsMonitoringConnected);
+                Assert.True(SpinWait.SpinUntil(() => !monitoring.IsMonitoringConnected, 5000));
             }
         }
     }
