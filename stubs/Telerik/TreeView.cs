@@ -275,6 +275,9 @@ namespace Telerik.Windows.Controls
     {
         private bool _selecting;
 
+        public static readonly DependencyProperty IsLoadOnDemandEnabledProperty =
+            DependencyProperty.Register("IsLoadOnDemandEnabled", typeof(bool), typeof(RadTreeViewItem), new PropertyMetadata(false, (d, e) => ((RadTreeViewItem)d).ShowExpander()));
+
         static RadTreeViewItem()
         {
             // WPF's tree unselects the item selected before; while the tree selects several, an
@@ -295,6 +298,13 @@ namespace Telerik.Windows.Controls
         {
             get => base.IsExpanded;
             set => SetCurrentValue(IsExpandedProperty, value);
+        }
+
+        /// <summary>Children that load when the item is expanded: the item offers its expander before it has any.</summary>
+        public bool IsLoadOnDemandEnabled
+        {
+            get => (bool)GetValue(IsLoadOnDemandEnabledProperty);
+            set => SetValue(IsLoadOnDemandEnabledProperty, value);
         }
 
         /// <summary>The data item this container shows.</summary>
@@ -326,6 +336,24 @@ namespace Telerik.Windows.Controls
             if (!_selecting && e.OriginalSource == this && !(KeyboardModifiers.IsControlDown || KeyboardModifiers.IsShiftDown))
                 ParentTreeView?.Deselect(this);
             base.OnUnselected(e);
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            ShowExpander();
+        }
+
+        /// <summary>WPF's item template hides its expander (the "Expander" part) while the item has no children.</summary>
+        private void ShowExpander()
+        {
+            if (GetTemplateChild("Expander") is UIElement expander)
+            {
+                if (IsLoadOnDemandEnabled)
+                    expander.Visibility = Visibility.Visible;
+                else
+                    expander.ClearValue(VisibilityProperty);
+            }
         }
 
         protected override void OnExpanded(RoutedEventArgs e)
