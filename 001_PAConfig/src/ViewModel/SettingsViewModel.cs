@@ -871,11 +871,11 @@ namespace PAConfig.ViewModel
             LicenseFileItem licenseFileItem = null;
             // The key file is looked up in the current working directory, not the executable's
             // folder, so it is found only when the process starts from the install folder.
-            var publicKeyList = System.IO.File.ReadAllLines(Path.Combine(System.IO.Directory.GetCurrentDirectory(), "selrevel.pub"));
-            // The second line of selrevel.pub is passed as the key, so the file must have at least
-            // two lines. With fewer, indexing throws before the "?? """ fallback applies, and a
-            // missing file throws from ReadAllLines.
-            _licenseFileService.LoadLicenseFile(selectedFile, publicKeyList?[1] ?? "",
+            var publicKeyFile = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "selrevel.pub");
+            var publicKeyList = File.Exists(publicKeyFile) ? System.IO.File.ReadAllLines(publicKeyFile) : null;
+            // The second line of selrevel.pub is passed as the key. A missing file or one with
+            // fewer lines gives the empty key, which LoadLicenseFile refuses.
+            _licenseFileService.LoadLicenseFile(selectedFile, publicKeyList?.ElementAtOrDefault(1) ?? "",
                 (item, error) =>
                 {
                     if (error != null)
