@@ -65,7 +65,8 @@ namespace PAConfig.ViewModel
         }
 
         /// <summary>
-        /// The screen shown. The dashboard is made the first time it is shown.
+        /// The screen shown. The dashboard is made the first time it is shown; the operation screen's
+        /// device configuration asks for the project's devices each time it is shown.
         /// </summary>
         public ContentType SelectedContent
         {
@@ -76,6 +77,7 @@ namespace PAConfig.ViewModel
                 _selectedContent = value;
                 RaisePropertyChanged(() => SelectedContent);
                 RaisePropertyChanged(() => Dashboard);
+                if (value == ContentType.Operation) DeviceConfigurationViewModel.RequestEndpointsList();
             }
         }
 
