@@ -488,6 +488,8 @@ namespace PAConfig.ViewModel
             var match = regex.Match(path);
             if (match.Success)
             {
+                // A keyed action keeps the event it runs on (on_event), as the paste does.
+                inputAction.OnCallEvent = inputAction.OnCallEvent ?? _zap.GetData(path + "/on_event")?[0]?.ToString();
                 contents = inputAction.GetConfigString("action", match.Groups[1].Value);
                 EditData(path, ZapOperation.Put, contents);
             }

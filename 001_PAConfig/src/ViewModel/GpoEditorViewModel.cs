@@ -1215,7 +1215,7 @@ namespace PAConfig.ViewModel
                 }
             }
 
-            UserComment = _item.UserComment;
+            UserComment = string.IsNullOrEmpty(SetAction.UserComment) ? _item.UserComment : SetAction.UserComment;
 
             // Fills in a default description only when the action has none.
             if (string.IsNullOrEmpty(SetAction.Description))
