@@ -154,7 +154,7 @@ namespace PAConfigData
                 Fill(item, element);
             }
             var owner = Regex.Match(path, @"endpoint\[username='([^']+)'\]");
-            var from = owner.Success ? (string)Endpoints().FirstOrDefault(e => (string)e.Element("username") == owner.Groups[1].Value)?.Element("config")?.Element("ab_inherit") : null;
+            var from = owner.Success ? (string)Endpoints().FirstOrDefault(e => (string)e.Element("username") == owner.Groups[1].Value)?.Element("ab_inherit") : null;
             var inherited = inherit && !string.IsNullOrEmpty(from) ? Root.XPathSelectElement(ToXPath(path.Replace(owner.Value, $"endpoint[username='{from}']"))) : null;
             if (inherited != null)
             {
@@ -298,14 +298,14 @@ namespace PAConfigData
         {
             var username = (string)endpoint.Element("username");
             var config = endpoint.Element("config");
-            var from = (string)config?.Element("ab_inherit");
+            var from = (string)endpoint.Element("ab_inherit");
             var item = new EndpointItem(parent, Display(username) ?? username, EndpointPath(username) + "/config", null)
             {
                 DeviceType = (string)config?.Element("model") ?? (string)endpoint.Element("device_type"),
                 EndpointType = (string)endpoint.Element("endpoint_type"),
                 IsBackupAmplifier = config?.Element("backup_amplifier") != null,
                 InheritFrom = string.IsNullOrEmpty(from) ? null : Display(from) ?? from,
-                IsPaired = !string.IsNullOrEmpty(from) || Endpoints().Any(e => (string)e.Element("config")?.Element("ab_inherit") == username)
+                IsPaired = !string.IsNullOrEmpty(from) || Endpoints().Any(e => (string)e.Element("ab_inherit") == username)
             };
             item.AbSystem = (string)config?.Element("ab_system");
             return item;

@@ -23,7 +23,7 @@ namespace PAConfigData
     /// group, audio_message, chime, audio_program (endpoint), alarmsignal (alarm_params),
     /// call_event, action, external_device, external_source); groups/group holds a zone's line
     /// leaf-list; an endpoint username is system id (2 digits), device type digit, device id and
-    /// 0, its config/ab_inherit names the endpoint it inherits from, and its comments (path
+    /// 0, its ab_inherit names the endpoint it inherits from, and its comments (path
     /// relative to the endpoint, text) sit in the endpoint's own comments; the endpoints
     /// __config#A and __config#B hold the settings of controller A and B of an A/B system
     /// (their eth1 address is the controller's address, /config's eth1 that of the domain

@@ -301,6 +301,10 @@ namespace PAConfig.Tests.Repository
                 var backupAmplifier = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(ena.ConfigData.InnerXml)), 2, 1, 0, true, true, false, 0);
                 Assert.True(Assert.IsType<EndpointItem>(zap.AddEndpointData(backupAmplifier.Item1, system, backupAmplifier.Item2)).IsBackupAmplifier);
                 Assert.Equal(new[] { false, true }, zap.GetAmplifiersList(1).Select(a => a.Item3));
+                // The B partner of an A/B pair names its primary in the ab_inherit that InsertABendpointData puts in its endpoint element.
+                var partner = PACommon.CommonFunctions.FormatEndpointConfigString(new StringReader(PACommon.CommonFunctions.PrettyPrintXmlString(ena.ConfigData.InnerXml.Replace("</endpoint>", "<ab_inherit>012{%device_id:00}0</ab_inherit></endpoint>"))), 1, 2, 1, true, false, false, 0);
+                var b = Assert.IsType<EndpointItem>(zap.AddEndpointData(partner.Item1, system, partner.Item2));
+                Assert.Equal(new object[] { "022010", "ENA2200 A1", true, true }, new object[] { b.UserName, b.InheritFrom, b.IsPaired, ((EndpointItem)zap.GetEndpoint(system, "012010")).IsPaired });
             }
         }
 
