@@ -201,32 +201,21 @@ namespace PAConfigData
         }
 
         /// <summary>
-        /// The operation of the four this repository makes that an operation name of the callers
+        /// The operation of the five this repository makes that an operation name of the callers
         /// stands for (they name them in several spellings): delete/remove deletes,
-        /// replace/put puts the data in the node's place, null data empties the node, and all
-        /// others (add, create, append, insert, post, set, patch, merge, update, modify, edit,
-        /// run ...) merge the data into the node.
+        /// replace/put, update and the xpath offset edit (the editors' whole settings) put the
+        /// data in the node's place, modify puts each setting the data holds in place of the
+        /// stored one of its name, null data empties the node, and all others (add, create,
+        /// append, insert, post, set, patch, merge, edit, run ...) merge the data into the node.
         /// </summary>
         private static ZapOperation Canonical(ZapOperation operation)
         {
             var name = operation.ToString().ToLowerInvariant();
             if (name.Contains("delete") || name.Contains("remove")) return ZapOperation.Delete;
-            if (name == "replace" || name == "put" || name == "replaceatdata" || name == "replacespecific") return ZapOperation.ReplaceAtData;
+            if (name == "replace" || name == "put" || name == "replaceatdata" || name == "replacespecific" || name == "update" || name.EndsWith("offset")) return ZapOperation.ReplaceAtData;
+            if (name == "modify") return ZapOperation.Modify;
             if (name == "nulldata") return ZapOperation.NullData;
             return ZapOperation.SetData;
-        }
-
-        private static bool IsOffset(ZapOperation operation) => operation.ToString().EndsWith("OFFSET", StringComparison.Ordinal);
-
-        /// <summary>
-        /// Adds the offset (data) to every number that the path selects.
-        /// </summary>
-        private bool Offset(string path, string data)
-        {
-            var offset = int.Parse(data, CultureInfo.InvariantCulture);
-            var nodes = Root.XPathSelectElements(ToXPath(path)).Where(e => !e.HasElements && int.TryParse(e.Value, out _)).ToList();
-            nodes.ForEach(e => e.Value = (int.Parse(e.Value, CultureInfo.InvariantCulture) + offset).ToString(CultureInfo.InvariantCulture));
-            return nodes.Count > 0;
         }
 
         /// <summary>

@@ -42,6 +42,12 @@ namespace PAConfigData
         /// <summary>Leaf-lists (a group's member lines and groups, a profile's destinations): a value is added beside the ones held.</summary>
         private static readonly string[] LeafLists = { "line", "group", "destination" };
 
+        /// <summary>
+        /// Nodes that their callers always give whole (an action with its holder, an output's
+        /// gpo_function, a panel's keys): given as data, they take the stored node's place.
+        /// </summary>
+        private static readonly string[] GivenWhole = { "action", "press_action", "release_action", "on_action", "off_action", "gpo_function", "keys" };
+
         private string _dataBaseFile;
         private string _autoSaveFile;
         private XDocument _document;
@@ -122,10 +128,11 @@ namespace PAConfigData
 
         /// <summary>
         /// Applies the operation at the path. AddSiblingInto and SetData merge the data into the
-        /// node (entries of a list by their key, single leaves replaced), ReplaceAtData puts the
-        /// data in the node's place, NullData empties the node, keeping its key, and Delete
-        /// removes it. Missing nodes on the path are created. Returns false when there was
-        /// nothing to delete.
+        /// node (entries of a list by their key, single leaves replaced; a node given whole takes
+        /// its place), Modify puts each child of the data in place of the node's children of its
+        /// name, ReplaceAtData puts the data in the node's place, NullData empties the node,
+        /// keeping its key, and Delete removes it. Missing nodes on the path are created. Returns
+        /// false when there was nothing to delete.
         /// </summary>
         public object EditData(string path, ZapOperation operation, string data, bool forceSave = false)
         {
@@ -136,12 +143,12 @@ namespace PAConfigData
 
         /// <summary>
         /// EditData on every node that the path selects (each by its position); a path that
-        /// selects none is made as EditData makes it. Delete and the offsets take every node anyway.
+        /// selects none is made as EditData makes it. Delete takes every node anyway.
         /// </summary>
         public object MeditData(string path, ZapOperation operation, string data, bool forceSave = false)
         {
             var nodes = Root.XPathSelectElements(ToXPath(path)).ToList();
-            if (nodes.Count < 2 || IsOffset(operation) || Canonical(operation) == ZapOperation.Delete)
+            if (nodes.Count < 2 || Canonical(operation) == ZapOperation.Delete)
             {
                 return EditData(path, operation, data, forceSave);
             }
@@ -177,19 +184,24 @@ namespace PAConfigData
         private bool Edit(string path, ZapOperation operation, string data)
         {
             path = path.Trim(); // some callers' paths begin with a space
-            if (IsOffset(operation))
-            {
-                return Offset(path, data);
-            }
             switch (Canonical(operation))
             {
                 case ZapOperation.AddSiblingInto:
                 case ZapOperation.SetData:
+                case ZapOperation.Modify:
                 {
                     var node = Ensure(path);
                     var element = XElement.Parse(data);
-                    if (element.Name == node.Name)
+                    if (element.Name == node.Name && GivenWhole.Contains(node.Name.LocalName))
                     {
+                        node.ReplaceWith(element);
+                    }
+                    else if (element.Name == node.Name)
+                    {
+                        if (Canonical(operation) == ZapOperation.Modify)
+                        {
+                            node.Elements().Where(e => element.Element(e.Name) != null).Remove();
+                        }
                         Merge(node, element);
                     }
                     else
