@@ -48,7 +48,7 @@ namespace PAConfigData
         /// Settings that their editor stores even when empty (all off), and lists whose editors fill them from the
         /// profiles, so that they get a node then too.
         /// </summary>
-        private static readonly string[] KeptEmpty = { "voice_activity_detection", "monitoring_options", "leds", "agc", "mib_2_settings", "lets", "eth_switch", "firewall", "power_sources", "gui" };
+        private static readonly string[] KeptEmpty = { "voice_activity_detection", "monitoring_options", "leds", "agc", "mib_2_settings", "eth_switch", "firewall", "power_sources", "gui" };
 
         /// <summary>Settings that their editor reads and writes whole: no nodes below them.</summary>
         private static readonly string[] WholeSettings = { "leds", "agc", "ntp", "mib_2_settings", "monitoring_options", "slm_thresholds" };
@@ -430,7 +430,10 @@ namespace PAConfigData
                         break;
                     case "ntp":
                         node = new NtpItem(parent) { Header = header, XPath = childPath, Enabled = Flag(child, "enabled"), Region = (string)child.Element("region"), Zone = (string)child.Element("zone") };
-                        node.Items.Add(new NtpServerItem(node) { Header = "Server", XPath = childPath + "/server" }); // its servers, edited by hostname
+                        if (child.Element("server") != null) // its servers, edited by hostname (the view opens on the first)
+                        {
+                            node.Items.Add(new NtpServerItem(node) { Header = "Server", XPath = childPath + "/server" });
+                        }
                         break;
                     case "mib_2_settings":
                         node = new Mib2Item(parent)

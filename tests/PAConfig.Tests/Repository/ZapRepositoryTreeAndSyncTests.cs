@@ -174,6 +174,25 @@ namespace PAConfig.Tests.Repository
         }
 
         [Fact]
+        public void LetAndNtpServerNodes_ComeWithTheEntriesTheirViewsOpenOn()
+        {
+            using (var zap = NewProject())
+            {
+                zap.EditData(EndpointA + "/config/lets", ZapOperation.Create, "<lets/>");
+                zap.EditData(EndpointA + "/config/os_ip/ntp", ZapOperation.Insert, new NtpItem(null) { Enabled = true }.GetConfigString());
+                var endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
+                Assert.Empty(endpoint.Items.OfType<LetItem>());
+                Assert.Empty(endpoint.Items.Single(i => i.Header == "Os Ip").Items.OfType<NtpItem>().Single().Items);
+
+                zap.EditData(EndpointA + "/config/lets/let[kid=1]", ZapOperation.ZAP_EDIT_xPATHOP_COPYMERGE, "<let><kid>1</kid><enabled>True</enabled></let>");
+                zap.EditData(EndpointA + "/config/os_ip/ntp/server[hostname='time.local']", ZapOperation.Insert, "<server><hostname>time.local</hostname></server>");
+                endpoint = (EndpointItem)zap.GetEndpoint(null, "013010");
+                Assert.Equal(EndpointA + "/config/lets/let", endpoint.Items.OfType<LetItem>().Single().XPath);
+                Assert.IsType<NtpServerItem>(endpoint.Items.Single(i => i.Header == "Os Ip").Items.OfType<NtpItem>().Single().Items.Single());
+            }
+        }
+
+        [Fact]
         public void ListQueries_ReturnWhatTheDatabaseHolds()
         {
             using (var zap = NewProject())
