@@ -34,7 +34,7 @@ namespace PAConfig.Tests.Repository
             var parameters = new ProjectParameters
             {
                 SystemAid = 1, SystemBid = 2, IpAddressA = "127.0.0.1", IpAddressB = "127.0.0.2", NumberOfZones = 2,
-                NumberOfAudioMessages = 2, NumberOfAudioPrograms = 1, AlphaComIpAddress = "127.0.0.3", AlphaComName = "AlphaCom", AmplifierLineVoltage = "100V"
+                NumberOfAudioMessages = 2, NumberOfAudioPrograms = 1, AlphaComIpAddress = "127.0.0.3", AlphaComName = "AlphaCom", AmplifierLineVoltage = "100V", NtpServer1 = "127.0.0.6"
             };
             service.CreateNewProject(new DirectoryInfo(Path.Combine(_root, name)), parameters, name, "", "ABSystem");
             IProject project = service.ConfigProjects.Single(p => p.ProjectName == name);
