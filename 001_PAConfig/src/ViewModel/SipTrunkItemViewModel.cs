@@ -392,7 +392,7 @@ namespace PAConfig.ViewModel
                     id.InnerText = TrunkId;
                     display.InnerText = DisplayName;
                     host.InnerText = Host;
-                    disableMonitoring.InnerText = DisableMonitoring.ToString();
+                    disableMonitoring.InnerText = DisableMonitoring.ToString().ToLower();
            
                     var doc = _droppedDevice.ConfigData.OwnerDocument;
                     var node = _droppedDevice.ConfigData.SelectSingleNode("//sip_trunk");

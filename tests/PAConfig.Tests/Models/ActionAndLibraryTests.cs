@@ -149,7 +149,7 @@ namespace PAConfig.Tests.Models
             Assert.Contains(inputs, a => a.SetupAction == "group_cancel" && !a.ActionHasActivation());
 
             Assert.Contains(library.GetOutputActions(), a => a.Name == "Fault Indication" && a.SubscriptionPath != null);
-            Assert.Contains(library.GetDevices(), d => d.Name == "alphacom" && d.CommentData != null);
+            Assert.Contains(library.GetDevices(), d => d.Name == "alphacom" && d.CommentData != null && d.DeviceTypeId == "sip_trunk" && d.ConfigData?["sip_trunk"]?["id"] != null); // what the trunk drop and its editor read
             Assert.Contains("alarm1", library.GetAlarmsList());
             Assert.Empty(new ComponentsProvider<PaComponent>(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).GetInputActions());
         }
