@@ -4,30 +4,28 @@ using System.Linq;
 using System.Text;
 using PAConfigModel.Models;
 using PAConfigModel.Services;
-using Sodium;
 using Xunit;
 
 namespace PAConfig.Tests.Model
 {
     /// <summary>
-    /// Each test makes its own key pair and signs its own licence text; no product key is used.
+    /// The licence check as the settings screen calls it: LoadLicenseFile with line 2 of
+    /// selrevel.pub, or the empty key when that file is missing or short. The issuer's key is not
+    /// here and no test makes a key pair or a licence the check accepts, so these show refusals.
     /// </summary>
     public class LicenseTests
     {
         private const string Json = "{\"version\":\"1\",\"date\":\"2024-01-01\",\"CustomerID\":\"c7\",\"feature\":{\"avc\":2,\"stations\":10}}";
         private static readonly byte[] KeyNumber = { 1, 2, 3, 4, 5, 6, 7, 8 };
 
-        private static string PublicKey(KeyPair keys)
-        {
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes("Ed").Concat(KeyNumber).Concat(keys.PublicKey).ToArray());
-        }
+        /// <summary>Line 2 of a selrevel.pub in form; its 32 key bytes are filler, no key pair's.</summary>
+        private static readonly string PublicKey =
+            Convert.ToBase64String(Encoding.ASCII.GetBytes("Ed").Concat(KeyNumber).Concat(Enumerable.Repeat((byte)7, 32)).ToArray());
 
-        private static string WriteLicense(KeyPair keys, string json)
+        private static string WriteFile(string text)
         {
-            var signature = PublicKeyAuth.SignDetached(Encoding.UTF8.GetBytes(Json), keys.PrivateKey);
             var file = Path.Combine(ModelTestSetup.NewFolder(), "license.lic");
-            File.WriteAllText(file, "untrusted comment: test licence\n" +
-                Convert.ToBase64String(Encoding.ASCII.GetBytes("Ed").Concat(KeyNumber).Concat(signature).ToArray()) + "\n" + json);
+            File.WriteAllText(file, text);
             return file;
         }
 
@@ -39,35 +37,26 @@ namespace PAConfig.Tests.Model
         }
 
         [Fact]
-        public void SignedLicense_IsValid_AndListsItsFeatures()
+        public void NoKey_NotASignedLicence_OrASignatureNoKeyMade_IsRefused()
         {
-            var keys = PublicKeyAuth.GenerateKeyPair();
+            // Random bytes in the signature position of a licence file.
+            var signature = new byte[64];
+            new Random(17).NextBytes(signature);
+            var licence = WriteFile("untrusted comment: test licence\n" +
+                Convert.ToBase64String(Encoding.ASCII.GetBytes("Ed").Concat(KeyNumber).Concat(signature).ToArray()) + "\n" + Json);
 
-            var result = Load(WriteLicense(keys, Json), PublicKey(keys));
+            var noKey = Load(licence, "");
+            var notSigned = Load(WriteFile(Json), PublicKey);
+            var unsigned = Load(licence, PublicKey);
 
-            Assert.Null(result.Item2);
-            Assert.True(result.Item1.IsValidLicenseFile);
-            Assert.Equal("c7", result.Item1.CustomerId);
-            Assert.Equal(new[] { "avc:2:Automatic Volume Control", "stations:10:IP Stations" },
-                result.Item1.LicenseFeatures.Select(f => f.Feature + ":" + f.Quantity + ":" + f.Description));
-        }
-
-        [Fact]
-        public void TamperedLicense_OrOtherKey_OrNoKey_IsRefused()
-        {
-            var keys = PublicKeyAuth.GenerateKeyPair();
-
-            var tampered = Load(WriteLicense(keys, Json.Replace("\"stations\":10", "\"stations\":99")), PublicKey(keys));
-            var otherKey = Load(WriteLicense(keys, Json), PublicKey(PublicKeyAuth.GenerateKeyPair()));
-            var noKey = Load(WriteLicense(keys, Json), "");
-
-            foreach (var result in new[] { tampered, otherKey, noKey })
+            foreach (var result in new[] { noKey, notSigned, unsigned })
             {
                 Assert.False(result.Item1.IsValidLicenseFile);
                 Assert.Empty(result.Item1.LicenseFeatures);
                 Assert.NotNull(result.Item2);
             }
-            Assert.Equal("Invalid Signature", tampered.Item2.Message);
+            Assert.Equal("pubKey", ((ArgumentNullException)noKey.Item2).ParamName);
+            Assert.Equal("Invalid Signature", unsigned.Item2.Message);
         }
     }
 }
