@@ -113,12 +113,15 @@ namespace PAConfig.Views
     {
       var endpoint = node as EndpointItem;
       var pair = new KeyValuePair<NodeItem, PaDevice>(node, device);
-      // A trunk is told by its type id, as ComponentViewModel adds it; a device dropped on a trunk
-      // belongs to that trunk.
+      // A trunk is told by its type id, as ComponentViewModel adds it; a SIP device (its directory
+      // entry names a trunk) belongs to the trunk it is dropped on.
       if (device.DeviceTypeId == "sip_trunk")
         Messenger.Default.Send(pair, "SipTrunkDropped");
-      else if (node is SipTrunkItem)
-        Messenger.Default.Send(pair, "SipDeviceDropped");
+      else if (device.DirectoryData?.SelectSingleNode("//trunk_id") != null)
+      {
+        if (node is SipTrunkItem)
+          Messenger.Default.Send(pair, "SipDeviceDropped");
+      }
       else if (device.Name == PACommon.Constants.AGA_BOARD)
       {
         if (endpoint?.SupportsAgaBoardExpansion == true)

@@ -150,6 +150,9 @@ namespace PAConfig.Tests.Models
 
             Assert.Contains(library.GetOutputActions(), a => a.Name == "Fault Indication" && a.SubscriptionPath != null);
             Assert.Contains(library.GetDevices(), d => d.Name == "alphacom" && d.CommentData != null && d.DeviceTypeId == "sip_trunk" && d.ConfigData?["sip_trunk"]?["id"] != null); // what the trunk drop and its editor read
+            var sipDevice = library.GetDevices().Single(d => d.Name == "SIP Device"); // what the SIP device editor's Finish and the trunk's handler read
+            Assert.Equal("/domain/config/directory/dir[username=\"7001\"]", string.Format(sipDevice.CommentData.SelectSingleNode("//path").InnerText, "7001"));
+            Assert.NotNull(sipDevice.DirectoryData.SelectSingleNode("//dir/trunk_id"));
             Assert.Contains("alarm1", library.GetAlarmsList());
             Assert.Empty(new ComponentsProvider<PaComponent>(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).GetInputActions());
         }
