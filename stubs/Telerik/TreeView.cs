@@ -1,6 +1,6 @@
 // Replacement for Telerik UI for WPF: RadTreeView and RadTreeViewItem (a WPF TreeView with
 // multiple selection kept on the items as SelectionMode says, selection preview events, load on
-// demand and path lookup), with their event arguments.
+// demand, dragging its items out and path lookup), with their event arguments.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -263,6 +263,18 @@ namespace Telerik.Windows.Controls
         internal void Deselect(RadTreeViewItem container)
         {
             SelectedItems.Remove(container.Item ?? container);
+        }
+
+        /// <summary>
+        /// With IsDragDropEnabled, an item dragged with the left button carries the selected items
+        /// (or itself when it is not among them) to the drop target, as an object[].
+        /// </summary>
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            var container = (e.OriginalSource as DependencyObject).ParentOfType<RadTreeViewItem>();
+            if (IsDragDropEnabled && e.LeftButton == MouseButtonState.Pressed && container != null)
+                DragDrop.DoDragDrop(container, new DataObject(SelectedItems.Contains(container.Item) ? SelectedItems.ToArray() : new[] { container.Item }), DragDropEffects.Copy);
         }
 
         internal void RaiseLoadOnDemand(RadTreeViewItem container)

@@ -98,6 +98,26 @@ namespace PAConfig.Views
 			}
 		}
 
+		/// <summary>
+		/// Lines and SIP devices dragged from the configuration tree onto a zone become its members
+		/// (once each); the zone sends addToZone for them.
+		/// </summary>
+		private void ZoneTreeView_Drop(object sender, DragEventArgs e)
+		{
+			var zone = (e.OriginalSource as DependencyObject).ParentOfType<RadTreeViewItem>()?.DataContext as Zone;
+			if (zone == null)
+				return;
+
+			foreach (var node in (e.Data.GetData(typeof(object[])) as object[] ?? new object[0]).OfType<NodeItem>())
+			{
+				var sipDevice = node as SipDeviceItem;
+				object line = null;
+				var username = sipDevice?.UserName ?? (node is LineItem && ((IDictionary<string, object>)node.DeviceProperties).TryGetValue("username", out line) ? line as string : null);
+				if (username != null && !zone.Endpoints.Any(x => x.Username == username))
+					zone.Endpoints.Add(new Endpoint(username, sipDevice != null ? typeof(SipDeviceItem) : typeof(Endpoint)) { DisplayName = sipDevice?.DisplayName ?? node.Header });
+			}
+		}
+
 		private void Button_Click(object sender, RoutedEventArgs e)
 		{
 			// Closes the add-zones menu from the Close button inside its template.
