@@ -314,6 +314,7 @@ namespace PAConfig.Tests.Repository
                 Assert.Null(amplifier(false).Element("backup_amplifier"));
                 var added = ((NodeList)zap.GetNodeList())[0].Items.OfType<EndpointItem>().Where(e => e.DeviceType != "ESC1").ToList();
                 Assert.Equal(new[] { "EAPII-1 A1", "ENA2200 A1", "IP Speaker A1", "TKIS-2 A2" }, added.Select(e => e.Header));
+                Assert.Equal("ENA2", added[1].EndpointType); // as the duplicate of an amplifier reads it
                 Assert.Contains(new KeyValuePair<string, string>("012013", "ENA2200 A1, ch1"), zap.GetFaultIndicationOutputLines());
                 Assert.Subset(new HashSet<string>(zap.GetLeafListData("/domain/config/groups/group[username='allEndpoints']/line")), new HashSet<string>(added.Select(e => e.UserName)));
                 // A backup amplifier is told from a primary by its filled backup_amplifier element.
