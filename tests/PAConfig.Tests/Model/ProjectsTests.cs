@@ -32,7 +32,7 @@ namespace PAConfig.Tests.Model
         {
             ModelTestSetup.InstallTemplates();
             Scan();
-            var parameters = new ProjectParameters { SystemAid = 1, SystemBid = 2, IpAddressA = "127.0.0.1", NumberOfZones = 2, NumberOfAudioMessages = 1, NumberOfActionCalls = 1, AmplifierLineVoltage = "100V" };
+            var parameters = new ProjectParameters { SystemAid = 1, SystemBid = 2, IpAddressA = "127.0.0.1", NumberOfZones = 2, NumberOfAudioMessages = 1, NumberOfActionCalls = 1, NumberOfExternalFaultSources = 1, AmplifierLineVoltage = "100V" };
 
             _service.CreateNewProject(new DirectoryInfo(Path.Combine(_root, "Ship")), parameters, "Ship", "first deck", "StandAlone");
 
@@ -49,6 +49,7 @@ namespace PAConfig.Tests.Model
                 Assert.Equal("94001", zap.GetData("/domain/config/directory/dir[feature='audio_message']/username")[0]);
                 Assert.Equal("ESC1 1", zap.GetData("/config_endpoints/endpoints/endpoint[username='013010']/config/snmp_settings/mib_2_settings/sys_name")[0]);
                 Assert.Single(zap.GetData("/config_endpoints/profile_set[creator='emt']/profile[ref='_ntp']"));
+                Assert.Single(zap.GetExternalDevices()); // an external fault source is in the external devices' list
                 Assert.Null(((PAConfigModel.Models.EndpointItem)zap.GetEndpoint(null, "013010")).AbSystem); // a stand-alone system: no A/B marking
 
                 zap.EditData("/config_endpoints/endpoints/endpoint[username='013010']/config/audio/mode", ZapOperation.AddSiblingInto, "<mode>HD-Audio</mode>");
