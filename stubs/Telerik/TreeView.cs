@@ -265,15 +265,26 @@ namespace Telerik.Windows.Controls
             SelectedItems.Remove(container.Item ?? container);
         }
 
+        private Point _pressedAt;
+
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            _pressedAt = e.GetPosition(this);
+        }
+
         /// <summary>
-        /// With IsDragDropEnabled, an item dragged with the left button carries the selected items
-        /// (or itself when it is not among them) to the drop target, as an object[].
+        /// With IsDragDropEnabled, an item dragged with the left button (further than the system's
+        /// drag distance) carries the selected items, or itself when it is not among them, to the
+        /// drop target as an object[].
         /// </summary>
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
             var container = (e.OriginalSource as DependencyObject).ParentOfType<RadTreeViewItem>();
-            if (IsDragDropEnabled && e.LeftButton == MouseButtonState.Pressed && container != null)
+            var moved = e.GetPosition(this) - _pressedAt;
+            if (IsDragDropEnabled && e.LeftButton == MouseButtonState.Pressed && container != null
+                && (Math.Abs(moved.X) > SystemParameters.MinimumHorizontalDragDistance || Math.Abs(moved.Y) > SystemParameters.MinimumVerticalDragDistance))
                 DragDrop.DoDragDrop(container, new DataObject(SelectedItems.Contains(container.Item) ? SelectedItems.ToArray() : new[] { container.Item }), DragDropEffects.Copy);
         }
 
