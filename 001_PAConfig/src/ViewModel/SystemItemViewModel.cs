@@ -1800,7 +1800,7 @@ namespace PAConfig.ViewModel
 
             // Alarm sequences are not copied from this list. Each one is requested by its user
             // name, and each reply arrives through OnReceiveAlarmSequence.
-            var tmpList = list.FindAll(x => x.Source == PaSource.Sequence);
+            var tmpList = list.FindAll(x => x.Source == PaSource.source_alarm);
 
             foreach (var audioSource in tmpList)
             {
@@ -2161,7 +2161,7 @@ namespace PAConfig.ViewModel
         /// </summary>
         private static bool AlarmFilter(object obj)
         {
-            return (obj as AudioSource).Source == PaSource.Sequence;
+            return (obj as AudioSource).Source == PaSource.source_alarm;
         }
 
         private static bool MessageFilter(object obj)

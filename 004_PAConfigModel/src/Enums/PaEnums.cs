@@ -44,8 +44,7 @@ namespace PAConfigData.Enums
         source_tickt,
         source_linemonitor,
         local_mute,
-        ExtSource,
-        Sequence
+        ExtSource
     }
 
     /// <summary>
