@@ -515,6 +515,8 @@ namespace PAConfig.ViewModel
                         result.Traverse(this.SetEventHandlerWorker, reportId);
                         parent.Items[idx] = result;
                         result.IsLoadOnDemand = false;
+                        // An endpoint loaded by expanding it stays expanded in its placeholder's place.
+                        result.IsExpanded = obj.IsExpanded;
                         // Expanded endpoints are restored one at a time. Each completed load asks
                         // for the next one through the "loadNextEndpoint" message. Only when none
                         // remain are the saved node expansions and the selection restored.
