@@ -95,6 +95,18 @@ namespace PAConfigData
                 integration.Items.Add(item);
             }
             system.Items.Add(integration);
+            // The action calls (directory entries of feature action) with their call actions, as the drop and the wizard add them.
+            var actionCalls = NodeItem.CreateNodeItem(system, "Action Calls", "/domain/config/directory");
+            foreach (var dir in DirEntries().Where(d => Feature(d) == "action"))
+            {
+                var username = (string)dir.Element("username");
+                var path = $"/domain/config/directory/dir[username='{username}']";
+                var call = new ActionCallItem(actionCalls, (string)dir.Element("display") ?? username, username[2] - '0') { XPath = path, UserComment = Comment(path) };
+                Fill(call, dir);
+                AddChildren(call, dir, path);
+                actionCalls.Items.Add(call);
+            }
+            system.Items.Add(actionCalls);
             return new NodeList { system };
         }
 

@@ -34,7 +34,7 @@ namespace PAConfig.Tests.Repository
             var parameters = new ProjectParameters
             {
                 SystemAid = 1, SystemBid = 2, IpAddressA = "127.0.0.1", IpAddressB = "127.0.0.2", NumberOfZones = 2,
-                NumberOfAudioMessages = 2, NumberOfAudioPrograms = 1, AlphaComIpAddress = "127.0.0.3", AlphaComName = "AlphaCom", AmplifierLineVoltage = "100V", NtpServer1 = "127.0.0.6"
+                NumberOfAudioMessages = 2, NumberOfAudioPrograms = 1, NumberOfActionCalls = 2, AlphaComIpAddress = "127.0.0.3", AlphaComName = "AlphaCom", AmplifierLineVoltage = "100V", NtpServer1 = "127.0.0.6"
             };
             service.CreateNewProject(new DirectoryInfo(Path.Combine(_root, name)), parameters, name, "", "ABSystem");
             IProject project = service.ConfigProjects.Single(p => p.ProjectName == name);
@@ -63,6 +63,10 @@ namespace PAConfig.Tests.Repository
                 var integration = ((NodeList)zap.GetNodeList())[0].Items.Single(i => i.Header == "Integration");
                 var device = Assert.IsType<SipDeviceItem>(Assert.Single(Assert.IsType<SipTrunkItem>(Assert.Single(integration.Items)).Items.OfType<SipDeviceItem>()));
                 Assert.Equal(new[] { "7001", "7001@AlphaCom", "/domain/config/directory/dir[username='7001']" }, new[] { device.UserName, device.DisplayName, device.XPath });
+                // The action calls (directory entries of feature action) come as ActionCallItems with their call actions, for ActionCallItemViewModel.
+                var calls = ((NodeList)zap.GetNodeList())[0].Items.Single(i => i.Header == "Action Calls").Items.OfType<ActionCallItem>().ToList();
+                Assert.Equal(new[] { "98001", "98002" }, calls.Select(c => c.UserName));
+                Assert.Equal(2, calls[0].Items.Count(i => i.IsCallAction));
                 // The system-wide SNMP profile (made by the wizard) and MIB-2 profile (as its editor saves it) come under the system, for their editors.
                 const string Profile = "/config_endpoints/profile_set[creator='emt']/profile";
                 zap.EditData(Profile + "[ref='_mib2']", ZapOperation.Update, PACommon.CommonFunctions.GetMib2Profile("Ship", "Deck", ""));
