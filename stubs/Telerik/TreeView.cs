@@ -225,6 +225,12 @@ namespace Telerik.Windows.Controls
         internal bool Select(RadTreeViewItem container)
         {
             var item = container.Item ?? container;
+            // WPF's tree unselected the item selected before through its IsSelected binding too:
+            // while the tree adds to its selection, each of SelectedItems is selected there again.
+            if (AddsToSelection)
+                foreach (var selected in SelectedItems.Where(x => x != item).ToList())
+                    if (FindContainer(this, selected) is RadTreeViewItem other)
+                        other.IsSelected = true;
             var preview = new RadRoutedEventArgs(PreviewSelectedEvent, item);
             container.RaiseEvent(preview);
             if (preview.Handled)
@@ -340,6 +346,9 @@ namespace Telerik.Windows.Controls
         protected override DependencyObject GetContainerForItemOverride() => new RadTreeViewItem();
 
         protected override bool IsItemItsOwnContainerOverride(object item) => item is RadTreeViewItem;
+
+        /// <summary>The data item's text, so the item compares with its data item by text.</summary>
+        public override string ToString() => Item is object item && item != this ? item.ToString() : base.ToString();
 
         protected override void OnSelected(RoutedEventArgs e)
         {
