@@ -598,6 +598,11 @@ namespace PAConfig.ViewModel
 						Messenger.Default.Send(ViewModelMessage.DisablePreviewRelated);
 
 					Messenger.Default.Send(ViewModelMessage.ProjectChanged);
+
+					// Remembered as App.SetStartupProject does, so the next start opens it again.
+					Settings.Default.CurrentProject.ProjectName = _selectedProject.ProjectName;
+					Settings.Default.CurrentProject.Path = _selectedProject.Path;
+					Settings.Default.Save();
 				}
 
 				Main.LogObject(
