@@ -757,8 +757,16 @@ namespace PAConfig.ViewModel
             }
         }
 
+        /// <summary>
+        /// Writes a new ID for this installation where EMTId reads it.
+        /// </summary>
         private void ExecuteCreateNewIdCommand()
         {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Daltelix Syririx\EMT-ID"))
+            {
+                key.SetValue("Id", Guid.NewGuid().ToString().ToUpper());
+            }
+            RaisePropertyChanged("EMTId");
         }
         #endregion
         #region CopyGuidToClipBoardCommand
