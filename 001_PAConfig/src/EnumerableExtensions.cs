@@ -60,14 +60,30 @@ namespace PAConfig
         /// <returns></returns>
         public static object GetFirst(this IEnumerable source)
         {
-            // Only IList sources are inspected. Any other enumerable returns null even when it has
-            // items, and a null first element is indistinguishable from an empty list.
+            // IList sources are indexed directly; any other enumerable is enumerated for its first
+            // item. A null source gives null too, and a null first element is indistinguishable
+            // from an empty sequence.
             if (source is IList list && list.Count > 0)
             {
                 return list[0];
             }
 
-            return null;
+            object first = null;
+            if (source == null)
+            {
+                return first;
+            }
+
+            var resource = source.GetEnumerator();
+            DynamicUsing(resource, () =>
+            {
+                if (resource.MoveNext())
+                {
+                    first = resource.Current;
+                }
+            });
+
+            return first;
         }
     }
 }
