@@ -30,7 +30,7 @@ namespace PAConfig.Helpers
         {
             // Delete runs only when the user confirmed, a form is attached and the current item
             // still validates.
-            if (e.DialogResult.Value && (DataForm != null) && DataForm.ValidateItem())
+            if (e.DialogResult == true && (DataForm != null) && DataForm.ValidateItem())
             {
                 DataForm.DeleteItem();
             }
