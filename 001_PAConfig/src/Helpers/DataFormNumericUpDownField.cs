@@ -19,10 +19,10 @@ namespace PAConfig.Helpers
 
         static DataFormNumericUpDownField()
         {
-            // None of these registrations give metadata, so the default values come from the
-            // property types: 0 for both bounds and the enum's zero value for the update event.
-            MinimumValueProperty = DependencyProperty.Register("MinimumValue", typeof(double), typeof(DataFormNumericUpDownField));
-            MaximumValueProperty = DependencyProperty.Register("MaximumValue", typeof(double), typeof(DataFormNumericUpDownField));
+            // The bounds default to the full double range; the update event registration gives no
+            // metadata, so its default is the enum's zero value.
+            MinimumValueProperty = DependencyProperty.Register("MinimumValue", typeof(double), typeof(DataFormNumericUpDownField), new PropertyMetadata(double.MinValue));
+            MaximumValueProperty = DependencyProperty.Register("MaximumValue", typeof(double), typeof(DataFormNumericUpDownField), new PropertyMetadata(double.MaxValue));
             UpdateValueOnEventProperty = DependencyProperty.Register("UpdateValueOnEvent", typeof(UpdateValueEvent), typeof(DataFormNumericUpDownField));
         }
 
