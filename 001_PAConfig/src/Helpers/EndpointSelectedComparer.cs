@@ -54,11 +54,11 @@ namespace PAConfig.Helpers
 			// hash code of username
 			int usernameHash = endpoint.Username == null ? 0 : endpoint.Username.GetHashCode();
 
-			// hash code of displayName
-			int displayNameHash = endpoint.DisplayName == null ? 0 : endpoint.DisplayName.GetHashCode();
+			// hash code of selected status
+			int selectedHash = endpoint.Selected.GetHashCode();
 
 			// hash is xor of previous
-			return usernameHash ^ displayNameHash;
+			return usernameHash ^ selectedHash;
 		}
 	}
 }
