@@ -33,7 +33,7 @@ namespace PAConfig.Helpers
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
             // Deletes only when the user confirmed and the current item passes validation.
-            if (e.DialogResult.Value && this.DataForm != null && this.DataForm.ValidateItem())
+            if (e.DialogResult == true && this.DataForm != null && this.DataForm.ValidateItem())
             {
                 this.DataForm.DeleteItem();
             }
