@@ -38,7 +38,7 @@ namespace PAConfig.Helpers
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
             // Requires confirmation, an attached form and a valid item before deleting.
-            if (e.DialogResult.Value && DataForm != null && DataForm.ValidateItem())
+            if (e.DialogResult == true && DataForm != null && DataForm.ValidateItem())
                 DataForm.DeleteItem();
         }
 
