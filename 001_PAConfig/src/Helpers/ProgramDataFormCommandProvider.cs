@@ -38,7 +38,7 @@ namespace PAConfig.Helpers
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
             // Deletes only after confirmation, with an attached form and a valid item.
-            if (e.DialogResult.Value && DataForm != null && DataForm.ValidateItem())
+            if (e.DialogResult == true && DataForm != null && DataForm.ValidateItem())
                 DataForm.DeleteItem();
         }
 
