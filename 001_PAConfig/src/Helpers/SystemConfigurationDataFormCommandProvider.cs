@@ -30,7 +30,7 @@ namespace PAConfig.Helpers
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
             // The item must also pass validation before it is deleted.
-            if (e.DialogResult.Value && DataForm != null && DataForm.ValidateItem())
+            if (e.DialogResult == true && DataForm != null && DataForm.ValidateItem())
             {
                 DataForm.DeleteItem();
             }
