@@ -30,10 +30,7 @@ namespace PAConfig.ViewModel
             // A null field hashes to 0, so GetHashCode does not throw on missing names.
             int hashproductName = obj.UserName == null ? 0 : obj.UserName.GetHashCode();
 
-            //Get hash code for the DisplayName field if it is not null.
-            int hashproductDisplayName = obj.DisplayName == null ? 0 : obj.DisplayName.GetHashCode();
-
-            return hashproductName ^ hashproductDisplayName;
+            return hashproductName;
         }
     }
 }
