@@ -324,10 +324,10 @@ namespace PAConfig.ViewModel
                 this.audioSourceWithOutputList.Clear();
 
                 // This can return null when the username does not match the 95xyy pattern. The
-                // foreach would then throw.
+                // foreach then has nothing to update.
                 var selectedNodeItems = this.FindNodeItemLinesWithAudioProgram(program.UserName);
 
-                foreach (var nodeItem in selectedNodeItems)
+                foreach (var nodeItem in selectedNodeItems ?? Enumerable.Empty<NodeItem>())
                 {
                     // When a line carries more than one program, the header shows a generic label
                     // instead of the renamed program.
