@@ -135,8 +135,9 @@ namespace PAConfig.ViewModel
 						Messenger.Default.Send(ViewModelMessage.TransferCompleted);
 					}
 
-					// Reboot controller if requested
-					if (_currentProject.RequestControllerReboot)
+					// Reboot controller if requested, once the configuration was sent; the request
+					// stays for the next transfer when this one failed.
+					if (_currentProject.RequestControllerReboot && e.Error == null && !e.Cancelled && (bool)e.Result)
 					{
 						string ipaddress;
 						if (IsAbSystem())
@@ -151,9 +152,9 @@ namespace PAConfig.ViewModel
 							if (_zap.GetDomainIpAddress(null, out ipaddress))
 								SendRebootToController(ipaddress, credentials);
 						}
+						_currentProject.RequestControllerReboot = false;
+						_configProjectFileService.SetConfigSystemElement("RequestControllerReboot", false, _currentProject.Path);
 					}
-					_currentProject.RequestControllerReboot = false;
-					_configProjectFileService.SetConfigSystemElement("RequestControllerReboot", false, _currentProject.Path);
 					BackgroundWorker idle = sender as BackgroundWorker;
 					if (idle != null)
 						idle.Dispose();
@@ -168,7 +169,6 @@ namespace PAConfig.ViewModel
 							Content = Strings.ComponentViewModel_TransferRequestRebootContent,
 							Owner = System.Windows.Application.Current.MainWindow
 						});
-						_currentProject.RequestControllerReboot = false;
 					}
 
 					Messenger.Default.Send(ViewModelMessage.ShowBusyIndicator);
