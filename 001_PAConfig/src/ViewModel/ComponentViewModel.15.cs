@@ -261,9 +261,9 @@ namespace PAConfig.ViewModel
             }
 
             indList.Sort();
-            // Last() and First() throw on an empty list, so this needs at least one st_ind in the
-            // existing directory entries.
-            int nextInd = 0, lastIndStatic = indList.Last();
+            // With no st_ind in the existing directory entries, both LastOrDefault() and
+            // FirstOrDefault() give 0, so numbering starts at 1.
+            int nextInd = 0, lastIndStatic = indList.LastOrDefault();
             // When a line count is passed, gaps are never reused and the block always goes after
             // the highest index.
             if (numberOfLines > 0)
@@ -275,7 +275,7 @@ namespace PAConfig.ViewModel
                 // A gap starts just after an index whose successor jumps by more than one. For
                 // example, with indexes 1,2,3,7 and dirCount 3, the gap starts at 4 and lastInd
                 // becomes 6, which holds 3 entries, so nextInd is 4.
-                int startInd = 0, lastInd = 0, prevInd = indList.First();
+                int startInd = 0, lastInd = 0, prevInd = indList.FirstOrDefault();
                 foreach (int ind in indList)
                 {
                     if (startInd == 0 && (ind > prevInd + 1))
@@ -495,11 +495,15 @@ namespace PAConfig.ViewModel
         private void OnConfirmReuseClosed(object sender, WindowClosedEventArgs e)
         {
             // Closing the dialog without a result counts as declining. An empty prompt result
-            // keeps the previous nexDirnoToUse.
+            // clears nexDirnoToUse, so the first available id is used.
             this.reuseDirno = e.DialogResult.GetValueOrDefault();
             if (e.PromptResult != null && e.PromptResult.Length > 0)
             {
                 this.nexDirnoToUse = e.PromptResult;
+            }
+            else
+            {
+                this.nexDirnoToUse = string.Empty;
             }
             confirmDialogSync.Set();
         }
@@ -575,7 +579,7 @@ namespace PAConfig.ViewModel
 
         private static string InsertABendpointData(PaDevice endpointData, int systemId)
         {
-            var ab_system_id = $"0{systemId}";
+            var ab_system_id = $"{systemId:00}";
             XmlNode configNode = endpointData.ConfigData;
             bool syncControl = false, syncAudio = false;
 
@@ -841,9 +845,9 @@ namespace PAConfig.ViewModel
                     case "ENA2400":
                     case "ENA2400AC":
                     case "ENA2100AC":
-                    // This case is written "ENA2200AC2", while the missing-reporting switch uses
-                    // "ENA2200-AC2". Only the exact model string matches here.
-                    case "ENA2200AC2":
+                    // This case is written "ENA2200-AC2", as in the missing-reporting switch.
+                    // Only the exact model string matches here.
+                    case "ENA2200-AC2":
                     case "ENA2400-AC2":
                         HandleLineVolOverrideSetting(oldValue, newValue, item.UserName, "ch1");
                         HandleLineVolOverrideSetting(oldValue, newValue, item.UserName, "ch2");
