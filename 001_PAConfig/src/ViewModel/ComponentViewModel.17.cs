@@ -464,8 +464,8 @@ namespace PAConfig.ViewModel
 
         private static void OnTransferToAerrorClosed(object sender, WindowClosedEventArgs e)
         {
-            // The dialog result is used without a null check; only a Yes answer sends TransferTo.
-            if (e.DialogResult.Value)
+            // Only a Yes answer sends TransferTo.
+            if (e.DialogResult == true)
             {
                 Messenger.Default.Send(ViewModelMessage.TransferTo);
             }
