@@ -80,7 +80,7 @@ namespace PAConfig.ViewModel
         private void OnReceiveLocalMuteData(PAConfigModel.Models.AudioSource program)
         {
             string action = string.Format("/domain/config/directory/dir[username='{0}']", program.UserName);
-            string data = string.Format("<dir><feature>call_event</feature><username>{0}</username><display>{1}</display></dir>", program.UserName, program.DisplayName);
+            string data = string.Format("<dir><feature>call_event</feature><username>{0}</username><display>{1}</display></dir>", System.Security.SecurityElement.Escape(program.UserName), System.Security.SecurityElement.Escape(program.DisplayName));
 
             // The cached source lists are cleared only after a successful insert, so they are
             // rebuilt from the changed store on next use.
