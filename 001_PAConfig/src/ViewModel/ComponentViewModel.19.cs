@@ -367,6 +367,8 @@ namespace PAConfig.ViewModel
                 .SelectMany(d => d.ChildNodes)
                 .Where(e => e.ChildNodes != null)
                 .SelectMany(f => f.ChildNodes)
+                .Where(g => g.ChildNodes != null)
+                .SelectMany(h => h.ChildNodes)
                 .Where(f => f.AudioPrograms.Contains(paProgram))
                 .Reverse())
                 {
