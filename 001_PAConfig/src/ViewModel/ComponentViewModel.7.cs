@@ -65,12 +65,12 @@ namespace PAConfig.ViewModel
             }
 
             // Each remote that already has itself as avc_target gets its own "out_1" channel added
-            // as a player. Add throws if that username is already a key in players. An empty list
+            // as a player. A username that is already a key in players is left as it is. An empty list
             // still yields one empty username.
             foreach (var username in avcRemotesList.ToString().Split(';'))
             {
                 var userExist = _zap.GetData($"/config_endpoints/endpoints/endpoint[username='{username}']/config/audio/avc/avc_target/avc_id")?[0]?.ToString() == username;
-                if (userExist)
+                if (userExist && !players.ContainsKey(username))
                 {
                     // These extra players are added only after the per-player loop, so they go
                     // into the player profile but get no endpoint AVC config.
@@ -435,10 +435,10 @@ namespace PAConfig.ViewModel
             var sb = new StringBuilder();
             sb.Append("<config>");
 
-            sb.Append($"<directory><dir><username>{ zone.UserName }</username><display>{ zone.DisplayName }</display><feature>group</feature></dir></directory>");
+            sb.Append($"<directory><dir><username>{ zone.UserName }</username><display>{ System.Security.SecurityElement.Escape(zone.DisplayName) }</display><feature>group</feature></dir></directory>");
             // The zone record and its membership in allGroups are posted together in one config
             // document.
-            sb.Append($"<groups><group><username>{zone.UserName}</username><display>{zone.DisplayName}</display><is_basic_zone>{zone.IsBasicZone}</is_basic_zone><enabled>{zone.Enabled}</enabled></group><group><username>allGroups</username><group>{zone.UserName}</group></group></groups>");
+            sb.Append($"<groups><group><username>{zone.UserName}</username><display>{System.Security.SecurityElement.Escape(zone.DisplayName)}</display><is_basic_zone>{zone.IsBasicZone}</is_basic_zone><enabled>{zone.Enabled}</enabled></group><group><username>allGroups</username><group>{zone.UserName}</group></group></groups>");
             sb.Append("</config>");
             EditData("/domain/config", ZapOperation.Post, sb.ToString());
         }
