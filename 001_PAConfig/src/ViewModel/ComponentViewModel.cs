@@ -490,6 +490,12 @@ namespace PAConfig.ViewModel
                 };
                 bw.RunWorkerCompleted += (sender, e) =>
                 {
+                    if (e.Error != null)
+                    {
+                        SiAuto.Main.LogException(e.Error);
+                        Messenger.Default.Send<ViewModelMessage>(ViewModelMessage.SpinnerUp);
+                        return;
+                    }
                     // A null result means the mutex was abandoned. The handler then leaves the
                     // tree as it is and sends no spinner message.
                     if (e.Result == null)
