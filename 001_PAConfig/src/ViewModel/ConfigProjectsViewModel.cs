@@ -134,7 +134,7 @@ namespace PAConfig.ViewModel
 				if (_filterText == value) return;
 				_filterText = value;
 				RaisePropertyChanged("FilterText");
-				ConfigProjects.View.Refresh();
+				ConfigProjects?.View.Refresh();
 			}
 		}
 
@@ -536,24 +536,28 @@ namespace PAConfig.ViewModel
 				return;
 
 			_restoreConfirmed = false;
+			var projectPath = SelectedProject.Path;
 
 			RadWindow.Confirm(new DialogParameters
 			{
 				Header = Strings.ProjectsViewModel_RestoreConfirmHeader,
 				Content = Strings.ProjectsViewModel_RestoreConfirmText,
 				Owner = Application.Current.MainWindow,
-				Closed = OnBackupRestoreConfirmClosed
+				Closed = (sender, e) =>
+				{
+					OnBackupRestoreConfirmClosed(sender, e);
+
+					if (!_restoreConfirmed)
+						return;
+
+					if (!_configProjectService.RestoreBackup(
+						projectPath,
+						backupFile))
+						return;
+					Main.LogMessage("Database file restored from archive. Reloading project");
+					Messenger.Default.Send(ViewModelMessage.ReloadDatabase);
+				}
 			});
-
-			if (!_restoreConfirmed)
-				return;
-
-			if (!_configProjectService.RestoreBackup(
-				SelectedProject.Path,
-				backupFile))
-				return;
-			Main.LogMessage("Database file restored from archive. Reloading project");
-			Messenger.Default.Send(ViewModelMessage.ReloadDatabase);
 		}
 
 		private static string GetBackupFile(string backupPath)
@@ -676,7 +680,7 @@ namespace PAConfig.ViewModel
 		private void ConfigProjectServiceOnConfigProjectUpdated(
 			object sender, ConfigProjectUpdatedEventArgs e)
 		{
-			ConfigProjects.View.Refresh();
+			ConfigProjects?.View.Refresh();
 
 			if (e.ConfigProjectUpdateType == ConfigProjectUpdateType.Imported)
 				Messenger.Default.Send(ViewModelMessage.ReloadDatabase);
