@@ -537,9 +537,8 @@ namespace PAConfig.ViewModel
                 }
                 else
                 {
-                    // Unlike the editable branch, XPath is not null-guarded here, and Regex.Match
-                    // throws on null input.
-                    var match = Regex.Match(nodeItem.XPath, "\\[kid='(ch\\d|amp|ln_out)'\\]$");
+                    // As in the editable branch, a null XPath is matched as an empty string.
+                    var match = Regex.Match(nodeItem.XPath ?? "", "\\[kid='(ch\\d|amp|ln_out)'\\]$");
                     if (match.Success)
                     {
                         // New with arguments
