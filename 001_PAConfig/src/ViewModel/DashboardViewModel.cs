@@ -400,10 +400,12 @@ namespace PAConfig.ViewModel
                 Messenger.Default.Send(ViewModelMessage.ResetLoggingEvents);
                 Messenger.Default.Send(ViewModelMessage.Verify);
 
-                _zapClientA.NotifyDisconnected += _zapClientA_NotifyDisconnected;
-                _zapClientA.NotifyRefs += HandleZapClientA_NotifyRefs;
-                _zapClientA.NotifyReceived += _zapNotifyReceived;
-
+                if (_zapClientA != null)
+                {
+                    _zapClientA.NotifyDisconnected += _zapClientA_NotifyDisconnected;
+                    _zapClientA.NotifyRefs += HandleZapClientA_NotifyRefs;
+                    _zapClientA.NotifyReceived += _zapNotifyReceived;
+                }
 
                 if (_zapClientB != null)
                 {
@@ -417,8 +419,8 @@ namespace PAConfig.ViewModel
                 
                 if (_zapClientB != null)
                 {
-                    // With two controllers, the status is true only if both connected.
-                    ConnectedStatus = statusA && statusB;
+                    // With two controllers, the status is true if at least one connected.
+                    ConnectedStatus = statusA || statusB;
                 }
                 else
                 {
@@ -431,7 +433,7 @@ namespace PAConfig.ViewModel
                 // Set first so that the disconnect events raised during teardown do not open the
                 // lost-connection dialog.
                 _manualDisconnect = true;
-                _zapClientA.NotifyReceived -= _zapNotifyReceived;
+                if (_zapClientA != null) _zapClientA.NotifyReceived -= _zapNotifyReceived;
                 _zapClientA?.DisconnectMonitoring();
                 if (_zapClientB != null) _zapClientB.NotifyReceived -= _zapNotifyReceived;
                 _zapClientB?.DisconnectMonitoring();
@@ -652,6 +654,7 @@ namespace PAConfig.ViewModel
                 {
                     _zapClientA.NotifyDisconnected += _zapClientA_NotifyDisconnected;
                     _zapClientA.NotifyRefs += HandleZapClientA_NotifyRefs;
+                    _zapClientA.NotifyReceived -= _zapNotifyReceived;
                     _zapClientA.NotifyReceived += _zapNotifyReceived;
                     ConnectClient(_zapClientA);
                     RaisePropertyChanged("ConnectedStatusA");
@@ -660,6 +663,7 @@ namespace PAConfig.ViewModel
                 {
                     _zapClientB.NotifyDisconnected += _zapClientB_NotifyDisconnected;
                     _zapClientB.NotifyRefs += HandleZapClientB_NotifyRefs;
+                    _zapClientB.NotifyReceived -= _zapNotifyReceived;
                     _zapClientB.NotifyReceived += _zapNotifyReceived;
                     ConnectClient(_zapClientB);
                     RaisePropertyChanged("ConnectedStatusB");
@@ -930,7 +934,7 @@ namespace PAConfig.ViewModel
                 worksheet.Cells[countItems, IndexColumnLevel].SetValue(item.Level.Replace("--", ""));
                 worksheet.Cells[countItems, IndexColumnCustomText].SetValue(item.CustomText.Replace("--", ""));
                 worksheet.Cells[countItems, IndexColumnAckState].SetValue(item.AckState.Replace("--", ""));
-                worksheet.Cells[countItems, IndexColumnTimeStamp].SetValue(item.TimeStamp.Value);
+                if (item.TimeStamp.HasValue) worksheet.Cells[countItems, IndexColumnTimeStamp].SetValue(item.TimeStamp.Value);
                 worksheet.Cells[countItems, IndexColumnAckTimeStamp].SetValue(item.AckTimeStamp?.ToString() ?? "");
 
                 countItems++;
