@@ -640,7 +640,7 @@ namespace PAConfig.ViewModel
             if (string.IsNullOrEmpty(e.PromptResult))
                 return;
 
-            if ((saveIpAddress) || !NewIpAddress.Equals(OldIpAddress))
+            if (SelectedEndpoint != null && ((saveIpAddress) || !NewIpAddress.Equals(OldIpAddress)))
             {
                 SaveDeviceIpAddress(SelectedEndpoint.Username, NewIpAddress);
                 saveIpAddress = false;
