@@ -420,6 +420,7 @@ namespace PAConfig.ViewModel
         {
             _droppedDevice.Controller = "A";
             _droppedDevice.Inherit = string.Empty;
+            _droppedDevice.BackupAmplifier = BackupAmplifier;
 
             SetWiredInputs();
 
