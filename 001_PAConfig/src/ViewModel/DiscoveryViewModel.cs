@@ -597,7 +597,7 @@ namespace PAConfig.ViewModel
             {
                 if (allowEqual)
                 {
-                    if (tempStart <= tempEnd && tempStart > 0 && tempStart < 256 && tempEnd > 0 && tempEnd < 256)
+                    if (tempStart <= tempEnd && tempStart >= 0 && tempStart < 256 && tempEnd >= 0 && tempEnd < 256)
                         result = true;
                 }
                 else
