@@ -193,8 +193,9 @@ namespace PAConfig.ViewModel
 		{
 			if (args.EditAction == EditAction.Cancel)
 			{
-				// Restores the address before the rule, so the address is checked again under the
-				// restored rule when the rule setter runs.
+				// Puts the backup rule in place first, so the restored address is checked under the
+				// rule it was stored with.
+				domainAddressData.mcastRule = backupData.mcastRule;
 				MultiCastBaseAddress = backupData.mcastBaseAddress;
 				MultiCastRule = backupData.mcastRule;
 			}
@@ -204,6 +205,7 @@ namespace PAConfig.ViewModel
 				// edit action just clears the pending flag.
 				_domainAddressItem.MultiCastBaseAddress = MultiCastBaseAddress;
 				_domainAddressItem.MultiCastRule = MultiCastRule;
+				backupData = domainAddressData;
 				SendMultiCastData();
 			}
 
