@@ -281,7 +281,7 @@ namespace PAConfig.ViewModel
             }
             set
             {
-                _setSyncInputCmd = !value == null;
+                _setSyncInputCmd = !value == true;
                 SyncInputCmdNotifyUser(_setSyncInputCmd);
 
             }
@@ -313,7 +313,7 @@ namespace PAConfig.ViewModel
             }
             set
             {
-                _setSyncInputAudio = !value == null;
+                _setSyncInputAudio = !value == true;
                 SyncInputAudioNotifyUser(_setSyncInputAudio);
             }
         }
