@@ -242,6 +242,7 @@ namespace PAConfig.ViewModel
         {
             var ethPorts = new ObservableCollection<EthPort>(list);
             _ethPortSource = new QueryableCollectionView(ethPorts);
+            OnPropertyChanged(EthPortSourcePropertyName);
             // The first port in the list becomes the selection, which also clears PendingChanges.
             SelectedEthPort = (EthPort)_ethPortSource.SourceCollection.GetFirst();
         }
