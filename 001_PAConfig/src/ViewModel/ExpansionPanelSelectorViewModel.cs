@@ -184,7 +184,7 @@ namespace PAConfig.ViewModel
             // Panel keys are the ones whose kid contains a dash; keys without a dash stay
             // untouched.
             var keyPanels = root.SelectNodes("//key[contains(kid,'-')]");
-            foreach (XmlNode keyPanel in keyPanels)
+            foreach (XmlNode keyPanel in keyPanels.Cast<XmlNode>().ToList())
             {
                 // RemoveChild assumes the matched keys are direct children of the root; a deeper
                 // match would throw.
@@ -248,7 +248,7 @@ namespace PAConfig.ViewModel
             var root = itemKeysCfgDoc.DocumentElement;
 
             var keyPanels = root.SelectNodes("//key[contains(kid,'-')]");
-            foreach (XmlNode keyPanel in keyPanels)
+            foreach (XmlNode keyPanel in keyPanels.Cast<XmlNode>().ToList())
             {
                 var innerText = keyPanel.InnerText;
                 // Keeps keys whose text matches e1-p up to the target panel; e.g. start 4, remove
