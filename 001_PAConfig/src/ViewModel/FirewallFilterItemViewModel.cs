@@ -154,7 +154,7 @@ namespace PAConfig.ViewModel
 
         private void OnReceiveFirewallFiltersList(List<FirewallFilter> firewallFilters)
         {
-            firewallFilterSource = new ObservableCollection<FirewallFilter>(firewallFilters.OrderBy(o => o.Name));
+            FirewallFilterSource = new ObservableCollection<FirewallFilter>(firewallFilters.OrderBy(o => o.Name));
             // This selects the first rule by name, so its change handler is attached from the
             // start.
             SelectedFirewallFilter = (FirewallFilter)firewallFilterSource.GetFirst();
