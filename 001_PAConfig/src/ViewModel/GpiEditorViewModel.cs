@@ -4956,7 +4956,7 @@ namespace PAConfig.ViewModel
             {
                 // A start activator has no release delay. Switching back from start, or loading,
                 // restores the stored delay.
-                if (_selectedActivator.Trigger == AlarmActivation.Start)
+                if (_selectedActivator?.Trigger == AlarmActivation.Start)
                 {
                     ReleaseDelay = 0;
                 }
