@@ -74,10 +74,10 @@ namespace PAConfig.ViewModel
             }
             set
             {
-                guiItem.Timeout = value;
                 // Values below 10 switch the timeout off, and that setter forces the stored value
                 // to 0, for example 5 becomes 0.
-                TimeoutEnabled = (guiItem.Timeout >= 10);
+                TimeoutEnabled = (value >= 10);
+                if (TimeoutEnabled) guiItem.Timeout = value;
                 RaisePropertyChanged("Timeout");
             }
         }

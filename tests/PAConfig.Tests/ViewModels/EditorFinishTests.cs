@@ -42,5 +42,17 @@ namespace PAConfig.Tests.ViewModels
                 Messenger.Default.Unregister(listener);
             }
         }
+
+        [Fact]
+        public void GuiCancelRestoresTheSavedTimeoutAfterSwitchingItOff()
+        {
+            var item = new GuiItem(null, "GUI", "/config_endpoints/endpoints/endpoint[username='01100010']/config/gui") { Timeout = 120 };
+            var editor = new GuiEditorViewModel(item);
+            editor.TimeoutEnabled = false;
+            editor.CancelCommand.Execute(null);
+
+            Assert.True(editor.TimeoutEnabled);
+            Assert.Equal(120, item.Timeout);
+        }
     }
 }
