@@ -12,10 +12,10 @@ namespace PAConfig.ViewModel
     public class HelpViewModel : ViewModelBase
     {
         /// <summary>
-        /// Static, so once one instance has loaded the EULA, ToggleEulaCommand never loads it again
-        /// in any HelpViewModel. A new instance then has a null RtfContent.
+        /// Per instance, so once this instance has loaded the EULA, ToggleEulaCommand does not load it
+        /// again in this HelpViewModel. A new instance loads its own RtfContent.
         /// </summary>
-        private static bool _eulaLoaded;
+        private bool _eulaLoaded;
 
         private string _copyright;
 
