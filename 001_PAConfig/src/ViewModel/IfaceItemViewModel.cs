@@ -245,6 +245,7 @@ namespace PAConfig.ViewModel
 
             var ifaces = new ObservableCollection<Iface>(list);
             _ifaceSource = new QueryableCollectionView(ifaces);
+            OnPropertyChanged(IfaceSourcePropertyName);
             // Selecting the first entry also takes the snapshot and clears the pending flag; with
             // an empty list the selection is null.
             SelectedIface = _ifaceSource.SourceCollection.GetFirst() as Iface;
