@@ -294,8 +294,11 @@ namespace PAConfig.ViewModel
             if (!this.CancelCommand.CanExecute(null))
                 return;
 
-            // Reverts through the public setters so the view and the item are updated together.
-            this.SelectedLedMode = this.SelectMode(this.originalValues.Mode);
+            // Reverts the mode directly and the rest through the public setters so the view and
+            // the item are updated together.
+            this.selectedLedMode = this.SelectMode(this.originalValues.Mode);
+            this.ledItem.Mode = this.originalValues.Mode;
+            RaisePropertyChanged("SelectedLedMode");
             this.Brightness = this.originalValues.Brightness;
             this.MinBrightness = this.originalValues.MinBrightness;
             this.SelectedFault = this.SelectFault(this.originalValues.FaultType);
