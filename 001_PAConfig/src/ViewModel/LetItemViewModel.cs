@@ -112,9 +112,12 @@ namespace PAConfig.ViewModel
         protected override void Dispose(bool disposing)
         {
             Messenger.Default.Unregister<List<Let>>(this, "requestedLets");
-            // LetSource is null until the list reply has arrived, so disposing before that throws
-            // here.
-            LetSource.CollectionChanged -= LetSource_CollectionChanged;
+            // LetSource is null until the list reply has arrived, so there may be no handler to
+            // detach yet.
+            if (LetSource != null)
+            {
+                LetSource.CollectionChanged -= LetSource_CollectionChanged;
+            }
             base.Dispose(disposing);
         }
 
@@ -224,7 +227,7 @@ namespace PAConfig.ViewModel
 
             // Sorted by id so the grid shows entries in id order; the handler is attached
             // afterwards so building the list sends no deletions.
-            _letSource = new ObservableCollection<Let>(list.OrderBy(x => x.Kid));
+            LetSource = new ObservableCollection<Let>(list.OrderBy(x => x.Kid));
             _letSource.CollectionChanged += LetSource_CollectionChanged;
 
             SelectedLet = _letSource.GetFirst() as Let;
