@@ -128,6 +128,7 @@ namespace PAConfig.ViewModel
                     if (value == false && PhantomMicMonitorEnable != null)
                     {
                         PhantomMicMonitorEnable = false;
+                        OnPropertyChanged("PhantomMicMonitorEnable");
                     }
 
                     // The read-only flag depends on PhantomMicEnable, so its binding is told to
