@@ -200,9 +200,10 @@ namespace PAConfig.ViewModel
             }
 
             var result = new QueryableCollectionView(new ObservableCollection<PowerSource>(list));
-            // The field is replaced without raising PropertyChanged for PowerSourcesSource; the
+            // The field is replaced and PropertyChanged is raised for PowerSourcesSource; the
             // selection set below does raise its own notification.
             _powerSourcesSource = result;
+            OnPropertyChanged(PowerSourcesSourcePropertyName);
 
           // The first source is selected by default; the setter attaches the edit handler to it
           // and clears PendingChanges.
