@@ -242,16 +242,20 @@ namespace PAConfig.ViewModel
         }
 
         /// <summary>
-        /// The values are restored through the setters, so each one still passes the ordering check
-        /// against the current neighbours. The saved values may therefore only partly come back if
-        /// they clash with the limits that are set at that point.
+        /// The saved values are written to the item directly, so the ordering check in the setters
+        /// cannot reject one against a neighbour that has not been restored yet. The saved set
+        /// was already in order, so the restored limits are too.
         /// </summary>
         private void ExecuteCancelCommand()
         {
-            EmergencyLimit = _untouchedValues.EmergencyLowLimit;
-            UrgentLimit = _untouchedValues.UrgentLowLimit;
-            NormalLimit = _untouchedValues.NormalLowLimit;
-            NonUrgentLimit = _untouchedValues.NonUrgentLowLimit;
+            _priorityMapItem.EmergencyLowLimit = _untouchedValues.EmergencyLowLimit;
+            _priorityMapItem.UrgentLowLimit = _untouchedValues.UrgentLowLimit;
+            _priorityMapItem.NormalLowLimit = _untouchedValues.NormalLowLimit;
+            _priorityMapItem.NonUrgentLowLimit = _untouchedValues.NonUrgentLowLimit;
+            RaisePropertyChanged(EmergencyLimitPropertyName);
+            RaisePropertyChanged(UrgentLimitPropertyName);
+            RaisePropertyChanged(NormalLimitPropertyName);
+            RaisePropertyChanged(NonUrgentLimitPropertyName);
             PendingChanges = false;
         }
         #endregion Cancel Command

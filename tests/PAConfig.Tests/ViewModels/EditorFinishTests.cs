@@ -14,7 +14,7 @@ namespace PAConfig.Tests.ViewModels
     public class EditorFinishTests
     {
         [Fact]
-        public void PriorityMapFinishSendsTheOrderedLimitsAndDropsOneOutOfOrder()
+        public void PriorityMapFinishSendsTheOrderedLimitsDropsOneOutOfOrderAndCancelRestoresThem()
         {
             DispatcherHelper.Initialize();
             const string path = "/config_endpoints/endpoints/endpoint[username='__sip#1']/config/sip_trunk/priority_map";
@@ -36,6 +36,12 @@ namespace PAConfig.Tests.ViewModels
                 Assert.Equal(path, map.Key);
                 Assert.Equal("<priority_map><emergency>10</emergency><urgent>20</urgent><normal>30</normal><non_urgent>40</non_urgent></priority_map>", map.Value);
                 Assert.False(editor.PendingChanges);
+
+                // Lowering two limits and cancelling brings every sent limit back.
+                editor.EmergencyLimit = 5;
+                editor.UrgentLimit = 8;
+                editor.CancelCommand.Execute(null);
+                Assert.Equal(new[] { 10, 20, 30, 40 }, new[] { editor.EmergencyLimit, editor.UrgentLimit, editor.NormalLimit, editor.NonUrgentLimit });
             }
             finally
             {
