@@ -116,6 +116,7 @@ namespace PAConfig.ViewModel
                 if (_selectedProgramSequence != null)
                 {
                     _selectedProgramSequence.CancelEdit();
+                    insertMode = false;
                     _selectedProgramSequence.PropertyChanged -= SelectedProgramSequence_PropertyChanged;
                     _selectedProgramSequence.AudioPrograms.CollectionChanged -= _selectedProgramSequence.AudioPrograms_CollectionChanged;
                 }
@@ -263,9 +264,9 @@ namespace PAConfig.ViewModel
 
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
-            // Reading Value throws if the dialog was closed with no result, since DialogResult is
+            // A dialog closed with no result counts as a refusal, since DialogResult is
             // a nullable bool.
-            if (e.DialogResult.Value)
+            if (e.DialogResult == true)
             {
                 ProgramSequenceSource.Remove(SelectedProgramSequence);
             }
