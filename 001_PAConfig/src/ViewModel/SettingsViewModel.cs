@@ -156,8 +156,7 @@ namespace PAConfig.ViewModel
             _zapClientTimeout = Settings.Default.ZapClientTimeout;
             SiAuto.Main.LogInt(Level.Debug, "ZapClientTimeout", _zapClientTimeout);
             // The log file list is built once here. Files created later appear only after
-            // LoadLogFilesCommand runs again, and a missing log folder makes this constructor
-            // throw.
+            // LoadLogFilesCommand runs again, and a missing log folder gives an empty list.
             _logFiles = new CollectionViewSource
             {
                 Source = GetLogFiles()
@@ -914,6 +913,10 @@ namespace PAConfig.ViewModel
 
         private void OpenSelectedLogFile()
         {
+            if (string.IsNullOrEmpty(_selectedLogFile))
+            {
+                return;
+            }
             LogFileContent = LoadLogFileContent(_selectedLogFile);
         }
 
@@ -1108,6 +1111,10 @@ namespace PAConfig.ViewModel
         private List<string> GetLogFiles()
         {
             var info = new DirectoryInfo(LogFilePath);
+            if (!info.Exists)
+            {
+                return new List<string>();
+            }
             // Only top-level files named log*.txt are listed, and only by file name.
             // LoadLogFileContent joins the name back onto LogFilePath.
             return info.GetFiles("log*.txt", SearchOption.TopDirectoryOnly).Select(file => file.Name).ToList();
