@@ -198,21 +198,21 @@ namespace PAConfig.ViewModel
             Messenger.Default.Unregister<List<string>>(this, "requestedDirnos");
             Messenger.Default.Unregister<int>(this, "dirnoRangeIndex");
             AlarmSource.CollectionChanged -= AlarmSource_CollectionChanged;
-            MessageSource.CollectionChanged -= AudioSource_CollectionChanged;
-            ChimeSource.CollectionChanged -= AudioSource_CollectionChanged;
-            TickToneSource.CollectionChanged -= AudioSource_CollectionChanged;
-            ProgramSource.CollectionChanged -= AudioSource_CollectionChanged;
-            LocalMuteSource.CollectionChanged -= AudioSource_CollectionChanged;
-            ExternalDeviceSource.CollectionChanged -= ExternalDevice_CollectionChanged;
-            ExternalSourcesSource.CollectionChanged -= ExternalSources_CollectionChanged;
-            FlowireSource.CollectionChanged -= FlowireSource_CollectionChanged;
+            if (MessageSource != null) MessageSource.CollectionChanged -= AudioSource_CollectionChanged;
+            if (ChimeSource != null) ChimeSource.CollectionChanged -= AudioSource_CollectionChanged;
+            if (TickToneSource != null) TickToneSource.CollectionChanged -= AudioSource_CollectionChanged;
+            if (ProgramSource != null) ProgramSource.CollectionChanged -= AudioSource_CollectionChanged;
+            if (LocalMuteSource != null) LocalMuteSource.CollectionChanged -= AudioSource_CollectionChanged;
+            if (ExternalDeviceSource != null) ExternalDeviceSource.CollectionChanged -= ExternalDevice_CollectionChanged;
+            if (ExternalSourcesSource != null) ExternalSourcesSource.CollectionChanged -= ExternalSources_CollectionChanged;
+            if (FlowireSource != null) FlowireSource.CollectionChanged -= FlowireSource_CollectionChanged;
             // _systemConfiguration is only set once the "systemConfiguration" reply has arrived.
-            _systemConfiguration.PropertyChanged -= SystemConfiguration_PropertyChanged;
+            if (_systemConfiguration != null) _systemConfiguration.PropertyChanged -= SystemConfiguration_PropertyChanged;
             _firewallFilter?.Dispose();
             _programSequences?.Dispose();
             // Clearing raises a Reset, not a Remove. The handler was detached above in any case,
             // so no dirno deletions are sent here.
-            ExternalSourcesSource.Clear();
+            ExternalSourcesSource?.Clear();
 
             base.Dispose(disposing);
         }
