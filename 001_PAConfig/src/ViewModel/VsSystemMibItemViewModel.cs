@@ -181,10 +181,11 @@ namespace PAConfig.ViewModel
 
         private void OnReceiveEndpointsList(List<DeviceEndpoint> list)
         {
-            // Assigned to the backing field, so no change notification is raised for Endpoints;
-            // bindings read the new source only if they read it again.
+            // Assigned to the backing field; the change notification for Endpoints is raised
+            // once the grouping is set up.
             _endpoints = new CollectionViewSource { Source = list };
             _endpoints.GroupDescriptions.Add(new PropertyGroupDescription("Endpoint"));
+            RaisePropertyChanged(nameof(Endpoints));
 
             // Handlers are attached on each reply, so a repeated reply attaches them again and
             // each fires once per attachment.
@@ -194,9 +195,10 @@ namespace PAConfig.ViewModel
 
         private void OnReceiveSystemMessageList(List<MsgData> list)
         {
-            // Same as above: SystemMessageList raises no notification when it is replaced.
+            // Same as above: SystemMessageList is notified once the grouping is set up.
             _systemMessageList = new CollectionViewSource { Source = list };
             _systemMessageList.GroupDescriptions.Add(new PropertyGroupDescription("System Messages"));
+            RaisePropertyChanged(nameof(SystemMessageList));
 
             SelectedSystemMessages.CollectionChanged += SelectedSystemMessagesCollectionChanged;
         }
