@@ -54,6 +54,7 @@ namespace PAConfig.ViewModel
         /// </summary>
         private Dictionary<string, string> _untouchedIpAddresses;
         private KeyValuePair<string, AvcRemoteSelectionStrategy> _untouchedSelectedRemoteSelectionStrategy;
+        private bool _untouchedUseAvc;
 
         /// <summary>
         /// restricts execution of the finish command when it is already executing.
@@ -96,6 +97,7 @@ namespace PAConfig.ViewModel
             _zoneHasAvcConfig = GetAvcConfigLeaf(_zone.UserName, "/ref");
             _avcConfigExpanded = _zoneHasAvcConfig;
             _useAvc = GetAvcConfigLeaf(_zone.UserName, "/config/audio/avc/avc_target/local");
+            _untouchedUseAvc = _useAvc;
             _changedIpAddresses = new Dictionary<string, string>();
             _untouchedIpAddresses = new Dictionary<string, string>();
             _untouchedSelectedRemoteSelectionStrategy = new KeyValuePair<string, AvcRemoteSelectionStrategy>();
@@ -321,6 +323,7 @@ namespace PAConfig.ViewModel
             // The sent state becomes the new baseline for any later Cancel.
             _untouchedZone = (Zone) _zone.Clone();
             _untouchedAvcAlgorithm = (AvcAlgorithm) Algorithm.Clone();
+            _untouchedUseAvc = UseAvc;
             _untouchedSelectedRemoteSelectionStrategy = SelectedRemoteSelectionStrategy;
             _changedIpAddresses.Clear();
             PendingChanges = false;
@@ -365,6 +368,7 @@ namespace PAConfig.ViewModel
                 }
             }
 
+            UseAvc = _untouchedUseAvc;
             SelectedRemoteSelectionStrategy = _untouchedSelectedRemoteSelectionStrategy;
             _changedIpAddresses.Clear();
             PendingChanges = false;
