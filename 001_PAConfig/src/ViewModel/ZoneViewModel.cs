@@ -438,11 +438,10 @@ namespace PAConfig.ViewModel
         private void OnDeleteEndpoint()
         {
             var endpoints = Zones.SelectMany(z => z.Endpoints).Where(x => x.Selected).ToArray();
-            // Every deletion in this run uses the name of the first zone that holds any selected
-            // endpoint, not the zone each endpoint is actually in.
-            var fromZone = Zones.Where(zone => zone.Endpoints.Count(endpoint => endpoint.Selected) > 0).FirstOrDefault();
+            // Each deletion uses the name of the zone that the endpoint is actually in.
             foreach (var endpoint in endpoints)
             {
+                var fromZone = GetEndpointZone(endpoint);
                 // Both flags are reset for each endpoint, so a choice made in the dialog for one
                 // synced pair never carries over to the next endpoint.
                 keepSync.Value = true;
@@ -466,12 +465,12 @@ namespace PAConfig.ViewModel
 
                 if (!ZoneSyncCanceled)
                 {
-                    DeleteEndpoint(endpoint, fromZone.UserName);
+                    DeleteEndpoint(endpoint, fromZone?.UserName);
                     // When no dialog is shown, keepSync stays true from the reset above, so a
                     // found partner is removed as well. A null partner is ignored by
                     // DeleteEndpoint.
                     if (keepSync.Value)
-                        DeleteEndpoint(syncedEndpoint, fromZone.UserName);
+                        DeleteEndpoint(syncedEndpoint, GetEndpointZone(syncedEndpoint)?.UserName);
                 }
             }
         }
@@ -524,6 +523,13 @@ namespace PAConfig.ViewModel
             }
 
             return zones;
+        }
+
+        private Zone GetEndpointZone(Endpoint endpoint)
+        {
+            if (endpoint == null)
+                return null;
+            return Zones.FirstOrDefault(zone => zone.Endpoints != null && zone.Endpoints.Any(e => ReferenceEquals(e, endpoint)));
         }
 
         private void OnDeleteSyncedEndpointConfirmClosed(object sender, WindowClosedEventArgs e)
