@@ -31,11 +31,15 @@ namespace PAConfig.Views
         {
             var packUri = new Uri("pack://application:,,,/Documents/Licenses.xps");
 
-            var package = Package.Open(Application.GetResourceStream(packUri).Stream);
-            // The package is registered under the same pack URI that is passed to XpsDocument
-            // below. Registering a URI that is already in the store throws, so this registration
-            // must happen only once for this URI.
-            PackageStore.AddPackage(packUri, package);
+            var package = PackageStore.GetPackage(packUri);
+            if (package == null)
+            {
+                package = Package.Open(Application.GetResourceStream(packUri).Stream);
+                // The package is registered under the same pack URI that is passed to XpsDocument
+                // below. Registering a URI that is already in the store throws, so this registration
+                // must happen only once for this URI.
+                PackageStore.AddPackage(packUri, package);
+            }
 
             //Load from package
             using (var xpsDoc = new XpsDocument(package, CompressionOption.Maximum, packUri.AbsoluteUri))
