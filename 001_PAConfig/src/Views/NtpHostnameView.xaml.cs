@@ -15,12 +15,14 @@ namespace PAConfig.Views
         }
 
         /// <summary>
-        /// Selects the first hostname once the list loads. Unlike PinCodeView, there is no count
-        /// check, so an empty source throws.
+        /// Selects the first hostname once the list loads. As in PinCodeView, an empty source
+        /// selects nothing.
         /// </summary>
         private void hostnameList_Loaded(object sender, RoutedEventArgs e)
         {
             var set = (DataContext as ViewModel.NtpServerItemViewModel).NtpHostnameSource;
+            if (set.Count == 0)
+                return;
             ntpHostnameList.SelectionHelper.SelectItems(new List<PAConfigModel.Models.NtpHostname>() { set[0] });
         }
     }
