@@ -1548,7 +1548,7 @@ namespace PACommon
             if (!string.IsNullOrEmpty(mic))
             {
                 sb.Append("<line>");
-                sb.Append("<kid>ln_in</kid>");
+                sb.Append("<kid>mic</kid>");
                 sb.Append("<username>" + mic + "</username>");
                 sb.Append("<recorder>");
                 sb.Append("<device>mic_input</device>");
