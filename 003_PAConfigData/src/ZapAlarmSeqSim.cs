@@ -31,10 +31,12 @@ namespace PAConfigData
             try
             {
                 var result = luaFunc?.Call(sequence);
+                if (result == null || result.Length == 0)
+                    return false;
 
                 if (result[0] == null)
                 {
-                    outputString = result[1].ToString();
+                    outputString = result.Length > 1 ? result[1]?.ToString() ?? string.Empty : string.Empty;
                     return false;
                 }
 
