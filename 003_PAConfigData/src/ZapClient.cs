@@ -165,12 +165,13 @@ namespace PAConfigData
             try
             {
                 var result = Client.BeginConnect(IpAddress, Port, null, null);
-                // The timeout only bounds the wait. EndConnect is never called, so a late connect
-                // is left pending and its result is not checked.
+                // The timeout only bounds the wait. On timeout the pending socket is closed and
+                // replaced, and on completion EndConnect checks the result.
                 var success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromMilliseconds(timeout));
 
                 if (success)
                 {
+                    Client.EndConnect(result);
                     Main.LogVerbose("Connected to {0}:{1}", IpAddress, Port);
                     _stream = Client.GetStream();
                     // The connect timeout is reused for each read and write. With the 100 ms
@@ -184,6 +185,8 @@ namespace PAConfigData
                 }
                 else
                 {
+                    Client.Close();
+                    Client = new ZapTcpClient();
                     throw new Exception(string.Format("Failed to connect to {0}", IpAddress));
                 }
             }
@@ -202,8 +205,7 @@ namespace PAConfigData
         void SendFrame(NetworkStream stream, string dataFrame)
         {
             SiAuto.Main.EnterMethod(this);
-            // Socket and other errors are logged and swallowed, so callers of this overload never
-            // learn that a write failed.
+            // Socket and other errors are logged and passed on to the caller.
             if (stream == null) { return; }
             try
             {
@@ -219,10 +221,12 @@ namespace PAConfigData
             catch (SocketException e)
             {
                 Main.LogException("SocketException", e);
+                throw;
             }
             catch (Exception e)
             {
                 Main.LogException(e);
+                throw;
             }
             finally
             {
