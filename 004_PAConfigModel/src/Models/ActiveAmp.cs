@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Text;
 using PAConfigData.Providers;
 
@@ -62,16 +63,16 @@ namespace PAConfigModel.Models
             sb.Append("<active_amp>");
             // The kid element is always written, empty when Kid is null; the other elements are
             // optional.
-            sb.Append(string.Format("<kid>{0}</kid>", Kid));
-            // Values are inserted without XML escaping, so text containing characters such as < or
-            // & yields malformed XML.
-            if (!string.IsNullOrEmpty(this.Username)) sb.Append($"<username>{Username}</username>");
-            if (!string.IsNullOrEmpty(this.Display)) sb.Append($"<display>{Display}</display>");
+            sb.Append(string.Format("<kid>{0}</kid>", SecurityElement.Escape(Kid)));
+            // Text values are XML-escaped before insertion, so characters such as < or & are
+            // written as entities.
+            if (!string.IsNullOrEmpty(this.Username)) sb.Append($"<username>{SecurityElement.Escape(Username)}</username>");
+            if (!string.IsNullOrEmpty(this.Display)) sb.Append($"<display>{SecurityElement.Escape(Display)}</display>");
             if (this.Priority != null) sb.Append($"<priority>{Priority}</priority>");
             // The backup elements use a null check rather than an empty check, so an empty string
             // still writes an empty element.
-            if (this.BackupAmpUsername != null) sb.Append($"<backup_amp_username>{BackupAmpUsername}</backup_amp_username>");
-            if (this.BackupAmpGpo != null) sb.Append($"<backup_amp_gpo>{BackupAmpGpo}</backup_amp_gpo>");
+            if (this.BackupAmpUsername != null) sb.Append($"<backup_amp_username>{SecurityElement.Escape(BackupAmpUsername)}</backup_amp_username>");
+            if (this.BackupAmpGpo != null) sb.Append($"<backup_amp_gpo>{SecurityElement.Escape(BackupAmpGpo)}</backup_amp_gpo>");
             sb.Append("</active_amp>");
             return sb.ToString();
         }

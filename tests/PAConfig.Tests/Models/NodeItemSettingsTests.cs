@@ -14,7 +14,7 @@ namespace PAConfig.Tests.Models
     public class NodeItemSettingsTests
     {
         [Fact]
-        public void GpiAndGpo_ConfigStrings_AndThresholdOrder()
+        public void GpiGpoAndActiveAmp_ConfigStrings_AndThresholdOrder()
         {
             var gpi = new GpiItem(null, "GPI 1", "/config/gpis/gpi[kid='gpi1']") { Monitored = true, LowClosed = 0.2, LowOpen = 0.9, LowNotConnected = 1.2 };
             Assert.True(gpi.AreLowValuesValid());
@@ -29,6 +29,9 @@ namespace PAConfig.Tests.Models
             Assert.Equal("500", (string)element.Element("delay"));
             Assert.Null(element.Element("fail_mode"));
             Assert.True(gpo.Equals((GpoItem)gpo.Clone()));
+
+            var amp = new ActiveAmp("/config/gpos/gpo[kid='gpo1']/active_amp") { Kid = "gpo1", Username = "01200010", Display = "Deck 1 & 2" };
+            Assert.Equal("Deck 1 & 2", (string)XElement.Parse(amp.GetConfigString()).Element("display"));
         }
 
         [Fact]
