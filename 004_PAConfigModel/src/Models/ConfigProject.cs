@@ -160,6 +160,10 @@ namespace PAConfigModel.Models
 					{
 						Gurock.SmartInspect.SiAuto.Main.LogException("Coult not find ProjectName element", ioe);
 					}
+					catch (System.Xml.XmlException xe)
+					{
+						Gurock.SmartInspect.SiAuto.Main.LogException("Could not parse config.xml", xe);
+					}
 				}
 			}
 
