@@ -117,9 +117,8 @@ namespace PAConfigModel.Models
             {
                 if (Equals(value, _username)) return;
                 _username = value;
-                // The notice uses the name "UserName" rather than the property name, so bindings
-                // to Username are not refreshed.
-                RaisePropertyChanged("UserName");
+                // The notice uses the property name, so bindings to Username are refreshed.
+                RaisePropertyChanged(() => Username);
             }
         }
         #endregion Endpoint Members
