@@ -477,7 +477,7 @@ namespace PAConfigModel.Models
            switch(e.PropertyName)
            {
                case "ab_system":
-                   AbSystem = val.ToString();
+                   AbSystem = val?.ToString();
                    break;
 
                case "ab_double_send_cmd":
