@@ -78,7 +78,7 @@ namespace PAConfigModel.Models
         /// <summary>
         /// The <see cref="MinBrightness" /> property's name.
         /// </summary>
-        public const string MinBrightnessPropertyName = "Minimum Brightness";
+        public const string MinBrightnessPropertyName = "MinBrightness";
 
         private uint? minBrightness;
 
