@@ -13,7 +13,10 @@ namespace PAConfigModel.Models
         /// </summary>
         public object Clone()
         {
-            return MemberwiseClone();
+            var clone = new ZoneList();
+            foreach (var zone in this)
+                clone.Add(zone);
+            return clone;
         }
     }
 }
