@@ -285,7 +285,10 @@ namespace PAConfigModel.Services
             {
                 return false;
             }
-            CopyFiles(source, target, out var targetCreated);
+            if (!CopyFiles(source, target, out var targetCreated))
+            {
+                return false;
+            }
             _configProjectFileService.SetProjectName(newProjectName, target.FullName, false);
             // Only a newly created folder is announced as the selected project; an overwritten
             // folder is just rescanned.
@@ -505,7 +508,7 @@ namespace PAConfigModel.Services
             SiAuto.Main.LogString(Level.Debug, "BackupProject Path", srcDir);
             var path = new DirectoryInfo(srcDir);
             // The bkp folder is deleted only after all of its files were copied back.
-            if (CopyFiles(path, projectPath))
+            if (CopyFiles(path, projectPath, out _))
             {
                 DeleteBackup(projectPath.FullName);
             }

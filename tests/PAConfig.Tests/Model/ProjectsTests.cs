@@ -85,6 +85,7 @@ namespace PAConfig.Tests.Model
 
             Assert.True(_service.CopyProject(source, copyFolder, "P2"));
             Assert.False(_service.CopyProject(source, copyFolder, "P2"));
+            Assert.False(_service.CopyProject(Path.Combine(_root, "Missing"), Path.Combine(_root, "P9"), "P9"));
             var copy = _service.ConfigProjects.Single(p => p.ProjectName == "P2");
             Assert.False(_service.RenameProject(copy, "P1", true));
             Assert.True(_service.RenameProject(copy, "P3", true));
@@ -140,12 +141,20 @@ namespace PAConfig.Tests.Model
         }
 
         [Fact]
-        public void BkpBackup_RestoresTheFiles_AndIsRemoved()
+        public void BkpBackup_RestoresTheFiles_AndIsRemovedOnlyOnceAllAreBack()
         {
             var folder = ModelTestSetup.WriteProject(_root, "P1", "<data><config>saved</config></data>");
             var database = Path.Combine(folder, "config.data.zdb");
 
             Assert.True(_service.BackupProject(new DirectoryInfo(folder)));
+            // A file that can't be copied back (a folder, holding one of that name, stands in its
+            // place) leaves the bkp folder in place.
+            File.Delete(database);
+            Directory.CreateDirectory(Path.Combine(database, "config.data.zdb"));
+            _service.RestoreBackup(new DirectoryInfo(folder));
+            Assert.True(Directory.Exists(Path.Combine(folder, "bkp")));
+
+            Directory.Delete(database, true);
             File.WriteAllText(database, "<data/>");
             _service.RestoreBackup(new DirectoryInfo(folder));
 
