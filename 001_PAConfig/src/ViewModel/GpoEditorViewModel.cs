@@ -2390,9 +2390,7 @@ namespace PAConfig.ViewModel
 
                 int hashProductUsername = obj.Username == null ? 0 : obj.Username.GetHashCode();
 
-                int hashProductDisplayname = obj.DisplayName.GetHashCode();
-
-                return hashProductUsername ^ hashProductDisplayname;
+                return hashProductUsername;
             }
         }
 
