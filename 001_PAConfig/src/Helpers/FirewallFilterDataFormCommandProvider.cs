@@ -27,7 +27,7 @@ namespace PAConfig.Helpers
              
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
-            if (e.DialogResult.Value && this.DataForm != null && this.DataForm.ValidateItem())
+            if (e.DialogResult == true && this.DataForm != null && this.DataForm.ValidateItem())
             {
                 this.DataForm.DeleteItem();
             }

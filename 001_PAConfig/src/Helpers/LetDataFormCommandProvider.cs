@@ -48,7 +48,7 @@ namespace PAConfig.Helpers
         /// </summary>
         private void OnDeleteConfirmClosed(object sender, WindowClosedEventArgs e)
         {
-            if (e.DialogResult.Value && DataForm != null && DataForm.ValidateItem())
+            if (e.DialogResult == true && DataForm != null && DataForm.ValidateItem())
                 DataForm.DeleteItem();
         }
 
