@@ -126,8 +126,8 @@ namespace PAConfig.Views
 	}
 
 	/// <summary>
-	/// Matches by ToString text, so two distinct objects with the same text count as equal;
-	/// GetHashCode stays reference-based, so it only agrees with Equals for the same instance.
+	/// Matches by ToString text, so two distinct objects with the same text count as equal and
+	/// hash alike.
 	/// </summary>
 	class EndpointSelectedComparer : IEqualityComparer<Object>
 	{
@@ -143,7 +143,7 @@ namespace PAConfig.Views
 		public int GetHashCode(object obj)
 		{
 			if (obj == null) return 0;
-			return obj.GetHashCode();
+			return obj.ToString()?.GetHashCode() ?? 0;
 		}
 	}
 }
