@@ -35,9 +35,12 @@ namespace PAConfig.ViewModel
         protected override void Dispose(bool disposing)
         {
             Messenger.Default.Unregister<List<NtpHostname>>(this, "requestedNtpHostnames");
-            // Assumes the list has arrived; disposing before the reply leaves the collection null
-            // here.
-            NtpHostnameSource.CollectionChanged -= NtpHostnameSource_CollectionChanged;
+            // NtpHostnameSource is null until the list reply has arrived, so there may be no
+            // handler to detach yet.
+            if (NtpHostnameSource != null)
+            {
+                NtpHostnameSource.CollectionChanged -= NtpHostnameSource_CollectionChanged;
+            }
             base.Dispose(disposing);
         }
 
@@ -159,9 +162,7 @@ namespace PAConfig.ViewModel
 
         void OnReceiveNtpHostnamesList(List<NtpHostname> hostnames)
         {
-            // Assigned to the field, bypassing the setter, so no NtpHostnameSource change
-            // notification is raised for the new collection.
-            _ntpHostnameSource = new ObservableCollection<NtpHostname>(hostnames);
+            NtpHostnameSource = new ObservableCollection<NtpHostname>(hostnames);
             NtpHostnameSource.CollectionChanged += NtpHostnameSource_CollectionChanged;
 
             SelectedNtpHostname = (NtpHostname)_ntpHostnameSource.GetFirst();

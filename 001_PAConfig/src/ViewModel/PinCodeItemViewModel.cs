@@ -35,8 +35,12 @@ namespace PAConfig.ViewModel
         protected override void Dispose(bool disposing)
         {
             Messenger.Default.Unregister<List<PinCode>>(this, "requestedPinCodes");
-            // Needs the list to have arrived, or PinCodeSource is still null.
-            PinCodeSource.CollectionChanged -= PinCodeSource_CollectionChanged;
+            // PinCodeSource is null until the list reply has arrived, so there may be no handler
+            // to detach yet.
+            if (PinCodeSource != null)
+            {
+                PinCodeSource.CollectionChanged -= PinCodeSource_CollectionChanged;
+            }
 
             base.Dispose(disposing);
         }
@@ -185,8 +189,7 @@ namespace PAConfig.ViewModel
 
         void OnReceivePinCodeList(List<PinCode> list)
         {
-            // Set on the field, so no PinCodeSource notification is raised.
-            _pinCodeSource = new ObservableCollection<PinCode>(list);
+            PinCodeSource = new ObservableCollection<PinCode>(list);
             PinCodeSource.CollectionChanged += PinCodeSource_CollectionChanged;
 
             SelectedPinCode = (PinCode)_pinCodeSource.GetFirst();
