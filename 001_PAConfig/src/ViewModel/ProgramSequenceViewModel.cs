@@ -73,7 +73,10 @@ namespace PAConfig.ViewModel
             Messenger.Default.Unregister<List<ProgramSequence>>(this, "programSequencesList");
             Messenger.Default.Unregister<List<AudioSource>>(this, "audioSourceList");
             Messenger.Default.Unregister<string>(this, "next_sequence");
-            ProgramSequenceSource.CollectionChanged -= ProgramSequenceSource_CollectionChanged;
+            if (ProgramSequenceSource != null)
+            {
+                ProgramSequenceSource.CollectionChanged -= ProgramSequenceSource_CollectionChanged;
+            }
 
             if (SelectedProgramSequence != null)
             {
@@ -318,6 +321,7 @@ namespace PAConfig.ViewModel
 
             ProgramSequenceListView = new CollectionViewSource { Source = _programSequenceSource };
             ProgramSequenceListView.SortDescriptions.Add(new SortDescription("SequenceNumber", ListSortDirection.Ascending));
+            OnPropertyChanged("ProgramSequenceListView");
 
             // The first item becomes selected, which starts an edit on it right away.
             SelectedProgramSequence = (ProgramSequence)_programSequenceSource.GetFirst();
