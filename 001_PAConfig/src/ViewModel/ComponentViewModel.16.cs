@@ -308,14 +308,13 @@ namespace PAConfig.ViewModel
                 // Moves every element value of the form >0<old id><3+ digits>< to the new
                 // two-digit system id while keeping the tail, e.g. with old id 1 and new id 12,
                 // <username>01234</username> becomes <username>12234</username>. The old prefix
-                // is always written with a leading zero, so this assumes the old id is a single
-                // digit.
-                fileText = Regex.Replace(fileText, ">0" + _currentProject.SystemIdIndex.ToString() + "((?<idx>\\d{3,}))<",
+                // is written with two digits, as the new one is.
+                fileText = Regex.Replace(fileText, ">" + $"{_currentProject.SystemIdIndex:00}" + "((?<idx>\\d{3,}))<",
                     ">" + $"{item.Item1:00}" + "${idx}<");
                 // Same renumbering for numbers in double quotes inside element text, as the
                 // comment paths hold them (endpoint[username="01234"]). The element-value pass
                 // above does not match these.
-                fileText = Regex.Replace(fileText, "\"0" + _currentProject.SystemIdIndex.ToString() + "((?<idx>\\d{3,}))\"",
+                fileText = Regex.Replace(fileText, "\"" + $"{_currentProject.SystemIdIndex:00}" + "((?<idx>\\d{3,}))\"",
                     "\"" + $"{item.Item1:00}" + "${idx}\"");
                 fileText = Regex.Replace(fileText, "<controller_id>" + _currentProject.SystemIdIndex.ToString() + "<",
                     "<controller_id>" + item.Item1.ToString() + "<");
