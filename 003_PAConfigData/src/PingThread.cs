@@ -19,11 +19,11 @@ namespace PAConfigData
         public event EventHandler CouldNotConnect;
 
 
-        public PingThread(string ipAddress, int port, (int StopPingOnFailCount, int TcpResponseTimeoutMs, int ThreadTimeoutMs) pingOptions)
+        public PingThread(string ipAddress, int port, (int ThreadTimeoutMs, int TcpResponseTimeoutMs, int StopPingOnFailCount) pingOptions)
         {
             Thr = new Thread(RunThread) { Name = "EMTPingThread", IsBackground = true };
-            // Tuple order: address, port, fail limit, response timeout, delay between pings.
-            Thr.Start((ipAddress, port, pingOptions.StopPingOnFailCount, pingOptions.TcpResponseTimeoutMs, pingOptions.ThreadTimeoutMs));
+            // Tuple order: address, port, delay between pings, response timeout, fail limit.
+            Thr.Start((ipAddress, port, pingOptions.ThreadTimeoutMs, pingOptions.TcpResponseTimeoutMs, pingOptions.StopPingOnFailCount));
         }
 
 
