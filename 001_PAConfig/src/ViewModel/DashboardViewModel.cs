@@ -378,19 +378,19 @@ namespace PAConfig.ViewModel
         private void Connect(bool isChecked)
         {
             // Get params from settings
-            var sendInterval = Settings.Default.PingFrequency * 1000;
-            var receiveThread = ReceiveThreadInterval;
-            var param = (sendInterval, Settings.Default.PingTimeout, Settings.Default.PingRetries);
+            var pingInterval = Settings.Default.PingFrequency * 1000;
+            var receiveInterval = ReceiveThreadInterval;
+            var pingOptions = (pingInterval, Settings.Default.PingTimeout, Settings.Default.PingRetries);
 
             // create new instances with given ip address if they haven't been created yet
             if (!string.IsNullOrEmpty(IpAddressA) && _zapClientA == null)
             {
                 // Both controllers use monitoring port 50004.
-                _zapClientA = new ZapMonitoringClient(IpAddressA, 50004, param, receiveThread);
+                _zapClientA = new ZapMonitoringClient(IpAddressA, 50004, pingOptions, receiveInterval);
             }
             if (!string.IsNullOrEmpty(IpAddressB) && _zapClientB == null)
             {
-                _zapClientB = new ZapMonitoringClient(IpAddressB, 50004, param, receiveThread);
+                _zapClientB = new ZapMonitoringClient(IpAddressB, 50004, pingOptions, receiveInterval);
             }
 
             // Each connect adds the event handlers again without removing earlier subscriptions,
