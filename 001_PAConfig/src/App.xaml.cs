@@ -22,7 +22,7 @@ namespace PAConfig
 			// The tooltip show duration becomes 30000 ms for every UIElement. OverrideMetadata
 			// must run once per type before any element is created, which is why it sits in the
 			// static constructor.
-			ToolTipService.ShowDurationProperty.OverrideMetadata(typeof(UIElement), new FrameworkPropertyMetadata(default(int) + 30000));
+			ToolTipService.ShowDurationProperty.OverrideMetadata(typeof(UIElement), new FrameworkPropertyMetadata(30000));
 
 			// Without this override, WPF bindings format numbers and dates as en-US instead of the
 			// current culture.
