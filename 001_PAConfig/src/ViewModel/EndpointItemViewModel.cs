@@ -331,7 +331,7 @@ namespace PAConfig.ViewModel
                 {
                     return null;
                 }
-                return (string)_endpointItem.MissingReporting;
+                return _endpointItem.MissingReporting;
             }
             set
             {
