@@ -71,7 +71,7 @@ namespace PAConfig.Helpers
             }
             // Adding is allowed while fewer than 10 entries exist. With 9 it is enabled; after the
             // tenth it is disabled.
-            return count < 10 && base.CanAddNewExecute();
+            return count < Constants.MaxNumberOfLets && base.CanAddNewExecute();
         }
 
         protected override bool CanCommitEditExecute()
@@ -82,7 +82,7 @@ namespace PAConfig.Helpers
             }
             // Kid must not exceed 10 to match the 10 entry cap above. Kid 10 saves and 11 does
             // not.
-            return (((PAConfigModel.Models.Let)DataForm.CurrentItem).Kid <= 10) && base.CanCommitEditExecute();
+            return (((PAConfigModel.Models.Let)DataForm.CurrentItem).Kid <= Constants.MaxNumberOfLets) && base.CanCommitEditExecute();
         }
         
         protected override bool CanCancelEditExecute()

@@ -684,11 +684,11 @@ namespace PAConfig.ViewModel
         private void OnActionCallDropped(KeyValuePair<NodeItem, ActionCall> action)
         {
             var dirnos = _zap.GetListData(@"/domain/config/directory/dir[feature='action']");
-            // 198 is the limit on action dirnos. When it is reached, the dialog is replaced by an
+            // MaxActionCalls is the limit on action dirnos. When it is reached, the dialog is replaced by an
             // alert.
-            if (dirnos.Count < 198)
+            if (dirnos.Count < Constants.MaxActionCalls)
             {
-                AddActionCalls addActionCallsPrompt = new AddActionCalls(198 - dirnos.Count);
+                AddActionCalls addActionCallsPrompt = new AddActionCalls(Constants.MaxActionCalls - dirnos.Count);
                 addActionCallsPrompt.Closed += OnActionCallPromptClosed;
                 addActionCallsPrompt.ShowDialog();
 

@@ -170,7 +170,7 @@ namespace PAConfig.ViewModel
 
             // Gives the new row the lowest free id from 1 to 10; First throws when no entry has
             // that id, which marks it free. If all ten are taken the id stays unchanged.
-            foreach (var idx in Enumerable.Range(1, 10))
+            foreach (var idx in Enumerable.Range(1, Constants.MaxNumberOfLets))
             {
                 try
                 {
@@ -213,7 +213,7 @@ namespace PAConfig.ViewModel
 
             string channel = match.Success ? ", Channel " + match.Groups[1].Value : string.Empty;
 
-            for (int i = 1; i <= 10; i++)
+            for (int i = 1; i <= Constants.MaxNumberOfLets; i++)
             {
                 var defaultLet = GetDefaultLet(i, channel);
 
