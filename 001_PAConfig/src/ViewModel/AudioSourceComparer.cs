@@ -28,9 +28,9 @@ namespace PAConfig.ViewModel
                 return 0;
 
             // A null field hashes to 0, so GetHashCode does not throw on missing names.
-            int hashproductName = obj.UserName == null ? 0 : obj.UserName.GetHashCode();
+            int hashUserName = obj.UserName == null ? 0 : obj.UserName.GetHashCode();
 
-            return hashproductName;
+            return hashUserName;
         }
     }
 }

@@ -27,14 +27,14 @@ namespace PAConfig.ViewModel
             if (obj is null)
                 return 0;
 
-            int hashproductName = obj.Username == null ? 0 : obj.Username.GetHashCode();
+            int hashUserName = obj.Username == null ? 0 : obj.Username.GetHashCode();
 
             //Get hash code for the DisplayName field if it is not null.
-            int hashproductDisplayName = obj.DisplayName == null ? 0 : obj.DisplayName.GetHashCode();
+            int hashDisplayName = obj.DisplayName == null ? 0 : obj.DisplayName.GetHashCode();
 
             // XOR ignores field order, so ("a","b") and ("b","a") share a hash. Such pairs are
             // still unequal and only collide.
-            return hashproductName ^ hashproductDisplayName;
+            return hashUserName ^ hashDisplayName;
         }
     }
 }

@@ -2388,9 +2388,9 @@ namespace PAConfig.ViewModel
                 if (ReferenceEquals(obj, null))
                     return 0;
 
-                int hashProductUsername = obj.Username == null ? 0 : obj.Username.GetHashCode();
+                int hashUserName = obj.Username == null ? 0 : obj.Username.GetHashCode();
 
-                return hashProductUsername;
+                return hashUserName;
             }
         }
 

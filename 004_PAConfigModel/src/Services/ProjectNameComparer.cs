@@ -34,9 +34,9 @@ namespace PAConfigModel.Services
 
             // Kept consistent with Equals: equal names give equal hashes, and a null name hashes
             // to 0, the same as a null project.
-            int hashProductName = project.ProjectName == null ? 0 : project.ProjectName.GetHashCode();
+            int hashProjectName = project.ProjectName == null ? 0 : project.ProjectName.GetHashCode();
 
-            return hashProductName;
+            return hashProjectName;
         }
     }
 }
