@@ -41,7 +41,7 @@ namespace PAConfigData
             Thr.Start((ipAddress, port, receiveOptions.TcpResponseTimeoutMs, receiveOptions.ThreadTimeoutMs));
 
             StopReceive += MonitoringThread_StopReceive;
-            SendAcknowledge += MonitoringThread_SendAcknowldege;
+            SendAcknowledge += MonitoringThread_SendAcknowledge;
             SendClear += MonitoringThread_SendClear;
         }
 
@@ -65,7 +65,7 @@ namespace PAConfigData
             SendData(_stream, sendFrame);
         }
 
-        private void MonitoringThread_SendAcknowldege(object sender, string faultId)
+        private void MonitoringThread_SendAcknowledge(object sender, string faultId)
         {
             var refNum = GetRefString();
 
@@ -173,7 +173,7 @@ namespace PAConfigData
             {
                 // Handlers are detached only when the thread is aborted.
                 StopReceive -= MonitoringThread_StopReceive;
-                SendAcknowledge -= MonitoringThread_SendAcknowldege;
+                SendAcknowledge -= MonitoringThread_SendAcknowledge;
                 SendClear -= MonitoringThread_SendClear;
                 SiAuto.Main.LogException("EMTMonitoringThread aborted", ex);
             }

@@ -543,7 +543,7 @@ namespace PAConfig.ViewModel
 			Messenger.Default.Send(audioOutputSourceList, "audioOutputSourceList");
 		}
 
-		private void LookpuAudioSourceListWithAudioOutput()
+		private void LookupAudioSourceListWithAudioOutput()
 		{
 			if (audioSourceWithOutputList.Count == 0)
 			{

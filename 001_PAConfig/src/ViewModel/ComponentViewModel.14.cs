@@ -30,10 +30,10 @@ namespace PAConfig.ViewModel
 			// cached list without asking _zap again.
 			if (externalEndpointList.Count == 0)
 			{
-				var extEndpointLsit = _zap.GetExternalDevices();
-				if (extEndpointLsit != null)
+				var extEndpointList = _zap.GetExternalDevices();
+				if (extEndpointList != null)
 				{
-					foreach (var item in extEndpointLsit)
+					foreach (var item in extEndpointList)
 					{
 						externalEndpointList.Add(new ExternalEndpoint { DisplayName = item.Value, Username = item.Key });
 					}
@@ -46,10 +46,10 @@ namespace PAConfig.ViewModel
 		{
             if (externalSourceList.Count == 0)
             {
-                var extSourceLsit = _zap.GetExternalSources();
-                if (extSourceLsit != null)
+                var extSourceList = _zap.GetExternalSources();
+                if (extSourceList != null)
                 {
-                    foreach (var item in extSourceLsit)
+                    foreach (var item in extSourceList)
                     {
                         externalSourceList.Add(new ExternalSource { DisplayName = item.Value, Username = item.Key });
                     }
@@ -105,10 +105,10 @@ namespace PAConfig.ViewModel
 						allEndpointsList.Add(new DeviceEndpoint { DisplayName = item.Value, Username = item.Key });
 					}
 				}
-				var extEndpointLsit = _zap.GetExternalDevices();
-				if (extEndpointLsit != null)
+				var extEndpointList = _zap.GetExternalDevices();
+				if (extEndpointList != null)
 				{
-					foreach (var item in extEndpointLsit)
+					foreach (var item in extEndpointList)
 					{
 						allEndpointsList.Add(new ExternalEndpoint { DisplayName = item.Value, Username = item.Key });
 					}

@@ -282,7 +282,7 @@ namespace PAConfig.ViewModel
                     break;
                 case ViewModelMessage.GetAudioSourceListWithAudioOutput:
                     {
-                        LookpuAudioSourceListWithAudioOutput();
+                        LookupAudioSourceListWithAudioOutput();
                     }
                     break;
                 case ViewModelMessage.GetTickToneSourceList:

@@ -111,7 +111,7 @@ namespace PAConfig.ViewModel
         /// Holds a Dictionary&lt;string,string&gt; of username to display name. These extra
         /// endpoints are merged into the zone list for call destinations.
         /// </summary>
-        private CollectionViewSource _alsoInlcude; 
+        private CollectionViewSource _alsoInclude; 
         /// <summary>
         /// Filled by RequestModelCallBack. It is reset before every model request.
         /// </summary>
@@ -1747,7 +1747,7 @@ namespace PAConfig.ViewModel
         /// </summary>
         private void OnReceiveAudioSourcesList(List<AudioSource> list)
         {
-            _alsoInlcude = new CollectionViewSource { Source = new Dictionary<string, string>() };
+            _alsoInclude = new CollectionViewSource { Source = new Dictionary<string, string>() };
             foreach (var source in list.Where(s => s.Source == PaSource.source_line && s.UserName.EndsWith("0")))
             {
                 // The model request is synchronous, so receivedFromRequest is set when this
@@ -1761,7 +1761,7 @@ namespace PAConfig.ViewModel
                     {
                         if (_zoneList.FirstOrDefault(y => y.UserName == source.UserName) == null)
                         {
-                            ((Dictionary<string, string>)_alsoInlcude.Source).Add(source.UserName,
+                            ((Dictionary<string, string>)_alsoInclude.Source).Add(source.UserName,
                                 source.DisplayName);
                         }
                     }
@@ -1794,7 +1794,7 @@ namespace PAConfig.ViewModel
             {
                 zones.Add(zone);
             }
-            foreach (var also in (Dictionary<string, string>)_alsoInlcude.Source)
+            foreach (var also in (Dictionary<string, string>)_alsoInclude.Source)
             {
                 zones.Add(new Zone(also.Key, also.Value));
             }

@@ -325,13 +325,13 @@ namespace PAConfig.ViewModel
             get
             {
                 return _navigateToCommand
-                    ?? (_navigateToCommand = new RelayCommand<string>(p => { NavitateTo(p); }));
+                    ?? (_navigateToCommand = new RelayCommand<string>(p => { NavigateTo(p); }));
             }
         }
         #endregion
 
         #region Methods
-        private void NavitateTo(string targetAddress)
+        private void NavigateTo(string targetAddress)
         {
             Process.Start("http://" + targetAddress);
         }

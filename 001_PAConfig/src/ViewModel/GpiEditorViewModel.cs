@@ -59,7 +59,7 @@ namespace PAConfig.ViewModel
         private CollectionViewSource _activators;
         private CollectionViewSource _audioCodecs;
         private CollectionViewSource _destinations;
-        private CollectionViewSource _alsoInlcude;
+        private CollectionViewSource _alsoInclude;
         private CollectionViewSource _alwaysInclude;
         private CollectionViewSource _audioSources;
         private CollectionViewSource _programSequences;
@@ -512,7 +512,7 @@ namespace PAConfig.ViewModel
 
         public ObservableCollection<KeyValuePair<string, string>> SelectedDestinations { set; get; }
 
-        public CollectionViewSource AlsoInclude => _alsoInlcude;
+        public CollectionViewSource AlsoInclude => _alsoInclude;
 
         public ObservableCollection<KeyValuePair<string, string>> SelectedIncludeDestinations { set; get; }
 
@@ -4291,13 +4291,13 @@ namespace PAConfig.ViewModel
         private void OnReceiveZoneList(ZoneList list)
         {
             _destinations = new CollectionViewSource { Source = new Dictionary<string, string>() };
-            _alsoInlcude = new CollectionViewSource { Source = new Dictionary<string, string>() };
+            _alsoInclude = new CollectionViewSource { Source = new Dictionary<string, string>() };
             _alwaysInclude = new CollectionViewSource { Source = new Dictionary<string, string>() };
 
             foreach (var zone in list)
             {
                 (_destinations.Source as Dictionary<string, string>).Add(zone.UserName, zone.DisplayName);
-                (_alsoInlcude.Source as Dictionary<string, string>).Add(zone.UserName, zone.DisplayName);
+                (_alsoInclude.Source as Dictionary<string, string>).Add(zone.UserName, zone.DisplayName);
                 (_alwaysInclude.Source as Dictionary<string, string>).Add(zone.UserName, zone.DisplayName);
 
                 // Zones are merged into the step list, which may already hold output lines from
@@ -4438,7 +4438,7 @@ namespace PAConfig.ViewModel
             SelectedIncludeDestinations.CollectionChanged += SelectedAlsoIncludeDestinationsCollectionChanged;
             if (SetAction.AlsoIncludeZones != null && SetAction.AlsoIncludeZones.Count > 0)
             {
-                foreach (var item in _alsoInlcude.Source as Dictionary<string, string>)
+                foreach (var item in _alsoInclude.Source as Dictionary<string, string>)
                 {
                     if (SetAction.AlsoIncludeZones.Contains(item.Key))
                     {
@@ -4522,15 +4522,15 @@ namespace PAConfig.ViewModel
 
         private void UpdateAlsoIncludeDestination(AudioSource x)
         {
-            if (_alsoInlcude?.Source == null) { return; }
+            if (_alsoInclude?.Source == null) { return; }
 
-            if ((_alsoInlcude.Source as Dictionary<string, string>).ContainsKey(x.UserName))
+            if ((_alsoInclude.Source as Dictionary<string, string>).ContainsKey(x.UserName))
             {
-                (_alsoInlcude.Source as Dictionary<string, string>)[x.UserName] = x.DisplayName;
+                (_alsoInclude.Source as Dictionary<string, string>)[x.UserName] = x.DisplayName;
             }
             else
             {
-                (_alsoInlcude.Source as Dictionary<string, string>).Add(x.UserName, x.DisplayName);
+                (_alsoInclude.Source as Dictionary<string, string>).Add(x.UserName, x.DisplayName);
             }
         }
 
