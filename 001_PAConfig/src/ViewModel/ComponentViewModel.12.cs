@@ -243,7 +243,7 @@ namespace PAConfig.ViewModel
             var xmlData = string.Format(
                 XmlTemplate,
                 sequence.Feature,
-                sequence.Name,
+                System.Security.SecurityElement.Escape(sequence.Name),
                 sequence.Sequence,
                 sequence.Repeats,
                 sequence.Amplitude);
@@ -270,7 +270,7 @@ namespace PAConfig.ViewModel
             var xmlData = string.Format(
                 XmlTemplate,
                 message.UserName,
-                message.DisplayName,
+                System.Security.SecurityElement.Escape(message.DisplayName),
                 message.FileIndex);
 
             if (this.EditData(createNodeXPath, ZapOperation.Set, xmlData))
@@ -294,7 +294,7 @@ namespace PAConfig.ViewModel
             var xmlData = string.Format(
                 XmlTemplate,
                 message.UserName,
-                message.DisplayName,
+                System.Security.SecurityElement.Escape(message.DisplayName),
                 message.FileIndex);
 
             if (this.EditData(createNodeXPath, ZapOperation.Set, xmlData))
@@ -316,7 +316,7 @@ namespace PAConfig.ViewModel
             var xmlData = string.Format(
                 XmlTemplate,
                 program.UserName,
-                program.DisplayName);
+                System.Security.SecurityElement.Escape(program.DisplayName));
 
             if (this.EditData(createNodeXPath, ZapOperation.Set, xmlData))
             {
@@ -447,7 +447,7 @@ namespace PAConfig.ViewModel
             var xmlData = string.Format(
                 XmlTemplate,
                 endpoint.Username,
-                endpoint.DisplayName);
+                System.Security.SecurityElement.Escape(endpoint.DisplayName));
 
             if (this.EditData(createNodeXPath, ZapOperation.Set, xmlData))
             {
@@ -468,7 +468,7 @@ namespace PAConfig.ViewModel
             var xmlData = string.Format(
                 XmlTemplate,
                 source.Username,
-                source.DisplayName);
+                System.Security.SecurityElement.Escape(source.DisplayName));
 
             if (this.EditData(createNodeXPath, ZapOperation.Set, xmlData))
             {
@@ -507,7 +507,7 @@ namespace PAConfig.ViewModel
             }
             else
             {
-                xmlData = $"<dir><feature>endpoint</feature><username>{endpoint.Username}</username><display>{endpoint.DisplayName}</display></dir>";
+                xmlData = $"<dir><feature>endpoint</feature><username>{endpoint.Username}</username><display>{System.Security.SecurityElement.Escape(endpoint.DisplayName)}</display></dir>";
                 endpointSet = this.EditData(xPath, ZapOperation.Set, xmlData);
             }
 

@@ -240,7 +240,7 @@ namespace PAConfig.ViewModel
             if (item == null) return;
             string path = $"/domain/config/directory/dir[username='{item.SequenceUserName}']";
             string data = $"<dir><feature>group</feature><username>{item.SequenceUserName}</username>" +
-                          $"<display>{item.DisplayName}</display></dir>";
+                          $"<display>{System.Security.SecurityElement.Escape(item.DisplayName)}</display></dir>";
             EditData(path, ZapOperation.Create, data);
 
             path = $"/domain/config/groups/group[username='{item.SequenceUserName}']";
@@ -251,7 +251,7 @@ namespace PAConfig.ViewModel
                 programBuilder.Append("<line>" + audioProgram.UserName + "</line>");
             }
 
-            data = $"<group><username>{item.SequenceUserName}</username><display>{item.DisplayName}</display>" +
+            data = $"<group><username>{item.SequenceUserName}</username><display>{System.Security.SecurityElement.Escape(item.DisplayName)}</display>" +
                           $"{programBuilder.ToString()}<enabled>true</enabled></group>";
             // Step actions are updated and the cached list is cleared only when the group write
             // succeeds.

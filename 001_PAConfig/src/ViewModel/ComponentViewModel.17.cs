@@ -225,7 +225,7 @@ namespace PAConfig.ViewModel
 
                 string st_xml = "<dir>" +
                     "<username>" + node.DirectoryNumber + "</username>" +
-                    "<display>" + st_display + "</display>" +
+                    "<display>" + System.Security.SecurityElement.Escape(st_display) + "</display>" +
                     "<feature>line</feature>" +
                     "<endpoint>" + endpointUsername + "</endpoint>" +
                     "<line_id>" + st_kid + "</line_id>" +

@@ -278,7 +278,7 @@ namespace PAConfig.ViewModel
             string finalPath = zx;
 
             sbx.Append("<config>");
-            sbx.Append("<directory><dir><username>" + zone.UserName + "</username><display>" + zone.DisplayName + "</display></dir></directory>");
+            sbx.Append("<directory><dir><username>" + zone.UserName + "</username><display>" + System.Security.SecurityElement.Escape(zone.DisplayName) + "</display></dir></directory>");
             sbx.Append(string.Format("<groups>" +
                 "<group>" +
                 "<username>{0}</username>" +
@@ -287,7 +287,7 @@ namespace PAConfig.ViewModel
                 "<enabled>{3}</enabled>" +
                 "</group>" +
                 "</groups>",
-                zone.UserName, zone.DisplayName, zone.IsBasicZone, zone.Enabled));
+                zone.UserName, System.Security.SecurityElement.Escape(zone.DisplayName), zone.IsBasicZone, zone.Enabled));
             sbx.Append("</config>");
 
             EditData(zx, ZapOperation.EditComplex, sbx.ToString());

@@ -1769,7 +1769,7 @@ namespace PAConfigModel.Models
                     // program number padded to two digits, for example DirnoIndex 1 and program 7
                     // give 95107.
                     var id = $"domain/config/directory/dir[username='95{program.DirnoIndex}{program.ProgramNumber:00}']/";
-                    var xtra = $"<dir><display>{program.Name}</display><username>95{program.DirnoIndex}{program.ProgramNumber:00}</username><feature>audio_program</feature><endpoint>{usernameMatch.Value}</endpoint><line_id>{usernameEndpoint}</line_id></dir>";
+                    var xtra = $"<dir><display>{System.Security.SecurityElement.Escape(program.Name)}</display><username>95{program.DirnoIndex}{program.ProgramNumber:00}</username><feature>audio_program</feature><endpoint>{usernameMatch.Value}</endpoint><line_id>{usernameEndpoint}</line_id></dir>";
                     var msg = new PropertyChangeMessage(new KeyValuePair<string, dynamic>(id, xtra));
                     Messenger.Default.Send(msg, ReportId);
                 }
@@ -1786,7 +1786,7 @@ namespace PAConfigModel.Models
                 }
                 // With more than one program assigned, the comment shows "Multiple Programs..."
                 // and not a single name.
-                var xtraComment = $"<comment><path>{XPath.Substring(parseAbIndex).Replace('\'', '"')}</path><text>{(AudioPrograms.Count > 1 ? "Multiple Programs..." : $"{program.Name}")}</text></comment>";
+                var xtraComment = $"<comment><path>{XPath.Substring(parseAbIndex).Replace('\'', '"')}</path><text>{(AudioPrograms.Count > 1 ? "Multiple Programs..." : System.Security.SecurityElement.Escape(program.Name))}</text></comment>";
                 var msgComment = new PropertyChangeMessage(new KeyValuePair<string, dynamic>(commentsId, xtraComment));
                 Messenger.Default.Send(msgComment, ReportId);
                 var msgAdvProg = new KeyValuePair<string, dynamic>(XPath, program);
@@ -1800,7 +1800,7 @@ namespace PAConfigModel.Models
                 var audioProgUser = CommonFunctions.GetAgaKid(usernameParse.Groups[1].Value);
                 var id = $"domain/config/directory/dir[username='95{program.DirnoIndex}{program.ProgramNumber:00}']/";
                 // Without an endpoint root this falls back to system "A" in the endpoint value.
-                var xtra = $"<dir><display>{program.Name}</display><username>95{program.DirnoIndex}{program.ProgramNumber:00}</username><feature>audio_program</feature><endpoint>__config#{parentNode?.AbSystem??"A"}</endpoint><line_id>{audioProgUser}</line_id></dir>";
+                var xtra = $"<dir><display>{System.Security.SecurityElement.Escape(program.Name)}</display><username>95{program.DirnoIndex}{program.ProgramNumber:00}</username><feature>audio_program</feature><endpoint>__config#{parentNode?.AbSystem??"A"}</endpoint><line_id>{audioProgUser}</line_id></dir>";
                 var msgRedirect = new PropertyChangeMessage(new KeyValuePair<string, dynamic>(id, xtra));
                 Messenger.Default.Send(msgRedirect, ReportId);
                 var msgAdvProg = new KeyValuePair<string, dynamic>(XPath, program);
@@ -1830,7 +1830,7 @@ namespace PAConfigModel.Models
             var id = $"domain/config/directory/dir[username='95{program.DirnoIndex}{program.ProgramNumber:00}']/";
             // The entry is sent without endpoint and line_id, which leaves only the display,
             // username and feature elements.
-            var xtra = $"<dir><display>{program.Name}</display><username>95{program.DirnoIndex}{program.ProgramNumber:00}</username><feature>audio_program</feature></dir>";
+            var xtra = $"<dir><display>{System.Security.SecurityElement.Escape(program.Name)}</display><username>95{program.DirnoIndex}{program.ProgramNumber:00}</username><feature>audio_program</feature></dir>";
             var msg = new PropertyChangeMessage(new KeyValuePair<string, dynamic>(id, xtra));
             Messenger.Default.Send(msg, ReportId);
         }

@@ -55,7 +55,7 @@ namespace PAConfigModel.Models
         public string GetConfigString()
         {
             var sb = new StringBuilder("<dir>");
-            sb.Append($"<username>{UserName}</username><display>{DisplayName}</display>");
+            sb.Append($"<username>{UserName}</username><display>{System.Security.SecurityElement.Escape(DisplayName)}</display>");
             if (!string.IsNullOrEmpty(AbSystem))
             {
                 sb.Append($"<ab_system>{AbSystem}</ab_system>");

@@ -113,7 +113,7 @@ namespace PAConfigModel.Models
         public string GetConfigString()
         {
             var sb = new StringBuilder("<sip_trunk>");
-            sb.Append($"<id>{TrunkId}</id><display>{Header}</display><host>{Host}</host>");
+            sb.Append($"<id>{TrunkId}</id><display>{System.Security.SecurityElement.Escape(Header)}</display><host>{Host}</host>");
             sb.Append($"<disable_monitoring>{(DisableMonitoring ? "true" : "false")}</disable_monitoring>");
             if (!string.IsNullOrEmpty(AbSystem))
             {

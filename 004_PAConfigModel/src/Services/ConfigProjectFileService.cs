@@ -1246,7 +1246,7 @@ namespace PAConfigModel.Services
                     string.Format(
                     "<sip_trunks><sip_trunk><id>{0}</id><host>{1}</host>" +
                     "<display>{2}</display></sip_trunk></sip_trunks>",
-                    trunkId, IpAddress, DisplayName);
+                    trunkId, IpAddress, System.Security.SecurityElement.Escape(DisplayName));
 
             // The whole sip_trunks node is replaced, so only this one trunk remains.
             repository.EditData(@"/domain/config/sip_trunks", ZapOperation.ReplaceAtData, sscActivCallDirectorySettings);
