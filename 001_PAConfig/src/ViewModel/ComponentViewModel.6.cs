@@ -469,7 +469,8 @@ namespace PAConfig.ViewModel
             else
             {
                 operation = ZapOperation.Append;
-                xmlContent = string.Format("<{0}>{1}</{2}>", xmlElementName, data.Value, xmlElementName);
+                // A display name is text, so it is escaped; other values may hold markup.
+                xmlContent = string.Format("<{0}>{1}</{2}>", xmlElementName, xmlElementName.Equals("display") ? System.Security.SecurityElement.Escape(data.Value.ToString()) : data.Value, xmlElementName);
             }
 
             // Playback nodes are shown only while the group playback delay is positive. A value of
