@@ -88,10 +88,10 @@ namespace PAConfigData
             => _receiveThread?.SendClear?.Invoke(this, faultId);
 
         private static string GetRefString()
-        {   var tempFileName = Path.GetRandomFileName();
+        {   var reference = Path.GetRandomFileName();
             // GetRandomFileName gives an 8.3 name, so removing the dot leaves 11 characters.
-            tempFileName = tempFileName.Replace(".", "");
-            return tempFileName; 
+            reference = reference.Replace(".", "");
+            return reference; 
         }
 
         private bool ConnectMonitoringClient(ZapSessionType sessionType, int connectTimeout = 1000)
