@@ -265,17 +265,15 @@ namespace PAConfig.ViewModel
         /// Writes the zone's directory and group entries, then stores its options in a comment and
         /// pushes them to the matching line of each member amplifier.
         /// </summary>
-        private void OnZonePropertiesChanged(Zone sender)
+        private void OnZonePropertiesChanged(Zone zone)
         {
-            var zone = sender;
-
             Main.LogObject(Level.Debug, "zone", zone);
 
             // replace source and username attribute with destination
             StringBuilder sbx = new StringBuilder();
 
-            const string zx = "/domain/config";
-            string finalPath = zx;
+            const string domainConfigPath = "/domain/config";
+            string finalPath = domainConfigPath;
 
             sbx.Append("<config>");
             sbx.Append("<directory><dir><username>" + zone.UserName + "</username><display>" + System.Security.SecurityElement.Escape(zone.DisplayName) + "</display></dir></directory>");
@@ -290,7 +288,7 @@ namespace PAConfig.ViewModel
                 zone.UserName, System.Security.SecurityElement.Escape(zone.DisplayName), zone.IsBasicZone, zone.Enabled));
             sbx.Append("</config>");
 
-            EditData(zx, ZapOperation.EditComplex, sbx.ToString());
+            EditData(domainConfigPath, ZapOperation.EditComplex, sbx.ToString());
 
             // Update comment
             finalPath += string.Format("/groups/group[username='{0}']", zone.UserName).Replace('\'', '"');
