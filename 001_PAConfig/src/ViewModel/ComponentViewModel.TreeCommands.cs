@@ -381,7 +381,7 @@ namespace PAConfig.ViewModel
 						{
 							SelectedNodeItem.DeviceProperties.idle_mode = commentFragments[0];
                             // An empty fail mode is stored as null.
-                            SelectedNodeItem.DeviceProperties.fail_mode = string.IsNullOrEmpty(commentFragments[2]) ? (string)null : commentFragments[2];
+                            SelectedNodeItem.DeviceProperties.fail_mode = string.IsNullOrEmpty(commentFragments[2]) ? null : commentFragments[2];
 							try
 							{
 								SelectedNodeItem.DeviceProperties.delay = uint.Parse(commentFragments[1]);
