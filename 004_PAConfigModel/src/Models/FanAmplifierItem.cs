@@ -77,7 +77,7 @@ namespace PAConfigModel.Models
       {
         // Skipping an unchanged value keeps a repeated assignment from sending a duplicate XML
         // fragment.
-        if ((int) this._temp_emergency_shutdown_on == (int) value)
+        if (this._temp_emergency_shutdown_on == value)
           return;
         try
         {
@@ -85,20 +85,20 @@ namespace PAConfigModel.Models
           // throws ValidationException when the value is outside it. For example, 84 is rejected
           // here and 83 is accepted. The member name must match the property name exactly, or the
           // attributes cannot be found.
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = nameof (temp_emergency_shutdown_on)
           });
           // The field is written only after validation has succeeded. On failure the stored value
           // and the editor's copy stay in agreement.
           this._temp_emergency_shutdown_on = value;
-          this.SendPropertyValue(nameof (temp_emergency_shutdown_on), (int) this._temp_emergency_shutdown_on);
+          this.SendPropertyValue(nameof (temp_emergency_shutdown_on), this._temp_emergency_shutdown_on);
         }
         catch (ValidationException ex)
         {
           // A rejected value is only logged. The caller gets no signal, so the property simply
           // keeps its previous value.
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -111,20 +111,20 @@ namespace PAConfigModel.Models
       get => this._temp_graceful_degradation_on;
       set
       {
-        if ((int) this._temp_graceful_degradation_on == (int) value)
+        if (this._temp_graceful_degradation_on == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_graceful_degradation_on"
           });
           this._temp_graceful_degradation_on = value;
-          this.SendPropertyValue("temp_graceful_degradation_on", (int) this._temp_graceful_degradation_on);
+          this.SendPropertyValue("temp_graceful_degradation_on", this._temp_graceful_degradation_on);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -137,20 +137,20 @@ namespace PAConfigModel.Models
       get => this._temp_graceful_degradation_off;
       set
       {
-        if ((int) this._temp_graceful_degradation_off == (int) value)
+        if (this._temp_graceful_degradation_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_graceful_degradation_off"
           });
           this._temp_graceful_degradation_off = value;
-          this.SendPropertyValue("temp_graceful_degradation_off", (int) this._temp_graceful_degradation_off);
+          this.SendPropertyValue("temp_graceful_degradation_off", this._temp_graceful_degradation_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -163,20 +163,20 @@ namespace PAConfigModel.Models
       get => this._temp_alarm_high_on;
       set
       {
-        if ((int) this._temp_alarm_high_on == (int) value)
+        if (this._temp_alarm_high_on == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_alarm_high_on"
           });
           this._temp_alarm_high_on = value;
-          this.SendPropertyValue("temp_alarm_high_on", (int) this._temp_alarm_high_on);
+          this.SendPropertyValue("temp_alarm_high_on", this._temp_alarm_high_on);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -189,20 +189,20 @@ namespace PAConfigModel.Models
       get => this._temp_alarm_high_off;
       set
       {
-        if ((int) this._temp_alarm_high_off == (int) value)
+        if (this._temp_alarm_high_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_alarm_high_off"
           });
           this._temp_alarm_high_off = value;
-          this.SendPropertyValue("temp_alarm_high_off", (int) this._temp_alarm_high_off);
+          this.SendPropertyValue("temp_alarm_high_off", this._temp_alarm_high_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -215,20 +215,20 @@ namespace PAConfigModel.Models
       get => this._temp_max_pwm_on;
       set
       {
-        if ((int) this._temp_max_pwm_on == (int) value)
+        if (this._temp_max_pwm_on == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_max_pwm_on"
           });
           this._temp_max_pwm_on = value;
-          this.SendPropertyValue("temp_max_pwm_on", (int) this._temp_max_pwm_on);
+          this.SendPropertyValue("temp_max_pwm_on", this._temp_max_pwm_on);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -241,20 +241,20 @@ namespace PAConfigModel.Models
       get => this._temp_max_pwm_off;
       set
       {
-        if ((int) this._temp_max_pwm_off == (int) value)
+        if (this._temp_max_pwm_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_max_pwm_off"
           });
           this._temp_max_pwm_off = value;
-          this.SendPropertyValue("temp_max_pwm_off", (int) this._temp_max_pwm_off);
+          this.SendPropertyValue("temp_max_pwm_off", this._temp_max_pwm_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -267,20 +267,20 @@ namespace PAConfigModel.Models
       get => this._temp_fan_on;
       set
       {
-        if ((int) this._temp_fan_on == (int) value)
+        if (this._temp_fan_on == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_fan_on"
           });
           this._temp_fan_on = value;
-          this.SendPropertyValue("temp_fan_on", (int) this._temp_fan_on);
+          this.SendPropertyValue("temp_fan_on", this._temp_fan_on);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -293,20 +293,20 @@ namespace PAConfigModel.Models
       get => this._temp_fan_off;
       set
       {
-        if ((int) this._temp_fan_off == (int) value)
+        if (this._temp_fan_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_fan_off"
           });
           this._temp_fan_off = value;
-          this.SendPropertyValue("temp_fan_off", (int) this._temp_fan_off);
+          this.SendPropertyValue("temp_fan_off", this._temp_fan_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -323,20 +323,20 @@ namespace PAConfigModel.Models
       get => this._time_graceful_degradation_off;
       set
       {
-        if ((int) this._time_graceful_degradation_off == (int) value)
+        if (this._time_graceful_degradation_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_graceful_degradation_off"
           });
           this._time_graceful_degradation_off = value;
-          this.SendPropertyValue("time_graceful_degradation_off", (int) this._time_graceful_degradation_off);
+          this.SendPropertyValue("time_graceful_degradation_off", this._time_graceful_degradation_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -352,20 +352,20 @@ namespace PAConfigModel.Models
       get => this._time_alarm_high_on;
       set
       {
-        if ((int) this._time_alarm_high_on == (int) value)
+        if (this._time_alarm_high_on == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_alarm_high_on"
           });
           this._time_alarm_high_on = value;
-          this.SendPropertyValue("time_alarm_high_on", (int) this._time_alarm_high_on);
+          this.SendPropertyValue("time_alarm_high_on", this._time_alarm_high_on);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -377,20 +377,20 @@ namespace PAConfigModel.Models
       get => this._time_alarm_high_off;
       set
       {
-        if ((int) this._time_alarm_high_off == (int) value)
+        if (this._time_alarm_high_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_alarm_high_off"
           });
           this._time_alarm_high_off = value;
-          this.SendPropertyValue("time_alarm_high_off", (int) this._time_alarm_high_off);
+          this.SendPropertyValue("time_alarm_high_off", this._time_alarm_high_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -402,20 +402,20 @@ namespace PAConfigModel.Models
       get => this._time_max_pwm_off;
       set
       {
-        if ((int) this._time_max_pwm_off == (int) value)
+        if (this._time_max_pwm_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_max_pwm_off"
           });
           this._time_max_pwm_off = value;
-          this.SendPropertyValue("time_max_pwm_off", (int) this._time_max_pwm_off);
+          this.SendPropertyValue("time_max_pwm_off", this._time_max_pwm_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -431,20 +431,20 @@ namespace PAConfigModel.Models
       get => this._time_wait_fan_off;
       set
       {
-        if ((int) this._time_wait_fan_off == (int) value)
+        if (this._time_wait_fan_off == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_wait_fan_off"
           });
           this._time_wait_fan_off = value;
-          this.SendPropertyValue("time_wait_fan_off", (int) this._time_wait_fan_off);
+          this.SendPropertyValue("time_wait_fan_off", this._time_wait_fan_off);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -461,20 +461,20 @@ namespace PAConfigModel.Models
       get => this._time_sampling_interval;
       set
       {
-        if ((int) this._time_sampling_interval == (int) value)
+        if (this._time_sampling_interval == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_sampling_interval"
           });
           this._time_sampling_interval = value;
-          this.SendPropertyValue("time_sampling_interval", (int) this._time_sampling_interval);
+          this.SendPropertyValue("time_sampling_interval", this._time_sampling_interval);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -489,20 +489,20 @@ namespace PAConfigModel.Models
       get => this._time_fan_spin_up;
       set
       {
-        if ((int) this._time_fan_spin_up == (int) value)
+        if (this._time_fan_spin_up == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_fan_spin_up"
           });
           this._time_fan_spin_up = value;
-          this.SendPropertyValue("time_fan_spin_up", (int) this._time_fan_spin_up);
+          this.SendPropertyValue("time_fan_spin_up", this._time_fan_spin_up);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -519,20 +519,20 @@ namespace PAConfigModel.Models
       get => this._rpm_change_deviation_factor;
       set
       {
-        if ((int) this._rpm_change_deviation_factor == (int) value)
+        if (this._rpm_change_deviation_factor == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "rpm_change_deviation_factor"
           });
           this._rpm_change_deviation_factor = value;
-          this.SendPropertyValue("rpm_change_deviation_factor", (int) this._rpm_change_deviation_factor);
+          this.SendPropertyValue("rpm_change_deviation_factor", this._rpm_change_deviation_factor);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -544,20 +544,20 @@ namespace PAConfigModel.Models
       get => this._rpm_status_deviation_factor;
       set
       {
-        if ((int) this._rpm_status_deviation_factor == (int) value)
+        if (this._rpm_status_deviation_factor == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "rpm_status_deviation_factor"
           });
           this._rpm_status_deviation_factor = value;
-          this.SendPropertyValue("rpm_status_deviation_factor", (int) this._rpm_status_deviation_factor);
+          this.SendPropertyValue("rpm_status_deviation_factor", this._rpm_status_deviation_factor);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -574,20 +574,20 @@ namespace PAConfigModel.Models
       get => this._pwm_low_operate;
       set
       {
-        if ((int) this._pwm_low_operate == (int) value)
+        if (this._pwm_low_operate == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "pwm_low_operate"
           });
           this._pwm_low_operate = value;
-          this.SendPropertyValue("pwm_low_operate", (int) this._pwm_low_operate);
+          this.SendPropertyValue("pwm_low_operate", this._pwm_low_operate);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -599,20 +599,20 @@ namespace PAConfigModel.Models
       get => this._pwm_spin_up_factor;
       set
       {
-        if ((int) this._pwm_spin_up_factor == (int) value)
+        if (this._pwm_spin_up_factor == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "pwm_spin_up_factor"
           });
           this._pwm_spin_up_factor = value;
-          this.SendPropertyValue("pwm_spin_up_factor", (int) this._pwm_spin_up_factor);
+          this.SendPropertyValue("pwm_spin_up_factor", this._pwm_spin_up_factor);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -629,20 +629,20 @@ namespace PAConfigModel.Models
       get => this._tach_read_update;
       set
       {
-        if ((int) this._tach_read_update == (int) value)
+        if (this._tach_read_update == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "tach_read_update"
           });
           this._tach_read_update = value;
-          this.SendPropertyValue("tach_read_update", (int) this._tach_read_update);
+          this.SendPropertyValue("tach_read_update", this._tach_read_update);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -657,20 +657,20 @@ namespace PAConfigModel.Models
       get => this._temp_deviation_report_factor;
       set
       {
-        if ((int) this._temp_deviation_report_factor == (int) value)
+        if (this._temp_deviation_report_factor == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_deviation_report_factor"
           });
           this._temp_deviation_report_factor = value;
-          this.SendPropertyValue("temp_deviation_report_factor", (int) this._temp_deviation_report_factor);
+          this.SendPropertyValue("temp_deviation_report_factor", this._temp_deviation_report_factor);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -688,20 +688,20 @@ namespace PAConfigModel.Models
       get => this._temp_sensor_main_board_offset;
       set
       {
-        if ((int) this._temp_sensor_main_board_offset == (int) value)
+        if (this._temp_sensor_main_board_offset == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "temp_sensor_main_board_offset"
           });
           this._temp_sensor_main_board_offset = value;
-          this.SendPropertyValue("temp_sensor_main_board_offset", (int) this._temp_sensor_main_board_offset);
+          this.SendPropertyValue("temp_sensor_main_board_offset", this._temp_sensor_main_board_offset);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -717,20 +717,20 @@ namespace PAConfigModel.Models
       get => this._time_verify_fan_operating;
       set
       {
-        if ((int) this._time_verify_fan_operating == (int) value)
+        if (this._time_verify_fan_operating == value)
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_verify_fan_operating"
           });
           this._time_verify_fan_operating = value;
-          this.SendPropertyValue("time_verify_fan_operating", (int) this._time_verify_fan_operating);
+          this.SendPropertyValue("time_verify_fan_operating", this._time_verify_fan_operating);
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -751,7 +751,7 @@ namespace PAConfigModel.Models
           return;
         try
         {
-          System.ComponentModel.DataAnnotations.Validator.ValidateProperty((object) value, new ValidationContext((object) this, (IServiceProvider) null, (IDictionary<object, object>) null)
+          System.ComponentModel.DataAnnotations.Validator.ValidateProperty(value, new ValidationContext(this, null, null)
           {
             MemberName = "time_wait_verify_fan_operating"
           });
@@ -761,7 +761,7 @@ namespace PAConfigModel.Models
         }
         catch (ValidationException ex)
         {
-          SiAuto.Main.LogError((string) ex.Message);
+          SiAuto.Main.LogError(ex.Message);
         }
       }
     }
@@ -777,11 +777,11 @@ namespace PAConfigModel.Models
       // where in the configuration the element belongs. The value is formatted as an int, so the
       // negative offset appears as, say,
       // "<temp_sensor_main_board_offset>-10</temp_sensor_main_board_offset>".
-      PropertyChangeMessage message = new PropertyChangeMessage(new KeyValuePair<string, object>(this.XPath, (object) string.Format("<{0}>{1}</{0}>", (object) propertyName, (object) propertyValue)), null);
+      PropertyChangeMessage message = new PropertyChangeMessage(new KeyValuePair<string, object>(this.XPath, string.Format("<{0}>{1}</{0}>", propertyName, propertyValue)), null);
       // Sent with ReportId as the messenger token, so only recipients registered for that same
       // token receive the change. Callers invoke this only after the field has been written, so a
       // receiver never sees a value that validation rejected.
-      Messenger.Default.Send<PropertyChangeMessage>(message, (object) this.ReportId);
+      Messenger.Default.Send(message, this.ReportId);
     }
   }
 }
