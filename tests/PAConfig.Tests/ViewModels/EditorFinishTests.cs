@@ -1,8 +1,10 @@
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using PAConfig.ViewModel;
 using PAConfigModel.Models;
+using Telerik.Windows.Controls.Data.DataForm;
 using Xunit;
 
 namespace PAConfig.Tests.ViewModels
@@ -59,6 +61,18 @@ namespace PAConfig.Tests.ViewModels
 
             Assert.True(editor.TimeoutEnabled);
             Assert.Equal(120, item.Timeout);
+        }
+
+        [Fact]
+        public void DomainAddressCancelRestoresTheStoredUnicastRuleAndAddress()
+        {
+            var item = new DomainAddressItem(null) { XPath = "/config_endpoints/endpoints/endpoint[username='__config#A']/config/audio_network", MultiCastBaseAddress = "10.0.0.5", MultiCastRule = "multiplied_unicast" };
+            var editor = new DomainAddressItemViewModel(item);
+            Assert.Throws<ValidationException>(() => editor.MultiCastRule = "multicast");
+            editor.EditEndedCommand.Execute(new EditEndedEventArgs(EditAction.Cancel));
+
+            Assert.Equal("multiplied_unicast", editor.MultiCastRule);
+            Assert.Equal("10.0.0.5", editor.MultiCastBaseAddress);
         }
     }
 }
