@@ -87,5 +87,28 @@ namespace PAConfigData
 
             return null;
         }
+
+        /// <summary>
+        /// Reads a check function's results by the Lua convention: a nil first result means
+        /// failure, with the error text as the second result; otherwise the first result is the
+        /// output. No results (a missing function gives null) are a failure too.
+        /// </summary>
+        protected static bool ReadResults(object[] values, out string outputString)
+        {
+            outputString = string.Empty;
+            if (values == null || values.Length == 0)
+            {
+                return false;
+            }
+
+            if (values[0] == null)
+            {
+                outputString = values.Length > 1 ? values[1]?.ToString() ?? string.Empty : string.Empty;
+                return false;
+            }
+
+            outputString = values[0].ToString();
+            return true;
+        }
     }
 }

@@ -30,18 +30,7 @@ namespace PAConfigData
 
             try
             {
-                var result = luaFunc?.Call(sequence);
-                if (result == null || result.Length == 0)
-                    return false;
-
-                if (result[0] == null)
-                {
-                    outputString = result.Length > 1 ? result[1]?.ToString() ?? string.Empty : string.Empty;
-                    return false;
-                }
-
-                outputString = result[0].ToString();
-                return true;
+                return ReadResults(luaFunc?.Call(sequence), out outputString);
             }
             catch (LuaException ex)
             {

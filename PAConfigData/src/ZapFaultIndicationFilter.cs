@@ -19,26 +19,11 @@ namespace PAConfigData
 
             outputString = string.Empty;
 
-            // fn is null if the function is missing. values is then null, which is treated
-            // as a failed validation.
+            // fn is null if the function is missing, which is treated as a failed validation.
             LuaFunction fn = GetLuaFunction("ValidateFilterString");
             try
             {
-                object[] values = fn?.Call(sequence) as object[];
-                if (values == null || values.Length == 0)
-                {
-                    return false;
-                }
-                // Lua convention: a nil first result means failure, with the error text as the
-                // second result. Otherwise the first result is the validated output.
-                if (values[0] == null)
-                {
-                    outputString = values.Length > 1 ? values[1]?.ToString() ?? string.Empty : string.Empty;
-                    return false;
-                }
-
-                outputString = values[0].ToString();
-                return true;
+                return ReadResults(fn?.Call(sequence), out outputString);
             }
             catch (LuaException e)
             {
