@@ -114,14 +114,20 @@ namespace PAConfig.ViewModel
         {
             Messenger.Default.Send(ViewModelMessage.SetApplicationBusy);
 
-            string result = await Task.Run(() => DuplicateOneEndpointInZdb(item, inheritFrom));
-
-            if (reloadDataTree)
+            string result;
+            try
             {
-                await ReloadDataTreeAsync(itemToSelect, treeView, true);
-            }
+                result = await Task.Run(() => DuplicateOneEndpointInZdb(item, inheritFrom));
 
-            Messenger.Default.Send(ViewModelMessage.SetApplicationIdle);
+                if (reloadDataTree)
+                {
+                    await ReloadDataTreeAsync(itemToSelect, treeView, true);
+                }
+            }
+            finally
+            {
+                Messenger.Default.Send(ViewModelMessage.SetApplicationIdle);
+            }
 
             return result;
         }
@@ -194,11 +200,15 @@ namespace PAConfig.ViewModel
             // Duplicate comments:
             string comment = _zap.GetXmlData("comments/comment[path='/config_endpoints/endpoints/endpoint[username=\"" + userName + "\"]']");
 
-            // replace userName with nextUserName:
-            comment = comment.Replace("username=\"" + userName + "\"", "username=\"" + nextUsername + "\"");
+            // An endpoint without a stored comment has none to copy.
+            if (comment != null)
+            {
+                // replace userName with nextUserName:
+                comment = comment.Replace("username=\"" + userName + "\"", "username=\"" + nextUsername + "\"");
 
-            // Add comment to database
-            result = EditData("/comments", ZapOperation.AddNodeItem, comment);
+                // Add comment to database
+                result = EditData("/comments", ZapOperation.AddNodeItem, comment);
+            }
 
             // Returns the new username rather than the edit result, because paired copies use it
             // as their ab_inherit value.
@@ -303,7 +313,7 @@ namespace PAConfig.ViewModel
             EditData(commentPathX, ZapOperation.EditComplex,
                 string.Format("<comment><path>{0}</path><text>{1};vol_override_on_audio_pri:{2};override_pb_delay:{3};</text></comment>",
                     finalPath,
-                    commentDescription,
+                    System.Security.SecurityElement.Escape(commentDescription),
                     zone.VolOverridePriority,
                     zone.DisablePlaybackDelay),
                     setProjectChanged: false,
@@ -418,7 +428,7 @@ namespace PAConfig.ViewModel
                 string commentPath = @"/comments";
                 // Replaces the whole comments node with just the project comment; it is neither
                 // undoable nor marks the project changed.
-                string commentDescription = @"<comments><comment><path>/config</path><text>" + action.NewValue + "</text></comment></comments>";
+                string commentDescription = @"<comments><comment><path>/config</path><text>" + System.Security.SecurityElement.Escape(action.NewValue) + "</text></comment></comments>";
                 EditData(commentPath, ZapOperation.EditComplex, commentDescription, setProjectChanged: false, isUndoable: false);
             }
         }
