@@ -263,7 +263,7 @@ namespace PAConfig.ViewModel
 
             // Single quotes become double quotes in the stored path, so predicates read kid="..."
             // in the comment.
-            strData = $"<comments><comment><path>{itemPath.Substring(position).Replace('\'', '"')}</path><text>{userComment}</text></comment></comments>";
+            strData = $"<comments><comment><path>{itemPath.Substring(position).Replace('\'', '"')}</path><text>{System.Security.SecurityElement.Escape(userComment)}</text></comment></comments>";
             this.EditData(commentPath, ZapOperation.run, strData);
         }
 

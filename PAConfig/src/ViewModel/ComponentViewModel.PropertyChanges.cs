@@ -73,7 +73,7 @@ namespace PAConfig.ViewModel
             // The "Backup Takeover" prefix and the user comment are joined with ';', the same
             // "action;comment" layout used for GPO comments elsewhere in this class.
             string text = "Backup Takeover;" + gpo.UserComment;
-            string xmlContent = string.Format("<comments><comment><path>{0}</path><text>{1}</text></comment></comments>", path, text);
+            string xmlContent = string.Format("<comments><comment><path>{0}</path><text>{1}</text></comment></comments>", path, System.Security.SecurityElement.Escape(text));
 
             EditData(baseXpath, ZapOperation.Append, xmlContent, false, false);
         }
@@ -145,7 +145,7 @@ namespace PAConfig.ViewModel
                     }
 
                     ZapOperation operation = ZapOperation.Append;
-                    string xmlContent = "<comments><comment><path>" + path + "</path><text>" + text + "</text></comment></comments>";
+                    string xmlContent = "<comments><comment><path>" + path + "</path><text>" + System.Security.SecurityElement.Escape(text) + "</text></comment></comments>";
 
                     // An empty text means the comment was cleared. The entry is deleted by
                     // matching its stored path instead of appending an empty comment.
@@ -161,7 +161,7 @@ namespace PAConfig.ViewModel
                 else if (currentNodeItem != null && string.IsNullOrEmpty(currentNodeItem.XPath)) // Project level comment
                 {
                     string baseXpath = @"/comments";
-                    string xmlContent = "<comments><comment><path>/domain/config</path><text>" + currentNodeItem.UserComment + "</text></comment></comments>";
+                    string xmlContent = "<comments><comment><path>/domain/config</path><text>" + System.Security.SecurityElement.Escape(currentNodeItem.UserComment) + "</text></comment></comments>";
 
                     EditData(baseXpath, ZapOperation.Append, xmlContent, false, false);
                 }
