@@ -92,10 +92,10 @@ namespace PAConfig.ViewModel
       {
         selectedAgcMode = value;
         // The item stores the mode as the enum name, so AgcModeSelection matches it back by
-        // ToString.
-        agcItem.Mode = selectedAgcMode.Mode.ToString();
+        // ToString. No selection (a stored mode that matches no entry) restores the saved mode.
+        agcItem.Mode = selectedAgcMode?.Mode.ToString() ?? originalValues.Mode;
 
-        if (selectedAgcMode.Mode == AgcMode.manual)
+        if (selectedAgcMode?.Mode == AgcMode.manual)
         {
           ShowManualSettings = true;
         }
@@ -363,8 +363,8 @@ namespace PAConfig.ViewModel
     /// </summary>
     private void SetInitialParameters(AgcItem agc)
     {
-      // Null when the stored mode string is empty or matches no entry; the mode check below then
-      // throws.
+      // Null when the stored mode string is empty or matches no entry; the manual settings are then
+      // hidden.
       selectedAgcMode = AgcModeSelection(agc.Mode);
       selectedAttackTime = AttackTimeSelection(agc.AttackTime);
       selectedDecayTime = DecayTimeSelection(agc.DecayTime);
@@ -376,7 +376,7 @@ namespace PAConfig.ViewModel
       selectedTargetLevel = TargetLevelSelection(agc.TargetLevel);
 
       // determine if manual settings are displayed
-      if (selectedAgcMode.Mode == AgcMode.manual)
+      if (selectedAgcMode?.Mode == AgcMode.manual)
       {
         showManualSettings = true;
       }
