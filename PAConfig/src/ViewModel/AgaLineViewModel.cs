@@ -123,12 +123,13 @@ namespace PAConfig.ViewModel
 
         private void ExecuteDeleteAudioProgram()
         {
-            // Nothing happens when no program is selected. After a removal the line's user comment
-            // is cleared.
+            // Nothing happens when no program is selected. After a removal the line's comment names
+            // the programs left, as a removal through the program list does, and is cleared with
+            // the last one.
             if (SelectedAudioProgram != null)
             {
                 _nodeItem.AudioPrograms.Remove(SelectedAudioProgram);
-                _nodeItem.UserComment = string.Empty;
+                _nodeItem.UserComment = _nodeItem.AudioPrograms.Count == 0 ? string.Empty : _nodeItem.AudioPrograms.Count > 1 ? "Multiple Programs..." : _nodeItem.AudioPrograms[0].Name;
             }
         }
     }

@@ -83,9 +83,10 @@ namespace PAConfig.ViewModel
                 }
                 catch (ValidationException exception)
                 {
-                    // A rejected value is only logged; no change event is raised, so a bound
-                    // editor can keep showing the rejected value.
+                    // A rejected value is logged and the change is raised, so a bound editor
+                    // shows the item's unchanged value again.
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_alarm_high_on));
                 }
             }
         }
@@ -114,6 +115,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_alarm_high_off));
                 }
             }
         }
@@ -142,6 +144,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_max_pwm_on));
                 }
             }
         }
@@ -170,6 +173,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_max_pwm_off));
                 }
             }
         }
@@ -198,6 +202,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_fan_on));
                 }
             }
         }
@@ -226,6 +231,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_fan_off));
                 }
             }
         }
@@ -258,6 +264,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(time_alarm_high_on));
                 }
             }
         }
@@ -286,6 +293,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(time_alarm_high_off));
                 }
             }
         }
@@ -314,6 +322,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(time_max_pwm_off));
                 }
             }
         }
@@ -342,6 +351,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(time_wait_fan_off));
                 }
             }
         }
@@ -374,6 +384,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(time_sampling_interval));
                 }
             }
         }
@@ -406,6 +417,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(time_fan_spin_up));
                 }
             }
         }
@@ -437,6 +449,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(rpm_change_deviation_factor));
                 }
             }
         }
@@ -465,6 +478,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(rpm_status_deviation_factor));
                 }
             }
         }
@@ -497,6 +511,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(pwm_low_operate));
                 }
             }
         }
@@ -525,6 +540,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(pwm_spin_up_factor));
                 }
             }
         }
@@ -557,6 +573,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(tach_read_update));
                 }
             }
         }
@@ -585,6 +602,7 @@ namespace PAConfig.ViewModel
                 catch (ValidationException exception)
                 {
                     SiAuto.Main.LogError(exception.Message);
+                    RaisePropertyChanged(nameof(temp_deviation_report_factor));
                 }
             }
         }

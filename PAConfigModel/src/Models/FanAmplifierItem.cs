@@ -96,9 +96,10 @@ namespace PAConfigModel.Models
         }
         catch (ValidationException ex)
         {
-          // A rejected value is only logged. The caller gets no signal, so the property simply
-          // keeps its previous value.
+          // A rejected value is logged; the property keeps its previous value, and the change is
+          // raised so a bound editor shows it again.
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_emergency_shutdown_on));
         }
       }
     }
@@ -125,6 +126,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_graceful_degradation_on));
         }
       }
     }
@@ -151,6 +153,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_graceful_degradation_off));
         }
       }
     }
@@ -177,6 +180,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_alarm_high_on));
         }
       }
     }
@@ -203,6 +207,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_alarm_high_off));
         }
       }
     }
@@ -229,6 +234,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_max_pwm_on));
         }
       }
     }
@@ -255,6 +261,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_max_pwm_off));
         }
       }
     }
@@ -281,6 +288,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_fan_on));
         }
       }
     }
@@ -307,6 +315,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_fan_off));
         }
       }
     }
@@ -337,6 +346,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_graceful_degradation_off));
         }
       }
     }
@@ -366,6 +376,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_alarm_high_on));
         }
       }
     }
@@ -391,6 +402,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_alarm_high_off));
         }
       }
     }
@@ -416,6 +428,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_max_pwm_off));
         }
       }
     }
@@ -445,6 +458,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_wait_fan_off));
         }
       }
     }
@@ -475,6 +489,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_sampling_interval));
         }
       }
     }
@@ -503,6 +518,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_fan_spin_up));
         }
       }
     }
@@ -533,6 +549,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(rpm_change_deviation_factor));
         }
       }
     }
@@ -558,6 +575,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(rpm_status_deviation_factor));
         }
       }
     }
@@ -588,6 +606,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(pwm_low_operate));
         }
       }
     }
@@ -613,6 +632,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(pwm_spin_up_factor));
         }
       }
     }
@@ -643,6 +663,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(tach_read_update));
         }
       }
     }
@@ -671,6 +692,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_deviation_report_factor));
         }
       }
     }
@@ -702,6 +724,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(temp_sensor_main_board_offset));
         }
       }
     }
@@ -731,6 +754,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_verify_fan_operating));
         }
       }
     }
@@ -762,6 +786,7 @@ namespace PAConfigModel.Models
         catch (ValidationException ex)
         {
           SiAuto.Main.LogError(ex.Message);
+          RaisePropertyChanged(nameof(time_wait_verify_fan_operating));
         }
       }
     }

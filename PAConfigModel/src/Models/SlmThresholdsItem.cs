@@ -38,9 +38,10 @@ namespace PAConfigModel.Models
                 }
                 catch (ValidationException ex)
                 {
-                    // A rejected value is only logged and never rethrown, so the caller gets no
-                    // exception and the property keeps its previous value.
+                    // A rejected value is logged and never rethrown; the property keeps its
+                    // previous value, and the change is raised so a bound editor shows it again.
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(FaultMin));
                 }
             }
         }
@@ -69,6 +70,7 @@ namespace PAConfigModel.Models
                 catch (ValidationException ex)
                 {
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(FaultMax));
                 }
             }
         }
@@ -91,6 +93,7 @@ namespace PAConfigModel.Models
                 catch (ValidationException ex)
                 {
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(CurrentMin));
                 }
             }
         }
@@ -113,6 +116,7 @@ namespace PAConfigModel.Models
                 catch (ValidationException ex)
                 {
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(CurrentMax));
                 }
             }
         }
@@ -135,6 +139,7 @@ namespace PAConfigModel.Models
                 catch (ValidationException ex)
                 {
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(PhaseMin));
                 }
             }
         }
@@ -157,6 +162,7 @@ namespace PAConfigModel.Models
                 catch (ValidationException ex)
                 {
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(PhaseMax));
                 }
             }
         }
@@ -182,6 +188,7 @@ namespace PAConfigModel.Models
                     // Same rule as the other setters: the failure is logged and the old level
                     // stays.
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(VoltageMin));
                 }
             }
         }
@@ -205,6 +212,7 @@ namespace PAConfigModel.Models
                 {
 
                     Gurock.SmartInspect.SiAuto.Main.LogError(ex.Message);
+                    RaisePropertyChanged(nameof(VoltageMax));
                 }
             }
         }

@@ -74,5 +74,33 @@ namespace PAConfig.Tests.ViewModels
             Assert.Equal("multiplied_unicast", editor.MultiCastRule);
             Assert.Equal("10.0.0.5", editor.MultiCastBaseAddress);
         }
+
+        [Fact]
+        public void FanControllerRefusesAnOutOfRangeTemperatureAndTellsTheGridTheKeptValue()
+        {
+            var item = new FanControllerItem(null) { temp_alarm_high_on = 65 };
+            var editor = new FanControllerViewModel(item);
+            var raised = new List<string>();
+            editor.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+            editor.temp_alarm_high_on = 90;
+
+            Assert.Equal(65, item.temp_alarm_high_on);
+            Assert.Equal(new[] { nameof(editor.temp_alarm_high_on) }, raised);
+        }
+
+        [Fact]
+        public void AgaLineDeletingOneOfTwoProgramsLeavesTheOthersNameAsTheComment()
+        {
+            var line = new AgaLineItem(null);
+            var kept = new PaProgram("Lobby", 2, 1);
+            line.AudioPrograms.Add(new PaProgram("Music", 1, 1));
+            line.AudioPrograms.Add(kept);
+            line.UserComment = "Multiple Programs...";
+            var editor = new AgaLineViewModel(line) { SelectedAudioProgram = line.AudioPrograms[0] };
+            editor.DeleteAudioProgram.Execute(null);
+
+            Assert.Equal(new[] { kept }, line.AudioPrograms);
+            Assert.Equal("Lobby", line.UserComment);
+        }
     }
 }
