@@ -2492,9 +2492,8 @@ namespace PAConfig.ViewModel
         {
             if (SelectedFaultState != null && initDone)
             {
-                // This changes the State of the selected FaultState object itself, rather than
-                // selecting the "Any" entry.
-                SelectedFaultState.State = SrcState.all;
+                // Selects the "Any" entry; the listed entries themselves stay unchanged.
+                SelectedFaultState = (_faultStateList.Source as List<FaultState>).First(x => x.State == SrcState.all);
                 RefreshFilterScript();
             }
         }
