@@ -305,14 +305,18 @@ namespace PAConfig.ViewModel
 				return;
 			executingFinish = true;
 
-			//close editor
-			CloseWindow(control);
             if (CommonFunctions.DirnoIsInExigoRange(SipFeature, _dirnoRangeIndex))
             {
                 RadWindow.Alert(Strings.SipDeviceEditor_RangeConflictMessage);
+                // The editor stays open with its edits, so another number can be given or the
+                // edits cancelled.
+                executingFinish = false;
+                return;
             }
             else
             {
+                //close editor
+                CloseWindow(control);
                 ConfigSipDevice();
             }
 
