@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using GalaSoft.MvvmLight.Messaging;
+using PAConfigModel.Helpers;
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using PAConfigData.Enums;
@@ -83,6 +87,31 @@ namespace PAConfig.Tests.Models
             Assert.NotNull(iface[nameof(Iface.IpAddress)]);
             iface.UseDhcp = true;
             Assert.Null(iface[nameof(Iface.IpAddress)]);
+        }
+
+        [Fact]
+        public void AProgramOnASystemBInputLine_GetsItsDirectoryEntryOnlyWhenTheInputAudioIsSentTwice()
+        {
+            var reportId = Guid.NewGuid();
+            var sent = new List<PropertyChangeMessage>();
+            var listener = new object();
+            Messenger.Default.Register<PropertyChangeMessage>(listener, reportId, sent.Add);
+            try
+            {
+                foreach (var sentTwice in new[] { false, true })
+                {
+                    var endpoint = new EndpointItem(null, "Kit B", "/config_endpoints/endpoints/endpoint[username='013010']/config", "") { AbSystem = "B", AbSyncInputAudio = sentTwice };
+                    var line = NodeItem.CreateNodeItem(endpoint, "Line 1", endpoint.XPath + "/audio_lines/line[kid='ln1']");
+                    line.ReportId = reportId;
+                    sent.Clear();
+                    line.AudioPrograms.Add(new PaProgram("Music", 1, 1));
+                    Assert.Equal(sentTwice, sent.Any(m => m.MessageData.Key.StartsWith("domain/config/directory/dir")));
+                }
+            }
+            finally
+            {
+                Messenger.Default.Unregister(listener);
+            }
         }
 
         [Fact]
