@@ -102,6 +102,12 @@ namespace PAConfigData
 					return new InputActionInfo(Strings.InputAction_VolumeControlDescription);
 				case InputAction.ZoneSelection:
 					return new InputActionInfo(Strings.InputAction_ZoneSelectionDescription);
+				case InputAction.MusicPlayRequest:
+					return new InputActionInfo(Strings.InputAction_MusicPlayRequestDescription);
+				case InputAction.MusicControl:
+					return new InputActionInfo(Strings.InputAction_MusicControlDescription);
+				case InputAction.ExtenderActivation:
+					return new InputActionInfo(Strings.InputAction_ExtenderActivationDescription);
 				// Any value without its own case throws NotImplementedException. This includes
 				// integers cast to InputAction that match no member. A new member needs a case
 				// here and a resource string.

@@ -58,6 +58,14 @@ namespace PAConfigData
 					return new OutputActionInfo(Strings.OutputAction_LocalMuteDescription);
 				case OutputAction.VolumeOverride:
 					return new OutputActionInfo(Strings.OutputAction_VolumeOverrideDescription);
+				case OutputAction.MusicActivity:
+					return new OutputActionInfo(Strings.OutputAction_MusicActivityDescription);
+				case OutputAction.LampControl:
+					return new OutputActionInfo(Strings.OutputAction_LampControlDescription);
+				case OutputAction.PttStatus:
+					return new OutputActionInfo(Strings.OutputAction_PttStatusDescription);
+				case OutputAction.SirenDelayStatus:
+					return new OutputActionInfo(Strings.OutputAction_SirenDelayStatusDescription);
 				// A value without a case throws NotImplementedException instead of returning an
 				// empty description.
 				default:

@@ -114,6 +114,15 @@ namespace PAConfigData.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Activate an extender..
+        /// </summary>
+        public static string InputAction_ExtenderActivationDescription {
+            get {
+                return ResourceManager.GetString("InputAction_ExtenderActivationDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Deactivate all active Fault Alarm Tones..
         /// </summary>
         public static string InputAction_ExternalFaultDescription {
@@ -164,6 +173,24 @@ namespace PAConfigData.Properties {
         public static string InputAction_MicrophoneTestDescription {
             get {
                 return ResourceManager.GetString("InputAction_MicrophoneTestDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Control the music playback..
+        /// </summary>
+        public static string InputAction_MusicControlDescription {
+            get {
+                return ResourceManager.GetString("InputAction_MusicControlDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Request music playback..
+        /// </summary>
+        public static string InputAction_MusicPlayRequestDescription {
+            get {
+                return ResourceManager.GetString("InputAction_MusicPlayRequestDescription", resourceCulture);
             }
         }
         
@@ -294,11 +321,47 @@ namespace PAConfigData.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Switches a lamp on or off..
+        /// </summary>
+        public static string OutputAction_LampControlDescription {
+            get {
+                return ResourceManager.GetString("OutputAction_LampControlDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Informs about a local mute status of the system..
         /// </summary>
         public static string OutputAction_LocalMuteDescription {
             get {
                 return ResourceManager.GetString("OutputAction_LocalMuteDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Informs about the presence of music on an audio bus..
+        /// </summary>
+        public static string OutputAction_MusicActivityDescription {
+            get {
+                return ResourceManager.GetString("OutputAction_MusicActivityDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Informs about the push-to-talk (PTT) status..
+        /// </summary>
+        public static string OutputAction_PttStatusDescription {
+            get {
+                return ResourceManager.GetString("OutputAction_PttStatusDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Informs about the siren delay status..
+        /// </summary>
+        public static string OutputAction_SirenDelayStatusDescription {
+            get {
+                return ResourceManager.GetString("OutputAction_SirenDelayStatusDescription", resourceCulture);
             }
         }
         
