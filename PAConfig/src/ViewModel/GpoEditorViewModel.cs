@@ -2492,9 +2492,9 @@ namespace PAConfig.ViewModel
         {
             if (SelectedFaultState != null && initDone)
             {
-                // Selects the "Any" entry; the listed entries themselves stay unchanged.
+                // Selects the "Any" entry, which also refreshes the filter script; the listed
+                // entries themselves stay unchanged.
                 SelectedFaultState = (_faultStateList.Source as List<FaultState>).First(x => x.State == SrcState.all);
-                RefreshFilterScript();
             }
         }
 

@@ -1747,7 +1747,7 @@ namespace PAConfigModel.Models
             {
                 // This assumes the root node is an EndpointItem when the path names an input line.
                 var parentNode = RootNodeItem as EndpointItem;
-                if (parentNode.AbSyncInputAudio == true || (parentNode.AbSyncInputAudio != true && parentNode.AbSystem == "B") == false)
+                if (parentNode.AbSyncInputAudio == true || (parentNode.AbSyncInputAudio == false && parentNode.AbSystem == "B") == false)
                 {
                     // The endpoint number is taken from the root node's username, not from this
                     // node's path.
