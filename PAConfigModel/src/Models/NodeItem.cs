@@ -1747,7 +1747,9 @@ namespace PAConfigModel.Models
             {
                 // This assumes the root node is an EndpointItem when the path names an input line.
                 var parentNode = RootNodeItem as EndpointItem;
-                if (parentNode.AbSyncInputAudio == true || (parentNode.AbSyncInputAudio == false && parentNode.AbSystem == "B") == false)
+                // A system B endpoint whose input audio is not sent twice shares A's input, and
+                // A's entry stands for both.
+                if (!(parentNode.AbSyncInputAudio == false && parentNode.AbSystem == "B"))
                 {
                     // The endpoint number is taken from the root node's username, not from this
                     // node's path.

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using GalaSoft.MvvmLight.Messaging;
-using PAConfigModel.Helpers;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Xml.Linq;
+using GalaSoft.MvvmLight.Messaging;
 using PAConfigData.Enums;
+using PAConfigModel.Helpers;
 using PAConfigModel.Models;
 using Xunit;
 
